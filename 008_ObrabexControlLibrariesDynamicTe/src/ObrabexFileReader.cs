@@ -1,0 +1,58 @@
+using System.Text.RegularExpressions;
+using Obrabex.ControlLibraries.DynamicTextControl.Contract;
+
+namespace Obrabex.ControlLibraries.DynamicTextControl
+{
+    public sealed class ObrabexFileReader : IObrabexFileReader
+    {
+        private readonly ClientTextDictionary _clientDictionary;
+
+        public ObrabexFileReader(IFileLoader fileLoader)
+        {
+            // Load order sets priority: default, language, exact culture, then custom, each
+            // overriding the last.
+            _clientDictionary = new ClientTextDictionary();
+            _clientDictionary.LoadFromStream(fileLoader.LoadDefaultFileStream());
+            _clientDictionary.LoadFromStream(fileLoader.LoadCultureFileStream());
+            _clientDictionary.LoadFromStream(fileLoader.LoadCulture2FileStream());
+            _clientDictionary.LoadFromStream(fileLoader.LoadCustomFileStream());
+        }
+
+        public string this[string key]
+        {
+            get
+            {
+                // An unknown key comes back as "$" plus the key.
+                var result = "$" + key;
+                var linkedRegex = new Regex($@"\[\[([\w\d_:\.-]+)\]\]");
+                if (_clientDictionary.ContainsKey(key))
+                {
+                    result = _clientDictionary[key];
+                    var matches = linkedRegex.Matches(result);
+                    // Each [[key]] is replaced by that key's raw text once, without nested links
+                    // or escapes resolved first.
+                    foreach (Match match in matches)
+                    {
+                        result = result.Replace(match.Value,
+                            _clientDictionary[match.Value.Replace("[[", "").Replace("]]", "")]);
+                    }
+                }
+
+                return NoEscape(result);
+            }
+        }
+
+        public string ReplaceWithParameters(string resourceName, params object[] arguments)
+        {
+            var message = this[resourceName];
+            // Formatting is skipped only when the text equals the key itself.
+            return resourceName == message ? resourceName : string.Format(message, arguments);
+        }
+
+        public string NoEscape(string escaped)
+        {
+            // Turns the literal two-character sequences \r\n into a real line break.
+            return escaped.Replace(@"\r\n", System.Environment.NewLine);
+        }
+    }
+}

@@ -1,0 +1,15 @@
+using System.Windows;
+
+namespace Obrabex.ControlLibraries.SecureMail.Templates
+{
+    public partial class PolicyNotesTemplate : ResourceDictionary
+    {
+        /// <summary>
+        /// Code-behind for the XAML resource dictionary; InitializeComponent loads its resources.
+        /// </summary>
+        public PolicyNotesTemplate()
+        {
+            InitializeComponent();
+        }
+    }
+}

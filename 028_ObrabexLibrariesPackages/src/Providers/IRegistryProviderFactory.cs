@@ -1,0 +1,10 @@
+namespace Obrabex.Libraries.Packages.Providers
+{
+    /// <summary>
+    /// Creates the registry provider.
+    /// </summary>
+    public interface IRegistryProviderFactory
+    {
+        IRegistryProvider Create();
+    }
+}

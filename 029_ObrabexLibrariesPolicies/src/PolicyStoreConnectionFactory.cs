@@ -1,0 +1,9 @@
+namespace Obrabex.Libraries.Policies
+{
+   /// <summary>
+   /// Has no members and adds nothing beyond the interface.
+   /// </summary>
+   internal class PolicyStoreConnectionFactory : IPolicyStoreConnectionFactory
+    {
+    }
+}

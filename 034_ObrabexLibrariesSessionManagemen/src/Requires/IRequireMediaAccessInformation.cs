@@ -1,0 +1,12 @@
+using Obrabex.Sdx.ClientServer.CSLib.cp.v1;
+
+namespace Obrabex.Libraries.SessionManagement.Requires
+{
+    /// <summary>
+    /// Dependency that turns a media access request into the access details for that media.
+    /// </summary>
+    public interface IRequireMediaAccessInformation
+    {
+        MediaAccessInfo ProvideMediaAccessInfo(MediaAccessRequest accessRequest);
+    }
+}

@@ -1,0 +1,12 @@
+using Obrabex.Sdx.ClientServer.CSLib.cp.v1;
+
+namespace Obrabex.Libraries.SessionManagement.Requires
+{
+    /// <summary>
+    /// Fetches information for one media item, limited to the requested components.
+    /// </summary>
+    public interface IRequireMediaInformation
+    {
+        MediaInfo ProvideMediaInfo(MediaId mediaId, MediaInfoComponents mediaInfoComponents);
+    }
+}

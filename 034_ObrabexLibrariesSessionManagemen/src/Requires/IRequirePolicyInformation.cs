@@ -1,0 +1,12 @@
+using Obrabex.Sdx.ClientServer.CommonData.ClientPolicies;
+
+namespace Obrabex.Libraries.SessionManagement.Requires
+{
+    /// <summary>
+    /// Exposes the DEM policy that applies to the current session.
+    /// </summary>
+    public interface IRequirePolicyInformation
+    {
+        DEMPolicy DemPolicy { get; }
+    }
+}

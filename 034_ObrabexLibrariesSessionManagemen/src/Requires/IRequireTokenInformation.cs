@@ -1,0 +1,10 @@
+namespace Obrabex.Libraries.SessionManagement.Requires
+{
+    /// <summary>
+    /// Exposes the user principal name taken from the session token.
+    /// </summary>
+    public interface IRequireTokenInformation
+    {
+        string Upn { get; }
+    }
+}

@@ -1,0 +1,36 @@
+namespace Obrabex.Sdx.Office.Outlook.Dialogs
+{
+    /// <summary>
+    /// Wrapper for Information control display
+    /// </summary>
+    public class InformationControlData
+    {
+        /// <summary>
+        /// Initializes information control with empty data
+        /// </summary>
+        public InformationControlData( )
+        {
+
+        }
+
+        /// <summary>
+        /// Initializes information control with message
+        /// </summary>
+        /// <param name="message">Message that the control displays</param>
+        public InformationControlData( string message )
+        {
+            Message = message;
+        }
+
+        /// <summary>
+        /// Gets/sets the message that information control displays
+        /// </summary>
+        public string Message { get; set; }
+
+        /// <summary>
+        /// Gets/sets the title that information control displays
+        /// </summary>
+        public string Title { get; set; }
+    }
+
+}

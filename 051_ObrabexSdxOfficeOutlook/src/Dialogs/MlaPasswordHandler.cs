@@ -1,0 +1,38 @@
+using System;
+using Obrabex.ControlLibraries.DialogViews;
+using Obrabex.ControlLibraries.DialogViews.Models;
+using Obrabex.ControlLibraries.ViewHost.Services;
+
+namespace Obrabex.Sdx.Office.Outlook.Dialogs
+{
+    /// <summary>
+    /// Dialog results for the password prompt. Unlike the other handlers, OK calls _okAction
+    /// without a null check, so it must be supplied.
+    /// </summary>
+    public class MlaPasswordHandler : IDialogResults<QuestionAndAnswer>
+    {
+        private readonly IShowAsDialog _dialogHost;
+        private readonly Action<QuestionAndAnswer> _okAction;
+
+        public MlaPasswordHandler(IShowAsDialog dialogHost, Action<QuestionAndAnswer> okAction = null)
+        {
+            _dialogHost = dialogHost;
+            _okAction = okAction;
+        }
+
+        /// <summary>
+        /// The callback runs before the dialog closes, so the answer is stored even though the
+        /// close comes after.
+        /// </summary>
+        public void OkClick(QuestionAndAnswer result)
+        {
+            _okAction(result);
+            _dialogHost.CloseDialog();
+        }
+
+        public void CancelClick(QuestionAndAnswer result)
+        {
+            _dialogHost.CloseDialog();
+        }
+    }
+}

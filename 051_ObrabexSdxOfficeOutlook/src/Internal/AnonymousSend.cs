@@ -1,0 +1,7 @@
+namespace Obrabex.Sdx.Office.Outlook.Internal
+{
+    /// <summary>
+    /// Choices for sending a message unprotected when protection does not go ahead.
+    /// </summary>
+    internal enum AnonymousSend { NoSend, SendPlainOnCancel, SendPlainIfNotSignedIn };
+}

@@ -1,0 +1,17 @@
+using Obrabex.Libraries.SessionManagement.Analytics;
+using Obrabex.Libraries.SessionRequirements;
+
+namespace Obrabex.Misatro.Office.Outlook.Analytic.Stores
+{
+    internal class PreventAnalyticsStore : AnalyticsStore
+    {
+        /// <summary>
+        /// The category name is the enum name, which selects the tracer.
+        /// </summary>
+        public override string Category { get; set; } = Analytic.Category.Prevent.ToString();
+
+        public PreventAnalyticsStore(IAnalyticsFactory analyticsFactory, IRequireThreatProtectionPolicy threatProtection) : base(analyticsFactory, threatProtection)
+        {
+        }
+    }
+}

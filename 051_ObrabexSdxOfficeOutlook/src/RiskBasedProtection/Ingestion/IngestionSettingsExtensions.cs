@@ -1,0 +1,19 @@
+using Obrabex.Sdx.Office.Outlook.Internal;
+using Obrabex.Sdx.Server.Utilities;
+
+namespace Obrabex.Sdx.Office.Outlook.RiskBasedProtection.Ingestion
+{
+    internal static class IngestionSettingsExtensions
+    {
+        /// <summary>
+        /// Without a suffix the file is always "ingestionstate.log". A suffix "x" gives
+        /// "ingestionstate.x.log", which then goes through SecureFilename.
+        /// </summary>
+        public static string IngestionFilename(this IngestionSettings settings)
+        {
+            return settings.IngestionFileSuffix.IsNullOrEmpty()
+                ? "ingestionstate.log"
+                : $"ingestionstate.{settings.IngestionFileSuffix}.log".SecureFilename();
+        }
+    }
+}

@@ -1,0 +1,18 @@
+namespace Obrabex.Sdx.Office.Outlook.SecureMail.Dem
+{
+    using Obrabex.Sdx.ClientServer.CommonData.ClientPolicies;
+    using Obrabex.Sdx.Office.Outlook.Legacy;
+
+    internal sealed class OutlookDem
+    {
+        /// <summary>
+        /// The progress dialog is not passed on; the strategy is called with its default.
+        /// </summary>
+        private static DemInfo Resolve(ActiveDEMInfo activeDemInfo, ProgressDialogWrapper<ProgressForm> progress)
+        {
+            // StrategyFor can return null, and that case is not handled before the call.
+            var selectionStrategy = SelectionStrategyFactory.StrategyFor(activeDemInfo);
+            return selectionStrategy.GenerateDemInfo();
+        }
+    }
+}

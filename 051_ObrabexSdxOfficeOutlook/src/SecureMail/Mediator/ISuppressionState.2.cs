@@ -1,0 +1,17 @@
+namespace Obrabex.Sdx.Office.Outlook.SecureMail.Mediator
+{
+    /// <summary>
+    /// Prompting is the first member, so it is what an unset value holds.
+    /// </summary>
+    public enum SuppressionMode 
+    {
+        Prompting,
+        Suppressed,
+        Suppressing
+    }
+    
+    internal interface ISuppressionState
+    {
+        SuppressionMode State { get; set; }
+    }
+}

@@ -1,0 +1,58 @@
+namespace Obrabex.Sdx.Office.Outlook.SecureMail.Mediator.Listeners.AnalyticsListeners
+{
+    using System.Linq;
+    using System.Threading;
+    using System.Threading.Tasks;
+
+    using Obrabex.ControlLibraries.UserDialogs.Mediator.Messages.Analytics;
+    using Obrabex.Sdx.Office.Outlook.Analytic.Dialogs;
+
+    using MediatR;
+
+    /// <summary>
+    /// The analytics dlp error receiver.
+    /// </summary>
+    internal sealed class AnalyticsDlpErrorDialogPresentedReceiver : INotificationHandler<DlpErrorDialogPresentedMessage>
+    {
+        /// <summary>
+        /// The dialog analytics.
+        /// </summary>
+        private readonly IDialogAnalytics _dialogAnalytics;
+
+        /// <summary>
+        /// Initializes a new instance of the <see cref="AnalyticsDlpErrorDialogPresentedReceiver"/> class.
+        /// </summary>
+        /// <param name="dialogAnalytics">
+        /// The dialog Analytics.
+        /// </param>
+        public AnalyticsDlpErrorDialogPresentedReceiver(IDialogAnalytics dialogAnalytics)
+        {
+            _dialogAnalytics = dialogAnalytics;
+        }
+
+        /// <summary>
+        /// Handles the passed notification.
+        /// </summary>
+        /// <param name="notification">
+        /// The notification.
+        /// </param>
+        /// <param name="cancellationToken">
+        /// The cancellationToken.
+        /// </param>
+        /// <returns>
+        /// The notification response.
+        /// </returns>
+        public Task Handle(DlpErrorDialogPresentedMessage notification, CancellationToken cancellationToken)
+        {
+            // Reports the message as given, with no title fallback, so an empty message is
+            // recorded as empty.
+            _dialogAnalytics.UserPolicyDialogPresented(
+                notification.SourceMessage.InfoPanel.Message,
+                notification.SourceMessage.CorrelationId.ToString(),
+                notification.SourceMessage.Tags,
+                notification.SourceMessage.Matches.Select(e => e.LocalisedCategory));
+
+            return Task.CompletedTask;
+        }
+    }
+}

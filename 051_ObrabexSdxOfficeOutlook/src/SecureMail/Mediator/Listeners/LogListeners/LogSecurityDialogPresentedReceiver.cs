@@ -1,0 +1,31 @@
+using System.Threading;
+using System.Threading.Tasks;
+using Obrabex.ControlLibraries.UserDialogs.Mediator.Messages.Analytics;
+using Obrabex.Common.Diagnostics;
+using Obrabex.Sdx.Office.Outlook.Diagnostics;
+using MediatR;
+
+namespace Obrabex.Sdx.Office.Outlook.SecureMail.Mediator.Listeners.LogListeners
+{
+    /// <summary>
+    /// Records one analytics trace each time the security dialog is shown; the notification's
+    /// contents are not read.
+    /// </summary>
+    internal class LogSecurityDialogPresentedReceiver : INotificationHandler<SecurityDialogPresentedMessage>
+    {
+        private readonly ITraceSource<AddinEventIds> _traceSource;
+
+        public LogSecurityDialogPresentedReceiver(ITraceSource<AddinEventIds> traceSource)
+        {
+            _traceSource = traceSource;
+        }
+
+        public Task Handle(SecurityDialogPresentedMessage notification, CancellationToken cancellationToken)
+        {
+            // Only the event id is traced, without the options that were offered.
+            _traceSource.Trace(AddinEventIds.LogSecurityDialog);
+
+            return Task.CompletedTask;
+        }
+    }
+}

@@ -1,0 +1,12 @@
+using Obrabex.Sdx.Office.Outlook.Service;
+
+namespace Obrabex.Sdx.Office.Outlook.Serializers
+{
+    public interface IObrabexSerializer
+    {
+        /// <summary>
+        /// Returns an XmlSerializer for type T.
+        /// </summary>
+        System.Xml.Serialization.XmlSerializer Load<T>();
+    }
+}

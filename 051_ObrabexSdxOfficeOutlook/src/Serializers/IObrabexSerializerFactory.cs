@@ -1,0 +1,7 @@
+namespace Obrabex.Sdx.Office.Outlook.Serializers
+{
+    public interface IObrabexSerializerFactory  
+    {
+        IObrabexSerializer Create();
+    }
+}

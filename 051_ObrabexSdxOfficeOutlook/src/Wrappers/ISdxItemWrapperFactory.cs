@@ -1,0 +1,13 @@
+using Obrabex.Sdx.Office.Outlook.SecureMail.AttachmentHandling;
+using Obrabex.Sdx.Office.Outlook.Wrappers.Interfaces;
+
+namespace Obrabex.Sdx.Office.Outlook.Wrappers
+{
+    /// <summary>
+    /// Picks a wrapper type for an Outlook item of unknown type.
+    /// </summary>
+    internal interface ISdxItemWrapperFactory
+    {
+        ISdxWrapper GetWrapperFor(object item);
+    }
+}
