@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using Autofac;
-using Obrabex.Libraries.Bootstrapper.Contracts;
 
 namespace Obrabex.Libraries.Bootstrapper;
 
@@ -31,9 +30,9 @@ public static class DependencyLoader
             Assembly.LoadFrom(file.FullName).GetExportedTypes()
                 .Where(x => !x.IsInterface && !x.IsAbstract)
                 // Returns things that only implement IObrabexDiscoverable
-                .Where(x => typeof(IObrabexDiscoverable).IsAssignableFrom(x))
+                .Where(x => typeof(Contracts.IObrabexDiscoverable).IsAssignableFrom(x))
                 .ToList().ForEach(
-                    x => (Activator.CreateInstance(x) as IObrabexDiscoverable)?.Register(builder));
+                    x => (Activator.CreateInstance(x) as Contracts.IObrabexDiscoverable)?.Register(builder));
         }
         catch (BadImageFormatException bif)
         {

@@ -1,0 +1,91 @@
+using System;
+using System.Collections.Concurrent;
+using System.Threading;
+using Obrabex.Libraries.TaskManager;
+using Xunit;
+
+public class TaskManagerTests
+{
+    private sealed class SleepTask : BaseTask
+    {
+        public static int Running, MaxRunning, Runs;
+        protected override void OnRun()
+        {
+            var now = Interlocked.Increment(ref Running);
+            lock (typeof(SleepTask)) MaxRunning = Math.Max(MaxRunning, now);
+            Thread.Sleep(100);
+            Interlocked.Decrement(ref Running);
+            Interlocked.Increment(ref Runs);
+        }
+        protected override string getTaskType() => "sleep";
+    }
+
+    private static bool WaitFor(Func<bool> condition)
+    {
+        for (var i = 0; i < 200 && !condition(); i++) Thread.Sleep(25);
+        return condition();
+    }
+
+    [Fact]
+    public void Tasks_RunAtMostNAtATime_AndReportChanges()
+    {
+        var manager = new TaskManager(2);
+        var changes = new ConcurrentQueue<TaskChangeType>();
+        manager.TaskChanged += (s, e) => changes.Enqueue(e.ChangeType);
+        var tasks = new BaseTask[5];
+        for (var i = 0; i < tasks.Length; i++) manager.Add(tasks[i] = new SleepTask());
+
+        manager.Start();
+        Assert.True(WaitFor(() => Array.TrueForAll(tasks, t => t.State == TaskState.Complete)));
+        manager.Stop();
+
+        Assert.Equal(2, SleepTask.MaxRunning);
+        Assert.Equal(5, changes.Count(c => c == TaskChangeType.Starting));
+        Assert.True(WaitFor(() => changes.Count(c => c == TaskChangeType.Stopped) == 5));
+        Assert.Throws<InvalidOperationException>(() => manager.Stop());
+    }
+
+    [Fact]
+    public void StoppedTask_IsNotRun_UntilStartedAgain()
+    {
+        var manager = new TaskManager(1);
+        var task = new StopProbe();
+        manager.Add(task);
+        manager.StopTask(task.Id);
+
+        manager.Start();
+        Thread.Sleep(300);
+        Assert.Equal(0, task.Runs);
+        Assert.Equal(TaskState.Stopped, task.State);
+
+        manager.StartTask(task.Id);
+        Assert.True(WaitFor(() => task.State == TaskState.Complete));
+        Assert.Equal(1, task.Runs);
+        manager.Stop();
+    }
+
+    [Fact]
+    public void CancelledIdleTask_IsRemoved()
+    {
+        var manager = new TaskManager(1);
+        var task = new StopProbe();
+        manager.Add(task);
+
+        manager.CancelTask(task.Id);
+
+        Assert.Null(manager.Find(t => t.Id == task.Id));
+        Assert.Empty(manager.GetTasksInformation());
+    }
+
+    private sealed class StopProbe : BaseTask
+    {
+        public int Runs;
+        protected override void OnRun() => Runs++;
+        protected override string getTaskType() => "probe";
+    }
+}
+
+internal static class QueueExtensions
+{
+    public static int Count<T>(this ConcurrentQueue<T> queue, Func<T, bool> match) => System.Linq.Enumerable.Count(queue, match);
+}
