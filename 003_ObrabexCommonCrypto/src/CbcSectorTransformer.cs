@@ -79,7 +79,6 @@ namespace Obrabex.Common.Crypto
         {
             _algorithm = algorithm;
             _encrypt = encrypt;
-            _key = key.Copy();
 
             // Create an encrypted tweak
             _algorithm.Padding = PaddingMode.None;

@@ -67,6 +67,8 @@ namespace Obrabex.Common.Crypto {
 			this(stream, leaveOpen, new SecretStreamKeyProtection(protection, extraEntropy), config) { }
 
 
+		public EncryptedPagedStream(Stream stream, bool leaveOpen, ISecretStreamKeyProtection protection) : this(stream, leaveOpen, protection, null) { }
+
 		public EncryptedPagedStream(Stream stream, bool leaveOpen, ISecretStreamKeyProtection protection, EncryptedPagedStreamConfig config) {
 			_protection = protection ?? new SecretStreamKeyProtection(SecretProtection.none, null);
 			_baseStream = stream ?? throw new ArgumentNullException(nameof(stream));

@@ -6,7 +6,6 @@ using System.Security;
 using System.Security.Cryptography;
 using System.Runtime.InteropServices;
 
-using Obrabex.Common.Crypto.Win32;
 
 namespace Obrabex.Common.Crypto
 {
@@ -100,6 +99,11 @@ namespace Obrabex.Common.Crypto
                     Zeroize(pStr, str.Length*2);
                 }
             }
+        }
+
+        public static Secret FromByteArray(byte[] data)
+        {
+            return FromByteArray(data, SecretProtection.none);
         }
 
         public static unsafe Secret FromByteArray(byte[] data, SecretProtection protection)

@@ -44,6 +44,11 @@ namespace Obrabex.Common.Crypto
             return new SecretStream(stream, SecretStreamMode.Read, protection);
         }
 
+        public SecretStream(Stream stream, SecretStreamMode mode, SecretProtection protection)
+            : this(stream, mode, protection, null)
+        {
+        }
+
         public SecretStream(Stream stream, SecretStreamMode mode, SecretProtection protection, Secret extraEntropy)
             : this(stream, mode, new SecretStreamKeyProtection(protection, extraEntropy))
         {

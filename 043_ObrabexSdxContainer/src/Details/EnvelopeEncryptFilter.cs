@@ -60,7 +60,9 @@ namespace Obrabex.Sdx.Container.Details
 				cancel.ThrowIfCancelled();
 
 			// encrypt the remaining data, deriving the sector IVs from the sha256 hash of the key
-			byte[] key = _envelopeKey.ToArray();
+			byte[] key;
+			using (Secret plainKey = _envelopeKey.Copy().Unprotect())
+				key = plainKey.ToArray();
 			byte[] encrKey;
 			using (var hash = AlgorithmId.CreateHash(HashAlgorithmId.Sha256))
 				encrKey = hash.ComputeHash(key);
@@ -82,8 +84,9 @@ namespace Obrabex.Sdx.Container.Details
 
 					// we need to have sectorSize buffer for all sectors except the last one
 					// last one might have been shorten so we need to handle that differently
+					// (LastSectorSize 0: the data ends on a sector boundary, the last sector is full)
 					int currentSectorSize = sectorSize;
-					if (sectorNr == envelope.SectorCount-1)
+					if (sectorNr == envelope.SectorCount-1 && envelope.LastSectorSize != 0)
 						// calculate last sector size rounded UP to the full cipher block
 						currentSectorSize = (envelope.LastSectorSize + (crypto.BlockSize / 8) - 1) / 
 							(crypto.BlockSize / 8) * (crypto.BlockSize / 8);
