@@ -17,6 +17,14 @@ namespace Obrabex.ControlLibraries.DynamicTextControl
                 return;
             }
 
+            using (languageFile)
+            {
+                LoadFromOpenStream(languageFile);
+            }
+        }
+
+        private void LoadFromOpenStream(Stream languageFile)
+        {
             // The whole stream is read in one call; an empty stream adds nothing.
             var count = (int)languageFile.Length;
             if (count > 0)
@@ -47,9 +55,9 @@ namespace Obrabex.ControlLibraries.DynamicTextControl
         private void ProcessLine(string line)
         {
             var equalsIndex = line.IndexOf('=');
-            // The key starts at index 1, so the first character of the line is dropped; "xTitle =
-            // Main" gives key "Title" and value " Main", untrimmed.
-            var key = line.Substring(1, equalsIndex - 1).Trim();
+            // The key is everything before the first '='; "Title = Main" gives key "Title" and
+            // value " Main", untrimmed.
+            var key = line.Substring(0, equalsIndex).Trim();
             var value = line.Substring(equalsIndex + 1);
             // A repeated key overwrites the earlier value, so later lines and later files win.
             if (ContainsKey(key))

@@ -30,11 +30,12 @@ namespace Obrabex.ControlLibraries.DynamicTextControl
                     result = _clientDictionary[key];
                     var matches = linkedRegex.Matches(result);
                     // Each [[key]] is replaced by that key's raw text once, without nested links
-                    // or escapes resolved first.
+                    // or escapes resolved first; a link to an unknown key becomes "$" plus that key.
                     foreach (Match match in matches)
                     {
+                        var linked = match.Groups[1].Value;
                         result = result.Replace(match.Value,
-                            _clientDictionary[match.Value.Replace("[[", "").Replace("]]", "")]);
+                            _clientDictionary.TryGetValue(linked, out var text) ? text : "$" + linked);
                     }
                 }
 

@@ -488,7 +488,17 @@ namespace Obrabex.Sdx.ClientServer.CommonData
         /// <summary>
         /// Allows falling back to doing a regular request anonymously if authentication would fail.
         /// </summary>
-        PromptIfDenied = 0x2000
+        PromptIfDenied = 0x2000,
+
+        /// <summary>
+        /// Ask the user for credentials.
+        /// </summary>
+        Prompt = 0x4000,
+
+        /// <summary>
+        /// The default credentials of the signed-in Windows user.
+        /// </summary>
+        WindowsDefault = 0x8000
     }
     
     /// <summary>
@@ -1121,6 +1131,11 @@ namespace Obrabex.Sdx.ClientServer.CommonData
         /// Client is running in Office.js via Exchange Add-in
         /// </summary>
         OfficeJs = 19,
+
+        /// <summary>
+        /// Command line client (same value as SWCmd).
+        /// </summary>
+        CommandLine = 3,
     }
     
     /// <summary>
@@ -1163,6 +1178,57 @@ namespace Obrabex.Sdx.ClientServer.CommonData
         /// OpenId
         /// </summary>
         OpenId = 6,
+
+        // Names of the newer version of this enum. Where a name is another spelling of an existing
+        // mode it shares its value, so modes read by ClientSsoConfiguration.Parse match either name.
+
+        /// <summary>SSO is disabled (same as None).</summary>
+        Disabled = None,
+
+        /// <summary>ADFS (same as Adfs).</summary>
+        ADFS = Adfs,
+
+        /// <summary>WS-Federation (same as WsFed).</summary>
+        WsFederation = WsFed,
+
+        /// <summary>SAML (same as Saml2).</summary>
+        Saml = Saml2,
+
+        /// <summary>OpenID Connect (same as OpenId).</summary>
+        OpenIdConnect = OpenId,
+
+        /// <summary>Mode looked up per user from the global directory configuration.</summary>
+        Global = 7,
+
+        /// <summary>SDX username and password.</summary>
+        Password = 8,
+
+        /// <summary>Windows integrated sign-in, falling back to other modes.</summary>
+        Ntlm = 9,
+
+        /// <summary>Windows integrated sign-in only.</summary>
+        NtlmOnly = 10,
+
+        /// <summary>WS-Federation without a fallback.</summary>
+        ForceWsFederation = 11,
+
+        /// <summary>OpenID Connect against Azure AD.</summary>
+        OpenIdAzureAd = 12,
+
+        /// <summary>WS-Federation against Azure AD.</summary>
+        WsFedAzureAd = 13,
+
+        /// <summary>Browser sign-in screen for Azure.</summary>
+        AzureScreen = 14,
+
+        /// <summary>Browser sign-in screen with a mobile phone.</summary>
+        MobilePhoneScreen = 15,
+
+        /// <summary>Browser OAuth sign-in screen.</summary>
+        OAuthScreen = 16,
+
+        /// <summary>Direct username and password sign-in to the server.</summary>
+        EsiDirect = 17,
     }
     
     /// <summary>

@@ -6,7 +6,7 @@ namespace Obrabex.Sdx.Mail
     /// <summary>
     /// A collection of SMTP address wildcard array extensions
     /// </summary>
-    public static class SmtpAddressWildcardExtensions
+    internal static class SmtpAddressWildcardExtensions
     {
         /// <summary>
         /// Checks if any match rules are for expanded lists

@@ -115,7 +115,7 @@ namespace Obrabex.Sdx.Mail
         /// <param name="bufferSize">The buffer (chunk) size</param>
         /// <returns>The number of bytes read</returns>
         /// <exception cref="System.IO.IOException">When the stream exceeds the length limit</exception>
-        public static long Copy(Stream input, Stream output, int bufferSize, long limit)
+        public static long Copy(this Stream input, Stream output, int bufferSize, long limit)
         {
             if (input == null) throw new System.ArgumentNullException(nameof(input));
             if (output == null) throw new System.ArgumentNullException(nameof(output));

@@ -16,6 +16,19 @@ namespace Obrabex.ControlLibraries.DialogViews.Models
         NoDlpMatchesConfirmationConfig,
         ErrorDialogConfig,
         WarningDialogConfig,
-        DemMechanismDialogConfig
+        DemMechanismDialogConfig,
+
+        // The names the dialog host (ViewHost's ObrabexView) passes for the same dialogs.
+        Classification = ClassificationConfig,
+        ConfirmSend = ConfirmSendConfig,
+        DlpNotify = DlpMatchesNotifyConfig,
+        DlpConfirm = DlpMatchesConfirmationConfig,
+        DlpListConfirm = NoDlpMatchesConfirmationConfig,
+        Encryption = EncryptionPromptConfig,
+        MessageRestrictions = MessageRestrictionsConfig,
+        MlaPassword = MlaPasswordConfig,
+        Error = ErrorDialogConfig,
+        Warning = WarningDialogConfig,
+        Mechanisms = DemMechanismDialogConfig
     }
 }

@@ -496,9 +496,8 @@ namespace Obrabex.Sdx.ClientServer.CommonData.ClientPolicies
                                 return _now.ToString("yyyyMMdd");
                             default:
                                 int randomLength;
-                                // "rN" yields random hex characters; because Substring removes N
-                                // characters, "r8" returns 24 characters, not 8. N is rounded down
-                                // to even and clamped to 0..32, so "r32" gives an empty string.
+                                // "rN" yields N random hex characters. N is rounded down to even
+                                // and clamped to 0..32.
                                 if ((vLower.StartsWith("r")) && (vLower.Length > 1) && int.TryParse(vLower.Substring(1), out randomLength))
                                 {
                                     // The loop body always returns on its first pass.
@@ -510,7 +509,7 @@ namespace Obrabex.Sdx.ClientServer.CommonData.ClientPolicies
                                             randomLength = 0;
                                         if (randomLength > 32)
                                             randomLength = 32;
-                                        guid = guid.Substring(randomLength);
+                                        guid = guid.Substring(0, randomLength);
                                         return guid;
                                     }
                                 }

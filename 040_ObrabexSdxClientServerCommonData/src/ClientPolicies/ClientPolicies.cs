@@ -7,7 +7,7 @@ using System.Text;
 namespace Obrabex.Sdx.ClientServer.CommonData.ClientPolicies
 {
 	[Serializable]
-	[System.Xml.Serialization.XmlType(Namespace = "http://sdx.obrabex.com/namespace/clientpolicies/1")]
+	[System.Xml.Serialization.XmlType(Namespace = Namespaces.ClientPolV1)]
 	public sealed class DEMRule : GeneratedByServerPolicies
 	{
 		public const string FieldApplication = "Application";

@@ -78,7 +78,7 @@ namespace Obrabex.Sdx.ClientServer.CommonData.Eval
 			// Recipient, sender and from sets ignore case. Expanded recipients default to the
 			// plain recipients when no expansion was supplied.
 			_recipients = new HashSet<string>(arg.Recipients ?? Array.Empty<string>(), StringComparer.OrdinalIgnoreCase);
-			_expandedRecipients = new HashSet<string>(arg.ExpandedRecipients ?? _recipients, StringComparer.OrdinalIgnoreCase);
+			_expandedRecipients = new HashSet<string>(arg.ExpandedRecipients ?? (IEnumerable<string>)_recipients, StringComparer.OrdinalIgnoreCase);
 			_recipientCaptures = new Dictionary<string, HashSet<string>>();
 			_template = arg.TemplateExpander;
 

@@ -1,0 +1,345 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Xml.Serialization;
+using Obrabex.Sdx.ClientServer.CommonData.Eval;
+using Obrabex.Sdx.Container;
+
+namespace Obrabex.Sdx.ClientServer.CommonData.ClientPolicies
+{
+    /// <summary>
+    /// Digital envelope type (joined from the SOAP proxy's copy; wire values 0-10 unchanged).
+    /// None is the same value as Unknown: both mean "no type".
+    /// </summary>
+    [Serializable]
+    [XmlType(Namespace = "http://sdx.obrabex.com/namespace/clientpolicies/1")]
+    public enum DEMType
+    {
+        Unknown = 0,
+        [XmlIgnore] None = 0,
+        PlainTextCD = 1,
+        EncryptedCD = 2,
+        FileContainer = 3,
+        ServerUploadLocal = 4,
+        EmailAttachment = 5,
+        EmailPlainText = 6,
+        ServerUpload = 7,
+        EmailBody = 8,
+        Workspace = 9,
+        Transfer = 10,
+        CaseManagement = 11,
+        Automatic = 12,
+        WebUploadCompress = 13,
+        LargeFileTransfer = 14,
+        Lft = 15,
+        LftPlainText = 16,
+        Standard = 17,
+        WithAttachment = 18,
+        SendOnly = 19,
+        OutlookPreview = 20,
+        Unavailable = 21,
+        ComputerNamespace = 22,
+        AttachmentOnly = 23,
+        AttachmentOverEmail = 24,
+        BodyAndAttachment = 25,
+        ClientExtraction = 26,
+        DEMPreset = 27,
+        EmailEncryption = 28,
+        FTPClientCompress = 29,
+        FilesCompress = 30,
+        FilesNoCompress = 31,
+        PlainText = 32,
+        PlainTextEmailPackage = 33,
+        SwitchPrivate = 34,
+    }
+
+    /// <summary>Actions of a DEM rule; SetDescription/SetTooltip sit on 0x40/0x80 (see DEMRule.ToString).</summary>
+    [Flags]
+    public enum DEMRuleAction
+    {
+        Ignore = 0,
+        Enable = 0x1,
+        Disable = 0x2,
+        Recommend = 0x4,
+        ClearRecommend = 0x8,
+        Select = 0x10,
+        SkipWizard = 0x20,
+        SetDescription = 0x40,
+        SetTooltip = 0x80,
+        SetLabel = 0x100,
+        Hide = 0x200,
+        SetMessage = 0x400,
+        DeleteTag = 0x800,
+        SetTag = 0x1000,
+        RequestTag = 0x2000,
+        RequestLabel = 0x4000,
+        AddRecipients = 0x8000,
+        Stop = 0x10000,
+    }
+
+    public enum DEMApplication
+    {
+        Unknown = 0,
+        Email = 1,
+        EmailClient = 2,
+        Outlook = 3,
+        SDX = 4,
+        Edit = 5,
+    }
+
+    public enum DEMProduct
+    {
+        Default = 0,
+        Gateway = 1,
+        RbpGateway = 2,
+        SWCmd = 3,
+        WebAccess = 4,
+        WsAgent = 5,
+    }
+
+    [Flags]
+    public enum EnvironmentFlags
+    {
+        None = 0,
+        AllOptical = 0x1,
+        ReferenceDownloadCritical = 0x2,
+        RBPFailOpen = 0x4,
+        DlpTimeout = 0x8,
+        DlpConnectionFault = 0x10,
+        ContainsDlpFalsePositiveHashes = 0x20,
+        RecipientExpansionFailed = 0x40,
+        RecipientExpansionTimeout = 0x80,
+        LargeFileAttachment = 0x100,
+    }
+
+    [Flags]
+    public enum ScoreCalculationOptions
+    {
+        NoOverride = 0,
+        AllowCached = 0x1,
+        CachedOnly = 0x2,
+        ReferenceDownloadCritical = 0x4,
+        AttachmentsAfterEncrypt = 0x8,
+        HashRecommendations = 0x10,
+        ClassificationCaptures = 0x20,
+        Preventions = 0x40,
+        All = AllowCached | ReferenceDownloadCritical | AttachmentsAfterEncrypt | HashRecommendations | ClassificationCaptures | Preventions,
+    }
+
+    [Flags]
+    public enum ScoreFileListOptions
+    {
+        None = 0,
+        ExpandArchives = 1,
+    }
+
+    /// <summary>Values of ScoreOptions.Classification (an int on the wire).</summary>
+    public static class ScoreClassification
+    {
+        public const int Default = 0;
+        public const int Plaintext = 1;
+        public const int Securityclassification = 2;
+    }
+
+    [Flags]
+    public enum GetDecryptedHeaderOptions
+    {
+        None = 0,
+        AttachmentOnly = 0x1,
+        IntegrityVerified = 0x2,
+        Html = 0x4,
+        HTML = Html,
+        IsAttachment = AttachmentOnly,
+        IntegrityCheckPassed = IntegrityVerified,
+        IntegrityChecked = 0x8,
+        DataFile = 0x10,
+        HashedCopyOfMessageBody = 0x20,
+        IsSafeSenderFile = 0x40,
+        MultipleRecipients = 0x80,
+    }
+
+    [Flags]
+    public enum RbpAuditOptions
+    {
+        None = 0,
+    }
+
+    public enum UploadProtocol
+    {
+        Unknown = 0,
+        Http,
+        Https,
+        Ftp,
+        Ftps,
+        Ftpes,
+        Sftp,
+        Multipart,
+    }
+
+    [Serializable]
+    [XmlType(Namespace = Namespaces.ClientPolV1)]
+    public class NameValue
+    {
+        [XmlAttribute("name")]
+        public string Name { get; set; }
+        [XmlText]
+        public string Value { get; set; }
+    }
+
+    [Serializable]
+    [XmlType(Namespace = Namespaces.ClientPolV1)]
+    public class CategoryName
+    {
+        [XmlAttribute("category")]
+        public string Category;
+        [XmlAttribute("value")]
+        public string Value;
+    }
+
+    [Serializable]
+    [XmlType(Namespace = Namespaces.ClientPolV1)]
+    public class RequestTagOption
+    {
+        public string Answer;
+        public string Title;
+        public string Subtitle;
+        public byte[] Icon;
+    }
+
+    [Serializable]
+    [XmlType(Namespace = Namespaces.ClientPolV1)]
+    public class DEMText
+    {
+        [XmlAttribute("id")]
+        public string TextId;
+        public string Text;
+        public string TextHtml;
+    }
+
+    /// <summary>XML base of the mechanism-specific configurations.</summary>
+    [Serializable]
+    [XmlType(Namespace = Namespaces.ClientPolV1)]
+    [XmlInclude(typeof(Email_DEMConfiguration)), XmlInclude(typeof(EmailBody_DEMConfiguration)), XmlInclude(typeof(EmailPlainText_DEMConfiguration)),
+     XmlInclude(typeof(PlainTextCD_DEMConfiguration)), XmlInclude(typeof(EncryptedCD_DEMConfiguration)), XmlInclude(typeof(File_DEMConfiguration)),
+     XmlInclude(typeof(ServerUploadLocal_DEMConfiguration)), XmlInclude(typeof(ServerUpload_DEMConfiguration))]
+    public abstract class DEMConfiguration
+    {
+    }
+
+    [Serializable]
+    [XmlType(Namespace = Namespaces.ClientPolV1)]
+    public class DataExchangeMechanism
+    {
+        [XmlAttribute("id")]
+        public string Id;
+        public string Name;
+        public string TextId;
+        public DEMType Type;
+        public string Description;
+        public string Tooltip;
+        /// <summary>Largest package size in bytes; 0 or below means no limit.</summary>
+        public long MaxDataLength;
+        public DEMConfiguration Configuration;
+
+        private static readonly XmlSerializer s_serializer = new XmlSerializer(typeof(DataExchangeMechanism));
+
+        /// <summary>Copies through XML, so the configuration is copied too.</summary>
+        public DataExchangeMechanism DeepCopy()
+        {
+            using (var ms = new MemoryStream())
+            {
+                s_serializer.Serialize(ms, this);
+                ms.Position = 0;
+                return (DataExchangeMechanism)s_serializer.Deserialize(ms);
+            }
+        }
+
+        public override string ToString() => $"{Id} '{Name}' ({Type})";
+    }
+
+    /// <summary>The DEM options for one message: one element per mechanism plus what the rules set.</summary>
+    [Serializable]
+    public class ActiveDEMInfo : List<ActiveDEMElement>
+    {
+        public ActiveDEMInfo() { }
+
+        public ActiveDEMInfo(IEnumerable<ActiveDEMElement> elements, IEnumerable<KeyValuePair<string, string>> categoryNames)
+            : base(elements ?? Enumerable.Empty<ActiveDEMElement>())
+        {
+            if (categoryNames != null)
+                CategoryNames = categoryNames.GroupBy(x => x.Key, StringComparer.OrdinalIgnoreCase).ToDictionary(x => x.Key, x => x.Last().Value, StringComparer.OrdinalIgnoreCase);
+        }
+
+        /// <summary>Index of the selected element, or -1; setting it selects only that element.</summary>
+        public int SelectedIndex
+        {
+            get => FindIndex(x => x.Selected);
+            set
+            {
+                for (int i = 0; i < Count; i++)
+                    this[i].Selected = i == value;
+            }
+        }
+
+        public ActiveDEMElement SelectedItem
+        {
+            get { var i = SelectedIndex; return i < 0 ? null : this[i]; }
+            set => SelectedIndex = IndexOf(value);
+        }
+
+        public bool SkipWizard;
+        public string SkipId;
+        public string StopRuleId;
+        public string[] Tags;
+        public string[] Keywords;
+        public CapturedMatch[] CapturedMatches;
+        public CapturedMatch[] CapturedMatchesHash;
+        public IReadOnlyDictionary<string, string> CategoryNames;
+        public string MessageText;
+        public string SecurityLabelId;
+        public string[] AddRecipients;
+        public RequestTagDetails RequestTag;
+        public RequestSecurityLabelDetails RequestSecurityLabel;
+
+        /// <summary>The display name a rule gave the category, or null.</summary>
+        public string GetCategoryName(string category)
+        {
+            string value = null;
+            if (category != null)
+                CategoryNames?.TryGetValue(category, out value);
+            return value;
+        }
+    }
+
+    /// <summary>Facts of a message that the DEM rules are evaluated against.</summary>
+    public class DEMSelectionParameters
+    {
+        public delegate string GetOriginalLocationCallback(IFileNode file);
+
+        public DEMApplication Application { get; set; }
+        public DEMProduct Product { get; set; }
+        public string DemIdHint { get; set; }
+        public string Subject { get; set; }
+        public string EmailBody { get; set; }
+        public string From { get; set; }
+        public string Sender { get; set; }
+        public string[] Recipients { get; set; }
+        public string[] ExpandedRecipients { get; set; }
+        /// <summary>Group name to members; a null value means the lookup failed.</summary>
+        public Dictionary<string, string[]> GroupMembers { get; set; }
+        /// <summary>(address, group) to membership; null means unknown.</summary>
+        public IDictionary<KeyValuePair<string, string>, bool?> MemberOf { get; set; }
+        public string MimeHeaders { get; set; }
+        public long Size { get; set; }
+        public string[] TagList { get; set; }
+        public string SecurityLabelId { get; set; }
+        public bool HasRestrictions { get; set; }
+        public EnvironmentFlags EnvironmentFlags { get; set; }
+        public IScoreFileList FileList { get; set; }
+        public IScoreCalculator ScoreCalculator { get; set; }
+        public TemplateExpander TemplateExpander { get; set; }
+        public Func<DataExchangeMechanism, bool> IsMechanismSupported { get; set; }
+        public GetOriginalLocationCallback GetOriginalLocation { get; set; }
+    }
+}

@@ -1,0 +1,55 @@
+using System;
+
+namespace Obrabex.Sdx.Mail.Extensions
+{
+    /// <summary>
+    /// MurmurHash3 x64 128-bit, for GetSafeMessageId. Belongs with 003's Checksums
+    /// (Obrabex.Common.Crypto), which does not hold it yet.
+    /// </summary>
+    internal static class Checksums
+    {
+        public static Guid Murmur3Hash_128(byte[] data, ulong seed)
+        {
+            const ulong c1 = 0x87c37b91114253d5UL, c2 = 0x4cf5ad432745937fUL;
+            ulong h1 = seed, h2 = seed;
+            int blocks = data.Length / 16;
+            for (int i = 0; i < blocks; i++)
+            {
+                ulong k1 = BitConverter.ToUInt64(data, i * 16), k2 = BitConverter.ToUInt64(data, i * 16 + 8);
+                h1 ^= rotl(k1 * c1, 31) * c2;
+                h1 = (rotl(h1, 27) + h2) * 5 + 0x52dce729;
+                h2 ^= rotl(k2 * c2, 33) * c1;
+                h2 = (rotl(h2, 31) + h1) * 5 + 0x38495ab5;
+            }
+            ulong t1 = 0, t2 = 0;
+            int tail = blocks * 16, rest = data.Length & 15;
+            for (int i = rest - 1; i >= 8; i--) t2 = (t2 << 8) | data[tail + i];
+            for (int i = Math.Min(rest, 8) - 1; i >= 0; i--) t1 = (t1 << 8) | data[tail + i];
+            if (rest > 8) h2 ^= rotl(t2 * c2, 33) * c1;
+            if (rest > 0) h1 ^= rotl(t1 * c1, 31) * c2;
+            h1 ^= (ulong)data.Length;
+            h2 ^= (ulong)data.Length;
+            h1 += h2;
+            h2 += h1;
+            h1 = fmix(h1);
+            h2 = fmix(h2);
+            h1 += h2;
+            h2 += h1;
+            var result = new byte[16];
+            BitConverter.GetBytes(h1).CopyTo(result, 0);
+            BitConverter.GetBytes(h2).CopyTo(result, 8);
+            return new Guid(result);
+        }
+
+        private static ulong rotl(ulong x, int r) => (x << r) | (x >> (64 - r));
+
+        private static ulong fmix(ulong k)
+        {
+            k ^= k >> 33;
+            k *= 0xff51afd7ed558ccdUL;
+            k ^= k >> 33;
+            k *= 0xc4ceb9fe1a85ec53UL;
+            return k ^ (k >> 33);
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Obrabex.Sdx.Rbp.Client.Models
+{
+    public enum RbpDirectoryRecordType
+    {
+        Person,
+        Group,
+        Device
+    }
+}

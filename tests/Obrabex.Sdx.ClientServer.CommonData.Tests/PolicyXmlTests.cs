@@ -1,0 +1,59 @@
+using System;
+using System.Linq;
+using System.Text;
+using System.Xml.Linq;
+using Obrabex.Sdx.ClientServer.CommonData.ClientPolicies;
+using Obrabex.Sdx.ClientServer.CommonData.Search;
+using Xunit;
+
+namespace Obrabex.Sdx.ClientServer.CommonData.Tests
+{
+    public class PolicyXmlTests
+    {
+        [Fact]
+        public void DemPolicy_SerializeDeserialize_KeepsRulesMechanismsAndConfiguration()
+        {
+            var policy = DemSelectionTests.Policy();
+            policy.Mechanisms.Add(new DataExchangeMechanism { Id = "up", Type = DEMType.ServerUpload, Configuration = new ServerUpload_DEMConfiguration { ConfirmUploadLocation = true } });
+
+            var copy = Policy.Deserialize<DEMPolicy>(policy.Serialize());
+
+            Assert.Equal("DEMPolicy", Policy.GetPolicyTypeFromType(typeof(DEMPolicy)));
+            Assert.True(((ServerUpload_DEMConfiguration)copy.Mechanisms[3].Configuration).ConfirmUploadLocation);
+            var rule = copy.Rules.Single();
+            Assert.Equal(policy.Rules[0].Action, rule.Action);
+            Assert.Equal(DEMType.EmailPlainText, rule.TypeMatch);
+            Assert.Equal(policy.Rules[0].Rule.ToString(), rule.Rule.ToString());
+            Assert.Equal(policy.Rules[0].ToString(), rule.ToString());
+        }
+
+        [Fact]
+        public void ReferenceDoc_ReadsRulesWrittenWithoutNamespaces()
+        {
+            var doc = XDocument.Parse(@"<Policy><Parameters><level>high</level></Parameters>
+                <Rules><DEMRule id='r1'><Rule operator='And'><StringMatch name='Subject' value='x' /></Rule>
+                  <Action>SetTag Stop</Action><SetTagText>t</SetTagText></DEMRule></Rules>
+                <ScoreRules><ScoreRule engine='regex' onMatch='+1'>abc</ScoreRule></ScoreRules></Policy>");
+
+            var r = new ReferenceDoc(doc, false);
+
+            Assert.Equal("high", r.Parameters["level"]);
+            var rule = r.Rules.Single();
+            Assert.Equal(DEMRuleAction.SetTag | DEMRuleAction.Stop, rule.Action);
+            Assert.Equal("t", rule.SetTagText);
+            Assert.Equal("x", ((StringMatchClause)rule.Rule.Data.Single()).Value);
+            Assert.Equal("abc", r.ScoreRules.Single().Value);
+        }
+
+        [Fact]
+        public void EventFormatStrings_FormatKnownCode_NullForUnknown_ThrowsOnMissingInsert()
+        {
+            var p = new EventFormatStringsPolicy { Strings = new[] { new EventFormatString { EventCode = 7, FormatSpec = "{0} sent {1}" } } };
+            var copy = Policy.Deserialize<EventFormatStringsPolicy>(p.Serialize());
+
+            Assert.Equal("bob sent mail", copy.Format(7, new[] { "bob", "mail" }));
+            Assert.Null(copy.Format(8, new string[0]));
+            Assert.Throws<FormatException>(() => copy.Format(7, new[] { "bob" }));
+        }
+    }
+}
