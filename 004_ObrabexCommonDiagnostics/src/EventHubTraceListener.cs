@@ -229,6 +229,19 @@ namespace Obrabex.Common.Diagnostics
         }
 
         /// <summary>
+        /// Sends one JSON array batch to the Event Hub REST endpoint with a fresh SAS token.
+        /// </summary>
+        private void flush(MemoryStream ms, Stream original)
+        {
+            using (var wc = new WebClient())
+            {
+                wc.Headers[HttpRequestHeader.ContentType] = "application/vnd.microsoft.servicebus.json";
+                wc.Headers[HttpRequestHeader.Authorization] = createToken(_listener.GetLeftPart(UriPartial.Path), _keyName, _key);
+                Upload(original, wc, _listener, ms.ToArray());
+            }
+        }
+
+        /// <summary>
         /// Gets the supported attributes.
         /// </summary>
         /// <returns>

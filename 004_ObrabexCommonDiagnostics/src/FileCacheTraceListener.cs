@@ -86,7 +86,7 @@ namespace Obrabex.Common.Diagnostics
 		{
 			var set = new HashSet<string>(base.GetSupportedAttributes() ?? Array.Empty<string>());
 			set.UnionWith(new[] { "cacheFilename", "cacheMaxAge", "cacheFlushAfter", "cacheFlushEvery", "cacheScanDelay", "cacheScanPeriod",
-				"cacheDiskFlushEvery", "cacheShutdownDelay", "cacheMaxSize", "cacheRetryPeriods" });
+				"cacheDiskFlushEvery", "cacheShutdownDelay", "cacheShutdownFinalDelay", "cacheMaxSize", "cacheParallel", "cacheRetryPeriods" });
 			return set.ToArray();
 		}
 

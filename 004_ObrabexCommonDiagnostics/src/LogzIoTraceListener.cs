@@ -95,6 +95,27 @@ namespace Obrabex.Common.Diagnostics
             _overrideUpload = overrideUpload;
         }
 
+        /// <summary>
+        /// Posts the cached JSON lines to the Logz.io bulk listener, or hands them to the upload callback.
+        /// </summary>
+        protected override void Upload(Stream stream)
+        {
+            init();
+            if (_overrideUpload != null)
+            {
+                _overrideUpload(stream);
+                return;
+            }
+
+            using (var ms = new MemoryStream())
+            using (var wc = new System.Net.WebClient())
+            {
+                stream.CopyTo(ms);
+                wc.Headers[System.Net.HttpRequestHeader.ContentType] = "application/json";
+                Upload(stream, wc, _listener, ms.ToArray());
+            }
+        }
+
         protected override string[] GetSupportedAttributes()
         {
             var attrs = new HashSet<string>(base.GetSupportedAttributes() ?? Array.Empty<string>());

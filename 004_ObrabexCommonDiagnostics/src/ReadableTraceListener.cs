@@ -452,7 +452,7 @@ namespace Obrabex.Common.Diagnostics
             // Request
             if (this.isEnabled(ReadableTraceOutputOptions.RequestId))
             {
-                var last = LogicalFlow.LastOrDefault();
+                var last = LogicalFlow.LastOrDefault<LogicalFlowRequest>();
                 buf.Append("RID=" + ((last?.Name) ?? "").PadRight(16) + "\t");
             }
 

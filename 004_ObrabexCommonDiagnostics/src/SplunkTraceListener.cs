@@ -101,6 +101,29 @@ namespace Obrabex.Common.Diagnostics
             _overrideUpload = overrideUpload;
         }
 
+        /// <summary>
+        /// Posts the cached events to the Splunk HTTP event collector, or hands them to the upload callback.
+        /// </summary>
+        protected override void Upload(Stream stream)
+        {
+            init();
+            if (_overrideUpload != null)
+            {
+                _overrideUpload(stream);
+                return;
+            }
+
+            using (var ms = new MemoryStream())
+            using (var wc = new System.Net.WebClient())
+            {
+                stream.CopyTo(ms);
+                wc.Headers[System.Net.HttpRequestHeader.ContentType] = "application/json";
+                if (!string.IsNullOrEmpty(_authorization))
+                    wc.Headers[System.Net.HttpRequestHeader.Authorization] = _authorization;
+                Upload(stream, wc, _listener, ms.ToArray());
+            }
+        }
+
         protected override string[] GetSupportedAttributes()
         {
 

@@ -132,5 +132,18 @@ namespace Obrabex.Common.Diagnostics
         {
             return FormatTime(tm, unchecked((uint)tm.Ticks), fractions, local);
         }
+
+        /// <summary>
+        /// CommonFormat1: UTC with milliseconds, e.g. "2024-01-31T12:00:00.123Z".
+        /// </summary>
+        public static string FormatTime(DateTime tm, TimeFormat format)
+        {
+            return tm.ToUniversalTime().ToString("yyyy-MM-dd'T'HH:mm:ss.fff'Z'", System.Globalization.CultureInfo.InvariantCulture);
+        }
+
+        public static string FormatTime(TraceEventCache cache, TimeFormat format)
+        {
+            return FormatTime(cache.DateTime, format);
+        }
     }
 }

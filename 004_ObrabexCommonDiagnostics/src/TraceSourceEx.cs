@@ -301,6 +301,15 @@ namespace Obrabex.Common.Diagnostics
 
 
         /// <summary>
+        /// Tracing verbose, formatted with String.Format.
+        /// </summary>
+        [Conditional("TRACE")]
+        public void TraceVerbose(string format, params object[] args)
+        {
+            TraceVerbose(args == null || args.Length == 0 ? format : string.Format(CultureInfo.InvariantCulture, format, args));
+        }
+
+        /// <summary>
         /// Tracing informal message
         /// </summary>
         /// <param name="text">Information text</param>

@@ -67,6 +67,6 @@ namespace Obrabex.Common.Diagnostics
         /// </summary>
         public bool IsInformation { get { return _traceSource.IsInformation; } }
         public bool IsVerbose { get { return _traceSource.IsVerbose; } }
-        public bool IsEnabled { get { return _traceSource.IsEnabled; } }
+        public bool IsEnabled { get { return _traceSource.IsEnabled(); } }
     }
 }

@@ -13,5 +13,6 @@ public class Bootstrapper : IObrabexDiscoverable
     public void Register(ContainerBuilder builder)
     {
         builder.AddDiagnostics();
+        DependencyLoader.ScanAssemblies(builder);
     }
 }

@@ -109,7 +109,7 @@ namespace Obrabex.Libraries.Registrar.CurrentUser
             // When the key cannot be opened or created, nothing is written and no error is raised.
             _switchKey.OpenOrCreate().MatchSome(key =>
             {
-                new KeyChange("DeviceCookie", deviceCookie, key).CommitString();
+                new KeyChange<string>("DeviceCookie", deviceCookie, key).CommitString();
             });
         }
 
@@ -117,7 +117,7 @@ namespace Obrabex.Libraries.Registrar.CurrentUser
         {
             _switchKey.OpenOrCreate().MatchSome(key =>
             {
-                new KeyChange("GCResult", gcResult, key).CommitString();
+                new KeyChange<string>("GCResult", gcResult, key).CommitString();
             });
         }
 
@@ -125,7 +125,7 @@ namespace Obrabex.Libraries.Registrar.CurrentUser
         {
             _switchKey.OpenOrCreate().MatchSome(key =>
             {
-                new KeyChange("IdpResult", idpResult, key).CommitString();
+                new KeyChange<string>("IdpResult", idpResult, key).CommitString();
             });
         }
 
@@ -137,7 +137,7 @@ namespace Obrabex.Libraries.Registrar.CurrentUser
         {
             _switchKey.OpenOrCreate().MatchSome(key =>
             {
-                new KeyChange("LoggingLevel", logLevel, key).CommitDword();
+                new KeyChange<uint>("LoggingLevel", logLevel, key).CommitDword();
             });
         }
 

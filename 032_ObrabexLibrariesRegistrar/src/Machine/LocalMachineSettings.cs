@@ -300,7 +300,7 @@ namespace Obrabex.Libraries.Registrar.Machine
         {
             if (requestKeyChange.IsString)
             {
-                new KeyChange(requestKeyChange.KeyToChange, requestKeyChange.ChangeTo, key)
+                new KeyChange<string>(requestKeyChange.KeyToChange, requestKeyChange.ChangeTo, key)
                     .CommitString()
                     .Match(newValue =>
                            {
@@ -313,7 +313,7 @@ namespace Obrabex.Libraries.Registrar.Machine
             }
             else if (requestKeyChange.IsDword)
             {
-                new KeyChange(requestKeyChange.KeyToChange, requestKeyChange.ChangeToDword, key)
+                new KeyChange<uint>(requestKeyChange.KeyToChange, requestKeyChange.ChangeToDword, key)
                     .CommitDword()
                     .Match(newValue =>
                            {

@@ -6,5 +6,5 @@ namespace Obrabex.Libraries.Registrar.ThemeKeys;
 public enum OutlookTheme
 {
     Colorful,
-    Black
+    Dark
 }

@@ -1502,7 +1502,7 @@ namespace Obrabex.Sdx.Office.Outlook.Views
         {
             // The registry theme is read on every call, so a theme switch takes effect at the next
             // ribbon invalidation.
-            var darkTheme = new OfficeSettings().OutlookThemeRegistry() == OutlookTheme.DarkTheme;
+            var darkTheme = new OfficeSettings().OutlookThemeRegistry() == OutlookTheme.Dark;
 
             return darkTheme ? Properties.Resources.obrabexLogoDark : Properties.Resources.obrabexSwitchLogo;
 

@@ -20,5 +20,16 @@ namespace Obrabex.Libraries.Core.Extensions.Logging
                 TraceException(traceSource, exception.InnerException);
             }
         }
+
+        /// <summary>Logs the fault, then each inner fault, as GenericFault entries.</summary>
+        public static void TraceFault(
+            this ITraceSource<CoreEventIds> traceSource,
+            Fault fault)
+        {
+            traceSource.Trace(CoreEventIds.GenericFault, fault.Code.ToString("X8"), fault.Problem,
+                fault.Source.MemberName, fault.Source.SourceFilePath, fault.Source.SourceLineNumber);
+
+            fault.InnerFault.MatchSome(inner => TraceFault(traceSource, inner));
+        }
     }
 }

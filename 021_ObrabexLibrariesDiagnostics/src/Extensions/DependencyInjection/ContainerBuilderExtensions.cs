@@ -13,6 +13,10 @@ public static class ContainerBuilderExtensions
             .RegisterType<TraceFactory>()
             .As<ITraceFactory>()
             .SingleInstance();
+        builder
+            .Register(b => new TimedTrace(b.Resolve<ITraceFactory>().Create<TimedTraceEvents>("Obrabex.Libraries.Diagnostics")))
+            .As<ITimedTrace>()
+            .SingleInstance();
         return builder;
     }
 }

@@ -32,10 +32,10 @@ namespace Obrabex.Sdx.Office.Outlook.SecureMail.LargeFileTransfer
                     task.Progress?.Message ?? "TaskStatusUpload",
                     task.State == TaskState.Processing && task.Progress != null ? Math.Round(task.Progress.Percentage, 2) * 100 : 0,
                     task.Progress?.Message == "TaskStatusFinalizing" || (task.Progress?.Message == null &&  task.State != TaskState.Completed),
+                    task.State == TaskState.Paused,
+                    task.State == TaskState.Failed || task.State == TaskState.Queued,
                     task.State == TaskState.Completed || (task.State == TaskState.Processing && task.Progress?.Message == "TaskStatusUploadComplete"),
                     task.State == TaskState.Cancelled,
-                    task.State == TaskState.Failed || task.State == TaskState.Queued,
-                    task.State == TaskState.Paused,
                     task.ErrorInfo?.Message);
             }
         }
