@@ -55,5 +55,34 @@ namespace Obrabex.Sdx.ClientServer.CommonData.Tests
             Assert.Null(copy.Format(8, new string[0]));
             Assert.Throws<FormatException>(() => copy.Format(7, new[] { "bob" }));
         }
+            [Fact]
+        public void ClassificationAndSettingsPolicies_RoundTrip_WithLabelsAndTypedSettings()
+        {
+            var cp = new ClassificationPolicy
+            {
+                DefaultEmailLabelId = "int", ShowRestrictions = true,
+                Classifier = new ClassifierConfiguration { SetupId = Guid.NewGuid(), HashingConfiguration = "k=64" },
+                Labels = { new SecurityLabel { Id = "pub", Name = "Public" }, new SecurityLabel { Id = "int", Name = "Internal\\HR", Sensitivity = 2, Icon32 = new byte[] { 1, 2 }, ShowInEmailClient = true } }
+            };
+            var sp = new SettingsPolicy { Parameters = { new NameValue { Name = "MinimumSizeKB", Value = "5000000000" }, new NameValue { Name = "Mode", Value = "x" } } };
+
+            var xml = XDocument.Parse(Encoding.UTF8.GetString(cp.Serialize()));
+            var c = Policy.Deserialize<ClassificationPolicy>(cp.Serialize());
+            var s = Policy.Deserialize<SettingsPolicy>(sp.Serialize());
+
+            Assert.Equal("{http://sdx.obrabex.example/namespace/clientpolicies/1}ClassificationPolicy", xml.Root.Name.ToString());
+            Assert.Equal("ClassificationPolicy", Policy.GetPolicyTypeFromType(typeof(ClassificationPolicy)));
+            var label = c.Labels.Find(x => x.Id == c.DefaultEmailLabelId);
+            Assert.Equal(new object[] { "Internal\\HR", 2, true }, new object[] { label.Name, label.Sensitivity, label.ShowInEmailClient });
+            Assert.Equal(new byte[] { 1, 2 }, label.Icon32);
+            Assert.True(c.ShowRestrictions);
+            Assert.Equal(cp.Classifier.SetupId, c.Classifier.SetupId);
+            Assert.Equal("k=64", c.Classifier.HashingConfiguration);
+            Assert.Equal(5000000000L, s.GetLong("minimumsizekb"));
+            Assert.Null(s.GetInt("MinimumSizeKB"));
+            Assert.Null(s.GetInt("Mode"));
+            Assert.Equal("x", s.GetString("Mode"));
+            Assert.Null(s.GetString("Missing"));
+        }
     }
 }

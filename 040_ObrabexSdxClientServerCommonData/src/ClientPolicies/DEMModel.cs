@@ -86,6 +86,7 @@ namespace Obrabex.Sdx.ClientServer.CommonData.ClientPolicies
         Outlook = 3,
         SDX = 4,
         Edit = 5,
+        SDX2 = 6,
     }
 
     public enum DEMProduct
@@ -163,6 +164,45 @@ namespace Obrabex.Sdx.ClientServer.CommonData.ClientPolicies
     public enum RbpAuditOptions
     {
         None = 0,
+        Targets = 0x1,
+        Subject = 0x2,
+        SubjectHash = 0x4,
+        UploadActivityLogs = 0x8,
+        RbpDataEvents = 0x10,
+        SessionManagement = 0x20,
+    }
+
+    /// <summary>Values of the ForceGatewayMode setting.</summary>
+    public enum GatewayMode
+    {
+        Automatic = 0,
+        AllEmail = 1,
+        SecureMailOnly = 2,
+        ForceOff = 3,
+    }
+
+    /// <summary>Digital envelope hash algorithms (joined from the SOAP proxy's copy; wire values unchanged).</summary>
+    [Serializable]
+    [Flags]
+    [XmlType(Namespace = "http://sdx.obrabex.com/namespace/clientpolicies/1")]
+    public enum DEMHashAlgorithms
+    {
+        None = 1,
+        Sha1 = 2,
+        Sha256 = 4,
+        Sha512 = 8,
+        Md5 = 16,
+        [XmlIgnore] SHA1 = Sha1,
+        [XmlIgnore] SHA256 = Sha256,
+        [XmlIgnore] SHA512 = Sha512,
+        [XmlIgnore] MD5 = Md5,
+    }
+
+    /// <summary>Offline access settings of a mechanism; its presence enables offline data in packages.</summary>
+    [Serializable]
+    [XmlType(Namespace = Namespaces.ClientPolV1)]
+    public class DEMOffline
+    {
     }
 
     public enum UploadProtocol
@@ -215,6 +255,32 @@ namespace Obrabex.Sdx.ClientServer.CommonData.ClientPolicies
         public string TextId;
         public string Text;
         public string TextHtml;
+        public string SubjectTemplate;
+        public string Header;
+        public string HeaderHtml;
+        public string Footer;
+        public string FooterHtml;
+        public string AddBcc;
+        public bool IsAddBccInCustomerDomain;
+        public string DcStyle;
+        public string DcHeaderStyle;
+        public string DcFooterStyle;
+        public string DcWatermarkStyle;
+        public string DcHeaderTemplate;
+        public string DcFooterTemplate;
+        public string DcWatermarkTemplate;
+
+        /// <summary>True when the subject or a message text uses the [[SHA1GUID]] placeholder.</summary>
+        [XmlIgnore]
+        public bool ContainsSHA1Guid => new[] { SubjectTemplate, Text, TextHtml }.Any(x => x != null && x.IndexOf("[[SHA1GUID]]", StringComparison.OrdinalIgnoreCase) >= 0);
+
+        /// <summary>The first 16 bytes of a SHA-1 hash as a GUID string.</summary>
+        public static string ToSHA1Guid(byte[] sha1)
+        {
+            var b = new byte[16];
+            Array.Copy(sha1, b, Math.Min(16, sha1.Length));
+            return new Guid(b).ToString();
+        }
     }
 
     /// <summary>XML base of the mechanism-specific configurations.</summary>
@@ -225,6 +291,8 @@ namespace Obrabex.Sdx.ClientServer.CommonData.ClientPolicies
      XmlInclude(typeof(ServerUploadLocal_DEMConfiguration)), XmlInclude(typeof(ServerUpload_DEMConfiguration))]
     public abstract class DEMConfiguration
     {
+        public bool IsMediasetUploadEnabled;
+        public bool IncludeRecipientHeaders;
     }
 
     [Serializable]
@@ -241,6 +309,33 @@ namespace Obrabex.Sdx.ClientServer.CommonData.ClientPolicies
         /// <summary>Largest package size in bytes; 0 or below means no limit.</summary>
         public long MaxDataLength;
         public DEMConfiguration Configuration;
+        public byte[] IconImage;
+        public DEMHashAlgorithms HashAlgorithms = DEMHashAlgorithms.None;
+        /// <summary>Cipher name or number; kept as text because the enum repeats names and values.</summary>
+        [XmlElement("EncryptionAlgorithm")]
+        public string EncryptionAlgorithmName;
+        public DEMOffline Offline;
+
+        [XmlIgnore]
+        public bool IsPlaintext => Type == DEMType.PlainTextCD || Type == DEMType.EmailPlainText || Type == DEMType.LftPlainText
+                                   || Type == DEMType.PlainText || Type == DEMType.PlainTextEmailPackage;
+
+        /// <summary>The policy's cipher; Auto means AES-256 CBC.</summary>
+        public EncryptionAlgorithm GetEncryptionAlgorithm() =>
+            Enum.TryParse(EncryptionAlgorithmName, true, out EncryptionAlgorithm a) && a != EncryptionAlgorithm.Auto ? a : EncryptionAlgorithm.Aes256Cbc;
+
+        public EncryptionAlgorithmId GetContainerEncryptionAlgorithm() => (EncryptionAlgorithmId)(int)GetEncryptionAlgorithm();
+
+        private static readonly string[] s_compressedExtensions = { ".zip", ".7z", ".rar", ".gz", ".jpg", ".jpeg", ".png", ".mp3", ".mp4", ".docx", ".xlsx", ".pptx" };
+
+        /// <summary>No compression for the no-compress mechanism, empty files and already compressed formats; GZip otherwise.</summary>
+        public CompressionAlgorithmId GetCompressionAlgorithm(string fileName, long length)
+        {
+            if (Type == DEMType.FilesNoCompress || length <= 0
+                || s_compressedExtensions.Contains(Path.GetExtension(fileName ?? string.Empty), StringComparer.OrdinalIgnoreCase))
+                return CompressionAlgorithmId.Uncompressed;
+            return CompressionAlgorithmId.GZip;
+        }
 
         private static readonly XmlSerializer s_serializer = new XmlSerializer(typeof(DataExchangeMechanism));
 
