@@ -84,8 +84,8 @@ namespace Obrabex.Libraries.IngestionLibrary
                         // runs on it serial even across executors with separate mutexes.
                         lock (_processor)
                         {
-                            // True keeps the mutex wait at one second; false widens it to two
-                            // minutes, slowing the next attempt after a failed run.
+                            // True keeps the wait at one second; false widens it to two minutes,
+                            // the back-off before the next attempt after a failed run.
                             sleepTime = _processor.StartIngestingFrom()
                                 ? TimeSpan.FromSeconds(1)
                                 : TimeSpan.FromMinutes(2);
@@ -95,6 +95,10 @@ namespace Obrabex.Libraries.IngestionLibrary
                         // exception from the processor skips this and ends the thread with the
                         // mutex held.
                         _running.ReleaseMutex();
+
+                        // The mutex wait above returns at once on this thread, so the back-off is waited here (ends early on stop).
+                        if (sleepTime > TimeSpan.FromSeconds(1))
+                            _runUntilSet.Wait(sleepTime);
                     }
                 } while (!(_runUntilSet.Wait(_ingestionInterval)));
             }

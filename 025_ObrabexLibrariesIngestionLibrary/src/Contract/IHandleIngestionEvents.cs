@@ -1,0 +1,6 @@
+namespace Obrabex.Libraries.IngestionLibrary.Contract
+{
+    public interface IHandleIngestionEvents
+    {
+    }
+}

@@ -1,0 +1,11 @@
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using Obrabex.Libraries.IngestionLibrary.Models;
+
+namespace Obrabex.Libraries.IngestionLibrary.Contract
+{
+    public interface IRbpServer
+    {
+        Task<bool> SendRbpMessage(IEnumerable<IngestedMail> ingestedMailItems);
+    }
+}
