@@ -38,7 +38,7 @@ namespace Obrabex.Libraries.HealthCentre.Diagnostics.Internals
             // The name holds UTC time to the second, for example
             // Obrabex_Diagnostic_Report_2024_03_05_14_07_09.json. Two reports in the same second
             // share a name.
-            return Result<string>.Success(Path.Combine(Environment.ExpandEnvironmentVariables("%TEMP%"),
+            return Result<string>.Success(Path.Combine(Path.GetTempPath(),
                 "Obrabex_Diagnostic_Report_" + DateTime.UtcNow.ToString("yyyy_MM_dd_HH_mm_ss") + ".json"));
         }
 

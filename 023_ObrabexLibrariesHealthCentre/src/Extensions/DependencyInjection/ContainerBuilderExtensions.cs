@@ -5,7 +5,9 @@ using Obrabex.Libraries.HealthCentre.Diagnostics.Internals;
 using Obrabex.Libraries.HealthCentre.Diagnostics.Internals.DiagnosticInformationProviders;
 using Obrabex.Libraries.HealthCentre.Diagnostics.Internals.LogProviders;
 using Obrabex.Libraries.HealthCentre.Diagnostics.Internals.ReportGenerators;
+using Obrabex.Libraries.HealthCentre.Registry;
 using Obrabex.Libraries.HealthCentre.Registry.Internals;
+using Obrabex.Libraries.HealthCentre.ResiliencyKeys;
 using Obrabex.Libraries.HealthCentre.ResiliencyKeys.Internals;
 
 namespace Obrabex.Libraries.HealthCentre.Extensions.DependencyInjection

@@ -59,7 +59,7 @@ internal sealed class ResiliencyKeyInformationDataProvider : IDiagnosticInformat
                     k => (Maybe<ResiliencyKeyData>)ConvertToResiliencyKeyData(k),
                     () => Maybe<ResiliencyKeyData>.None()),
             fault: result.Fault,
-            retrievalStatus: result
+            status: result
                 .GetRegKeyStatus()
                 .Map(
                     s => s.Name,

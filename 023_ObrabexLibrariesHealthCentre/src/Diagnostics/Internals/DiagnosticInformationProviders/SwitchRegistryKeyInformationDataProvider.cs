@@ -24,10 +24,10 @@ internal sealed class SwitchRegistryKeyInformationDataProvider
     public Result<SwitchRegistryKeyInformationData> GetData()
     {
         return new SwitchRegistryKeyInformationData(
-            expectedRegistryKeys: _registryKeyProvider
+            expectedItems: _registryKeyProvider
                 .GetExpectedKeys()
                 .OrderBy(x => x.Location),
-            unexpectedRegistryKeys: _registryKeyProvider
+            unexpectedItems: _registryKeyProvider
                 .GetUnexpectedKeys()
                 .OrderBy(x => x.Location));
     }

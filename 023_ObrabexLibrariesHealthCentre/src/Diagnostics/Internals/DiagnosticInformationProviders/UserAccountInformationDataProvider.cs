@@ -25,15 +25,15 @@ internal sealed class UserAccountInformationDataProvider
             .GetUserAccount()
             .Map(
                 userAccount => new UserAccountInformationData(
-                    userId: userAccount.UserId,
+                    id: userAccount.UserId,
                     type: userAccount.Type,
-                    accountExpirationDateTime: userAccount
+                    accountExpirationUtc: userAccount
                         .AccountExpirationUtc
                         .Map(
                             x => x.ToIso8601DateTimeString(),
                             () => null),
                     country: userAccount.Country,
-                    organisationInformationData: GetOrganisationInformationData(userAccount))
+                    organisation: GetOrganisationInformationData(userAccount))
                 .ToMaybe(),
                 () => Maybe<UserAccountInformationData>.None());
     }
@@ -47,9 +47,9 @@ internal sealed class UserAccountInformationDataProvider
         if (!string.IsNullOrEmpty(userAccount.OrganisationId))
         {
             return new OrganisationInformationData(
-                organisationId: userAccount.OrganisationId,
-                organisationCode: userAccount.OrganisationCode,
-                organisationName: userAccount.OrganisationName);
+                id: userAccount.OrganisationId,
+                code: userAccount.OrganisationCode,
+                name: userAccount.OrganisationName);
         }
 
         return null;

@@ -1,8 +1,11 @@
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 
 using Obrabex.Common.Diagnostics;
 using Obrabex.Libraries.Core;
 using Obrabex.Libraries.Core.Extensions.Faults;
+using Obrabex.Libraries.Core.Extensions.Logging;
 using Obrabex.Libraries.Core.Functional;
 using Obrabex.Libraries.Core.Logging;
 using Obrabex.Libraries.HealthCentre.Faults;
@@ -24,5 +27,25 @@ namespace Obrabex.Libraries.HealthCentre.Diagnostics.Internals.LogProviders
             _logProviders = logProviders;
             _traceSource = traceSource;
         }
+
+        /// <summary>
+        /// Asks each provider for the logs of the last NoOfDays days in the temp folder, where the
+        /// add-in writes them. A provider's fault is traced and its logs are left out.
+        /// </summary>
+        public IEnumerable<string> GetLogs()
+        {
+            var parameters = new LogProviderParameters(Path.GetTempPath(), NoOfDays);
+            return _logProviders
+                .SelectMany(logProvider => logProvider.GetLogs(parameters).Map(
+                    logs => logs,
+                    fault =>
+                    {
+                        _traceSource.TraceFault(fault);
+                        return Enumerable.Empty<string>();
+                    }))
+                .ToArray();
+        }
+
+        private const int NoOfDays = 7;
     }
 }
