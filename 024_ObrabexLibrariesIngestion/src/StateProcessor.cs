@@ -44,7 +44,7 @@ namespace Obrabex.Libraries.Ingestion
             foreach (DateTime date in dates)
             {
                 IngestionProcess existingProcess =
-                    state.IngestionProcesses.FirstOrDefault(x => x.Date == date.Date);
+                    state.IngestionProcesses.FirstOrDefault(x => x.Date.Date == date.Date);
 
                 if (existingProcess == null)
                 {

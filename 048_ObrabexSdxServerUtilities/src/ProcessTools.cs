@@ -98,8 +98,13 @@ namespace Obrabex.Sdx.Server.Utilities
 				p.BeginErrorReadLine();
 				p.BeginOutputReadLine();
 
+				// A timed wait that succeeds does not wait for the redirected output to drain; the
+				// untimed wait after it does.
 				if (limits != null && limits.UserTimeLimit != null)
-					p.WaitForExit((int)limits.UserTimeLimit.Value.TotalMilliseconds);
+				{
+					if (p.WaitForExit((int)limits.UserTimeLimit.Value.TotalMilliseconds))
+						p.WaitForExit();
+				}
 				else
 					p.WaitForExit();
 

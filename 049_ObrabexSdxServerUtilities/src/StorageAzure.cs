@@ -10,8 +10,8 @@ using System.Threading.Tasks;
 using Obrabex.Common.Crypto;
 using Obrabex.Sdx.Server.Utilities.Streams;
 
-using MA = Microsoft.AzureBlobLite;
-using WA = Microsoft.AzureBlobLite.Blob;
+using MA = Microsoft.WindowsAzure.Storage;
+using WA = Microsoft.WindowsAzure.Storage.Blob;
 
 namespace Obrabex.Sdx.Server.Utilities
 {

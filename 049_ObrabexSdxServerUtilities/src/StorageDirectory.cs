@@ -164,7 +164,7 @@ namespace Obrabex.Sdx.Server.Utilities
 			return new StorageValueInfo
 			{
 				Key = id,
-				Status = HasExpired(id, fi.LastWriteTimeUtc, DateTime.UtcNow) ? StorageValueStatus.Expired : StorageValueStatus.Ok,
+				Status = HasExpired(id, fi.LastWriteTimeUtc, DateTime.UtcNow) ? StorageValueStatus.Expired : StorageValueStatus.Normal,
 				Length = fi.Length,
 				LastWriteAtUtc = fi.LastWriteTimeUtc
 			};
@@ -203,7 +203,7 @@ namespace Obrabex.Sdx.Server.Utilities
 
 				var svi = !internalOptions ? new StorageValueInfo() : new StorageValueInfoRaw { RawFileInfo = fi };
 				svi.Key = id;
-				svi.Status = HasExpired(id, fi.Modified, time) ? StorageValueStatus.Expired : StorageValueStatus.Ok;
+				svi.Status = HasExpired(id, fi.Modified, time) ? StorageValueStatus.Expired : StorageValueStatus.Normal;
 				svi.Length = fi.Size;
 				svi.LastWriteAtUtc = fi.Modified;
 

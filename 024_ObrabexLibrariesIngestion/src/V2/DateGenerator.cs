@@ -20,7 +20,7 @@ namespace Obrabex.Libraries.Ingestion.V2
 
         /// <summary>
         /// Walks from the cursor, or the configured start if the cursor is unset, back to
-        /// HistoricalEnd. After the reverse, the oldest date is pushed last and so pops first.
+        /// HistoricalEnd. After the reverse, the newest date is pushed last and so pops first.
         /// </summary>
         private ConcurrentStack<DateTime> HistoricalDates(StateInformation state)
         {
@@ -40,8 +40,8 @@ namespace Obrabex.Libraries.Ingestion.V2
         }
 
         /// <summary>
-        /// Uses (end - start) as the count but then steps backwards from start, so the dates come
-        /// out on or before start. Example: start 10 May, now 12 May 06:00 gives 10, 9 and 8 May.
+        /// Steps back from now over (end - start), so the dates cover start to now. Example: start
+        /// 10 May, now 12 May 06:00 gives 12, 11 and 10 May.
         /// </summary>
         private ConcurrentStack<DateTime> CurrentDates(StateInformation state)
         {
@@ -53,7 +53,7 @@ namespace Obrabex.Libraries.Ingestion.V2
                 ? state.Configuration.CurrentStart
                 : state.State.CurrentCursor;
 
-            AddDatesInRange((end - start).TotalDays, start, datesToReturn, false);
+            AddDatesInRange((end - start).TotalDays, end, datesToReturn, false);
 
             return datesToReturn;
         }

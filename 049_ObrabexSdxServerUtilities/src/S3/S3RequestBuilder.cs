@@ -202,7 +202,7 @@ namespace Obrabex.Sdx.Server.Utilities.S3
     private bool isV4(string region, S3Request req, bool signUrl)
     {
       bool useSha256 = !signUrl;
-      if (this._compatibility != S3Compatibility.None)
+      if (this._compatibility != S3Compatibility.AmazonS3)
       {
         useSha256 = false;
       }
@@ -234,7 +234,7 @@ namespace Obrabex.Sdx.Server.Utilities.S3
     /// </summary>
     private string getAwsRegion(DateTime now, S3Request req)
     {
-      if (this._compatibility != S3Compatibility.None
+      if (this._compatibility != S3Compatibility.AmazonS3
           || req.Bucket.IsNullOrEmpty()
           || (req.Path.IsNullOrEmpty() && req.Method == "PUT"))
       {

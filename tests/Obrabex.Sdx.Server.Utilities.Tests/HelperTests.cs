@@ -1,0 +1,62 @@
+using System;
+using System.IO;
+using System.Threading;
+using Obrabex.Sdx.Server.Utilities;
+using Obrabex.Sdx.Server.Utilities.S3;
+using Xunit;
+
+public class HelperTests
+{
+    [Theory]
+    [InlineData("ingestionstate.a/b:c.log", "ingestionstate.a_b_c.log")]
+    [InlineData("..", "__")]
+    public void SecureFilename_LeavesNoPathOrReservedChars(string input, string expected)
+    {
+        Assert.Equal(expected, input.SecureFilename());
+    }
+
+    [Fact]
+    public void Has_NeedsEveryBitOfTheFlag()
+    {
+        var o = S3RequestBuilderOptions.KeepAlive;
+        Assert.True(o.Has(S3RequestBuilderOptions.KeepAlive));
+        Assert.False(o.Has(S3RequestBuilderOptions.KeepAlive | S3RequestBuilderOptions.RawHttp));
+    }
+
+    [Fact]
+    public void SimpleCache_ServesInsertedValue_UntilCleared()
+    {
+        var cache = new SimpleCache(new SimpleCacheDictionaryBackend(TimeSpan.FromMinutes(1)), "t", TimeSpan.FromMinutes(1));
+        int calls = 0;
+        Assert.Equal(5, cache.Get("k", () => { calls++; return 5; }));
+        Assert.Equal(5, cache.Get("k", () => { calls++; return 6; }));
+        cache.Clear();
+        Assert.Equal(6, cache.Get("k", () => { calls++; return 6; }));
+        Assert.Equal(2, calls);
+    }
+
+    [Fact]
+    public void TimedCache_DropsExpiredEntries()
+    {
+        var c = new TimedCache<string, int>(TimeSpan.FromMinutes(1));
+        c.Put("a", 1, DateTime.UtcNow.AddMilliseconds(-1));
+        Assert.Equal(-1, c.Get("a", -1));
+    }
+
+    [Fact]
+    public void ExecExternalConsole_ReturnsExitCodeAndOutput()
+    {
+        if (!File.Exists("/bin/sh")) return;
+        var rc = ProcessTools.ExecExternalConsole("/bin/sh", "-c \"echo hi; exit 3\"", null, TimeSpan.FromSeconds(20), out var stdOut, out _);
+        Assert.Equal(3, rc);
+        Assert.Equal("hi", stdOut.Trim());
+    }
+
+    [Fact]
+    public void CopyTo_StopsWhenPredicateSaysNo()
+    {
+        var dest = new MemoryStream();
+        new MemoryStream(new byte[10]).CopyTo(dest, 4, n => n < 4);
+        Assert.Equal(4, dest.Length);
+    }
+}
