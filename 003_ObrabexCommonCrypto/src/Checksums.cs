@@ -1,10 +1,12 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 
 namespace Obrabex.Common.Crypto
 {
     /// <summary>
     /// Non-cryptographic checksums: CRC-32 (IEEE, zlib chaining: the seed is a previous result) over a
-    /// string's UTF-16LE code units, and MurmurHash3 x64 128-bit.
+    /// string's UTF-16LE code units or over bytes, MurmurHash3 x64 128-bit, djb2 and SipHash-2-4.
     /// </summary>
     public static class Checksums
     {
@@ -31,6 +33,61 @@ namespace Obrabex.Common.Crypto
                 crc = Table[(crc ^ (uint)(ch >> 8)) & 0xff] ^ (crc >> 8);
             }
             return ~crc;
+        }
+
+        public static uint Crc32(byte[] data, uint seed) => Crc32(data, 0, data.Length, seed);
+
+        public static uint Crc32(byte[] data, int offset, int count, uint seed)
+        {
+            var crc = ~seed;
+            for (var i = offset; i < offset + count; i++) crc = Table[(crc ^ data[i]) & 0xff] ^ (crc >> 8);
+            return ~crc;
+        }
+
+        /// <summary>djb2 (hash * 33 + value, from 5381) over 32-bit values.</summary>
+        public static int Djb2Hash(IEnumerable<uint> values)
+        {
+            uint hash = 5381;
+            foreach (var v in values) hash = unchecked(hash * 33 + v);
+            return (int)hash;
+        }
+
+        public static int Djb2Hash(IEnumerable<int> values) => Djb2Hash(values.Select(v => (uint)v));
+
+        /// <summary>SipHash-2-4 of the first length chars as UTF-16LE, keyed by the 16 bytes of key.</summary>
+        public static ulong SipHash_Unicode(char[] chars, int length, Guid key)
+        {
+            var data = new byte[length * 2];
+            Buffer.BlockCopy(chars, 0, data, 0, data.Length);
+            var k = key.ToByteArray();
+            ulong k0 = BitConverter.ToUInt64(k, 0), k1 = BitConverter.ToUInt64(k, 8);
+            ulong v0 = k0 ^ 0x736f6d6570736575UL, v1 = k1 ^ 0x646f72616e646f6dUL, v2 = k0 ^ 0x6c7967656e657261UL, v3 = k1 ^ 0x7465646279746573UL;
+            int end = data.Length & ~7;
+            for (int i = 0; i <= end; i += 8)
+            {
+                ulong m;
+                if (i < end) m = BitConverter.ToUInt64(data, i);
+                else
+                {
+                    m = (ulong)data.Length << 56;
+                    for (int j = data.Length - 1; j >= end; j--) m |= (ulong)data[j] << (8 * (j - end));
+                }
+                v3 ^= m;
+                sipRound(ref v0, ref v1, ref v2, ref v3);
+                sipRound(ref v0, ref v1, ref v2, ref v3);
+                v0 ^= m;
+            }
+            v2 ^= 0xff;
+            for (int r = 0; r < 4; r++) sipRound(ref v0, ref v1, ref v2, ref v3);
+            return v0 ^ v1 ^ v2 ^ v3;
+        }
+
+        private static void sipRound(ref ulong v0, ref ulong v1, ref ulong v2, ref ulong v3)
+        {
+            v0 += v1; v1 = rotl(v1, 13); v1 ^= v0; v0 = rotl(v0, 32);
+            v2 += v3; v3 = rotl(v3, 16); v3 ^= v2;
+            v0 += v3; v3 = rotl(v3, 21); v3 ^= v0;
+            v2 += v1; v1 = rotl(v1, 17); v1 ^= v2; v2 = rotl(v2, 32);
         }
 
         public static Guid Murmur3Hash_128(byte[] data, ulong seed)

@@ -129,6 +129,11 @@ public enum GetStampOptions
     /// Instructs the stamp extraction routine to return a stamp if it finds any, using a faster method.
     /// </summary>
     Fast = 0x1,
+
+    /// <summary>
+    /// Read the stamp from the document properties only.
+    /// </summary>
+    PropertiesOnly = 0x2,
 }
 
 /// <summary>
@@ -182,4 +187,17 @@ public enum ConvertLoadOptions
     /// but may introduce security concerns.
     /// </summary>
     AllowImages = 0x1,
+
+    /// <summary>
+    /// Read the metadata of embedded images too.
+    /// </summary>
+    ImageMetadata = 0x2,
+}
+
+/// <summary>
+/// Thrown when a document cannot be opened with the password given.
+/// </summary>
+public class InvalidPasswordException : Exception
+{
+    public InvalidPasswordException(string message, Exception innerException) : base(message, innerException) { }
 }

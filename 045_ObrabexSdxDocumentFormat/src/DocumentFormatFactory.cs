@@ -46,19 +46,19 @@ namespace Obrabex.Sdx.DocumentFormat {
                                         Stream data,
                                         string password = null,
                                         ConvertLoadOptions options = ConvertLoadOptions.None,
-                                        Capabilities capabilities = Capabilities.None,
-                                        bool fallbackText = false)
+                                        Capabilities allowedTypes = Capabilities.None,
+                                        bool nofail = false)
         {
             // The first format whose check passes wins, so array order decides which reader gets a
             // file accepted by more than one. Plain text is tried first.
             foreach (var i in s_formats.Value) {
-                if (!i.Supported(filename, capabilities))
+                if (!i.Supported(filename, allowedTypes))
                     continue;
                 return i.Convertor(filename, data, password, options);
             }
-            // If nothing matches and fallbackText is false, the caller gets null rather than an
+            // If nothing matches and nofail is false, the caller gets null rather than an
             // exception.
-            if (fallbackText) {
+            if (nofail) {
                 return new PlainText(filename, data, options);
             }
             return null;

@@ -8,6 +8,7 @@ using System.Drawing.Imaging;
 using Aspose.Pdf;
 using HtmlAgilityPack;
 using System.Drawing;
+using Color = System.Drawing.Color;
 using Obrabex.Sdx.ClassificationCore;
 using System.Threading;
 using Obrabex.Common.Crypto.Streams;

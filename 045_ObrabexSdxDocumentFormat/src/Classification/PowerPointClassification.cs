@@ -135,10 +135,9 @@ namespace Obrabex.Sdx.DocumentFormat.Classification
                     .Where(x => x != null)
                     .FirstOrDefault();
 
-                // if we find it, we support it so return null....
                 if (legacyStamp != null)
                 {
-                    return null;
+                    return legacyStamp;
                 }
             }
 
@@ -519,13 +518,13 @@ namespace Obrabex.Sdx.DocumentFormat.Classification
 
             if (isHeader)
             {
-                shape.Y = style.MarginTop;
+                shape.Y = (float)style.MarginTop;
             }
             else
             {
                 // The footer sits against the bottom edge. For example, with a slide height of
                 // 540, a shape height of 22 and a bottom margin of 5, Y is 513.
-                shape.Y = slideHeight - shape.Height - style.MarginBottom;
+                shape.Y = (float)(slideHeight - shape.Height - style.MarginBottom);
             }
 
             shape.X = 0;

@@ -192,7 +192,7 @@ namespace Obrabex.Sdx.DocumentFormat.Formats
                     ["OfficeLocation"] = _contact.OfficeLocation,
                     ["FreeBusyLocation"] = _contact.FreeBusyLocation,
                     ["ComputerNetworkName"] = _contact.ComputerNetworkName,
-                    ["PreferredTextEncoding"] = _contact.ComputerNetworkName,
+                    ["PreferredTextEncoding"] = _contact.PreferredTextEncoding,
                     ["Initials"] = _contact.Initials,
                     ["DisplayName"] = _contact.DisplayName,
                     ["Prefix"] = _contact.Prefix,

@@ -21,12 +21,12 @@ namespace Obrabex.Sdx.DocumentFormat.Hashing
         }
 
         /// <summary>
-        /// Flushes first so that buffered lines reach the hasher before the hash is finalised.
-        /// After this call the writer can no longer hash new text.
+        /// Closes first so that buffered lines, the unterminated last one too, reach the hasher
+        /// before the hash is finalised. After this call the writer can no longer hash new text.
         /// </summary>
         public MinHashingResult GetHashingResult()
         {
-            Flush();
+            Close();
             return new MinHashingResult
             {
                 ContentLength = CharactersWritten,
