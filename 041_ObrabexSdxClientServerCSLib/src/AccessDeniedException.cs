@@ -104,6 +104,12 @@ namespace Obrabex.Sdx.ClientServer.CSLib
 				_reason = AccessDenialReason.IncompatibleSoftware;
 			else if (IsSubCode(CPFaultSubCode.FederationNotAllowed) || IsSubCode(CPFaultSubCode.FederationCertificateNotTrusted) || IsSubCode(CPFaultSubCode.FederationTryAnotherTrustNetwork))
 				_reason = AccessDenialReason.FederationProblems;
+			else if (IsSubCode(CPFaultSubCode.OtpRequired))
+				_reason = AccessDenialReason.OtpRequired;
+			else if (IsSubCode(CPFaultSubCode.CaptchaRulesFailure))
+				_reason = AccessDenialReason.CaptchaRulesFailure;
+			else if (IsSubCode(CPFaultSubCode.MaximumTotalAccessReached))
+				_reason = AccessDenialReason.MaximumTotalAccessReached;
 		}
 
 		protected AccessDeniedException(SerializationInfo info, StreamingContext context)

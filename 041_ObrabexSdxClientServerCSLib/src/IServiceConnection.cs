@@ -88,7 +88,27 @@ namespace Obrabex.Sdx.ClientServer.CSLib
         /// <summary>
         /// must answer a retry question (qs retry)
         /// </summary>
-        PolicyNoteInvalidAnswer
+        PolicyNoteInvalidAnswer,
+
+        /// <summary>
+        /// a one-time password must be given
+        /// </summary>
+        OtpRequired,
+
+        /// <summary>
+        /// the captcha answer was not accepted
+        /// </summary>
+        CaptchaRulesFailure,
+
+        /// <summary>
+        /// the media may not be accessed any more times
+        /// </summary>
+        MaximumTotalAccessReached,
+
+        // Names other callers use for the reasons above.
+        PolicyDenied = PolicyNoteMustBeAccepted,
+        MediumExpired = Expired,
+        MediumNotYetValid = NotYetValid
     }
 
     /// <summary>

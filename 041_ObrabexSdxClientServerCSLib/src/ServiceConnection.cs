@@ -524,7 +524,7 @@ namespace Obrabex.Sdx.ClientServer.CSLib
                         }
 
                         return DebugInfo.Callback("IMedia.Register",
-                            proxy.Register(demType, MediaFlags.None, mid, mediaProperties, SecretSerializerXmlContext.ToBinary(key, SecretProtection.ProtectedMemory), contents));
+                            proxy.Register(demType, MediaFlags.None, mid, mediaProperties, SecretSerializerXmlContext.ToBinary(new SecretSerializerProtected(key), SecretProtection.ProtectedMemory), contents));
                     }
                     finally
                     {
@@ -1158,7 +1158,7 @@ namespace Obrabex.Sdx.ClientServer.CSLib
             };
 
             MediaReplyInfo result = info.ReplyInfo;
-            if (result == null || result.ExpirationUtc > DateTime.UtcNow)
+            if (result == null || result.ExpirationUtc < DateTime.UtcNow)
             {
                 result = callService<CustomBinding_IAccount, MediaReplyInfo>(delegate(CustomBinding_IAccount proxy)
                 {

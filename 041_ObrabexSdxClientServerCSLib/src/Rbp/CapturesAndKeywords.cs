@@ -9,6 +9,7 @@ using Obrabex.Sdx.ClientServer.CommonData.ClientPolicies;
 using Obrabex.Sdx.Container;
 using Obrabex.Sdx.Rbp.Client;
 using Obrabex.Sdx.Rbp.Client.Models;
+using Capture = Obrabex.Sdx.Rbp.Client.Models.Capture;
 
 namespace Obrabex.Sdx.ClientServer.CSLib.Rbp
 {

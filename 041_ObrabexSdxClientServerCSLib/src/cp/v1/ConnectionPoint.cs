@@ -26,6 +26,11 @@ namespace Obrabex.Sdx.ClientServer.CSLib.cp.v1
 
         /// <remarks/>
         IgnoreNonAlpha=8,
+
+        // Names used by other callers for the same normalizations.
+        [System.Xml.Serialization.XmlIgnoreAttribute()] UpperCase=IgnoreCase,
+        [System.Xml.Serialization.XmlIgnoreAttribute()] RemoveSpaces=IgnoreWhitespace,
+        [System.Xml.Serialization.XmlIgnoreAttribute()] RemovePunctuation=IgnoreNonAlpha,
     }
 
     /// <summary>
@@ -202,6 +207,12 @@ namespace Obrabex.Sdx.ClientServer.CSLib.cp.v1
         CanUpdate = 0x00010000,
         None = 0x00020000,
         Default = 0x00040000,
+        // Names used by other callers for the same components.
+        [XmlIgnore] Contents = ContentsMediaLabel | ContentsSummary | ContentsFileInfo,
+        [XmlIgnore] MEDIA_INFO_CORE = Default,
+        [XmlIgnore] MEDIA_INFO_RECIPIENTS = RecipientAccessCodes,
+        [XmlIgnore] MEDIA_INFO_RECEIPTS = Receipts,
+        [XmlIgnore] MEDIA_INFO_CLASSIFICATION_POLICY = ClassificationPolicy,
     }
 
     /// <summary>
@@ -244,6 +255,10 @@ namespace Obrabex.Sdx.ClientServer.CSLib.cp.v1
         /// If set this request is for delegated to access package
         /// </summary>
         PrivilegedPackageAccess = 0x00000020,
+
+        IgnoreAliases = 0x00000040,
+
+        SearchAllQuarantined = 0x00000080,
     }
 
     /// <summary>
@@ -297,6 +312,11 @@ namespace Obrabex.Sdx.ClientServer.CSLib.cp.v1
 
         /// <remarks/>
         NotYetValid=6,
+
+        // Package task states shown by the viewer next to the server states.
+        Pending=7,
+        Submitted=8,
+        Completed=9,
     }
 
     /// <summary>
@@ -357,7 +377,9 @@ namespace Obrabex.Sdx.ClientServer.CSLib.cp.v1
         /// <summary>
         /// Get web access password reset url.
         /// </summary>
-        PasswordResetUrl = 7
+        PasswordResetUrl = 7,
+
+        Sender = 8
     }
 
     /// <summary>

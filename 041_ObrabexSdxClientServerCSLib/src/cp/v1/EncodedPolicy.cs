@@ -55,6 +55,28 @@ namespace Obrabex.Sdx.ClientServer.CSLib.cp.v1 {
             }
         }
         
+        private System.Xml.XmlElement memberDOMField;
+
+        /// <summary>The policy as XML: an inline element, else the parsed Data.</summary>
+        [System.Xml.Serialization.XmlAnyElementAttribute()]
+        public System.Xml.XmlElement MemberDOM {
+            get {
+                if (this.memberDOMField == null && this.dataField != null) {
+                    var doc = new System.Xml.XmlDocument { XmlResolver = null };
+                    doc.Load(new System.IO.MemoryStream(this.dataField, false));
+                    return doc.DocumentElement;
+                }
+                return this.memberDOMField;
+            }
+            set {
+                this.memberDOMField = value;
+            }
+        }
+
+        public bool ShouldSerializeMemberDOM() {
+            return this.memberDOMField != null;
+        }
+
         public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
         
         protected void RaisePropertyChanged(string propertyName) {

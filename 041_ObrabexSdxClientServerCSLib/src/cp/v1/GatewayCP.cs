@@ -213,6 +213,10 @@ namespace Obrabex.Sdx.ClientServer.CSLib.cp.v1 {
         
         /// <remarks/>
         Quarantined,
+
+        // Names the envelope polling loop uses: still scanning, and ready to open.
+        [System.Xml.Serialization.XmlIgnoreAttribute()] Preparing = ScanPending,
+        [System.Xml.Serialization.XmlIgnoreAttribute()] Ready = Success,
     }
 
     /// <remarks/>

@@ -1,4 +1,5 @@
 namespace Obrabex.Sdx.ClientServer.CSLib.cp.v1 {
+    using ExtensionDataObject = System.Runtime.Serialization.ExtensionDataObject;
     [System.Serializable()]
     [System.ComponentModel.DesignerCategoryAttribute("code")]
     [System.Diagnostics.DebuggerStepThroughAttribute()]
