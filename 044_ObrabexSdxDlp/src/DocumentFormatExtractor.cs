@@ -77,14 +77,14 @@ namespace Obrabex.Sdx.Dlp
                     }
                     w.Flush();
                     var metadata = doc.GetMetadata().ToList();
-                    // Label XML is merged before filtering, so with SupressClassificationInternals
-                    // set, the derived keys are dropped unless IsSDXProperty accepts them.
+                    // Label XML is merged before filtering; its derived keys are not SDX properties
+                    // and so are kept.
                     handleBoldonJames(metadata);
 
                     if (options.SupressClassificationInternals)
                     {
-                        // Keeps only keys that IsSDXProperty accepts and removes all the others.
-                        metadata.RemoveAll(x => !Constants.IsSDXProperty(x.Key));
+                        // Removes the SDX classification properties (IsSDXProperty) and keeps the others.
+                        metadata.RemoveAll(x => Constants.IsSDXProperty(x.Key));
                     }
 
                     if (options.AddStampMetadata)
