@@ -1,4 +1,3 @@
-using Obrabex.ControlLibraries.SecureMail.Constants;
 using Obrabex.ControlLibraries.SecureMail.ViewModels;
 using Obrabex.Libraries.Registrar.ThemeKeys;
 using System.Windows.Controls;

@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using Obrabex.ControlLibraries.StandardControls.Common;
 
 namespace Obrabex.ControlLibraries.SecureMail.Templates
 {

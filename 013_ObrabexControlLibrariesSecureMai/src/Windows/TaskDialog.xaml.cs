@@ -12,6 +12,7 @@ using Obrabex.ControlLibraries.SecureMail.Extensions;
 using System.Windows.Data;
 using System.Globalization;
 using System.Windows.Input;
+using GalaSoft.MvvmLight.CommandWpf;
 
 namespace Obrabex.ControlLibraries.SecureMail.Windows
 {
