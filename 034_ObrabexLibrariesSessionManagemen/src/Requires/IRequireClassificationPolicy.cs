@@ -1,6 +1,6 @@
 using Obrabex.Sdx.ClientServer.CommonData.ClientPolicies;
 
-namespace Obrabex.Libraries.SessionManagement.Requires
+namespace Obrabex.Libraries.SessionRequirements
 {
     /// <summary>
     /// Contract the session layer calls to get a classification policy; implementations return null

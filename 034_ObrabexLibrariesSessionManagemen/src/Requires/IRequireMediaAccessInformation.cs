@@ -1,6 +1,6 @@
 using Obrabex.Sdx.ClientServer.CSLib.cp.v1;
 
-namespace Obrabex.Libraries.SessionManagement.Requires
+namespace Obrabex.Libraries.SessionRequirements
 {
     /// <summary>
     /// Dependency that turns a media access request into the access details for that media.

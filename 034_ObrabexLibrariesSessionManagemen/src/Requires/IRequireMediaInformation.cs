@@ -1,6 +1,6 @@
 using Obrabex.Sdx.ClientServer.CSLib.cp.v1;
 
-namespace Obrabex.Libraries.SessionManagement.Requires
+namespace Obrabex.Libraries.SessionRequirements
 {
     /// <summary>
     /// Fetches information for one media item, limited to the requested components.

@@ -2,7 +2,7 @@ using Obrabex.Common.Crypto;
 using Obrabex.Sdx.ClientServer.CSLib.cp.v1;
 using Obrabex.Sdx.ClientServer.CommonData.ClientPolicies;
 
-namespace Obrabex.Libraries.SessionManagement.Requires
+namespace Obrabex.Libraries.SessionRequirements
 {
     /// <summary>
     /// Registers a new protected package under the given id, properties, contents and key,

@@ -1,6 +1,6 @@
 using Obrabex.Sdx.ClientServer.CommonData.ClientPolicies;
 
-namespace Obrabex.Libraries.SessionManagement.Requires
+namespace Obrabex.Libraries.SessionRequirements
 {
     /// <summary>
     /// Exposes the DEM policy that applies to the current session.

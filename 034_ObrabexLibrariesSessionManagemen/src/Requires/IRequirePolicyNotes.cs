@@ -1,7 +1,7 @@
 using Obrabex.Sdx.ClientServer.CSLib.cp.v1;
 using System.Collections.Generic;
 
-namespace Obrabex.Libraries.SessionManagement.Requires
+namespace Obrabex.Libraries.SessionRequirements
 {
     /// <summary>
     /// Returns the policy notes for a media item, selected by the given note ids.

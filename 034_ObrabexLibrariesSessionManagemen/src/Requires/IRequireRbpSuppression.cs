@@ -1,4 +1,4 @@
-namespace Obrabex.Libraries.SessionManagement.Requires
+namespace Obrabex.Libraries.SessionRequirements
 {
     /// <summary>
     /// Settings that decide whether suppression is allowed and the failure threshold it uses.

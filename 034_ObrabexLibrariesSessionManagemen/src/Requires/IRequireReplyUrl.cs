@@ -1,6 +1,6 @@
 using Obrabex.Sdx.ClientServer.CSLib.cp.v1;
 
-namespace Obrabex.Libraries.SessionManagement.Requires
+namespace Obrabex.Libraries.SessionRequirements
 {
     /// <summary>
     /// Builds a reply link for a labelled media item from its access details and body.

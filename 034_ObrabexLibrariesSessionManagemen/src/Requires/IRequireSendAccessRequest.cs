@@ -1,7 +1,7 @@
 using Obrabex.Sdx.ClientServer.CSLib.cp.v1;
 using System;
 
-namespace Obrabex.Libraries.SessionManagement.Requires
+namespace Obrabex.Libraries.SessionRequirements
 {
     /// <summary>
     /// Sends an access request for a media item and returns its identifier.

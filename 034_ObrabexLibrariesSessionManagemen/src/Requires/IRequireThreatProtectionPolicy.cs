@@ -1,6 +1,6 @@
 using Obrabex.Sdx.ClientServer.CommonData.ClientPolicies;
 
-namespace Obrabex.Libraries.SessionManagement.Requires
+namespace Obrabex.Libraries.SessionRequirements
 {
     /// <summary>
     /// Provides the threat policy

@@ -1,4 +1,7 @@
-namespace Obrabex.Libraries.SessionManagement.Requires
+using System.Threading;
+using System.Threading.Tasks;
+
+namespace Obrabex.Libraries.SessionRequirements
 {
     /// <summary>
     /// Used to retrieve a ticket for a service using a service-specific token.
@@ -12,6 +15,8 @@ namespace Obrabex.Libraries.SessionManagement.Requires
         /// in order to have one issued by the Policy Service.
         /// </summary>
         /// <returns>A JWT</returns>
-        byte[] GetTicket(string nonce, string serviceName, string returnUrl);
+        byte[] GetTicket(string nonce, string serviceName, string returnUrl = null);
+
+        Task<byte[]> GetTicketAsync(string nonce, string serviceName, string returnUrl, CancellationToken cancellationToken);
     }
 }

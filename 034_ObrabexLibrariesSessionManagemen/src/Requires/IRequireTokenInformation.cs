@@ -1,4 +1,4 @@
-namespace Obrabex.Libraries.SessionManagement.Requires
+namespace Obrabex.Libraries.SessionRequirements
 {
     /// <summary>
     /// Exposes the user principal name taken from the session token.

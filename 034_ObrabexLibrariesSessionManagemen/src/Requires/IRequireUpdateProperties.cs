@@ -1,7 +1,7 @@
 using Obrabex.Sdx.ClientServer.CSLib.cp.v1;
 using System;
 
-namespace Obrabex.Libraries.SessionManagement.Requires
+namespace Obrabex.Libraries.SessionRequirements
 {
     /// <summary>
     /// Updates media properties and removes the listed requests in one call, returning updated
@@ -9,6 +9,6 @@ namespace Obrabex.Libraries.SessionManagement.Requires
     /// </summary>
     public interface IRequireUpdateProperties
     {
-        MediaInfo UpdateProperties(MediaId id, MediaProperties properties, Guid[] requestsToDelete);
+        MediaInfo UpdateProperties(MediaId id, MediaProperties properties, Guid[] requestsToDelete = null);
     }
 }

@@ -1,6 +1,6 @@
 using Obrabex.Sdx.ClientServer.CSLib.cp.v1;
 
-namespace Obrabex.Libraries.SessionManagement.Requires
+namespace Obrabex.Libraries.SessionRequirements
 {
     /// <summary>
     /// Exposes the account details of the signed-in user.

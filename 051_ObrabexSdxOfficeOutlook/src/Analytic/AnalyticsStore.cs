@@ -1,6 +1,7 @@
 using Obrabex.Common.Diagnostics;
 using Obrabex.Libraries.SessionManagement.Analytics;
 using Obrabex.Libraries.SessionManagement.Requires;
+using Obrabex.Libraries.SessionRequirements;
 using Obrabex.Sdx.Office.Outlook.Analytic.Id;
 using System.IO;
 using Obrabex.Sdx.ClientServer.CommonData.ClientPolicies;

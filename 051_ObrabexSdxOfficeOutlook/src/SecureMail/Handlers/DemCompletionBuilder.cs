@@ -1,4 +1,5 @@
 using Obrabex.Libraries.SessionManagement.Requires;
+using Obrabex.Libraries.SessionRequirements;
 using Obrabex.Sdx.ClientServer.CommonData.ClientPolicies;
 using Obrabex.Sdx.Office.Outlook.DataContracts;
 using Obrabex.Sdx.Office.Outlook.SecureMail.Dem;
