@@ -51,7 +51,7 @@ namespace Obrabex.ControlLibraries.UserDialogs
         // provide a callback to guarantee when the prompt has closed
         public Action PromptClosing { get; set; } = delegate { };
 
-        protected override void OnSourceInitialized(EventArgs e)
+        protected override void OnSourceInitialized(System.EventArgs e)
         {
 
             base.OnSourceInitialized(e);
@@ -131,14 +131,14 @@ namespace Obrabex.ControlLibraries.UserDialogs
             // after this hook has run.
             return IntPtr.Zero;
         }
-        protected override void OnContentRendered(EventArgs e)
+        protected override void OnContentRendered(System.EventArgs e)
         {
             base.OnContentRendered(e);
             // If displayed on a monitor other than the current one, reposition such that the
             // centre is on the same monitor.
             WindowUtils.Reposition(this, _ownerWindow);
         }
-        private void OnLocationChanged(object sender, EventArgs e)
+        private void OnLocationChanged(object sender, System.EventArgs e)
         {
             // Zero means DoSizeing has not run yet, or never will on this OS. Moves raised before
             // then keep the primary-screen cap set in the constructor.

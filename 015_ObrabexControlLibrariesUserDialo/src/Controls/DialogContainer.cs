@@ -14,7 +14,7 @@ using Obrabex.ControlLibraries.UserDialogs.Mediator.Models;
 using Obrabex.ControlLibraries.UserDialogs.Models;
 using Obrabex.ControlLibraries.UserDialogs.Utils;
 using Markdig;
-using Microsoft.Expression.Interactivity.Core;
+using GalaSoft.MvvmLight.Command;
 
 namespace Obrabex.ControlLibraries.UserDialogs.Controls;
 
@@ -508,8 +508,8 @@ public class DialogContainer : BrandedControl, INotifyPropertyChanged
         // download message.
         LftFileOpenControl openFileControl = new()
         {
-            OpenExplorerCommand = new ActionCommand(FileInteractions.OpenExplorer),
-            OpenFileCommand = new ActionCommand(FileInteractions.OpenFileAction),
+            OpenExplorerCommand = new RelayCommand<object>(FileInteractions.OpenExplorer),
+            OpenFileCommand = new RelayCommand<object>(FileInteractions.OpenFileAction),
             FilePath = progress.FilePath
         };
         

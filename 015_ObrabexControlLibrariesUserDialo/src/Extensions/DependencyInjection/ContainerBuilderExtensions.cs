@@ -17,21 +17,8 @@ namespace Obrabex.ControlLibraries.UserDialogs.Extensions.DependencyInjection
         /// <returns>The container builder.</returns>
         public static ContainerBuilder AddUserDialogs(this ContainerBuilder builder)
         {
-            // Handlers
-            builder.RegisterType<IRequestHandler<DlpSecurityMessage, bool>>().As<IRequestHandler<DlpSecurityMessage, bool>>();
-            // Each handler is registered against its own closed IRequestHandler interface, one per
-            // message type, so MediatR finds exactly one handler per request.
-            builder.RegisterType<IRequestHandler<DlpQuestionMessage, bool>>().As<IRequestHandler<DlpQuestionMessage, bool>>();
-            builder.RegisterType<IRequestHandler<DlpMechanismMessage, bool>>().As<IRequestHandler<DlpMechanismMessage, bool>>();
-            builder.RegisterType<IRequestHandler<DlpInformationMessage, bool>>().As<IRequestHandler<DlpInformationMessage, bool>>();
-            builder.RegisterType<IRequestHandler<GeneralDisplayMessage, bool>>().As<IRequestHandler<GeneralDisplayMessage, bool>>();
-            builder.RegisterType<IRequestHandler<GeneralDisplayErrorMessage, bool>>().As<IRequestHandler<GeneralDisplayErrorMessage, bool>>();
-            builder.RegisterType<IRequestHandler<DlpErrorMessage, bool>>().As<IRequestHandler<DlpErrorMessage, bool>>();
-            builder.RegisterType<IRequestHandler<RbpConnectionWarningMessage, bool>>().As<IRequestHandler<RbpConnectionWarningMessage, bool>>();
-            builder.RegisterType<IRequestHandler<MessageRestrictionsMessage, bool>>().As<IRequestHandler<MessageRestrictionsMessage, bool>>();
-            builder.RegisterType<IRequestHandler<SendValidationMessage, bool>>().As<IRequestHandler<SendValidationMessage, bool>>();
-
-            // Registers the listeners and other types of this assembly as single instances
+            // Registers the listeners (each under its closed IRequestHandler/INotificationHandler interface)
+            // and the other types of this assembly as single instances
             builder.RegisterAssemblyTypes(typeof(ContainerBuilderExtensions).Assembly).AsImplementedInterfaces().SingleInstance();
 
             // Lets MediatR resolve handlers from the container at run time.

@@ -1,0 +1,9 @@
+namespace Obrabex.ControlLibraries.UserDialogs.Mediator.Receivers
+{
+    /// <summary>
+    /// Marks the listeners that answer the DLP dialog requests.
+    /// </summary>
+    public interface IDlpMessageListener
+    {
+    }
+}
