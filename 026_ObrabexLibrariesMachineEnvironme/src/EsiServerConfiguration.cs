@@ -50,18 +50,17 @@ namespace Obrabex.Libraries.MachineEnvironments
         public bool UseKerberos { get; private set; }
 
         /// <summary>
-        /// Fills this instance from the registry defaults and returns the argument unchanged, not
-        /// this instance.
+        /// Fills the given configuration from the registry defaults and returns it.
         /// </summary>
         IEsiServerConfiguration IEsiServerConfiguration.LoadDefault(IEsiServerConfiguration configuration)
         {
-            LoadDefault(this);
+            LoadDefault(configuration);
             return configuration;
         }
 
         /// <summary>
-        /// Copies the loaded values into this instance but not GcContactRequired, and throws if
-        /// Load returns null for an empty domain or a read failure.
+        /// Copies the loaded values into this instance, and throws if Load returns null for an
+        /// empty domain or a read failure.
         /// </summary>
         IEsiServerConfiguration IEsiServerConfiguration.Load(string domain)
         {
@@ -73,12 +72,13 @@ namespace Obrabex.Libraries.MachineEnvironments
             UseKerberos      = configuration.UseKerberos;
             EaFolderUrl        = configuration.EaFolderUrl;
             EaFolderDisplayName = configuration.EaFolderDisplayName;
+            GcContactRequired = configuration.GcContactRequired;
             return configuration;
         }
 
         public IEsiServerConfiguration LoadOrDefault()
         {
-            return Load(Environment.UserDomainName + "\\" + Environment.UserName) ?? LoadDefault();
+            return Load(GetDomain(Environment.UserDomainName + "\\" + Environment.UserName)) ?? LoadDefault();
         }
 
         public string EsiHost { get; set; }

@@ -110,7 +110,7 @@ namespace Obrabex.Libraries.MachineEnvironments.Cache
                     {
                         using (var cacheStream = CacheStorageStream<T>.Create(item, _factory, Configuration, this))
                         {
-                            using (var secretStream = new SecretStream(cacheStream.GetStream(), SecretStreamMode.Write, protection))
+                            using (var secretStream = protection == SecretProtection.ScopeNone ? null : new SecretStream(cacheStream.GetStream(), SecretStreamMode.Write, protection))
                             {
                                 // Serializing happens while secretStream is still open. Its
                                 // disposal runs before the cache stream moves the temp file into

@@ -10,7 +10,7 @@ namespace Obrabex.Libraries.MachineEnvironments.Cache
     public interface ICacheStorage
     {
         T Read<T>(CacheItem<T> item, SecretProtection protection) where T : class;
-        bool Write<T>(CacheItem<T> item, SecretProtection protection);
+        bool Write<T>(CacheItem<T> item, SecretProtection protection = SecretProtection.ScopeUser);
         bool Delete<T>(CacheItem<T> item);
         IEnumerable<T> ListFiles<T>(CacheItem<T> item) where T : class;
         /// <summary>
