@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Runtime.Remoting.Channels;
 using System.Runtime.Remoting.Channels.Ipc;
 using Obrabex.Sdx.ClientServer.CommonData.ClientPolicies;
-using Obrabex.Sdx.Common.IPC;
 using Obrabex.Sdx.ClientServer.CSLib.cp.v1;
 using Obrabex.Sdx.Client.Tray;
 using System.Runtime.Serialization.Formatters;
@@ -61,7 +60,8 @@ namespace Obrabex.Sdx.Common
 
       //register the channel and wire to random GUID.
       var ipcChannel = new IpcClientChannel(props, provider);
-      ChannelServices.RegisterChannel(ipcChannel, true);
+      // Mono cannot secure a channel and throws when asked to.
+      ChannelServices.RegisterChannel(ipcChannel, Type.GetType("Mono.Runtime") == null);
     }
 
     public static void ShutDown()
@@ -131,7 +131,7 @@ namespace Obrabex.Sdx.Common
 
     public string GetTrayIpcUrl(string name)
     {
-      string ipcChannel = IPCServer.GetSystemTrayIpcChannelName();
+      string ipcChannel = IpcHelper.GetSystemTrayIpcChannelName();
       return string.Format("ipc://{0}/{1}", ipcChannel, name);
     }
 

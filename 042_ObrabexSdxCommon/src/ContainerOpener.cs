@@ -274,7 +274,7 @@ namespace Obrabex.Sdx.Common
                             "Gateway error", ex);
                     }
 
-                    if(envelopeInfo.Status != EnvelopeStatus.Preparing)
+                    if(envelopeInfo.Status != EnvelopeStatus.ScanPending)
                         break;
 
                     State = ContainerOpenState.GatewayScanning;
@@ -292,7 +292,7 @@ namespace Obrabex.Sdx.Common
                     throw new OperationCanceledException();
                 }
 
-                if (envelopeInfo != null && envelopeInfo.Status == EnvelopeStatus.Ready)
+                if (envelopeInfo != null && envelopeInfo.Status == EnvelopeStatus.Success)
                 {
                     var sdxKey = Secret.FromByteArray(envelopeInfo.EnvelopeKey).Protect();
 

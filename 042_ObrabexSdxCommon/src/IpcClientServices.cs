@@ -7,8 +7,7 @@ using System.Runtime.Remoting.Channels.Ipc;
 using System.Runtime.Serialization.Formatters;
 using Obrabex.Sdx.ClientServer.CommonData.ClientPolicies;
 using Obrabex.Sdx.ClientServer.CSLib.cp.v1;
-using Obrabex.Sdx.EsiLibrary;
-using Obrabex.Sdx.SDXProject;
+using Obrabex.Sdx.Client.Tray;
 using System.Security.Principal;
 
 namespace Obrabex.Sdx.Common
@@ -58,7 +57,8 @@ namespace Obrabex.Sdx.Common
 
             var channel = new IpcClientChannel(props, clientProvider);
 
-            ChannelServices.RegisterChannel(channel, true);
+            // Mono cannot secure a channel and throws when asked to.
+            ChannelServices.RegisterChannel(channel, Type.GetType("Mono.Runtime") == null);
         }
 
         public IUserSession Session

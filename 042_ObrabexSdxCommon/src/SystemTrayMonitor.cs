@@ -1,5 +1,6 @@
 using Obrabex.Sdx.ClientServer.CSLib;
 using Obrabex.Sdx.ClientServer.CSLib.cp.v1;
+using Obrabex.Sdx.Client.Tray;
 using System;
 using System.Diagnostics;
 using System.Runtime.Remoting;
@@ -332,10 +333,7 @@ namespace Obrabex.Sdx.Common
     public class UserLoginEventsArgs : EventArgs
     {
         public bool UserSignedIn { get; private set; }
-        /// <summary>
-        /// Assumes the account info is a UserRegistrationInfo; otherwise the cast throws.
-        /// </summary>
-        public string Username { get { return ((UserRegistrationInfo)UserAccountInfo).DisplayName; } }
+        public string Username { get { return UserAccountInfo.DisplayName; } }
         public UserAccountInfo UserAccountInfo { get; private set; }
 
         public UserLoginEventsArgs(UserAccountInfo AccountInfo, bool signIn)

@@ -12,6 +12,8 @@ namespace Obrabex.Sdx.Client.Tray
 {
     public delegate void UserLoginDelegate(UserAccountInfo userAccountInfo, bool loginEvent);
 
+// Repeats of Obrabex.Sdx.Common SystemTrayMonitor, UserLoginEventsArgs and RegisteredApp (the tray takes the Common RegisteredApp): not built.
+#if CLIENT_TRAY_REPEATS
     /// <summary>
     /// All state is static. The first use of any member probes the tray once and starts a
     /// one-second poll.
@@ -306,6 +308,7 @@ namespace Obrabex.Sdx.Client.Tray
             return string.Format("id={0} assembly={1}", Id, AssemblyName);
         }
     }
+#endif
 
     public class SystemTrayNotification : MarshalByRefObject, ISystemTrayNotification
     {
