@@ -39,6 +39,7 @@ namespace Aspose.Cells
     public class Workbook : IDisposable
     {
         public Workbook(Stream stream, LoadOptions loadOptions) => throw StandIn.No();
+        public Workbook(Stream stream) => throw StandIn.No();
         public BuiltInDocumentPropertyCollection BuiltInDocumentProperties => throw StandIn.No();
         public CustomDocumentPropertyCollection CustomDocumentProperties => throw StandIn.No();
         public WorksheetCollection Worksheets => throw StandIn.No();
@@ -185,6 +186,15 @@ namespace Aspose.Cells.Properties
 
 namespace Aspose.Cells.Rendering
 {
-    /// <summary>Rendering options: none are used; the namespace is imported.</summary>
-    public class ImageOrPrintOptions { }
+    public class ImageOrPrintOptions
+    {
+        public SaveFormat SaveFormat { get; set; }
+        public bool OnePagePerSheet { get; set; }
+    }
+
+    public class WorkbookRender
+    {
+        public WorkbookRender(Workbook workbook, ImageOrPrintOptions options) => throw StandIn.No();
+        public void ToImage(Stream stream) => throw StandIn.No();
+    }
 }

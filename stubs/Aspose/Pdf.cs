@@ -18,6 +18,8 @@ namespace Aspose.Pdf
     public interface IWarningCallback { ReturnAction Warning(WarningInfo warning); }
     public class LoadOptions { public IWarningCallback WarningHandler { get; set; } }
     public class XpsLoadOptions : LoadOptions { }
+    public abstract class SaveOptions { }
+    public class XpsSaveOptions : SaveOptions { }
     public class EpubLoadOptions : LoadOptions { }
 
     public class Document : IDisposable
@@ -25,6 +27,8 @@ namespace Aspose.Pdf
         public Document() => throw StandIn.No();
         public Document(Stream input, string password) => throw StandIn.No();
         public Document(Stream input, LoadOptions options) => throw StandIn.No();
+        public Document(Stream input) => throw StandIn.No();
+        public void Save(Stream output, SaveOptions options) => throw StandIn.No();
         public DocumentInfo Info => throw StandIn.No();
         public PageCollection Pages => throw StandIn.No();
         public string Version => throw StandIn.No();
@@ -50,7 +54,20 @@ namespace Aspose.Pdf
         public double Width { get; set; }
         public double Height { get; set; }
         public bool IsLandscape { get; set; }
+        public MarginInfo Margin { get; set; } = new MarginInfo();
     }
+
+    public class MarginInfo
+    {
+        public double Left { get; set; }
+        public double Right { get; set; }
+        public double Top { get; set; }
+        public double Bottom { get; set; }
+    }
+
+    public abstract class BaseParagraph { }
+    public class Paragraphs : List<BaseParagraph> { }
+    public class Image : BaseParagraph { public Stream ImageStream { get; set; } }
 
     public class Rectangle
     {
@@ -70,7 +87,8 @@ namespace Aspose.Pdf
         public int Number => throw StandIn.No();
         public Resources Resources => throw StandIn.No();
         public PageInfo PageInfo => throw StandIn.No();
-        public Rectangle CropBox => throw StandIn.No();
+        public Rectangle CropBox { get => throw StandIn.No(); set => throw StandIn.No(); }
+        public Paragraphs Paragraphs => throw StandIn.No();
         public Rectangle GetPageRect(bool considerRotation) => throw StandIn.No();
         public void Accept(TextAbsorber visitor) => throw StandIn.No();
         public void Accept(ImagePlacementAbsorber visitor) => throw StandIn.No();

@@ -23,6 +23,7 @@ namespace Aspose.Slides
     public class Presentation : IDisposable
     {
         public Presentation(Stream stream, LoadOptions loadOptions) => throw StandIn.No();
+        public Presentation(Stream stream) => throw StandIn.No();
         public SourceFormat SourceFormat => throw StandIn.No();
         public IDocumentProperties DocumentProperties => throw StandIn.No();
         public List<IMasterSlide> Masters => throw StandIn.No();

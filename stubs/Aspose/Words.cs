@@ -44,6 +44,8 @@ namespace Aspose.Words
     public class Document : CompositeNode
     {
         public Document(Stream stream, LoadOptions loadOptions) => throw StandIn.No();
+        public Document(Stream stream) => throw StandIn.No();
+        public void Save(Stream stream, Saving.SaveOptions saveOptions) => throw StandIn.No();
         public BuiltInDocumentProperties BuiltInDocumentProperties => throw StandIn.No();
         public CustomDocumentProperties CustomDocumentProperties => throw StandIn.No();
         public bool RemovePersonalInformation { get; set; }
@@ -305,4 +307,10 @@ namespace Aspose.Words.Drawing
 
     public class Fill { public Color Color { get; set; } }
     public class Stroke { public Color Color { get; set; } }
+}
+
+namespace Aspose.Words.Saving
+{
+    public abstract class SaveOptions { }
+    public class XpsSaveOptions : SaveOptions { }
 }

@@ -2,6 +2,7 @@ using System;
 using System.Xml.Serialization;
 using Obrabex.Applications.DocumentViewer.Internal;
 using Obrabex.Common.Crypto;
+using Obrabex.Sdx.Common;
 
 namespace Obrabex.Applications.DocumentViewer
 {

@@ -58,6 +58,8 @@ namespace Obrabex.Applications.DocumentViewer
         // The engine sees the extension without dots, so getPdfLoadOptions matches "epub" and
         // "xps" as written.
         var result = await Task.Run(() => engine(ms ?? source, extension.Trim('.')));
+        if (result == ms)
+          ms = null;
 
         return result;
       }
@@ -71,8 +73,7 @@ namespace Obrabex.Applications.DocumentViewer
       }
       finally
       {
-        // With pass-through on a non-seekable source, the returned stream is this buffer, so it is
-        // already disposed when the caller gets it.
+        // The buffer is disposed unless pass-through returned it to the caller.
         if (ms != null)
           ms.Dispose();
       }
@@ -207,8 +208,8 @@ namespace Obrabex.Applications.DocumentViewer
         var image = new Image();
         page.Paragraphs.Add(image);
 
-        // The bitmap has already read this stream, so the image takes it from its current
-        // position.
+        // The bitmap has already read this stream, so it is rewound for the image.
+        source.Seek(0, SeekOrigin.Begin);
         image.ImageStream = source;
 
         using (var ms = new MemoryStream())

@@ -30,7 +30,8 @@ namespace Obrabex.Applications.DocumentViewer
     {
       var nodesNames = path.Split(new char[] { '/', '\\' }, StringSplitOptions.RemoveEmptyEntries);
 
-      INode current = root;
+      // A path from a file starts at the folder that holds it, so ".." leaves that folder.
+      INode current = root is IFileNode ? root.Parent : root;
       foreach (var nodeName in nodesNames)
       {
         if (nodeName.Equals("."))

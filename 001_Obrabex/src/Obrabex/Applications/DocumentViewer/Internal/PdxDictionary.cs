@@ -38,6 +38,11 @@ namespace Obrabex.Applications.DocumentViewer.Internal
             return null;
         }
 
+        public IEnumerable<PdxObject> Values
+        {
+            get { return _items.Values; }
+        }
+
         protected override void OnAdd(PdxObject pdxObj)
         {
             PdxName pdxName = pdxObj as PdxName;

@@ -45,7 +45,7 @@ namespace Obrabex.Applications.DocumentViewer.Internal
                     case TokenType.CloseParentheses:
                         // A ')' can only be valid inside a literal, which parseStringLiteral
                         // consumes, so reaching one here means the input is unbalanced.
-                        throw new PdxParserException("Unexpected token '(' in input string");
+                        throw new PdxParserException("Unexpected token ')' in input string");
 
                     case TokenType.OpenBracket:
                         // The nested call advances the shared reader past the matching closer, so
