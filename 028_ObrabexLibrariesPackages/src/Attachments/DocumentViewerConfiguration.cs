@@ -49,7 +49,7 @@ namespace Obrabex.Libraries.Packages.Attachments
             // The UPN is not quoted, so a value containing spaces splits into separate arguments.
             arguments.AppendFormat(" /upn {0}", mediaAccessInfo.UserInfo.UserPrincipalName);
 
-            var modes = mediaAccessInfo.RestrictionList.FirstOrDefault(x => x.Id == "VModes");
+            var modes = mediaAccessInfo.RestrictionList.FirstOrDefault(x => x.Id == "VModes")?.Value;
             // An absent VModes restriction casts to null and the /modes switch is omitted.
             if (!string.IsNullOrEmpty((string)modes))
             {

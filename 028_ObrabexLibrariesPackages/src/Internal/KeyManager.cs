@@ -31,7 +31,7 @@ public class KeyManager : IKeyRetrieval, IDisposable, IInfoProvider
 		byte[] rawData = key.Unprotect().ToArray();
 		// The first byte of the given key is skipped; the stored key is the remaining bytes, so a
 		// 33-byte input yields a 32-byte key.
-		_key = Secret.FromByteArray(rawData, 1, rawData.Length - 1).Protect();
+		_key = Secret.FromByteArray(rawData, 1, rawData.Length - 1, SecretProtection.none).Protect();
 		// The plain copy is wiped once the protected key exists, so no unprotected key bytes stay
 		// in this buffer.
 		Secret.Zeroize(rawData);

@@ -47,7 +47,7 @@ namespace Obrabex.Libraries.Packages.Models
             Classification = _mediaAccessInfo.ClassificationDisplayName;
             CreatedBy = _mediaAccessInfo.CreatorInfo;
             // When the server gives no registration time, the time of opening is used.
-            SentAt = _mediaAccessInfo.RegistrationUtc ?? DateTime.UtcNow;
+            SentAt = _mediaAccessInfo.RegistrationUtc == default ? DateTime.UtcNow : _mediaAccessInfo.RegistrationUtc;
             Sensitivity = _mediaAccessInfo.Sensitivity;
             // Anything that is not a simple message is treated as advanced.
             IsAdvancedStructure = _containerReader.IsComplexStructure() || !_containerReader.IsMessage();

@@ -84,15 +84,15 @@ namespace Obrabex.Libraries.Packages.Models
         private string Normalize()
         {
             string answer = Answer ?? string.Empty;
-            if ((Normalizations & AnswerNormalizations.UpperCase) == AnswerNormalizations.UpperCase)
+            if ((Normalizations & AnswerNormalizations.IgnoreCase) == AnswerNormalizations.IgnoreCase)
             {
                 answer = answer.ToUpperInvariant();
             }
-            if ((Normalizations & AnswerNormalizations.RemovePunctuation) == AnswerNormalizations.RemovePunctuation)
+            if ((Normalizations & AnswerNormalizations.IgnoreNonAlpha) == AnswerNormalizations.IgnoreNonAlpha)
             {
                 answer = Regex.Replace(answer, @"[^\w]", "", RegexOptions.CultureInvariant);
             }
-            if ((Normalizations & AnswerNormalizations.RemoveSpaces) == AnswerNormalizations.RemoveSpaces)
+            if ((Normalizations & AnswerNormalizations.IgnoreWhitespace) == AnswerNormalizations.IgnoreWhitespace)
             {
                 answer = Regex.Replace(answer, @"\s", "", RegexOptions.CultureInvariant);
             }

@@ -4,7 +4,7 @@ namespace Obrabex.Libraries.Packages.Providers
     /// <summary>
     /// Opens package files read-only.
     /// </summary>
-    internal sealed class StreamFactory : IStreamFactory
+    public sealed class StreamFactory : IStreamFactory
     {
         public Stream Open(string filename)
         {

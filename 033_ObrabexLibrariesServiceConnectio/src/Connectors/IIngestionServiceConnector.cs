@@ -16,6 +16,6 @@ namespace Obrabex.Libraries.ServiceConnections.Connectors
         /// <summary>
         /// Each element is a separate put request carrying its own batch of messages.
         /// </summary>
-        Task MakeRbpIngestionRequestsAsync(IEnumerable<InteractionRequest<IEnumerable<PutMessageInformation>, PutMessageResponse>> ingestionRequest, CancellationToken cancellationToken);
+        Task MakeRbpIngestionRequestsAsync(IEnumerable<InteractionRequest<IEnumerable<PutMessageInformation>, PutMessageResponse>> ingestionRequest, CancellationToken cancellationToken = default);
     }
 }

@@ -40,7 +40,7 @@ namespace Obrabex.Libraries.ServiceConnections.Connectors
         }
 
         public async Task MakeRbpIngestionRequestsAsync(IEnumerable<InteractionRequest<IEnumerable<PutMessageInformation>, PutMessageResponse>> ingestionRequest,
-            CancellationToken cancellationToken)
+            CancellationToken cancellationToken = default)
         {
             _tracer.Trace(ConnectionEventIds.IngestionRequestStartMultiple);
 

@@ -68,7 +68,7 @@ namespace Obrabex.Libraries.ServiceConnections.Executors
                     (retry, context) => retryInterval,
                     (exception, i, timeSpan, context) =>
                     {
-                        if (context["request"] is Interactions.InteractionRequest<IEnumerable<PutMessageInformation>, PutMessageResponse> interactionRequest)
+                        if (context["request"] is Interactions.InteractionRequest<AcquireIngestStateRequest, AcquireIngestStateResponse> interactionRequest)
                         {
                             interactionRequest.OnRetry(exception);
                         }

@@ -116,16 +116,16 @@ namespace Obrabex.Libraries.ServiceConnections.Logging
         GenericRequestError,
 
         [TraceEventFormat(TraceEventType.Information, "Using cached standard rbp client", 0)]
-        UsingCachedStandardRbpClient,
+        CreateNewRbpClientShouldNotCreate,
 
         [TraceEventFormat(TraceEventType.Information, "Using cached audit rbp client", 0)]
-        UsingCachedAuditRbpClient,
+        CreateNewRbpAuditClientShouldNotCreate,
 
         [TraceEventFormat(TraceEventType.Information, "Creating standard rbp client", 0)]
-        CreatingStandardRbpClient,
+        CreateNewRbpClientShouldCreate,
 
         [TraceEventFormat(TraceEventType.Information, "Creating audit rbp client", 0)]
-        CreatingAuditRbpClient,
+        CreateNewRbpAuditClientShouldCreate,
 
         [TraceEventFormat(TraceEventType.Warning, "The recipient [{0}] did not have a SMTP address", 1)]
         OpinionRecipientNoSmtp,

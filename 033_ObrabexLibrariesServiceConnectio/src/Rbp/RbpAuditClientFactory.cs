@@ -47,5 +47,5 @@ internal sealed class RbpAuditClientFactory : RbpClientFactory
     /// <summary>
     /// The middle argument from the client is ignored; only nonce and service name are forwarded.
     /// </summary>
-    private string GetTicket(string nonce, string _, string serviceName) => RequireTicket.GetTicket(nonce, serviceName);
+    private byte[] GetTicket(string nonce, string _, string serviceName) => RequireTicket.GetTicket(nonce, serviceName);
 }

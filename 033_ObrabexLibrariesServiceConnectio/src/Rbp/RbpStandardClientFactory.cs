@@ -48,6 +48,6 @@ internal sealed class RbpStandardClientFactory : RbpClientFactory
     /// Asynchronous ticket lookup; the ignored middle argument is not forwarded and null is passed
     /// for the third ticket parameter.
     /// </summary>
-    private async Task<string> GetTicket(string nonce, string _, string serviceName, CancellationToken cancel) =>
+    private async Task<byte[]> GetTicket(string nonce, string _, string serviceName, CancellationToken cancel) =>
         await RequireTicket.GetTicketAsync(nonce, serviceName, null, cancel);
 }
