@@ -9,6 +9,18 @@ using Obrabex.Sdx.ClientServer.CommonData.Eval;
 
 namespace Obrabex.Sdx.ClientServer.CommonData
 {
+    public static class HeaderHelper
+    {
+        /// <summary>Puts the header markup at the start of the HTML body (after the opening body tag, else at the start).</summary>
+        public static string InsertHtml(string html, string header, string unused = null)
+        {
+            html ??= string.Empty;
+            var body = System.Text.RegularExpressions.Regex.Match(html, @"<body\b[^>]*>", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+            var at = body.Success ? body.Index + body.Length : 0;
+            return html.Insert(at, header ?? string.Empty);
+        }
+    }
+
     public static class Constants
     {
         public static class Namespace

@@ -14,6 +14,7 @@ namespace Obrabex.Sdx.Server.Utilities
     public static class Extensions
     {
         public static bool IsNullOrEmpty(this string s) => string.IsNullOrEmpty(s);
+        public static bool IsNullOrEmpty(this byte[] data) => data == null || data.Length == 0;
         public static string NullIfEmpty(this string s) => string.IsNullOrEmpty(s) ? null : s;
         public static string IfNullOrEmpty(this string s, string other) => string.IsNullOrEmpty(s) ? other : s;
         public static string SafeTrim(this string s) => s?.Trim();
