@@ -4,6 +4,7 @@ namespace Obrabex.Libraries.Policies.Serialized
     using Obrabex.Sdx.ClientServer.CSLib.cp.v1;
     using System;
     using System.Collections.Generic;
+    using System.Xml;
     using System.Xml.Serialization;
 
     /// <summary>
@@ -95,6 +96,14 @@ namespace Obrabex.Libraries.Policies.Serialized
             }
 
             return null;
+        }
+
+        /// <summary>Decodes the policy of T's policy type, or returns null when there is none.</summary>
+        public T FindAndDecode<T>() where T : Policy
+        {
+            var policyType = Policy.GetPolicyTypeFromType(typeof(T));
+            var dom = string.IsNullOrEmpty(policyType) ? null : GetEncodedPolicy(policyType)?.MemberDOM;
+            return dom == null ? null : (T)new XmlSerializer(typeof(T)).Deserialize(new XmlNodeReader(dom));
         }
     }
 }

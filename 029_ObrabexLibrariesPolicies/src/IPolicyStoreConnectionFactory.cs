@@ -1,0 +1,9 @@
+namespace Obrabex.Libraries.Policies
+{
+    /// <summary>
+    /// Marker contract of PolicyStoreConnectionFactory; it declares no members.
+    /// </summary>
+    internal interface IPolicyStoreConnectionFactory
+    {
+    }
+}
