@@ -62,6 +62,10 @@ namespace Obrabex.ControlLibraries.Authentication.ErrorCodes
 		/// Refresh token skipped because its username differs from the mailbox; both values are
 		/// logged.
 		/// </summary>
-		[TraceEventFormat(TraceEventType.Warning, "Not using refresh token because of username mismatch token={0} mailbox={1}", 2)] TokenUsernameMismatch = 20032
+		[TraceEventFormat(TraceEventType.Warning, "Not using refresh token because of username mismatch token={0} mailbox={1}", 2)] TokenUsernameMismatch = 20032,
+		[TraceEventFormat(TraceEventType.Information, "Getting full session token succeeded", 0)] GetFullSessionTokenSucceeded = 20033,
+		[TraceEventFormat(TraceEventType.Information, "Session token check succeeded", 0)] SessionTokenCheckSucceeded = 20034,
+		[TraceEventFormat(TraceEventType.Warning, "Getting full session token failed,  Error={0}", 1)] GetFullSessionTokenFailed = 20035,
+		[TraceEventFormat(TraceEventType.Warning, "Session token check failed,  Error={0}", 1)] SessionTokenCheckFailed = 20036
 	}
 }

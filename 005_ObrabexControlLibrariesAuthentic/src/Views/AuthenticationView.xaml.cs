@@ -4,7 +4,6 @@ using Obrabex.Common.Diagnostics;
 using Obrabex.ControlLibraries.Authentication.Controls;
 using Obrabex.ControlLibraries.Authentication.ErrorCodes;
 using Obrabex.ControlLibraries.Authentication.Extensions;
-using Obrabex.ControlLibraries.Authentication.Internal;
 using Obrabex.ControlLibraries.Authentication.Services;
 using Obrabex.ControlLibraries.Authentication.Services.Providers;
 using Obrabex.ControlLibraries.Authentication.Services.Token;

@@ -72,7 +72,7 @@ namespace Obrabex.ControlLibraries.Authentication.Services.Providers
             catch (System.Security.Authentication.AuthenticationException e)
             when (e.InnerException is ConnectionPointException cpex && cpex.Is(
                       Sdx.ClientServer.CommonData.CPFaultCode.Authentication,
-                      Sdx.ClientServer.CommonData.CPFaultSubCode.RedirectSite))
+                      Sdx.ClientServer.CSLib.CPFaultSubCode.RedirectSite))
             {
                 _logger.Trace(TraceCodes.GlobalCatalogRedirect, _configuration.EsiHost,
                     cpex.Details);

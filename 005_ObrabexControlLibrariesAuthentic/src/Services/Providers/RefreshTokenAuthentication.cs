@@ -77,7 +77,7 @@ namespace Obrabex.ControlLibraries.Authentication.Services.Providers
                 // A disabled account yields a distinct fault; every other failure falls through to
                 // a signed-out UserToken.
                 if (e.InnerException is ConnectionPointException ex &&
-                    ex.CPFaultSubCode == Sdx.ClientServer.CommonData.CPFaultSubCode.AccountDisabled)
+                    ex.CPFaultSubCode == Sdx.ClientServer.CSLib.CPFaultSubCode.AccountDisabled)
                     return new Faults.EsiAccountDisabledFault(FaultSource.Create(),
                         new BoundaryFault(FaultSource.Create(), e));
             }

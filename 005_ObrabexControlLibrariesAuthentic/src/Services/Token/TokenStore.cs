@@ -23,7 +23,7 @@ namespace Obrabex.ControlLibraries.Authentication.Services.Token
 
             // The host is a path segment; a host change moves the token location rather than
             // overwriting the previous one.
-            var tokenRoot = Path.Combine(adminData, @"obrabex\6\", _serverConfiguration.EsiHost);
+            var tokenRoot = Path.Combine(adminData, "obrabex", "6", _serverConfiguration.EsiHost);
 
             return Path.Combine(tokenRoot, "refresh.token");
         }

@@ -55,9 +55,9 @@ namespace Obrabex.ControlLibraries.Authentication.Services.Token
             private set
             {
                 _secret = value;
-                // If parsing fails, _details is whatever TryParse leaves, so the derived
-                // properties may be defaults or null.
-                TokenDetails.TryParse(_secret, out _details);
+                // If parsing fails, _details falls back to empty details, so the token reads as
+                // not alive.
+                if (!TokenDetails.TryParse(_secret, out _details)) _details = new TokenDetails();
             }
         }
 
