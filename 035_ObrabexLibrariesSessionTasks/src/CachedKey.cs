@@ -102,7 +102,7 @@ namespace Obrabex.Libraries.SessionTasks
         }
 
         [XmlElement("userInfo")]
-        public Cp.UserInfo UserInfo { get; set; }
+        public Cp.UserAccountInfo UserInfo { get; set; }
 
         [XmlElement("restrictions")]
         public Cp.Restriction[] RestrictionList { get; set; }

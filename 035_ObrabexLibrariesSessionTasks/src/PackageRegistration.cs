@@ -58,7 +58,7 @@ namespace Obrabex.Libraries.SessionTasks
         // Load keys from user cache
         private void AddKeys(string upn)
         {
-            // Reads the "keycache" item stored for this user, protected with the machine key; a
+            // Reads the "keycache" item stored for this user, protected for the current user (MachineKey equals CurrentUser); a
             // null result means nothing is cached.
             var keys = _cacheStorage.Read<KeyCollection>(new CacheItem<KeyCollection>(upn, "keycache"), SecretProtection.MachineKey);
             if (keys != null)
