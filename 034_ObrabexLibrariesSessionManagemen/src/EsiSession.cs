@@ -20,12 +20,9 @@ using Obrabex.Libraries.SessionManagement.ErrorCodes;
 using Obrabex.Libraries.SessionManagement.Requires;
 using Obrabex.Libraries.SessionTasks;
 using Obrabex.Libraries.TaskManager;
-using Obrabex.Libraries.TaskManager.Extensions;
 using Obrabex.Libraries.TaskManager.Interfaces;
-using Obrabex.Libraries.TaskManager.Models;
 using Obrabex.Sdx.ClientServer.CommonData;
 using Obrabex.Sdx.ClientServer.CommonData.ClientPolicies;
-using FileInformation = Obrabex.Sdx.ClientServer.CSLib.cp.v1.FileInformation;
 using Obrabex.Sdx.ClientServer.CSLib;
 using Microsoft.Win32;
 using MediaInfo = Obrabex.Sdx.ClientServer.CSLib.cp.v1.MediaInfo;
@@ -184,7 +181,8 @@ namespace Obrabex.Libraries.SessionManagement
                 return Session.EsiPolicyStore.GetUserAccountInfo();
             }
         }
-        
+
+        public UserAccountInfo GetUserAccountInfo() => UserAccountInfo;
 
         public Uri RiskBasedProtectionServerUri => GetRiskBasedProtectionServerUri();
 
@@ -875,6 +873,7 @@ namespace Obrabex.Libraries.SessionManagement
             while (_connectivityThreadRunning)
             {
                  _maintainCreateConnectivity.Wait();
+                 if (!_connectivityThreadRunning) break;
                  // A new event and timer each round; the old timer isn't disposed, only stopped by
                  // its last successful ping.
                  _resetEvent = new ManualResetEventSlim(false);

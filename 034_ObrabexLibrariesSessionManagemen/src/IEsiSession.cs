@@ -173,6 +173,11 @@ namespace Obrabex.Libraries.SessionManagement
         /// Configures the task listener.
         /// </summary>
         void ConfigureTaskListener(EventHandler<TaskChangedEventArgs> taskManagerTaskChanged);
+
+        /// <summary>
+        /// Host of the risk based protection server, or null.
+        /// </summary>
+        string GetRiskBasedProtectionServer();
     }
 
     /// <summary>
@@ -224,6 +229,16 @@ namespace Obrabex.Libraries.SessionManagement
         /// Is Silent Authentication.
         /// </summary>
         bool IsSilentAuthentication { get; }
+
+        /// <summary>
+        /// Is the user signed in.
+        /// </summary>
+        bool IsSignedIn { get; }
+
+        /// <summary>
+        /// Host of the risk based protection server, or null.
+        /// </summary>
+        string GetRiskBasedProtectionServer();
     }
 
     /// <summary>
@@ -307,6 +322,11 @@ namespace Obrabex.Libraries.SessionManagement
         /// Gets the detail of who the current user is in terms of ESI.
         /// </summary>
         Sdx.ClientServer.CSLib.cp.v1.UserAccountInfo UserAccountInfo { get; }
+
+        /// <summary>
+        /// Same as UserAccountInfo.
+        /// </summary>
+        Sdx.ClientServer.CSLib.cp.v1.UserAccountInfo GetUserAccountInfo();
 
         //================ Task Handling ==============
 

@@ -128,9 +128,9 @@ namespace Obrabex.SystemTray
             var evt = new ManualResetEvent(false);
             Exception error = null;
             var async = SdxTrayApplicationContext.Current.AsyncOperation;
-            // The return of TryParse is ignored; restrictions keeps whatever value it receives
-            // from the parse.
-            PackageRestrictions.TryParse(previous, out restrictions);
+            // Without readable previous restrictions the dialog starts empty.
+            if (!PackageRestrictions.TryParse(previous, out restrictions))
+                restrictions = new PackageRestrictions();
             
             async.Post(
                 o =>

@@ -34,6 +34,9 @@ public class TrayIpcTests
         lock (Gate)
         {
             if (_started) return;
+            // The tray's channel name is fixed per session; 054's tests serve it too. Held until this process ends.
+            var channel = new CrossProcessLock("obrabex-sdxtray-channel");
+            AppDomain.CurrentDomain.ProcessExit += (s, e) => channel.Dispose();
             var props = new Hashtable { { "portName", IpcHelper.GetSystemTrayIpcChannelName() }, { "name", "tray-under-test" } };
             var sink = new BinaryServerFormatterSinkProvider { TypeFilterLevel = TypeFilterLevel.Full };
             ChannelServices.RegisterChannel(new IpcServerChannel(props, sink), false);

@@ -1,35 +1,60 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Threading;
 
 /// <summary>
-/// Mono keeps HKCU in one file store per user, which the test projects of 021 and 032 both write while
-/// dotnet test runs them side by side: each holds this cross-process lock (an exclusively created file).
+/// A lock across the test processes that dotnet test runs side by side, for what they share on this machine:
+/// an exclusively created file in the temp folder holding the owner's process id. A file left by a process
+/// that has gone is taken over.
 /// </summary>
-internal sealed class HkcuLock : IDisposable
+internal class CrossProcessLock : IDisposable
 {
-    private static readonly string LockFile = Path.Combine(Path.GetTempPath(), "obrabex-hkcu.lock");
+    private readonly string _file;
 
-    public HkcuLock()
+    public CrossProcessLock(string name)
     {
+        _file = Path.Combine(Path.GetTempPath(), name + ".lock");
         for (var waited = 0; ; waited += 50)
         {
             try
             {
-                new FileStream(LockFile, FileMode.CreateNew, FileAccess.Write).Dispose();
+                using (var writer = new StreamWriter(new FileStream(_file, FileMode.CreateNew, FileAccess.Write)))
+                    writer.Write(Process.GetCurrentProcess().Id);
                 return;
             }
-            catch (IOException) when (waited < 60000)
+            catch (IOException) when (waited < 600000)
             {
-                Thread.Sleep(50);
-            }
-            catch (IOException)
-            {
-                File.Delete(LockFile); // left behind by a killed run
-                waited = 0;
+                if (OwnerIsGone()) File.Delete(_file);
+                else Thread.Sleep(50);
             }
         }
     }
 
-    public void Dispose() => File.Delete(LockFile);
+    private bool OwnerIsGone()
+    {
+        try
+        {
+            Process.GetProcessById(int.Parse(File.ReadAllText(_file))).Dispose();
+            return false;
+        }
+        catch (ArgumentException)
+        {
+            return true;
+        }
+        catch (Exception)
+        {
+            return false;
+        }
+    }
+
+    public void Dispose() => File.Delete(_file);
+}
+
+/// <summary>Mono keeps HKCU in one file store per user, which several test projects write.</summary>
+internal sealed class HkcuLock : CrossProcessLock
+{
+    public HkcuLock() : base("obrabex-hkcu")
+    {
+    }
 }

@@ -1,5 +1,4 @@
 using System;
-using Obrabex.Common.Exceptions;
 using Obrabex.Libraries.SessionRequirements;
 using Obrabex.Sdx.ClientServer.CSLib.cp.v1;
 

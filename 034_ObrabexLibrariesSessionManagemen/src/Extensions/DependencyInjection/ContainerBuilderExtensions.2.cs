@@ -9,7 +9,6 @@ namespace Obrabex.Libraries.SessionManagement.Extensions.DependencyInjection
     using Obrabex.Libraries.SessionManagement.ErrorCodes;
     using Obrabex.Libraries.SessionTasks;
     using Obrabex.Libraries.TaskManager;
-    using Obrabex.Libraries.TaskManager.Tasks.Extension;
     using Libraries.Diagnostics.Logging;
 
     /// <summary>
