@@ -70,7 +70,7 @@ namespace Obrabex.ControlLibraries.PackageProperties.Services
                 // disposed; it relies on the container having already loaded its entries in Read.
                 return container.Root.Entries
                     .Where(x => x.Name.ToLowerInvariant() != "messagebody.eml")
-                    .Select(x => x as IFileNode)
+                    .OfType<IFileNode>()
                     .Select(x => new FileModel(x.Name, x.LengthUncompressed ?? 0, x.ModificationTimeUtc));
             }
         }

@@ -119,9 +119,8 @@ namespace Obrabex.ControlLibraries.PackageProperties.Models.PropertiesTab
             }
 
             // Status and Classification compare by reference, so only a shared or copied list
-            // counts as equal. A date counts when the enabled flags match, or when the dates
-            // match.
-            return PackageLabel == other.PackageLabel && RegisteredAt == other.RegisteredAt && Subject == other.Subject && Tags == other.Tags && Equals(Status, other.Status) && Equals(Classification, other.Classification) && (ValidFromEnabled == other.ValidFromEnabled || ValidFrom.Equals(other.ValidFrom)) && (ValidUntilEnabled == other.ValidUntilEnabled || ValidUntil.Equals(other.ValidUntil)) && Equals(SelectedClassification, other.SelectedClassification) && Equals(SelectedStatus, other.SelectedStatus);
+            // counts as equal. The enabled flags must match, and an enabled date must match too.
+            return PackageLabel == other.PackageLabel && RegisteredAt == other.RegisteredAt && Subject == other.Subject && Tags == other.Tags && Equals(Status, other.Status) && Equals(Classification, other.Classification) && ValidFromEnabled == other.ValidFromEnabled && (!ValidFromEnabled || ValidFrom.Equals(other.ValidFrom)) && ValidUntilEnabled == other.ValidUntilEnabled && (!ValidUntilEnabled || ValidUntil.Equals(other.ValidUntil)) && Equals(SelectedClassification, other.SelectedClassification) && Equals(SelectedStatus, other.SelectedStatus);
         }
 
         public override bool Equals(object obj)
