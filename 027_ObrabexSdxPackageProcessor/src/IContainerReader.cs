@@ -108,6 +108,9 @@ namespace Obrabex.Sdx.PackageProcessor
         /// <param name="nodeName">Node name as set in the node as set in ExtractNode.  This may sometimes be null so do not rely on it.</param>
         /// <returns>A stream</returns>
         Stream OpenNodeStream(uint nodeId, string nodeName);
+
+        /// <summary>Opens the node's default stream.</summary>
+        Stream OpenNodeStream(uint nodeId);
         
         ////////////////////////////////////////////////////////////////////////
         /// <summary>

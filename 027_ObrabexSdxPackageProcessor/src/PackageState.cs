@@ -34,6 +34,11 @@ namespace Obrabex.Sdx.PackageProcessor
         Writing,
 
         /// <summary>
+        /// Another name for <see cref="Writing"/>.
+        /// </summary>
+        Container = Writing,
+
+        /// <summary>
         /// We are encrypting and uploading to a server.  This step may be skipped by mechanisms that don't support
         /// its use.  This happens concurrently with <see cref="ErasingMedia"/> so you may have to keep track of both
         /// states being in play at once.

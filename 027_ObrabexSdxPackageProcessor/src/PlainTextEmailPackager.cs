@@ -40,7 +40,7 @@ namespace Obrabex.Sdx.PackageProcessor
             // assigned; registration happens only when mediaset upload is enabled.
             if (this.DataExchangeMechanism.Configuration.IsMediasetUploadEnabled)
             {
-                var registration = new PackageRegistration(this._packagerServices);
+                var registration = new Internal.PackageRegistration(this._packagerServices);
 
                 // The flag passed here is always true, because this line runs only when upload is
                 // enabled.
@@ -56,7 +56,7 @@ namespace Obrabex.Sdx.PackageProcessor
         {
             if (this.DataExchangeMechanism.Configuration.IsMediasetUploadEnabled)
             {
-                var registration = new PackageRegistration(this._packagerServices);
+                var registration = new Internal.PackageRegistration(this._packagerServices);
 
                 registration.Register(packageInfo, this.DataExchangeMechanism.Configuration.IsMediasetUploadEnabled);
             }

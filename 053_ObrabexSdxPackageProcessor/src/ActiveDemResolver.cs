@@ -1,4 +1,5 @@
 using Obrabex.Sdx.ClientServer.CommonData.ClientPolicies;
+using Obrabex.Sdx.ClientServer.CommonData.Eval;
 using Obrabex.Sdx.Container;
 using System;
 using System.Linq;
@@ -44,7 +45,8 @@ namespace Obrabex.Sdx.PackageProcessor
 
             // The file list is disposed when Resolve returns, so parameters.FileList must not be
             // used after this call.
-            using (IScoreFileList fileList = _demPolicy.CreateScoreFileList(parameters.Subject, parameters.EmailBody, _container, null))
+            IScoreFileList fileList = _demPolicy.CreateScoreFileList(parameters.Subject, parameters.EmailBody, _container, null);
+            using (fileList as IDisposable)
             {
                 parameters.FileList = fileList;
                 parameters.ScoreCalculator = ProgressScoreCalculator.Create(_progress, _demPolicy, _classificationPolicy);

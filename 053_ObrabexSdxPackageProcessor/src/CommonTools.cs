@@ -113,7 +113,7 @@ namespace Obrabex.Sdx.PackageProcessor
             return new SDXParameters()
             {
                 MediaId = mediaId.MediaGuid,
-                OrganizationId = mediaId.OrganizationId,
+                OrganizationId = mediaId.OrganizationId.GetValueOrDefault(),
                 ServerName = mediaId.ServerName
             };
         }

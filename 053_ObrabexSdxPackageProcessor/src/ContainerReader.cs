@@ -86,6 +86,11 @@ namespace Obrabex.Sdx.PackageProcessor
             }
         }
 
+        public Stream OpenNodeStream(uint nodeId)
+        {
+            return OpenNodeStream(nodeId, null);
+        }
+
         public Stream OpenNodeStream(uint nodeId, string streamName)
         {
             INode node = _container.Find(nodeId);

@@ -21,9 +21,14 @@ namespace Obrabex.Sdx.PackageProcessor
         /// Fills the policy's subject and message templates for the package; SHA1GUID is filled
         /// only when the template needs it and a SHA-1 hash can be found or computed.
         /// </summary>
+        public static DemTextParameters GetDemText(IPackageInfo packageInfo, DEMPolicy policy, UserAccountInfo userAccountInfo)
+        {
+            return GetDemText(packageInfo.MediaId, packageInfo, policy, userAccountInfo);
+        }
+
         public static DemTextParameters GetDemText(
             MediaId id,
-            PackageInfo packageInfo,
+            IPackageInfo packageInfo,
             DEMPolicy policy,
             UserAccountInfo userAccountInfo)
         {

@@ -1,6 +1,7 @@
 using System;
 using Obrabex.Common.Crypto;
 using Obrabex.Sdx.ClientServer.CommonData;
+using Obrabex.Sdx.ClientServer.CSLib;
 using Obrabex.Sdx.Container;
 
 namespace Obrabex.Sdx.PackageProcessor
@@ -54,7 +55,7 @@ namespace Obrabex.Sdx.PackageProcessor
                 // The first byte of the packed key gives the algorithm; the rest is the key.
                 // Example: 5 bytes give algorithm byte[0] and a 4-byte key.
                 EncryptionAlgorithm = (EncryptionAlgorithm)secretKey[0];
-                _key = Secret.FromByteArray(secretKey, 1, secretKey.Length - 1).Protect();
+                _key = Secret.FromByteArray(secretKey, 1, secretKey.Length - 1, SecretProtection.none).Protect();
                 // The plain array is wiped once it has been protected into the new secret.
                 Secret.Zeroize(secretKey);
             }

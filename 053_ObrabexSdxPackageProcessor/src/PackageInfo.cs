@@ -4,6 +4,7 @@ using System.IO;
 using System.Collections.Generic;
 
 using Obrabex.Libraries.SessionManagement;
+using Obrabex.Libraries.SessionRequirements;
 using Obrabex.Sdx.ClientServer.CommonData.ClientPolicies;
 using Obrabex.Sdx.ClientServer.CSLib;
 using Obrabex.Sdx.ClientServer.CSLib.Extensions;
@@ -15,16 +16,16 @@ using Obrabex.Common.Crypto;
 namespace Obrabex.Sdx.PackageProcessor
 {
   ///<summary>Contains information about a package waiting to be uploaded and flags to indicate the stage of the package upload process</summary>
-  public class PackageInfo
+  public class PackageInfo : IPackageInfo
   {
     ///<summary>Constructor</summary>
     ///<param name="container">The container that holds the media, asset and activity keys as well as container information</param>
     ///<param name="properties">The media properties of the package</param>
-    ///<param name="session">The ESI session</param>
-    public PackageInfo( IContainer container, MediaProperties properties, IEsiSession session )
+    ///<param name="accountInfo">The signed-in user's account details</param>
+    public PackageInfo( IContainer container, MediaProperties properties, IRequireUserAccountInfo accountInfo )
     {
-      // _session is not null-checked; only GetOfflineData uses it.
-      this._session = session;
+      // _accountInfo is not null-checked; only GetOfflineData uses it.
+      this._accountInfo = accountInfo;
       this.Container = container ?? throw new ArgumentNullException( "container" );
       this.Properties = properties ?? throw new ArgumentNullException( "properties" );
       // Contents starts empty; UpdateContents and GetOfflineData fill it in.
@@ -212,7 +213,7 @@ namespace Obrabex.Sdx.PackageProcessor
       // With no offline configuration this returns null and leaves Contents.OfflineData unchanged.
       if ( DataExchangeMechanism.Offline != null )
       {
-        var offlineInformation = new MediaOfflineInformation( this._session.Policies().GetUserAccountInfo(),
+        var offlineInformation = new MediaOfflineInformation( this._accountInfo.UserAccountInfo,
                                                               DataExchangeMechanism.Offline,
                                                               MediaId,
                                                               key,
@@ -273,7 +274,7 @@ namespace Obrabex.Sdx.PackageProcessor
 
     #region - Private fields -
 
-    readonly IEsiSession _session;
+    readonly IRequireUserAccountInfo _accountInfo;
     private int? _fileCount;
     private DEMApplication _application;
 

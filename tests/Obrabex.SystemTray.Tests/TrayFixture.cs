@@ -59,7 +59,8 @@ public sealed class TrayFixture : IDisposable
     {
         SdxTrayApplicationContext.Current.AsyncOperation.Post(o => SdxTrayApplicationContext.Current.ExitThread(), null);
         _ui.Join(5000);
-        if (_xvfb != null) { _xvfb.Kill(); _xvfb.Dispose(); }
+        // An Xvfb started here is left running: killing it while this process still holds its display crashes the host.
+        _xvfb?.Dispose();
     }
 }
 

@@ -54,7 +54,7 @@ namespace Obrabex.Sdx.PackageProcessor.Internal
         {
             // Copies only the media GUID, organization and server name; any other MediaId data
             // does not reach the container parameters.
-            return new SDXParameters { MediaId = mediaId.MediaGuid, OrganizationId = mediaId.OrganizationId, ServerName = mediaId.ServerName };
+            return new SDXParameters { MediaId = mediaId.MediaGuid, OrganizationId = mediaId.OrganizationId.GetValueOrDefault(), ServerName = mediaId.ServerName };
         }
 
         /// <summary>

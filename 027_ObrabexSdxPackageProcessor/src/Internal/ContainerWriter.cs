@@ -70,7 +70,7 @@ namespace Obrabex.Sdx.PackageProcessor.Internal
         /// <returns>An SDXParameters instance.</returns>
         private static SDXParameters mediaIdToSDXParameters(MediaId mediaId)
         {
-            return new SDXParameters { MediaId = mediaId.MediaGuid, OrganizationId = mediaId.OrganizationId, ServerName = mediaId.ServerName };
+            return new SDXParameters { MediaId = mediaId.MediaGuid, OrganizationId = mediaId.OrganizationId.GetValueOrDefault(), ServerName = mediaId.ServerName };
         }
 
         ////////////////////////////////////////////////////////////////////////
@@ -130,11 +130,12 @@ namespace Obrabex.Sdx.PackageProcessor.Internal
             if (null != offlineInfo) offlineInfo.AddExtensions(container);
             container.Write(null, outputStream, ContainerWriteOptions.Create);
 
-            // The MD5 directory hash is taken after the write, from the container as written.
+            // The SHA-256 directory hash is taken after the write, from the container as written;
+            // readers verify it against SHA-256 only.
             info.DirectoryHash = new HashInfo
             {
-                Algorithm = DEMHashAlgorithms.MD5,
-                Value = container.CalculateDirectoryHash(HashAlgorithmId.MD5),
+                Algorithm = DEMHashAlgorithms.SHA256,
+                Value = container.CalculateDirectoryHash(HashAlgorithmId.Sha256),
             };
         }
 
@@ -152,13 +153,13 @@ namespace Obrabex.Sdx.PackageProcessor.Internal
             if (null != progressInfo.StreamInfo && progressInfo.StreamInfo.Name == null)
             {
                 long doneNow = _totalDone;
-                // Bytes read are shown as provisional progress; only the authenticate and write
-                // stages add to the stored total, so reading does not count twice.
-                if (progressInfo.State == ContainerOperationState.WriteRead)
+                // Bytes read are shown as provisional progress; only the end of a stream (or a read
+                // error) adds to the stored total, so a stream does not count twice.
+                if (progressInfo.State == ContainerOperationState.Reading)
                 {
                     doneNow += progressInfo.BytesRead;
                 }
-                else if (progressInfo.State == ContainerOperationState.WriteAuthenticate || progressInfo.State == ContainerOperationState.WriteWrite)
+                else if (progressInfo.State == ContainerOperationState.EndStream || progressInfo.State == ContainerOperationState.ReadError)
                 {
                     _totalDone += progressInfo.BytesRead;
                 }
@@ -194,14 +195,12 @@ namespace Obrabex.Sdx.PackageProcessor.Internal
             var copier = new ContainerCopier(info.Container, info.DataExchangeMechanism);
             var container = copier.Copy(false, true);
 
-            // KdfStep2 is added to the policy's container algorithm, so content and header
-            // encryption both use the key-derivation variant.
-            var encrAlgorithm = info.DataExchangeMechanism.GetContainerEncryptionAlgorithm() | EncryptionAlgorithmId.KdfStep2;
+            // Budget is added to the policy's container algorithm for content and header encryption.
+            var encrAlgorithm = info.DataExchangeMechanism.GetContainerEncryptionAlgorithm() | EncryptionAlgorithmId.Budget;
 
-            container.DefaultContentsAlgorithm = new AlgorithmId(HashAlgorithmId.MD5, CompressionAlgorithmId.Deflate, encrAlgorithm);
-            // Contents are deflated while the header uses the Compliant compression setting; both
-            // use MD5 and the same encryption.
-            container.HeaderProtectionAlgorithm = new AlgorithmId(HashAlgorithmId.MD5, CompressionAlgorithmId.Compliant, encrAlgorithm);
+            // The container supports GZip (not Deflate) and readers verify SHA-256 hashes only.
+            container.DefaultContentsAlgorithm = new AlgorithmId(HashAlgorithmId.Sha256, CompressionAlgorithmId.GZip, encrAlgorithm);
+            container.HeaderProtectionAlgorithm = new AlgorithmId(HashAlgorithmId.Sha256, CompressionAlgorithmId.Uncompressed, encrAlgorithm);
 
             return container;
         }

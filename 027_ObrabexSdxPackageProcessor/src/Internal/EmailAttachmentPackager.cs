@@ -5,7 +5,6 @@ using Obrabex.Sdx.ClientServer.CommonData;
 using Obrabex.Sdx.ClientServer.CommonData.ClientPolicies;
 using Obrabex.Sdx.ClientServer.CSLib.cp.v1;
 using Obrabex.Sdx.Container;
-using Obrabex.Sdx.Container.v3;
 
 namespace Obrabex.Sdx.PackageProcessor.Internal
 {
