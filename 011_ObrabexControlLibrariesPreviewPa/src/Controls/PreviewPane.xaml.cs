@@ -51,8 +51,8 @@ namespace Obrabex.ControlLibraries.PreviewPane.Controls
         /// </summary>
         public static readonly RoutedEvent PackageDecryptionFailedEvent = EventManager.RegisterRoutedEvent("PackageDecryptionFailed", RoutingStrategy.Direct, typeof(RoutedEventHandler), typeof(PreviewPane));
         public static readonly RoutedEvent PackageDecryptionSuccessEvent = EventManager.RegisterRoutedEvent("PackageDecryptionSuccessEvent", RoutingStrategy.Direct, typeof(RoutedEventHandler), typeof(PreviewPane));
-        public static readonly RoutedEvent CopyAttachmentFailedEvent = EventManager.RegisterRoutedEvent(" CopyAttachmentFailed", RoutingStrategy.Direct, typeof(CopyAttachmentResultHandle), typeof(PreviewPane));
-        public static readonly RoutedEvent SaveAttachmentFailedEvent = EventManager.RegisterRoutedEvent(" SaveAttachmentFailed", RoutingStrategy.Direct, typeof(SaveAttachmentResultHandle), typeof(PreviewPane));
+        public static readonly RoutedEvent CopyAttachmentFailedEvent = EventManager.RegisterRoutedEvent("CopyAttachmentFailed", RoutingStrategy.Direct, typeof(CopyAttachmentResultHandle), typeof(PreviewPane));
+        public static readonly RoutedEvent SaveAttachmentFailedEvent = EventManager.RegisterRoutedEvent("SaveAttachmentFailed", RoutingStrategy.Direct, typeof(SaveAttachmentResultHandle), typeof(PreviewPane));
         public static readonly RoutedEvent OpenAttachmentFailedEvent = EventManager.RegisterRoutedEvent("OpenAttachmentFailed", RoutingStrategy.Direct, typeof(OpenAttachmentResultHandle), typeof(PreviewPane));
 
         public static readonly DependencyProperty PathToPackageProperty = DependencyProperty.Register("PathToPackage", typeof(string), typeof(PreviewPane), new PropertyMetadata(null));
@@ -77,6 +77,12 @@ namespace Obrabex.ControlLibraries.PreviewPane.Controls
         {
             add => AddHandler(OpenAttachmentFailedEvent, value);
             remove => RemoveHandler(OpenAttachmentFailedEvent, value);
+        }
+
+        public event CopyAttachmentResultHandle CopyAttachmentFailed
+        {
+            add => AddHandler(CopyAttachmentFailedEvent, value);
+            remove => RemoveHandler(CopyAttachmentFailedEvent, value);
         }
 
         public event SaveAttachmentResultHandle SaveAttachmentFailed
@@ -500,6 +506,10 @@ namespace Obrabex.ControlLibraries.PreviewPane.Controls
 
         void CheckCursorPosition()
         {
+            // Off screen (no window yet) there is no position to compare, and only a state view model has the flag.
+            if (!(ControlHost.DataContext is PreviewPaneViewModel viewModel) || PresentationSource.FromVisual(this) == null)
+                return;
+
             // Screen coordinates are used because Control.MousePosition reports the cursor in
             // screen coordinates.
             var rect = GetAbsolutePlacement(this, true);
@@ -507,9 +517,9 @@ namespace Obrabex.ControlLibraries.PreviewPane.Controls
             // ShouldShowMessage is true only while the cursor is inside the control's rectangle,
             // and it is reset on every tick.
             if (rect.Contains(new System.Windows.Point(System.Windows.Forms.Control.MousePosition.X, System.Windows.Forms.Control.MousePosition.Y)))
-                (ControlHost.DataContext as PreviewPaneViewModel).ShouldShowMessage = true;
+                viewModel.ShouldShowMessage = true;
             else
-                (ControlHost.DataContext as PreviewPaneViewModel).ShouldShowMessage = false;
+                viewModel.ShouldShowMessage = false;
         }
 
         public System.Windows.Rect GetAbsolutePlacement(FrameworkElement element, bool relativeToScreen = false)

@@ -186,10 +186,8 @@ namespace Obrabex.ControlLibraries.PreviewPane.ViewModels
             get => _received;
             set
             {
-                // The converted value is overwritten on the next line, so the stored time is
-                // always the value exactly as passed in.
-                _received = _received.ToLocalTime();
-                _received = value;
+                // Stored as local time for display.
+                _received = value.ToLocalTime();
                 OnPropertyChanged("Received");
             }
         }

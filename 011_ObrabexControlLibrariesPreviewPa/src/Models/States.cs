@@ -1,0 +1,17 @@
+namespace Obrabex.ControlLibraries.PreviewPane.Models
+{
+    /// <summary>State of a message in the message view.</summary>
+    public enum MessageState
+    {
+        Default
+    }
+
+    /// <summary>Download state of a large-file-transfer attachment; None has no progress to show.</summary>
+    public enum LftState
+    {
+        None,
+        Downloading,
+        Downloaded,
+        Error
+    }
+}
