@@ -1,0 +1,7 @@
+namespace Obrabex.ControlLibraries.Dialogs.Contracts
+{
+    public interface IDialogLauncher
+    {
+        void ShowSentPackagesDialog();
+    }
+}
