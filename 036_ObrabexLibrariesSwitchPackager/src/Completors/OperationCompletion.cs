@@ -5,8 +5,10 @@ namespace Obrabex.Libraries.SwitchPackager.Completors
 {
     public class OperationCompletion
     {
-        private static Stopwatch _stopwatch;
-        private static OperationCompletionState _reason;
+        private Stopwatch _stopwatch;
+        private OperationCompletionState _reason;
+        // The completion running on this thread, which OperationCompletionState.OperationComplete() records on.
+        [System.ThreadStatic] private static OperationCompletion _current;
 
         private OperationCompletion()
         {
@@ -18,13 +20,14 @@ namespace Obrabex.Libraries.SwitchPackager.Completors
         /// </summary>
         public static OperationCompletion Start(string operationName)
         {
-            _stopwatch = new Stopwatch();
-            _stopwatch.Start();
-            _reason = new OperationCompletionStateSuccess(operationName);
-            return new OperationCompletion();
+            var completion = new OperationCompletion { _stopwatch = new Stopwatch(), _reason = new OperationCompletionStateSuccess(operationName) };
+            completion._stopwatch.Start();
+            return _current = completion;
         }
 
         public void OperationComplete(OperationCompletionState reason) => _reason = reason;
+
+        internal static void CompleteCurrent(OperationCompletionState reason) => _current?.OperationComplete(reason);
 
         /// <summary>
         /// Stops the timer and pairs the elapsed milliseconds with the last recorded state.

@@ -217,5 +217,72 @@ namespace Obrabex.Libraries.SwitchPackager.Diagnostics
         /// </summary>
         [TraceEventFormat(TraceEventType.Verbose, "The recipient list has not been expanded, performing local expansion", 0)]
         PerformingLocalRecipientExpansion = 9034,
+
+        // Codes the Outlook add-in traces.
+        [TraceEventFormat(TraceEventType.Information, "Attaching .switch file to email", 0)]
+        AttachingSwitchFileToEmailStart = 9035,
+
+        [TraceEventFormat(TraceEventType.Verbose, "Attachment copied", 0)]
+        AttachmentCopied = 9036,
+
+        [TraceEventFormat(TraceEventType.Information, "Switch Categories ignored for label [{0}]", 1)]
+        CategorisationForLabelsIgnored = 9037,
+
+        [TraceEventFormat(TraceEventType.Information, "Switch Categories ignored", 0)]
+        CategorisationIgnored = 9038,
+
+        [TraceEventFormat(TraceEventType.Information, "Converting to switch: Message Size [Message={0}] [LFTAttachments={1}] [Total={2}] MinimumSizeKb [{3}] ExchangeLimit [{4}] ForceGatewayMode [{5}]", 6)]
+        ConvertingToSwitch = 9039,
+
+        [TraceEventFormat(TraceEventType.Information, "Creating package for mechanism type [{0}]", 1)]
+        CreatePackagePipelineOperation_Info = 9040,
+
+        [TraceEventFormat(TraceEventType.Information, "Creating package with id [{0}]", 1)]
+        CreatingPackage = 9041,
+
+        [TraceEventFormat(TraceEventType.Information, "DLP response mechanism type [{0}]", 1)]
+        DlpResponseType = 9042,
+
+        [TraceEventFormat(TraceEventType.Verbose, "Forcing recipient expansion: [{0}] recipients", 1)]
+        ForcingRecipientExpansionStart = 9043,
+
+        [TraceEventFormat(TraceEventType.Verbose, "Forced recipient expansion: [{0}] recipients", 1)]
+        ForcingRecipientExpansionEnd = 9044,
+
+        [TraceEventFormat(TraceEventType.Error, "Failed to force expand recipients [{0}]", 1)]
+        ForcingRecipientExpansionFailure = 9045,
+
+        [TraceEventFormat(TraceEventType.Information, "Showing message box", 0)]
+        GenericMessageBox = 9046,
+
+        [TraceEventFormat(TraceEventType.Error, "Invalid mapi tag format [{0}]", 1)]
+        InvalidMapiTagFormat = 9047,
+
+        [TraceEventFormat(TraceEventType.Information, "Message sent flat to [{0}] recipients", 1)]
+        MessageSentFlat = 9048,
+
+        [TraceEventFormat(TraceEventType.Verbose, "Rbp recipient expansion [Success={0}, Failed={1}, Stale={2}]", 3)]
+        RbpExpansionStats = 9049,
+
+        [TraceEventFormat(TraceEventType.Verbose, "Using Rbp recipient expansion", 0)]
+        RbpExpansionUsed = 9050,
+
+        [TraceEventFormat(TraceEventType.Warning, "Removal of fake attachment [{0}] from Outlook failed\r\n[{1}]", 2)]
+        RemovalOfFakeAttachmentsFromOutlookFailed = 9051,
+
+        [TraceEventFormat(TraceEventType.Verbose, "Retrying add of date sent", 0)]
+        RetryAddDateSent = 9052,
+
+        [TraceEventFormat(TraceEventType.Information, "Skipping as Switch is disabled for this message", 0)]
+        SwitchDisabledForItem = 9053,
+
+        [TraceEventFormat(TraceEventType.Verbose, "The recipient list has not been expanded, performing local expansion", 0)]
+        UsingLocalRecipientExpansion = 9054,
+
+        [TraceEventFormat(TraceEventType.Verbose, "Performing SwitchId Check Sender is [{0}]: and Switch user is: [{1}]", 2)]
+        ValidateSwitchIdCheck = 9055,
+
+        [TraceEventFormat(TraceEventType.Verbose, "SwitchId passed", 0)]
+        ValidateSwitchIdCheckSuccess = 9056,
     }
 }

@@ -12,5 +12,8 @@ namespace Obrabex.Libraries.SwitchPackager.Completors.States
 
         public abstract int Code { get; }
         public abstract string OperationName { get; }
+
+        /// <summary>Records this state on the operation running on this thread.</summary>
+        public void OperationComplete() => OperationCompletion.CompleteCurrent(this);
     }
 }

@@ -6,6 +6,7 @@ using Obrabex.Libraries.SwitchPackager.Creators;
 using Obrabex.Libraries.SwitchPackager.Diagnostics;
 using Obrabex.Libraries.SwitchPackager.EmailPackageTypes;
 using Obrabex.Libraries.SwitchPackager.SwitchPackages;
+using Obrabex.Sdx.PackageProcessor.Internal;
 
 namespace Obrabex.Libraries.SwitchPackager.Extensions.DependencyInjection
 {
@@ -28,6 +29,8 @@ namespace Obrabex.Libraries.SwitchPackager.Extensions.DependencyInjection
             builder.Register(b => b.Resolve<ITraceFactory>().Create<SwitchPackagerTraceCodes>("Obrabex.Libraries.SwitchPackager"))
                 .As<ITraceSource<SwitchPackagerTraceCodes>>()
                 .SingleInstance();
+            // The packagers this part creates resolve IPackagerServices/IMailProvider through BasePackager.Locator.
+            builder.RegisterBuildCallback(scope => BasePackager.Locator ??= new AutofacServiceLocator(scope));
 
             return builder;
         }

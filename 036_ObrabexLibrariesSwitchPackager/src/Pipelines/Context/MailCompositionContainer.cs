@@ -1,5 +1,4 @@
 using Obrabex.Libraries.DemProcessor.Factories;
-using Obrabex.Libraries.SwitchPackager.Pipelines.Context.Interfaces;
 using Obrabex.Sdx.ClientServer.CommonData.ClientPolicies;
 using Obrabex.Sdx.Container;
 using System;
