@@ -1,3 +1,4 @@
+using Obrabex.ControlLibraries.DialogViews;
 using System.Collections.Generic;
 using System.Linq;
 using Obrabex.ControlLibraries.DialogViews.Data;

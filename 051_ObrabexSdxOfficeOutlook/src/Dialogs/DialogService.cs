@@ -1,3 +1,4 @@
+using Obrabex.Sdx.Office.Outlook.Wrappers.Interfaces;
 using System;
 using System.Linq;
 using System.Runtime.InteropServices;
@@ -10,7 +11,7 @@ using Obrabex.Sdx.Office.Outlook.Legacy;
 using Obrabex.Sdx.PackageProcessor;
 using Obrabex.Sdx.Office.Outlook.Wrappers;
 using Obrabex.Sdx.ClientServer.CommonData.ClientPolicies;
-using Obrabex.ControlLibraries.DynamicTextControl.FileReaderCache;
+using Obrabex.ControlLibraries.DynamicTextControl;
 using ClassificationModels = Obrabex.ControlLibraries.DialogViews.Models;
 
 namespace Obrabex.Sdx.Office.Outlook.Dialogs

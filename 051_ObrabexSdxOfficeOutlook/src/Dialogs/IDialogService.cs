@@ -1,3 +1,4 @@
+using Obrabex.Sdx.Office.Outlook.Wrappers.Interfaces;
 using System.Collections.Generic;
 using System.ComponentModel;
 using Obrabex.ControlLibraries.DialogViews.Models;

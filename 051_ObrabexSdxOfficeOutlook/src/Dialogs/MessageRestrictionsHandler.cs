@@ -1,3 +1,4 @@
+using Obrabex.Sdx.Office.Outlook.Wrappers.Interfaces;
 using Obrabex.ControlLibraries.DialogViews;
 using Obrabex.ControlLibraries.ViewHost.Services;
 using Obrabex.Sdx.Office.Outlook.Wrappers;

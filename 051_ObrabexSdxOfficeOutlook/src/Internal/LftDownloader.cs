@@ -1,3 +1,4 @@
+using Obrabex.ControlLibraries.PreviewPane.Models;
 using Optional;
 using Obrabex.ControlLibraries.DynamicTextControl;
 using Obrabex.ControlLibraries.SecureMail;

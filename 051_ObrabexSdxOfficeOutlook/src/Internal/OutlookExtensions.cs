@@ -7,6 +7,7 @@ using Obrabex.Sdx.Mail.Headers;
 using Obrabex.Sdx.Office.Outlook.DataContracts;
 using Obrabex.Sdx.PackageProcessor;
 using Microsoft.Office.Interop.Outlook;
+using Recipient = Obrabex.Sdx.Office.Outlook.DataContracts.Recipient;
 
 namespace Obrabex.Sdx.Office.Outlook.Internal
 {

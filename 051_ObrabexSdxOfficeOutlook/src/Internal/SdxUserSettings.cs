@@ -1,3 +1,4 @@
+using Obrabex.Libraries.MachineEnvironments.Settings;
 using System;
 using System.Collections.Generic;
 using System.IO;

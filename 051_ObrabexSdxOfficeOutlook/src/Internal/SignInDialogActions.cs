@@ -1,6 +1,6 @@
 using System.Diagnostics;
 using System.Windows.Forms;
-using Obrabex.ControlLibraries.DynamicTextControl.FileReaderCache;
+using Obrabex.ControlLibraries.DynamicTextControl;
 using Obrabex.Sdx.ClientServer.CSLib;
 
 namespace Obrabex.Sdx.Office.Outlook.Internal

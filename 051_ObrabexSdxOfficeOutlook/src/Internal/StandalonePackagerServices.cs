@@ -1,7 +1,6 @@
 using System;
 using Obrabex.Common.Crypto;
 using Obrabex.Libraries.SessionManagement;
-using Obrabex.Libraries.SessionManagement.Interfaces;
 using Obrabex.Libraries.SessionTasks;
 using Obrabex.Sdx.ClientServer.CommonData;
 using Obrabex.Sdx.ClientServer.CSLib;
@@ -12,7 +11,7 @@ using Obrabex.Sdx.Office.Outlook.SecureMail.Mediator.Listeners;
 using Obrabex.Sdx.Office.Outlook.SecureMail.Tasks;
 using Obrabex.Sdx.PackageProcessor;
 using ServiceConnection = Obrabex.Sdx.ClientServer.CSLib.ServiceConnection;
-using Obrabex.ControlLibraries.DynamicTextControl.FileReaderCache;
+using Obrabex.ControlLibraries.DynamicTextControl;
 
 namespace Obrabex.Sdx.Office.Outlook.Internal
 {

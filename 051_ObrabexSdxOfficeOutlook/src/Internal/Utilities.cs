@@ -84,7 +84,7 @@ namespace Obrabex.Sdx.Office.Outlook.Internal
             return utcDate?.ToLocalTime().ToString("dd MMM yyyy HH:mm") ?? String.Empty;
         }
 
-        public static string UserInfoToDisplayString(UserInfo userInfo, bool addOrganization)
+        public static string UserInfoToDisplayString(UserAccountInfo userInfo, bool addOrganization)
         {
             var suffix = new StringBuilder();
             suffix.Append(userInfo.DisplayName);

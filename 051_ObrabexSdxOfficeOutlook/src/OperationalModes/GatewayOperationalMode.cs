@@ -12,7 +12,6 @@ using Obrabex.Sdx.Office.Outlook.Diagnostics;
 using Obrabex.Sdx.Office.Outlook.Internal;
 using Obrabex.Sdx.Office.Outlook.Internal.Interfaces;
 using Obrabex.Sdx.Office.Outlook.Legacy;
-using Obrabex.Sdx.Office.Outlook.Modules;
 using Obrabex.Sdx.Office.Outlook.SecureMail;
 using Obrabex.Sdx.Office.Outlook.SecureMail.Dem;
 using Obrabex.Sdx.Office.Outlook.SecureMail.Dem.Completors;

@@ -6,7 +6,6 @@ using Obrabex.Sdx.Container;
 using Obrabex.Sdx.Office.Outlook.Diagnostics;
 using Obrabex.Sdx.Office.Outlook.Internal;
 using Obrabex.Sdx.Office.Outlook.Internal.Interfaces;
-using Obrabex.Sdx.Office.Outlook.Modules;
 using Obrabex.Sdx.Office.Outlook.SecureMail.Dem;
 using Obrabex.Sdx.Office.Outlook.SecureMail.Dem.Completors;
 using Obrabex.Sdx.Office.Outlook.SecureMail.Handlers;

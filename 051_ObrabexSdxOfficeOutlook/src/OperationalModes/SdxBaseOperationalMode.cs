@@ -1,3 +1,4 @@
+using Obrabex.Sdx.Office.Outlook.SecureMail.Headers;
 namespace Obrabex.Sdx.Office.Outlook.OperationalModes
 {
     using AddinExpress.MSO;
@@ -5,7 +6,6 @@ namespace Obrabex.Sdx.Office.Outlook.OperationalModes
     using Obrabex.Common.Diagnostics;
     using Obrabex.ControlLibraries.DynamicTextControl;
     using Obrabex.ControlLibraries.SecureMail.Windows;
-    using Obrabex.ControlLibraries.UserDialogs.DataModel;
     using Obrabex.ControlLibraries.UserDialogs.Mediator.Models;
     using Obrabex.libraries.OutlookDeveloperFramework.Com;
     using Obrabex.Sdx.ClientServer.CommonData.ClientPolicies;
@@ -19,18 +19,13 @@ namespace Obrabex.Sdx.Office.Outlook.OperationalModes
     using Obrabex.Sdx.Office.Outlook.Internal.Interfaces;
     using Obrabex.Sdx.Office.Outlook.Mapi;
     using Obrabex.Sdx.Office.Outlook.Properties;
-    using Obrabex.Sdx.Office.Outlook.Registrar;
     using Obrabex.Sdx.Office.Outlook.SecureMail;
     using Obrabex.Sdx.Office.Outlook.SecureMail.Mediator.Listeners;
     using Obrabex.Sdx.Office.Outlook.SecureMail.Tasks;
     using Obrabex.Sdx.Office.Outlook.SecureMail.ViewModels;
-    using Obrabex.Sdx.Office.Outlook.Services;
     using Obrabex.Sdx.Office.Outlook.Views;
     using Obrabex.Sdx.Office.Outlook.Wrappers;
     using Obrabex.Sdx.Office.Outlook.Wrappers.Interfaces;
-    using Obrabex.Sdx.Office.Outlook.Wrappers.ViewModels;
-    using Obrabex.Sdx.ServiceClient;
-    using Obrabex.Sdx.UI.Core;
     using GalaSoft.MvvmLight.Messaging;
     using Obrabex.Sdx.Office.Outlook.SecureMail.Mediator.Messages;
     using Microsoft.Office.Interop.Outlook;
@@ -46,7 +41,6 @@ namespace Obrabex.Sdx.Office.Outlook.OperationalModes
     using Microsoft.Office.Interop.Outlook;
     using Task = System.Threading.Tasks.Task;
     using Obrabex.Libraries.SessionManagement;
-    using Obrabex.Sdx.Office.Outlook.RemoteLogging.Internal.Loggers;
     using CommonServiceLocator;
 
     internal abstract partial class SdxBaseOperationalMode : IOperationalMode, ITaskHardDelete

@@ -1,11 +1,9 @@
 using System;
 using System.Linq;
 using AddinExpress.MSO;
-using Obrabex.Common.Diagnostics.Logging;
 using Obrabex.libraries.OutlookDeveloperFramework.Com;
 using Obrabex.libraries.OutlookDeveloperFramework.Extensions;
 using Obrabex.Libraries.Ingestion.Models;
-using Obrabex.Libraries.ProtectCore.MailMessage;
 using Obrabex.Sdx.Office.Outlook.Internal;
 using Obrabex.Sdx.Office.Outlook.RiskBasedProtection.Ingestion.V2;
 using Microsoft.Office.Interop.Outlook;

@@ -1,4 +1,3 @@
-using Obrabex.Libraries.SessionManagement.Contracts;
 
 namespace Obrabex.Sdx.Office.Outlook.SecureMail
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using Obrabex.Sdx.Container;
-using Obrabex.Sdx.Office.Outlook.SecureMail.IO;
 using Obrabex.Sdx.PackageProcessor;
 
 namespace Obrabex.Sdx.Office.Outlook.SecureMail

@@ -3,14 +3,11 @@ namespace Obrabex.Sdx.Office.Outlook.SecureMail
     using System;
     using System.Collections.Generic;
     using Obrabex.Sdx.ClientServer.CommonData.ClientPolicies;
-    using Obrabex.Sdx.Office.Outlook.Logging.UserActions;
-    using Obrabex.Sdx.Office.Outlook.Messaging;
     using Obrabex.Sdx.Office.Outlook.RiskBasedProtection;
     using Obrabex.Sdx.Office.Outlook.RiskBasedProtection.Builders;
     using Obrabex.Sdx.Office.Outlook.RiskBasedProtection.Contract;
     using Obrabex.Sdx.Office.Outlook.RiskBasedProtection.Messages;
     using Obrabex.Sdx.Rbp.Client.Models;
-    using Obrabex.Sdx.UI.HtmlWebTools.Extensions;
     using Newtonsoft.Json;
     using System.Threading.Tasks;
     using Obrabex.Libraries.Diagnostics;

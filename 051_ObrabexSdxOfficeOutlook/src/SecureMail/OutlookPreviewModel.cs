@@ -1,3 +1,4 @@
+using Obrabex.ControlLibraries.PreviewPane.Models;
 using System;
 using System.IO;
 using System.Threading;

@@ -5,12 +5,6 @@ using Obrabex.Sdx.ClientServer.CommonData.ClientPolicies;
 using Obrabex.Sdx.ClientServer.CommonData.Search;
 using Obrabex.Sdx.ClientServer.CSLib;
 using Obrabex.Sdx.ClientServer.CSLib.cp.v1;
-using Obrabex.Sdx.Security.MediaManagement;
-using Obrabex.Sdx.Security.PolicyManagement;
-using Obrabex.Sdx.Security.ServiceAccess;
-using Obrabex.Sdx.Security.UserManagement;
-using Rbp = Obrabex.Sdx.Security.Authentication.Rbp;
-using Search = Obrabex.Sdx.Security.UserManagement.Search;
 using Obrabex.Sdx.Office.Outlook.Diagnostics;
 using Obrabex.Sdx.Office.Outlook.SecureMail.Interfaces;
 

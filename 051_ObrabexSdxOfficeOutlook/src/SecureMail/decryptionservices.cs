@@ -1,16 +1,12 @@
 namespace Obrabex.Sdx.Office.Outlook.SecureMail
 {
     using System;
-    using Obrabex.Libraries.Transfers.Enums;
     using Obrabex.Sdx.ClientServer.CommonData;
     using Obrabex.Sdx.ClientServer.CSLib;
     using Obrabex.Sdx.ClientServer.CSLib.cp.v1;
     using Obrabex.Sdx.ClientServer.CSLib.Extensions;
-    using Obrabex.Sdx.ClientServer.CSLib.share.v2;
     using Obrabex.Sdx.Container;
-    using Obrabex.Sdx.Office.Outlook.Logging.SecureMail;
     using Obrabex.Sdx.Office.Outlook.Properties;
-    using Obrabex.Sdx.Office.Outlook.SecureMail.ContainerHandling;
     using Obrabex.Sdx.Office.Outlook.SecureMail.Interfaces;
     using Obrabex.Sdx.PackageProcessor;
     using Obrabex.Sdx.Server.Utilities;

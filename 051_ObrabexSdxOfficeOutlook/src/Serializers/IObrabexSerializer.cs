@@ -1,4 +1,3 @@
-using Obrabex.Sdx.Office.Outlook.Service;
 
 namespace Obrabex.Sdx.Office.Outlook.Serializers
 {

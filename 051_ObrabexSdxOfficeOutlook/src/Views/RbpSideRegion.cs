@@ -9,7 +9,6 @@ namespace Obrabex.Sdx.Office.Outlook.Views
     using AddinExpress.OL;
     using AddinExpress.OL.Regions;
     using AddinExpress.OL.Regions.Wrapper;
-    using Obrabex.ControlLibraries.RiskBasedProtection;
     using Obrabex.Sdx.Office.Outlook.Analytic.Context;
     using Obrabex.Sdx.Office.Outlook.Diagnostics;
     using Obrabex.Sdx.Office.Outlook.DataContracts;
@@ -18,13 +17,11 @@ namespace Obrabex.Sdx.Office.Outlook.Views
     using Obrabex.Sdx.Office.Outlook.RiskBasedProtection.Messages;
     using Obrabex.Sdx.Office.Outlook.SecureMail.Messages;
     using Obrabex.Sdx.Office.Outlook.Wrappers.Interfaces;
-    using Obrabex.Sdx.Office.Outlook.Wrappers.Items;
     using Obrabex.Sdx.Server.Utilities;
     using Obrabex.Sdx.Server.Utilities.Storage;
     using GalaSoft.MvvmLight.Messaging;
     using Application = Microsoft.Office.Interop.Outlook.Application;
     using MailItem = Microsoft.Office.Interop.Outlook.MailItem;
-    using Obrabex.ControlLibraries.RiskBasedProtection.Models;
     using Obrabex.Libraries.Configuration.PolicySettings;
 
     /// <summary>

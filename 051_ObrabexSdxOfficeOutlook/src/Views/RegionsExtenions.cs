@@ -3,7 +3,7 @@ using Microsoft.Office.Interop.Outlook;
 using Obrabex.libraries.OutlookDeveloperFramework.Com;
 using Explorer = Microsoft.Office.Interop.Outlook.Explorer;
 using Obrabex.Sdx.Office.Outlook.Internal;
-using Obrabex.Sdx.Office.Outlook.Wrappers;
+using Obrabex.Sdx.Office.Outlook.Wrappers.Interfaces;
 
 
 namespace Obrabex.Sdx.Office.Outlook.Views
@@ -26,7 +26,7 @@ namespace Obrabex.Sdx.Office.Outlook.Views
                 {
                     if (item != null && item.Resource != null)
                     {
-                        return Globals.SwitchAddin.OperationalMode.GetWrapperForItem(item.Resource);
+                        return Globals.SwitchAddin.OperationalMode.GetWrapperForItem(item.Resource).As<ISdxItemWrapper>();
                     }
                 }
             }
@@ -38,7 +38,7 @@ namespace Obrabex.Sdx.Office.Outlook.Views
                 // Inline response is checked only where the installed Outlook supports it.
                 if (OutlookFeatures.SupportsInlineRepsonse() && explorer != null && explorer.ActiveInlineResponse != null)
                 {
-                    return Globals.SwitchAddin.OperationalMode.GetWrapperForItem(explorer.ActiveInlineResponse);
+                    return Globals.SwitchAddin.OperationalMode.GetWrapperForItem(explorer.ActiveInlineResponse).As<ISdxItemWrapper>();
                 }
             }
 

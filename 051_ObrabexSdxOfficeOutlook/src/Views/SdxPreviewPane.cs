@@ -1,3 +1,4 @@
+using Obrabex.ControlLibraries.PreviewPane.Events;
 namespace Obrabex.Sdx.Office.Outlook.Views
 {
     using AddinExpress.OL;
@@ -18,15 +19,10 @@ namespace Obrabex.Sdx.Office.Outlook.Views
     using Obrabex.Sdx.Office.Outlook.Internal;
     using Obrabex.Sdx.Office.Outlook.SecureMail;
     using Obrabex.Sdx.Office.Outlook.SecureMail.Interfaces;
-    using Obrabex.Sdx.Office.Outlook.SecureMail.IO;
     using Obrabex.Sdx.Office.Outlook.SecureMail.LargeFileTransfer;
     using Obrabex.Sdx.Office.Outlook.SecureMail.Mediator.Emitters.LftEmitters;
     using Obrabex.Sdx.Office.Outlook.SecureMail.Mediator.Listeners;
     using Obrabex.Sdx.Office.Outlook.SecureMail.Mediator.Messages.Lft;
-    using Obrabex.Sdx.Office.Outlook.SecureMail.Mediator.Messages.MailItems.Preview;
-    using Obrabex.Sdx.Office.Outlook.SecureMail.Mediator.Messages.MailItems.Reply;
-    using Obrabex.Sdx.Office.Outlook.SecureMail.Mediator.Messages.MailItems.Update;
-    using Obrabex.Sdx.Office.Outlook.SecureMail.Mediator.Messages.Switch;
     using Obrabex.Sdx.Office.Outlook.SecureMail.ViewModels;
     using Obrabex.Sdx.Office.Outlook.Wrappers.Interfaces;
     using Obrabex.Sdx.PackageProcessor;

@@ -7,7 +7,6 @@ namespace Obrabex.Sdx.Office.Outlook.Views
     using System.Runtime.InteropServices;
     using System.Windows.Forms;
     using Analytic.Context;
-    using Bootstrapper;
     using ControlLibraries.SecureMail;
     using ControlLibraries.SecureMail.Controls;
     using ControlLibraries.SecureMail.ViewModels;
@@ -15,7 +14,6 @@ namespace Obrabex.Sdx.Office.Outlook.Views
     using libraries.OutlookDeveloperFramework.Com;
     using Microsoft.Office.Interop.Outlook;
     using SecureMail;
-    using Wrappers.Events;
     using Wrappers.Interfaces;
     using Exception = System.Exception;
     using MailItem = Microsoft.Office.Interop.Outlook.MailItem;

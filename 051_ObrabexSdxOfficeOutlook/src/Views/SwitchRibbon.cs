@@ -1,3 +1,4 @@
+using Obrabex.Sdx.Office.Outlook.SecureMail.Headers;
 using Obrabex.Libraries.Bootstrapper;
 using Obrabex.Libraries.Core;
 using Obrabex.Libraries.HealthCentre.Diagnostics;
@@ -35,7 +36,6 @@ using Obrabex.Libraries.Configuration.PolicySettings;
 using Obrabex.Libraries.Registrar.Contract;
 using Obrabex.Libraries.ServiceConnections.Rbp;
 using CommonServiceLocator;
-using Obrabex.Libraries.ServiceConnections.Rbp.Messages;
 using Obrabex.Libraries.Registrar.ThemeKeys;
 using Obrabex.Libraries.TaskManager;
 using Obrabex.Sdx.Office.Outlook.Analytic.Journey;

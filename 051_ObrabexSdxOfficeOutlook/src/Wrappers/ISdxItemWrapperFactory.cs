@@ -1,4 +1,3 @@
-using Obrabex.Sdx.Office.Outlook.SecureMail.AttachmentHandling;
 using Obrabex.Sdx.Office.Outlook.Wrappers.Interfaces;
 
 namespace Obrabex.Sdx.Office.Outlook.Wrappers

@@ -1,3 +1,4 @@
+using Obrabex.Sdx.Office.Outlook.SecureMail.Headers;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -1,5 +1,4 @@
 using Autofac;
-using Bootstrapper;
 using Obrabex.Common.Diagnostics;
 using Obrabex.ControlLibraries.DynamicTextControl;
 using Obrabex.ControlLibraries.DynamicTextControl.Contract;
@@ -154,11 +153,11 @@ namespace Obrabex.Sdx.Office.Outlook.Extensions.DependencyInjection
 			// Scans the Bootstrapper assembly and registers every closed INotificationHandler
 			// implementation for MediatR. Handlers defined in other assemblies are not picked up
 			// by this line.
-			builder.RegisterAssemblyTypes(typeof(Bootstrapper.Bootstrapper).Assembly).AsClosedTypesOf(typeof(INotificationHandler<>));
+			builder.RegisterAssemblyTypes(typeof(Obrabex.Sdx.Office.Outlook.Bootstrapper).Assembly).AsClosedTypesOf(typeof(INotificationHandler<>));
 
 			// Same scan for request handlers. A request type that has no closed IRequestHandler in
 			// that assembly has no handler to resolve.
-			builder.RegisterAssemblyTypes(typeof(Bootstrapper.Bootstrapper).Assembly).AsClosedTypesOf(typeof(IRequestHandler<,>));
+			builder.RegisterAssemblyTypes(typeof(Obrabex.Sdx.Office.Outlook.Bootstrapper).Assembly).AsClosedTypesOf(typeof(IRequestHandler<,>));
 
 			builder.RegisterType<SuppressionState>().As<ISuppressionState>().SingleInstance();
 

@@ -2,11 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Obrabex.Sdx.Office.Outlook.Diagnostics;
-using Obrabex.Sdx.Office.Outlook.EmailReply;
 using Obrabex.Sdx.Office.Outlook.Internal;
 using Obrabex.Sdx.Office.Outlook.Wrappers;
 using Obrabex.Sdx.Office.Outlook.Wrappers.Interfaces;
-using Obrabex.Sdx.Office.Outlook.Wrappers.InternalMessages;
 
 namespace Obrabex.Sdx.Office.Outlook.OperationalModes.EmailManagement
 {

@@ -1,7 +1,7 @@
+using Obrabex.Sdx.Office.Outlook.SecureMail.Headers;
 using Obrabex.Sdx.Office.Outlook.Internal;
 using Obrabex.Sdx.Office.Outlook.Mapi;
 using Obrabex.Sdx.Office.Outlook.SecureMail;
-using Obrabex.Sdx.Office.Outlook.Serialization;
 using Obrabex.Sdx.Office.Outlook.Wrappers.Interfaces;
 using Obrabex.Sdx.Office.Outlook.OperationalModes.Outlook;
 using Obrabex.ControlLibraries.Authentication.Services;

@@ -4,7 +4,6 @@ using System.Linq;
 using Obrabex.ControlLibraries.DynamicTextControl;
 using Obrabex.Libraries.SwitchPackager.Preparation;
 using Obrabex.Sdx.ClientServer.CommonData.ClientPolicies;
-using Obrabex.Sdx.Office.Outlook.ControlLibraries.StandardControls.MdiSendOutLook;
 using Obrabex.Sdx.Office.Outlook.Diagnostics;
 using Obrabex.Sdx.Office.Outlook.Internal.Mapi;
 using Obrabex.Sdx.Office.Outlook.SecureMail;

@@ -3,6 +3,7 @@ using Obrabex.Sdx.ClientServer.CSLib.cp.v1;
 using Obrabex.Sdx.Office.Outlook.DataContracts;
 using Obrabex.Sdx.Office.Outlook.SecureMail.Tasks;
 using Microsoft.Office.Interop.Outlook;
+using Recipient = Obrabex.Sdx.Office.Outlook.DataContracts.Recipient;
 
 namespace Obrabex.Sdx.Office.Outlook.Pipeline.Builders
 {

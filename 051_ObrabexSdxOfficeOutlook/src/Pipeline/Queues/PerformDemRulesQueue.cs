@@ -1,6 +1,5 @@
 using Obrabex.Libraries.Configuration.PolicySettings;
 using Obrabex.Libraries.SwitchPackager.Pipelines;
-using Obrabex.Sdx.Office.Outlook.Pipeline.Queues.Locking;
 using Obrabex.Sdx.Office.Outlook.DataContracts;
 using Obrabex.Sdx.ClientServer.CommonData.ClientPolicies;
 

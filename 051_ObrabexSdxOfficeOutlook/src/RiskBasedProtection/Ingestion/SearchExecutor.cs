@@ -1,3 +1,5 @@
+using Obrabex.Libraries.Ingestion.Contract;
+using IHandleIngestionProcessEvent = Obrabex.Libraries.Ingestion.Contract.IHandleIngestionProcessEvent;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -13,10 +15,10 @@ using Obrabex.Libraries.IngestionLibrary.Contract;
 using Obrabex.Libraries.IngestionLibrary.Models;
 using Obrabex.Sdx.Office.Outlook.Diagnostics;
 using Obrabex.Sdx.Server.Utilities;
-using Outlook = Microsoft.Office.Interop.Outlook;
 
 namespace Obrabex.Sdx.Office.Outlook.RiskBasedProtection.Ingestion
 {
+	using Outlook = Microsoft.Office.Interop.Outlook;
 	/// <summary>
 	/// Ingests sent mail one day at a time: each call to PerformSearch consumes one queued date and
 	/// forwards that day's messages to every processor.

@@ -6,7 +6,6 @@ namespace Obrabex.Sdx.Office.Outlook.RiskBasedProtection.Ingestion
     using Obrabex.Sdx.ClientServer.CommonData.ClientPolicies;
     using Obrabex.Sdx.Office.Outlook.Diagnostics;
     using Obrabex.Sdx.Office.Outlook.RiskBasedProtection.Contract;
-    using Obrabex.Sdx.Office.Outlook.SecureMail.Ingestion;
     using Obrabex.Libraries.Diagnostics;
     using Obrabex.Libraries.IngestionLibrary.Contract;
     using Microsoft.Office.Interop.Outlook;

@@ -1,9 +1,7 @@
 namespace Obrabex.Sdx.Office.Outlook.SecureMail.Dem
 {
-    using Obrabex.Libraries.Transfers.Enums;
     using Obrabex.Sdx.ClientServer.CommonData.ClientPolicies;
     using Obrabex.Sdx.Office.Outlook.Legacy;
-    using Obrabex.Sdx.Office.Outlook.Logging.SecureMail;
     using Obrabex.Sdx.Office.Outlook.Properties;
 
 

@@ -1,5 +1,4 @@
 using Obrabex.ControlLibraries.Dialogs;
-using Obrabex.ControlLibraries.StandardControls.Dialogs;
 using Obrabex.Libraries.SessionRequirements;
 using Obrabex.Sdx.ClientServer.CommonData.ClientPolicies;
 using Obrabex.Sdx.Office.Outlook.SecureMail.Mediator.Emitters.DialogEmitters;

@@ -2,7 +2,6 @@ using Obrabex.Sdx.ClientServer.CSLib;
 using Obrabex.Sdx.ClientServer.CSLib.cp.v1;
 using Obrabex.Sdx.ClientServer.CommonData.ClientPolicies;
 using Obrabex.Sdx.ClientServer.CommonData.Search;
-using Obrabex.Sdx.Office.Outlook.Configuration;
 
 namespace Obrabex.Sdx.Office.Outlook.SecureMail.Interfaces
 {

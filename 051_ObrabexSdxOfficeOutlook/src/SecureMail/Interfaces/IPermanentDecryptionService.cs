@@ -2,7 +2,6 @@ using System.Threading.Tasks;
 using Obrabex.Libraries.ProtectionAbstraction;
 using Obrabex.Sdx.Office.Outlook.Internal;
 using Obrabex.Sdx.Office.Outlook.SecureMail.ViewModels;
-using Obrabex.Sdx.Office.Outlook.Service;
 using Microsoft.Office.Interop.Outlook;
 using Obrabex.Libraries.Core;
 using Obrabex.Sdx.PackageProcessor;

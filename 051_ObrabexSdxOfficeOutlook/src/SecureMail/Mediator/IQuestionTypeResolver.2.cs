@@ -9,9 +9,4 @@ namespace Obrabex.Sdx.Office.Outlook.SecureMail.Mediator
         SingleLine,
         MultiLine
     }
-
-    internal interface IQuestionTypeResolver
-    {
-        QuestionType Resolve(string question);
-    }
 }

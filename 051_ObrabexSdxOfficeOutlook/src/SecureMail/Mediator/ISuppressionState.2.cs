@@ -9,9 +9,4 @@ namespace Obrabex.Sdx.Office.Outlook.SecureMail.Mediator
         Suppressed,
         Suppressing
     }
-    
-    internal interface ISuppressionState
-    {
-        SuppressionMode State { get; set; }
-    }
 }

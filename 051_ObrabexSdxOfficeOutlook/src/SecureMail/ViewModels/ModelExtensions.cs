@@ -1,3 +1,4 @@
+using Obrabex.ControlLibraries.PreviewPane.ViewModels;
 using System;
 using System.IO;
 using System.Text;
@@ -5,8 +6,6 @@ using System.Text.RegularExpressions;
 using Obrabex.ControlLibraries.SecureMail.ViewModels;
 using Obrabex.Sdx.ClientServer.CommonData;
 using Obrabex.Sdx.Mail;
-using Obrabex.Sdx.Mail.Helpers;
-using Obrabex.Sdx.Mapi;
 
 using MimePolicyNote = Obrabex.Sdx.ClientServer.CSLib.cp.v1.PolicyNote;
 namespace Obrabex.Sdx.Office.Outlook.SecureMail.ViewModels

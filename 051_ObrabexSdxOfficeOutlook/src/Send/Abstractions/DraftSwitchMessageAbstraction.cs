@@ -1,3 +1,4 @@
+using Obrabex.Sdx.Office.Outlook.SecureMail.Headers;
 using Obrabex.Sdx.Office.Outlook.SecureMail;
 
 namespace Obrabex.Sdx.Office.Outlook.Send.Abstractions

@@ -1,3 +1,4 @@
+using Obrabex.Sdx.Office.Outlook.SecureMail.Headers;
 using Obrabex.Libraries.Core;
 using Obrabex.Libraries.SwitchPackager.Pipelines;
 using Obrabex.Sdx.Office.Outlook.RiskBasedProtection.Messages;

@@ -1,3 +1,4 @@
+using Obrabex.Sdx.Office.Outlook.SecureMail.Headers;
 namespace Obrabex.Sdx.Office.Outlook.Send.Abstractions
 {
     using System;

@@ -1,6 +1,5 @@
 using Obrabex.ControlLibraries.SecureMail;
 using Obrabex.Common.Diagnostics;
-using Obrabex.Common.Diagnostics.Tracing;
 using Obrabex.Sdx.Office.Outlook.Wrappers.Interfaces;
 
 namespace Obrabex.Sdx.Office.Outlook.Send.EmailSendContext

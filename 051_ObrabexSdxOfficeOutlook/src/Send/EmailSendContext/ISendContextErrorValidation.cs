@@ -2,7 +2,6 @@ using Optional;
 using Optional.Unsafe;
 using Obrabex.Sdx.Office.Outlook.RiskBasedProtection;
 using Obrabex.Sdx.ClientServer.CommonData.ClientPolicies;
-using Obrabex.Sdx.ClientServer.CommonData.ClientPolicies.Extensions;
 
 namespace Obrabex.Sdx.Office.Outlook.Send.EmailSendContext
 {

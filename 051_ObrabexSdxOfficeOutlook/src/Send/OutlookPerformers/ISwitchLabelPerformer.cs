@@ -1,7 +1,6 @@
 using Obrabex.ControlLibraries.SecureMail;
 using Obrabex.Libraries.Core;
 using Obrabex.Libraries.SessionRequirements;
-using Obrabex.Sdx.Office.Outlook.Service;
 using Obrabex.Sdx.Office.Outlook.Wrappers.Interfaces;
 
 namespace Obrabex.Sdx.Office.Outlook.Send.OutlookPerformers

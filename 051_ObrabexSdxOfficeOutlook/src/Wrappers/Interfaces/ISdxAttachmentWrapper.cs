@@ -1,7 +1,6 @@
 using Obrabex.Sdx.Office.Outlook.SecureMail;
 using System;
 using System.Threading;
-using Obrabex.Libraries.SwitchPackager.Api;
 
 namespace Obrabex.Sdx.Office.Outlook.Wrappers.Interfaces
 {

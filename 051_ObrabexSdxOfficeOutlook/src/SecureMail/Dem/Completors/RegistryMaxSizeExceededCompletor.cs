@@ -1,6 +1,5 @@
 using Obrabex.Sdx.Office.Outlook.Internal;
 using Obrabex.Common.Diagnostics;
-using Obrabex.Sdx.Office.Outlook.SecureMail.Dem.Completors.Events;
 
 namespace Obrabex.Sdx.Office.Outlook.SecureMail.Dem.Completors
 {

@@ -2,7 +2,6 @@ using Obrabex.ControlLibraries.SecureMail;
 using Obrabex.ControlLibraries.UserDialogs.Mediator.Models;
 using Obrabex.Libraries.Core;
 using Obrabex.Sdx.Office.Outlook.Internal;
-using Obrabex.Sdx.Office.Outlook.Service;
 using Obrabex.Sdx.Office.Outlook.Wrappers.Interfaces;
 using Redemption;
 using System.Collections.Generic;

@@ -1,9 +1,6 @@
 using Obrabex.Libraries.Core;
 using Obrabex.Libraries.SessionRequirements;
-using Obrabex.Libraries.SwitchPackager.Types;
-using Obrabex.Sdx.ClientServer.CSLib.Common;
 using Obrabex.Sdx.ClientServer.CommonData.ClientPolicies;
-using Obrabex.Sdx.ClientServer.CommonData.Security;
 using System;
 
 namespace Obrabex.Sdx.Office.Outlook.SecureMail.Mediator.Emitters.DialogEmitters

@@ -1,6 +1,5 @@
 using System.Threading;
 using System.Threading.Tasks;
-using Obrabex.Libraries.Ingestion.Mediator.Models.Messages;
 using Obrabex.Sdx.Office.Outlook.Analytic.Dialogs;
 using Obrabex.ControlLibraries.UserDialogs.Mediator.Messages;
 using MediatR;

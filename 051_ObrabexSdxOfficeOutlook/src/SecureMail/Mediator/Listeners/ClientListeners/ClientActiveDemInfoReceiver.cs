@@ -4,8 +4,6 @@ using Obrabex.Libraries.Core.Collections;
 using Obrabex.Sdx.Office.Outlook.SecureMail.Mediator.Emitters.DialogEmitters;
 using Obrabex.Sdx.ClientServer.CommonData.ClientPolicies;
 using Obrabex.Sdx.Office.Outlook.DataContracts;
-using Obrabex.Sdx.Office.Outlook.SecureMail.Interactions.DataProvider;
-using Obrabex.Sdx.Office.Outlook.SecureMail.Mediator.Listeners.ProviderListeners;
 using Obrabex.Sdx.Office.Outlook.SecureMail.Mediator.Messages.Dlp;
 using MediatR;
 

@@ -1,7 +1,6 @@
 using System.Threading;
 using System.Threading.Tasks;
 using Obrabex.ControlLibraries.UserDialogs.Mediator.Messages;
-using Obrabex.Sdx.Office.Outlook.SecureMail.Interactions.DataProvider;
 using Obrabex.Sdx.Office.Outlook.SecureMail.Mediator.Messages.Dlp;
 using MediatR;
 

@@ -3,7 +3,6 @@ using Obrabex.Libraries.Core.Functional;
 using Obrabex.Sdx.ClientServer.CommonData.ClientPolicies;
 using Obrabex.Sdx.ClientServer.CSLib.Rbp;
 using Obrabex.Sdx.Office.Outlook.Analytic.Journey;
-using Obrabex.Sdx.Office.Outlook.RiskBasedProtection.Builders.EmailRbpContextBuilder;
 using Obrabex.Sdx.Office.Outlook.RiskBasedProtection.DLExpansion;
 using Obrabex.Sdx.Office.Outlook.RiskBasedProtection.Messages;
 

@@ -1,7 +1,7 @@
-using Obrabex.Misatro.Office.Outlook.Analytic.Journey;
+using Obrabex.Sdx.Office.Outlook.Analytic.Journey;
 using System.Collections.Generic;
 
-namespace Obrabex.Misatro.Office.Outlook.Analytic
+namespace Obrabex.Sdx.Office.Outlook.Analytic
 {
     public sealed class Journeys
     {

@@ -1,10 +1,10 @@
 using Obrabex.Common.Diagnostics;
-using Obrabex.Misatro.Office.Outlook.Analytic.Id;
+using Obrabex.Sdx.Office.Outlook.Analytic.Id;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 
-namespace Obrabex.Misatro.Office.Outlook.Analytic
+namespace Obrabex.Sdx.Office.Outlook.Analytic
 {
     /// <summary>
     /// Listener helpers work only when the source is a TraceSourceEx. For any other source they

@@ -4,7 +4,7 @@ using System.IO;
 using System.Reflection;
 using System.Text;
 
-namespace Obrabex.Misatro.Office.Outlook.Legacy
+namespace Obrabex.Sdx.Office.Outlook.Legacy
 {
     sealed class ErrorMessageHandler
     {

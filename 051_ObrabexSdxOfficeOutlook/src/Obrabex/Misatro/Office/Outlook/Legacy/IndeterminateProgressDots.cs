@@ -6,7 +6,7 @@ using System.Drawing.Drawing2D;
 using System.Linq;
 using System.Windows.Forms;
 
-namespace Obrabex.Misatro.Office.Outlook.Legacy
+namespace Obrabex.Sdx.Office.Outlook.Legacy
 {
     /// <summary>
     /// Draws dots that slide left to right across the control. Nothing moves until Start is called,

@@ -2,7 +2,7 @@ using System;
 using System.Threading;
 using System.Windows.Forms;
 
-namespace Obrabex.Misatro.Office.Outlook.Legacy
+namespace Obrabex.Sdx.Office.Outlook.Legacy
 {
     /// <summary>
     /// ProgressDialogWrapper is a wrapper around a generic Form. It provides the

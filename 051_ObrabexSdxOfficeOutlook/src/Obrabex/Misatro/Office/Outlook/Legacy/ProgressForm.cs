@@ -1,10 +1,10 @@
-using Obrabex.Misatro.Office.Outlook.Properties;
+using Obrabex.Sdx.Office.Outlook.Properties;
 using System;
 using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 
-namespace Obrabex.Misatro.Office.Outlook.Legacy
+namespace Obrabex.Sdx.Office.Outlook.Legacy
 {
     class ProgressForm : Form
     {
@@ -141,7 +141,7 @@ namespace Obrabex.Misatro.Office.Outlook.Legacy
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(ProgressForm));
             this.lblState = new System.Windows.Forms.Label();
             this.pbSwitchLogo = new System.Windows.Forms.PictureBox();
-            this.progressDots = new Obrabex.Misatro.Office.Outlook.Legacy.IndeterminateProgressDots();
+            this.progressDots = new Obrabex.Sdx.Office.Outlook.Legacy.IndeterminateProgressDots();
             ((System.ComponentModel.ISupportInitialize)(this.pbSwitchLogo)).BeginInit();
             this.SuspendLayout();
             // 
@@ -158,7 +158,7 @@ namespace Obrabex.Misatro.Office.Outlook.Legacy
             // 
             // pbSwitchLogo
             // 
-            this.pbSwitchLogo.Image = global::Obrabex.Misatro.Office.Outlook.Properties.Resources.switchLogoWhite;
+            this.pbSwitchLogo.Image = global::Obrabex.Sdx.Office.Outlook.Properties.Resources.switchLogoWhite;
             this.pbSwitchLogo.Location = new System.Drawing.Point(112, 68);
             this.pbSwitchLogo.Margin = new System.Windows.Forms.Padding(0);
             this.pbSwitchLogo.Name = "pbSwitchLogo";
@@ -171,7 +171,7 @@ namespace Obrabex.Misatro.Office.Outlook.Legacy
             // 
             this.progressDots.DotCount = 5;
             this.progressDots.DotSize = 5;
-            this.progressDots.DotType = Obrabex.Misatro.Office.Outlook.Legacy.ProgressDotType.Square;
+            this.progressDots.DotType = Obrabex.Sdx.Office.Outlook.Legacy.ProgressDotType.Square;
             this.progressDots.ForeColor = System.Drawing.Color.White;
             this.progressDots.Location = new System.Drawing.Point(6, 205);
             this.progressDots.Margin = new System.Windows.Forms.Padding(4, 5, 4, 5);

@@ -1,7 +1,7 @@
-using Obrabex.Misatro.Office.Outlook.Analytic.Journey;
-using Obrabex.Misatro.Office.Outlook.Wrappers;
+using Obrabex.Sdx.Office.Outlook.Analytic.Journey;
+using Obrabex.Sdx.Office.Outlook.Wrappers;
 
-namespace Obrabex.Misatro.Office.Outlook.Analytic.Context
+namespace Obrabex.Sdx.Office.Outlook.Analytic.Context
 {
     /// <summary>
     /// Forwards preview-pane events to the journey of the first selected mail in the explorer. If
@@ -9,9 +9,9 @@ namespace Obrabex.Misatro.Office.Outlook.Analytic.Context
     /// </summary>
     internal class AnalyticsCallback : IAnalyticsCallback
     {
-        private readonly MisatroExplorerWrapper _explorerWrapper;
+        private readonly SdxExplorerWrapper _explorerWrapper;
 
-        public AnalyticsCallback(MisatroExplorerWrapper explorerWrapper)
+        public AnalyticsCallback(SdxExplorerWrapper explorerWrapper)
         {
             _explorerWrapper = explorerWrapper;
         }

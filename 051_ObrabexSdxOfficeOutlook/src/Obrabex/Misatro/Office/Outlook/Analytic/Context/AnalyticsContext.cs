@@ -1,7 +1,7 @@
-using Obrabex.Misatro.Office.Outlook.Analytic.Journey;
-using Obrabex.Misatro.Office.Outlook.Wrappers;
+using Obrabex.Sdx.Office.Outlook.Analytic.Journey;
+using Obrabex.Sdx.Office.Outlook.Wrappers;
 
-namespace Obrabex.Misatro.Office.Outlook.Analytic.Context
+namespace Obrabex.Sdx.Office.Outlook.Analytic.Context
 {
     /// <summary>
     /// A facade over Journeys. Sessions are keyed by a MailItem's EntryID, or by the object when it
@@ -53,7 +53,7 @@ namespace Obrabex.Misatro.Office.Outlook.Analytic.Context
                    new DefaultEmailJourney();
         }
 
-        public static IEmailJourney SessionEntry(MisatroExplorerWrapper explorerWrapper)
+        public static IEmailJourney SessionEntry(SdxExplorerWrapper explorerWrapper)
         {
             if (explorerWrapper != null)
             {
@@ -93,7 +93,7 @@ namespace Obrabex.Misatro.Office.Outlook.Analytic.Context
                 }
             }
 
-            return SessionEntry((MisatroExplorerWrapper)null);
+            return SessionEntry((SdxExplorerWrapper)null);
         }
 
         public static AnalyticsContext Create()

@@ -1,4 +1,4 @@
-namespace Obrabex.Misatro.Office.Outlook.Analytic.Context
+namespace Obrabex.Sdx.Office.Outlook.Analytic.Context
 {
     /// <summary>
     /// A no-op callback used where no journey should be recorded. Every event is ignored.

@@ -1,7 +1,7 @@
-using Obrabex.Misatro.Office.Outlook.Analytic.Journey;
-using Obrabex.Misatro.Office.Outlook.Wrappers.Interfaces;
+using Obrabex.Sdx.Office.Outlook.Analytic.Journey;
+using Obrabex.Sdx.Office.Outlook.Wrappers.Interfaces;
 
-namespace Obrabex.Misatro.Office.Outlook.Analytic.Context
+namespace Obrabex.Sdx.Office.Outlook.Analytic.Context
 {
     /// <summary>
     /// Forwards events for an inspector window to the journey keyed by the wrapper's item. The
@@ -9,9 +9,9 @@ namespace Obrabex.Misatro.Office.Outlook.Analytic.Context
     /// </summary>
     internal class InspectorAnalyticsCallback : IAnalyticsCallback
     {
-        private readonly IMisatroWrapper _wrapper;
+        private readonly ISdxWrapper _wrapper;
 
-        public InspectorAnalyticsCallback(IMisatroWrapper wrapper)
+        public InspectorAnalyticsCallback(ISdxWrapper wrapper)
         {
             _wrapper = wrapper;
         }

@@ -1,7 +1,7 @@
-using Obrabex.Misatro.Office.Outlook.Wrappers.Interfaces;
+using Obrabex.Sdx.Office.Outlook.Wrappers.Interfaces;
 using System;
 
-namespace Obrabex.Misatro.Office.Outlook.Analytic.Journey
+namespace Obrabex.Sdx.Office.Outlook.Analytic.Journey
 {
     /// <summary>
     /// A record of one attachment. The public constructor leaves Filename null and FileSize zero,
@@ -29,7 +29,7 @@ namespace Obrabex.Misatro.Office.Outlook.Analytic.Journey
         /// <summary>
         /// IsLft defaults to false unless the caller passes true.
         /// </summary>
-        public static AttachmentAnalytics FromWrapper(IMisatroAttachmentWrapper attachmentWrapper, bool isLft = false)
+        public static AttachmentAnalytics FromWrapper(ISdxAttachmentWrapper attachmentWrapper, bool isLft = false)
         {
             return new AttachmentAnalytics(attachmentWrapper.Id, attachmentWrapper.FileName, attachmentWrapper.Size) { IsLft = isLft };
         }

@@ -1,12 +1,12 @@
 using CommonServiceLocator;
-using Obrabex.Misatro.Office.Outlook.RiskBasedProtection;
-using Obrabex.Misatro.Office.Outlook.RiskBasedProtection.Ingestion.V2;
-using Obrabex.Misatro.Office.Outlook.SecureMail.ViewModels;
-using Obrabex.Misatro.Office.Outlook.Wrappers;
-using Obrabex.Misatro.Office.Outlook.Wrappers.Interfaces;
+using Obrabex.Sdx.Office.Outlook.RiskBasedProtection;
+using Obrabex.Sdx.Office.Outlook.RiskBasedProtection.Ingestion.V2;
+using Obrabex.Sdx.Office.Outlook.SecureMail.ViewModels;
+using Obrabex.Sdx.Office.Outlook.Wrappers;
+using Obrabex.Sdx.Office.Outlook.Wrappers.Interfaces;
 using Microsoft.Office.Interop.Outlook;
 
-namespace Obrabex.Misatro.Office.Outlook.Analytic.Journey
+namespace Obrabex.Sdx.Office.Outlook.Analytic.Journey
 {
     internal class DecryptedSwitchAnalytics : IDecryptedSwitchAnalytics
     {
@@ -19,10 +19,10 @@ namespace Obrabex.Misatro.Office.Outlook.Analytic.Journey
         /// Any field whose source is missing stays null. Outlook Selection is 1-based, so item 1 is
         /// the first selected item.
         /// </summary>
-        public static IDecryptedSwitchAnalytics CreateFromWrapper(MisatroExplorerWrapper explorerWrapper)
+        public static IDecryptedSwitchAnalytics CreateFromWrapper(SdxExplorerWrapper explorerWrapper)
         {
             var decryptedSwitchAnalytics = new DecryptedSwitchAnalytics();
-            if (explorerWrapper.PreviewViewModel is MisatroPreviewViewModel previewViewModel)
+            if (explorerWrapper.PreviewViewModel is SdxPreviewViewModel previewViewModel)
             {
                 decryptedSwitchAnalytics.SenderAddress = previewViewModel.Sender?.Address;
                 decryptedSwitchAnalytics.MediaLabel = previewViewModel.MediaLabel;
@@ -49,7 +49,7 @@ namespace Obrabex.Misatro.Office.Outlook.Analytic.Journey
         /// <summary>
         /// Unlike the explorer overload, exceptions from these lookups are not caught here.
         /// </summary>
-        public static IDecryptedSwitchAnalytics CreateFromWrapper(IMisatroWrapper inspectorWrapper)
+        public static IDecryptedSwitchAnalytics CreateFromWrapper(ISdxWrapper inspectorWrapper)
         {
             var decryptedSwitchAnalytics = new DecryptedSwitchAnalytics();
             if (inspectorWrapper.Item is MailItem mailItem)

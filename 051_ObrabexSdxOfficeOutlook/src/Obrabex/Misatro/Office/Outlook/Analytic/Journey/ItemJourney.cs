@@ -1,4 +1,4 @@
-namespace Obrabex.Misatro.Office.Outlook.Analytic.Journey
+namespace Obrabex.Sdx.Office.Outlook.Analytic.Journey
 {
     /// <summary>
     /// Pairs a journey with the number of sessions that currently hold it. See Journeys.

@@ -5,7 +5,7 @@ using System.Globalization;
 using System.IO;
 using System.Text;
 
-namespace Obrabex.Misatro.Office.Outlook.Analytic.Listeners
+namespace Obrabex.Sdx.Office.Outlook.Analytic.Listeners
 {
     /// <summary>
     /// Writes each trace event as one JSON object per line. The base writer is TextWriter.Null, so

@@ -1,13 +1,13 @@
 using Obrabex.Libraries.SessionManagement.Analytics;
 using Obrabex.Libraries.SessionRequirements;
-using Obrabex.Misatro.Office.Outlook.Analytic.Id;
-using Obrabex.Misatro.Server.Utilities;
+using Obrabex.Sdx.Office.Outlook.Analytic.Id;
+using Obrabex.Sdx.Server.Utilities;
 using System;
 using System.Linq;
 using egCrt = Obrabex.Common.Diagnostics;
-using egCore = Obrabex.Misatro.ClientServer.CommonData;
+using egCore = Obrabex.Sdx.ClientServer.CommonData;
 
-namespace Obrabex.Misatro.Office.Outlook.Analytic.Stores
+namespace Obrabex.Sdx.Office.Outlook.Analytic.Stores
 {
     /// <summary>
     /// Each subclass picks a Category. Every call fetches the policy-based tracer for that category

@@ -1,7 +1,7 @@
 using Obrabex.Libraries.SessionManagement.Analytics;
 using Obrabex.Libraries.SessionRequirements;
 
-namespace Obrabex.Misatro.Office.Outlook.Analytic.Stores
+namespace Obrabex.Sdx.Office.Outlook.Analytic.Stores
 {
     internal class OutlookAnalyticsStore : AnalyticsStore
     {

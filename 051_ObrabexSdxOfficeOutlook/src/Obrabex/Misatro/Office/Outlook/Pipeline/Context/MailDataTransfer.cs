@@ -2,7 +2,7 @@ using Obrabex.Libraries.ProtectCore.TransferObjects;
 using System;
 using System.IO;
 
-namespace Obrabex.Misatro.Office.Outlook.Pipeline.Context
+namespace Obrabex.Sdx.Office.Outlook.Pipeline.Context
 {
     internal class MailDataTransfer : IMailDataTransfer
     {

@@ -1,18 +1,18 @@
 using Obrabex.Libraries.ProtectCore.TransferObjects;
-using Obrabex.Misatro.Office.Outlook.Internal.Mapi;
-using Obrabex.Misatro.Office.Outlook.Send.Abstractions;
-using Obrabex.Misatro.Office.Outlook.Wrappers.Interfaces;
+using Obrabex.Sdx.Office.Outlook.Internal.Mapi;
+using Obrabex.Sdx.Office.Outlook.Send.Abstractions;
+using Obrabex.Sdx.Office.Outlook.Wrappers.Interfaces;
 using System.IO;
 using System.Linq;
 
-namespace Obrabex.Misatro.Office.Outlook.Pipeline.Context
+namespace Obrabex.Sdx.Office.Outlook.Pipeline.Context
 {
     internal class MailDataTransferer
     {
         /// <summary>
         /// Builds the transfer object from the item's attachments, its MIME form and its HTML body.
         /// </summary>
-        public static IMailDataTransfer MailDataTransfer(IMisatroItemWrapperAbstraction wrapper)
+        public static IMailDataTransfer MailDataTransfer(ISdxItemWrapperAbstraction wrapper)
         {
             var result = new MailDataTransfer();
             if (wrapper.AttachmentsViewModel.Attachments.Any())

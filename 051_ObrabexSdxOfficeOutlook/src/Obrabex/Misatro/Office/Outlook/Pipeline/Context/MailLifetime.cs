@@ -1,8 +1,8 @@
 using Autofac;
 using Obrabex.Libraries.SwitchPackager.Pipelines.Context;
-using Obrabex.Misatro.Office.Outlook.Send;
+using Obrabex.Sdx.Office.Outlook.Send;
 
-namespace Obrabex.Misatro.Office.Outlook.Pipeline.Context
+namespace Obrabex.Sdx.Office.Outlook.Pipeline.Context
 {
     internal class MailLifetime : IMailLifetime
     {

@@ -1,6 +1,6 @@
 using System;
 
-namespace Obrabex.Misatro.Office.Outlook.Pipeline.Context
+namespace Obrabex.Sdx.Office.Outlook.Pipeline.Context
 {
     public class SafeExecutioner
     {

@@ -1,7 +1,7 @@
-using Obrabex.Misatro.ClientServer.CommonData.ClientPolicies;
+using Obrabex.Sdx.ClientServer.CommonData.ClientPolicies;
 using System;
 
-namespace Obrabex.Misatro.Office.Outlook.Pipeline.Context
+namespace Obrabex.Sdx.Office.Outlook.Pipeline.Context
 {
     /// <summary>
     /// Data holder with no logic; every member is settable and may be unset.

@@ -1,11 +1,11 @@
 using Obrabex.ControlLibraries.DynamicTextControl.Contract;
 using Obrabex.Libraries.Core.Functional;
 using Obrabex.Libraries.SwitchPackager.Pipelines.Senders;
-using Obrabex.Misatro.Office.Outlook.Send.Abstractions;
-using Obrabex.Misatro.Office.Outlook.SecureMail.Mediator.Listeners;
+using Obrabex.Sdx.Office.Outlook.Send.Abstractions;
+using Obrabex.Sdx.Office.Outlook.SecureMail.Mediator.Listeners;
 using System.Linq;
 
-namespace Obrabex.Misatro.Office.Outlook.Pipeline.Context.Validators
+namespace Obrabex.Sdx.Office.Outlook.Pipeline.Context.Validators
 {
     internal sealed class ConfirmSendValidatorWithMissingFiles : SendValidator
     {
@@ -20,7 +20,7 @@ namespace Obrabex.Misatro.Office.Outlook.Pipeline.Context.Validators
             _obrabexFileReader = obrabexFileReader;
         }
 
-        protected override Result<ValidationResult> ValidateForSend(IMisatroItemWrapperAbstraction wrapperAbstraction)
+        protected override Result<ValidationResult> ValidateForSend(ISdxItemWrapperAbstraction wrapperAbstraction)
         {
             // Only backing-file attachments whose file no longer exists are treated as missing.
             var missingSafeFiles = wrapperAbstraction.AttachmentsViewModel.Attachments

@@ -4,11 +4,11 @@ using Obrabex.Libraries.Configuration.PolicySettings;
 using Obrabex.Libraries.Core.Functional;
 using Obrabex.Libraries.SwitchPackager.Diagnostics;
 using Obrabex.Libraries.SwitchPackager.Pipelines.Senders;
-using Obrabex.Misatro.Office.Outlook.Internal;
-using Obrabex.Misatro.Office.Outlook.Send.Abstractions;
-using Obrabex.Misatro.Office.Outlook.SecureMail.Mediator.Listeners;
+using Obrabex.Sdx.Office.Outlook.Internal;
+using Obrabex.Sdx.Office.Outlook.Send.Abstractions;
+using Obrabex.Sdx.Office.Outlook.SecureMail.Mediator.Listeners;
 
-namespace Obrabex.Misatro.Office.Outlook.Pipeline.Context.Validators
+namespace Obrabex.Sdx.Office.Outlook.Pipeline.Context.Validators
 {
     internal sealed class ConfirmSendWithSwitchIdMismatch : SendValidator
     {
@@ -30,7 +30,7 @@ namespace Obrabex.Misatro.Office.Outlook.Pipeline.Context.Validators
             _dialogMessageCoordinator = dialogMessageCoordinator;
         }
 
-        protected override Result<ValidationResult> ValidateForSend(IMisatroItemWrapperAbstraction wrapperAbstraction)
+        protected override Result<ValidationResult> ValidateForSend(ISdxItemWrapperAbstraction wrapperAbstraction)
         {
             // The warning path runs only when the switch ID check is disabled; when it is enabled
             // the send goes ahead without this prompt.
@@ -48,7 +48,7 @@ namespace Obrabex.Misatro.Office.Outlook.Pipeline.Context.Validators
             return ValidationResult.PipelineSend;
         }
 
-        private bool ContinueSendWithSwitchIdMismatch(IMisatroItemWrapperAbstraction wrapperAbstraction)
+        private bool ContinueSendWithSwitchIdMismatch(ISdxItemWrapperAbstraction wrapperAbstraction)
         {
             // No prompt when sender-address warnings are off or the IDs already match.
             if (!_emailSendSettings.SwitchWarnSenderAddressEnabled() || wrapperAbstraction.SwitchIdMatches)

@@ -2,9 +2,9 @@ using Obrabex.Libraries.Core.Functional;
 using Obrabex.Libraries.SwitchPackager.Pipelines;
 using Obrabex.Libraries.SwitchPackager.Pipelines.Senders;
 using Obrabex.Libraries.SwitchPackager.Pipelines.Validators;
-using Obrabex.Misatro.Office.Outlook.Send.Abstractions;
+using Obrabex.Sdx.Office.Outlook.Send.Abstractions;
 
-namespace Obrabex.Misatro.Office.Outlook.Pipeline.Context.Validators
+namespace Obrabex.Sdx.Office.Outlook.Pipeline.Context.Validators
 {
     /// <summary>
     /// Base for validators that need the add-in's own wrapper type rather than a general pipeline
@@ -12,13 +12,13 @@ namespace Obrabex.Misatro.Office.Outlook.Pipeline.Context.Validators
     /// </summary>
     internal abstract class SendValidator : ISendValidator
     {
-        protected abstract Result<ValidationResult> ValidateForSend(IMisatroItemWrapperAbstraction wrapperAbstraction);
+        protected abstract Result<ValidationResult> ValidateForSend(ISdxItemWrapperAbstraction wrapperAbstraction);
 
         public Result<ValidationResult> Validate(IPipelineMailItem mailItem)
         {
             // The "as" cast passes null to ValidateForSend when the item is not an
-            // IMisatroItemWrapperAbstraction.
-            return ValidateForSend(mailItem as IMisatroItemWrapperAbstraction);
+            // ISdxItemWrapperAbstraction.
+            return ValidateForSend(mailItem as ISdxItemWrapperAbstraction);
         }
     }
 }

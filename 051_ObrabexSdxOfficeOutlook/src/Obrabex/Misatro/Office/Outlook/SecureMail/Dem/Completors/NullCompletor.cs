@@ -1,6 +1,5 @@
-using Obrabex.Misatro.Office.Providers;
 
-namespace Obrabex.Misatro.Office.Outlook.SecureMail.Dem.Completors
+namespace Obrabex.Sdx.Office.Outlook.SecureMail.Dem.Completors
 {
     internal sealed class NullCompletor : DemCompletor
     {
