@@ -156,6 +156,19 @@ namespace Obrabex.Sdx.ClientServer.CSLib.cp.v1
         public DateTime RegistrationUtc { get; set; }
         public MediaProperties Properties { get; set; }
         public MediaContents Contents { get; set; }
+        public MediaReceipt[] Receipts { get; set; }
+    }
+
+    /// <summary>One recipient's access to a package: who opened it (and for whom), first and last time.</summary>
+    [Serializable, XmlType(Namespace = "http://sdx.obrabex.com/namespace/cp/1")]
+    public class MediaReceipt
+    {
+        public UserAccountInfo UserInfo { get; set; }
+        public UserAccountInfo OnBehalfOf { get; set; }
+        [XmlElement(IsNullable = true)]
+        public DateTime? FirstAccessUtc { get; set; }
+        [XmlElement(IsNullable = true)]
+        public DateTime? LastAccessUtc { get; set; }
     }
 
     [Serializable, XmlType(Namespace = "http://sdx.obrabex.com/namespace/cp/1")]

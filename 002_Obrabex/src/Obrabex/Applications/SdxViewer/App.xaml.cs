@@ -177,7 +177,8 @@ namespace Obrabex.Applications.SdxViewer
         private void RegisterHook()
         {
             var handle = PresentationSource.FromVisual(MainWindow) as HwndSource;
-            if (handle != null)
+            // Joined once: a second SetClipboardViewer (after Retry) would make the window its own next viewer.
+            if (handle != null && _currentHandle == IntPtr.Zero)
             {
                 handle.AddHook(WndProc);
                 _currentHandle = handle.Handle;
@@ -195,6 +196,7 @@ namespace Obrabex.Applications.SdxViewer
                         Clipboard.Clear();
                     }
 
+                    SendMessage(_clipboardViewerNext, msg, wParam, lParam);
                     break;
                 case 0x030D: // WM_CHANGECBCHAIN
                     if (wParam == _clipboardViewerNext)
@@ -424,7 +426,9 @@ namespace Obrabex.Applications.SdxViewer
             builder.Register(x => new SdxPreviewViewModel(x.Resolve<IStartupContext<SdxPreviewModel>>(), x.Resolve<IMessenger>(), x.Resolve<IOutlookMailProvider>()));
             builder.Register(x => new SdxPropertiesViewModel(x.Resolve<IStartupContext<SdxPropertiesModel>>(), x.Resolve<IPackagePropertiesService>()));
             builder.RegisterType<CommandLineValidator>().As<ICommandLineValidator>();
+#if PACKAGES_DECRYPTION_EXCEPTION // 028 holds no DecryptionException yet; nothing resolves IDecryptionException.
             builder.RegisterType<DecryptionException>().As<IDecryptionException>().SingleInstance();
+#endif
             builder.RegisterType<ExceptionWrapperFactory>().As<IExceptionWrapperFactory>().SingleInstance();
             builder.RegisterType<DialogRejectedReceiver>().As<MediatR.INotificationHandler<Obrabex.ControlLibraries.UserDialogs.Mediator.Messages.RejectResponse>>().AsImplementedInterfaces().SingleInstance();
             builder.RegisterType<DialogConfirmReceiver>().As<MediatR.INotificationHandler<Obrabex.ControlLibraries.UserDialogs.Mediator.Messages.ConfirmResponse>>().AsImplementedInterfaces().SingleInstance();

@@ -25,6 +25,6 @@ namespace Obrabex.Applications.SdxViewer.Services
             string htmlBody,
             string plainBody,
             bool isReply,
-            IEnumerable<AttachmentInfo> attachments);
+            IEnumerable<AttachmentInfo> attachments = null);
     }
 }

@@ -72,9 +72,9 @@ namespace Obrabex.Applications.SdxViewer.Views
 
             _sdxFileViewModel.RetryVisibility = Visibility.Collapsed;
             _sdxFileViewModel.ReplyVisibility = Visibility.Visible;
-            // After a successful decrypt, retry and properties are hidden and reply is shown;
+            // After a successful decrypt, retry is hidden and reply and properties are shown;
             // reply-all is added only for packages without the advanced structure.
-            _sdxFileViewModel.PropertiesVisibility = Visibility.Collapsed;
+            _sdxFileViewModel.PropertiesVisibility = Visibility.Visible;
             _sdxFileViewModel.PackageResult = PreviewPane.PackageResult;
             if (!PreviewPane.PackageResult.OpenPackageResult.OpenPackageContext.IsAdvancedStructure)
             {
