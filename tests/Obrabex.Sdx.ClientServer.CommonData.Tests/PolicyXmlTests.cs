@@ -6,6 +6,9 @@ using Obrabex.Sdx.ClientServer.CommonData.ClientPolicies;
 using Obrabex.Sdx.ClientServer.CommonData.Search;
 using Xunit;
 
+// Mono 6.8 crashed (SIGSEGV) now and then when these classes started side by side: one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Obrabex.Sdx.ClientServer.CommonData.Tests
 {
     public class PolicyXmlTests
