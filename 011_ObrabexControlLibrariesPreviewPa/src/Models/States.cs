@@ -12,6 +12,9 @@ namespace Obrabex.ControlLibraries.PreviewPane.Models
         None,
         Downloading,
         Downloaded,
-        Error
+        Error,
+        // Names the Outlook add-in uses: a cancelled download is Available again, a failed one is Error.
+        Available = None,
+        Failed = Error
     }
 }

@@ -1,3 +1,7 @@
+extern alias SdxCommon;
+using Key = SdxCommon::Obrabex.Sdx.Common.Key;
+using RegistryWow64Option = SdxCommon::Obrabex.Sdx.Common.RegistryWow64Option;
+using SdxRegistryKey = SdxCommon::Obrabex.Sdx.Common.SdxRegistryKey;
 using Microsoft.Win32;
 using System;
 

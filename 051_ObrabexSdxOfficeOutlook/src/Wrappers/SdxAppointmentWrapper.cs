@@ -38,6 +38,12 @@ namespace Obrabex.Sdx.Office.Outlook.Wrappers
         /// Typecast to <see cref="AppointmentItem" /></remarks>
         public Object Item => _item;
 
+        public Obrabex.libraries.OutlookDeveloperFramework.OutlookExtenders.IMailProperties MailProperties =>
+            ServiceLocator.GetInstance<Obrabex.libraries.OutlookDeveloperFramework.OutlookExtenders.IMailProperties>();
+
+        /// <summary>Appointments run no send or attachment pipeline, so the context is not kept.</summary>
+        public Interfaces.ISdxWrapper WithLifetimeContext(Obrabex.Libraries.SwitchPackager.Pipelines.Context.IMailComposeContext mailComposeContext) => this;
+
         /// <summary>
         /// Gets the viewmodel used for risk based protecting this wrapped object
         /// </summary>

@@ -9,7 +9,7 @@ namespace Obrabex.Sdx.Office.Outlook.SecureMail.Mediator.Messages.Dlp
     /// This message is used/handled when DEMs are found in the message.
     /// </summary>
     /// <seealso cref="DlpMessage" />
-    internal sealed class DlpActiveDemInfoMessage : DlpMessage
+    internal sealed class DlpActiveDemInfoMessage : DlpMessage, MediatR.IRequest<bool>
     {
         /// <summary>
         /// Initializes a new instance of the <see cref="DlpActiveDemInfoMessage" /> class.

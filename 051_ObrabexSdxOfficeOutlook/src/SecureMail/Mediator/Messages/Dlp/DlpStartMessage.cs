@@ -5,6 +5,7 @@ using Obrabex.Sdx.ClientServer.CSLib.Rbp;
 using Obrabex.Sdx.Office.Outlook.Analytic.Journey;
 using Obrabex.Sdx.Office.Outlook.RiskBasedProtection.DLExpansion;
 using Obrabex.Sdx.Office.Outlook.RiskBasedProtection.Messages;
+using EmailRbpContext = Obrabex.Sdx.Office.Outlook.RiskBasedProtection.Builders.EmailRbpContextBuilder.EmailRbpContext;
 
 namespace Obrabex.Sdx.Office.Outlook.SecureMail.Mediator.Messages.Dlp
 {
@@ -13,7 +14,7 @@ namespace Obrabex.Sdx.Office.Outlook.SecureMail.Mediator.Messages.Dlp
     /// be considered as prospective/possible request.
     /// </summary>
     /// <seealso cref="DlpMessage" />
-    internal sealed class DlpStartMessage : DlpMessage
+    internal sealed class DlpStartMessage : DlpMessage, MediatR.IRequest<bool>
     {
 
         /// <summary>
