@@ -1325,6 +1325,21 @@ namespace Obrabex.Sdx.Office.Outlook.Diagnostics
         /// Call to Namespace.MAPIOBJECT get, which is known to throw a com exception. Calling it just to catch the exception helps, but what we really need is a clean method!
         /// </summary>
         [TraceEventFormat(TraceEventType.Information, "Namespace.MAPIOBJECT get called. Name=[{0}], Id=[{1}]", 2)]
-        NamespaceMapiObjectGet = 7024
+        NamespaceMapiObjectGet = 7024,
+
+        [TraceEventFormat(TraceEventType.Information, "Outlook became active. Explorers=[{0}], Inspectors=[{1}]", 2)]
+        ActiveStateChanged = 7025,
+
+        [TraceEventFormat(TraceEventType.Information, "Outlook became inactive. Explorers=[{0}], Inspectors=[{1}]", 2)]
+        ActiveStateChangedToInactive = 7026,
+
+        [TraceEventFormat(TraceEventType.Error, "Execution of delegate=[{0}] failed with outer exception=[{1}]", 2)]
+        DelegateOuterException = 7027,
+
+        [TraceEventFormat(TraceEventType.Error, "Failed to open the secure vault message. Exception=[{0}]", 1)]
+        FailedToOpenSecureVaultMessage1 = 7028,
+
+        [TraceEventFormat(TraceEventType.Information, "Reading mail items for Ingestion", 0)]
+        PriorToIngestionRead = 7029
     }
 }

@@ -6,6 +6,7 @@ using HtmlAgilityPack;
 using Microsoft.Office.Interop.Outlook;
 using Obrabex.libraries.OutlookDeveloperFramework;
 using Obrabex.libraries.OutlookDeveloperFramework.Com;
+using Obrabex.Common.Diagnostics;
 using Obrabex.Sdx.Office.Outlook.Diagnostics;
 using Obrabex.Sdx.Office.Outlook.SecureMail;
 

@@ -55,6 +55,22 @@ namespace Obrabex.Sdx.Office.Outlook.Internal
             }
         }
 
+        /// <summary>0 when not set; 1 forces every message through the gateway.</summary>
+        public static int ForceGatewayMode => Math.Max(GetIntSetting(nameof(ForceGatewayMode), true), 0);
+
+        public static string GatewayAddress => GetStringSetting(nameof(GatewayAddress), true);
+
+        /// <summary>0 when not set.</summary>
+        public static long MinimumSizeKB => Math.Max(GetIntSetting(nameof(MinimumSizeKB), true), 0);
+
+        public static AnonymousSend AnonymousSend => (AnonymousSend)Math.Max(GetIntSetting(nameof(AnonymousSend), true), 0);
+
+        public static bool SwitchIdCheck => GetIntSetting(nameof(SwitchIdCheck), true) == 1;
+
+        public static bool SwitchWarnSenderAddress => GetIntSetting(nameof(SwitchWarnSenderAddress), true) == 1;
+
+        public static LargeFileTransferMode LargeFileTransferMode => (LargeFileTransferMode)Math.Max(GetIntSetting(nameof(LargeFileTransferMode), true), 0);
+
         private const string ObrabexKey = @"Software\Obrabex\";
         private const string SwitchKey = @"Software\Obrabex\Switch";
         private const string XSwitchSetting = "XSwitch";

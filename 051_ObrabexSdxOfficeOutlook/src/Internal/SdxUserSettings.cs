@@ -78,8 +78,8 @@ namespace Obrabex.Sdx.Office.Outlook.Internal
         {
             // Writes always go to the per-user key and never update the cache, so a new value is
             // not seen by reads in this process.
-            RegistryKey key = Registry.CurrentUser.OpenSubKey(@"Software\Obrabex\Switch", true)
-                              ?? Registry.CurrentUser.CreateSubKey(@"Software\Obrabex\Switch");
+            RegistryKey key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"Software\Obrabex\Switch", true)
+                              ?? Microsoft.Win32.Registry.CurrentUser.CreateSubKey(@"Software\Obrabex\Switch");
 
             if (key != null)
             {
@@ -101,7 +101,7 @@ namespace Obrabex.Sdx.Office.Outlook.Internal
             object value;
 
             // check HKEY_LOCAL_MACHINE first
-            using (RegistryKey localMachineKey = Registry.LocalMachine.OpenSubKey("Software\\" + baseKey))
+            using (RegistryKey localMachineKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("Software\\" + baseKey))
             {
                 if (localMachineKey != null)
                 {
@@ -120,7 +120,7 @@ namespace Obrabex.Sdx.Office.Outlook.Internal
             }
 
             // next check HKEY_CURRENT_USER
-            using (RegistryKey currentUserKey = Registry.CurrentUser.OpenSubKey("Software\\" + baseKey))
+            using (RegistryKey currentUserKey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey("Software\\" + baseKey))
             {
                 if (currentUserKey != null)
                 {
@@ -133,7 +133,7 @@ namespace Obrabex.Sdx.Office.Outlook.Internal
             }
 
             // finally fall back to HKEY_USERS\.Default
-            using (RegistryKey localMachineUsersKey = Registry.Users.OpenSubKey(Path.Combine(".Default", "Software\\" + baseKey)))
+            using (RegistryKey localMachineUsersKey = Microsoft.Win32.Registry.Users.OpenSubKey(Path.Combine(".Default", "Software\\" + baseKey)))
             {
                 if (localMachineUsersKey != null)
                 {
@@ -160,7 +160,7 @@ namespace Obrabex.Sdx.Office.Outlook.Internal
             const string native32BitBaseKey = @"HKEY_LOCAL_MACHINE\Software";
 
             // check HKEY_LOCAL_MACHINE first
-            object value = Registry.GetValue(native64BitBaseKey + @"\" + baseKey, name, null);
+            object value = Microsoft.Win32.Registry.GetValue(native64BitBaseKey + @"\" + baseKey, name, null);
             if (value != null)
             {
                 return value;
@@ -168,7 +168,7 @@ namespace Obrabex.Sdx.Office.Outlook.Internal
 
             // Machine values are checked before user values, so an HKLM setting cannot be
             // overridden per user.
-            value = Registry.GetValue(native32BitBaseKey + @"\" + baseKey, name, null);
+            value = Microsoft.Win32.Registry.GetValue(native32BitBaseKey + @"\" + baseKey, name, null);
             if (value != null)
             {
                 return value;
@@ -184,13 +184,13 @@ namespace Obrabex.Sdx.Office.Outlook.Internal
             const string hkcu32BitBaseKey = @"HKEY_CURRENT_USER\Software";
 
             // check HKEY_CURRENT_USER
-            value = Registry.GetValue(hkcu64BitBaseKey + @"\" + baseKey, name, null);
+            value = Microsoft.Win32.Registry.GetValue(hkcu64BitBaseKey + @"\" + baseKey, name, null);
             if (value != null)
             {
                 return value;
             }
 
-            value = Registry.GetValue(hkcu32BitBaseKey + @"\" + baseKey, name, null);
+            value = Microsoft.Win32.Registry.GetValue(hkcu32BitBaseKey + @"\" + baseKey, name, null);
             if (value != null)
             {
                 return value;
@@ -323,6 +323,16 @@ namespace Obrabex.Sdx.Office.Outlook.Internal
         /// <summary>
         /// Get the Entry cache timeout as a timespan. Defaults to 21 days if not set.
         /// </summary>
+        /// <summary>1 to 4 pick a trace level; anything else turns logging off.</summary>
+        public static int LoggingLevel => Read(SettingsKeyNames.LoggingLevel, 0, true);
+
+        /// <summary>The distribution-list expansion timeout; null (the expander's own default) when not set.</summary>
+        public static TimeSpan? GetExpansionTimeout()
+        {
+            var seconds = Read(SettingsKeyNames.ExpansionTimeout, 0, true);
+            return seconds > 0 ? TimeSpan.FromSeconds(seconds) : (TimeSpan?)null;
+        }
+
         public static TimeSpan GetEntryCacheTimeSpan()
         {
             // Zero or negative means unset and falls back to 21 days; 60 gives one hour.

@@ -34,5 +34,9 @@ namespace Obrabex.Sdx.Office.Outlook.Internal
         ///     Registry DWORD. Not enabled by default. If 1, trace general diagnostics
         /// </summary>
         public const string Diagnostics = "Diagnostics";
+
+        public const string LoggingLevel = "LoggingLevel";
+
+        public const string ExpansionTimeout = "ExpansionTimeoutSecs";
     }
 }

@@ -10,5 +10,9 @@ namespace Obrabex.Sdx.Office.Outlook.Internal
         Register,
         DisabledForItem,
         NotSignedIn,
+        // Names the callers read for a successful sign-in, which TaskDialogs.SignInUser returns as Continue.
+        SignedIn = Continue,
+        LoggedIn = Continue,
+        Log_in = Continue,
     }
 }

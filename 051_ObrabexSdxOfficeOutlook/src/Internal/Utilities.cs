@@ -37,6 +37,25 @@ namespace Obrabex.Sdx.Office.Outlook.Internal
             return Assembly.GetExecutingAssembly().GetName().Version;
         }
 
+        private static readonly string[] SizeSuffixes = { "bytes", "KB", "MB", "GB", "TB", "PB", "EB" };
+
+        /// <summary>A byte count for display: 1536 gives "1.5 KB".</summary>
+        public static string SizeSuffix(long value)
+        {
+            if (value < 0)
+            {
+                return "-" + SizeSuffix(-value);
+            }
+
+            if (value < 1024)
+            {
+                return value + " bytes";
+            }
+
+            var mag = (int)Math.Log(value, 1024);
+            return (value / (decimal)(1L << mag * 10)).ToString("N1", System.Globalization.CultureInfo.InvariantCulture) + " " + SizeSuffixes[mag];
+        }
+
         /// <summary>
         /// Each uuid maps to its own folder under the user's temp path, so callers with different
         /// ids never share files; calling again with the same id returns the same folder.

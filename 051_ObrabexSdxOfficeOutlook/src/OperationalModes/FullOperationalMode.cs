@@ -89,7 +89,7 @@ namespace Obrabex.Sdx.Office.Outlook.OperationalModes
             {
                 packager.Create(wrapper, Dispatcher.FromThread(Thread.CurrentThread), this);
                 // Any packager result other than Success keeps the send cancelled.
-                args.Cancel = packager.Result != OutlookMessagePackagerResult.Success;
+                args.Cancel = packager.Result != OutlookPackagerResult.Continue;
             }
 
             Globals.SwitchAddin.Trace(AddinEventIds.SdxWrapperItemEncryptedSendingComplete, args.Cancel);

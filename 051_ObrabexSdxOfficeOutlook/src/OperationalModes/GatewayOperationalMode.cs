@@ -240,7 +240,7 @@ namespace Obrabex.Sdx.Office.Outlook.OperationalModes
                 SwitchOutlookPackager.EnsureSupportedInnerFormat(wrapper);
 
                 // Hard-coded gateway upload required?
-                if ((hardcodedRbpCompletor = demCompletor.CreateIfBodyOrAttachmentDemType(demInfo.MatchesType(), Registry.ForceGatewayMode)) != null)
+                if ((hardcodedRbpCompletor = demCompletor.CreateIfBodyOrAttachmentDemType(demInfo.MatchesType(), (GatewayMode)Registry.ForceGatewayMode)) != null)
                     return hardcodedRbpCompletor;
 
                 // Attempt body or attach

@@ -255,7 +255,7 @@ namespace Obrabex.Sdx.Office.Outlook.OperationalModes
                 // item, and drag-drop is enabled.
                 if (Session.Query().IsSignedIn && Session.Policies().GetDemPolicy().Mechanisms
                     .FirstOrDefault(m => m.Configuration is ServerUpload_DEMConfiguration) != null &&
-                    Registry.LargeFileTransferMode != LargeFileTransferMode.Disabled &&
+                    Registry.LargeFileTransferMode != LargeFileTransferMode.Off &&
                     itemWrapper != null && !itemWrapper.IsSent &&
                     OperationalModeFactory.SupportsLargeFileTransfer() &&
                     !itemWrapper.SwitchDisabledForItem && Registry.LargeFileDragDrop)

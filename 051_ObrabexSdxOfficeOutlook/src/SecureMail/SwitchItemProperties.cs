@@ -15,6 +15,7 @@ namespace Obrabex.Sdx.Office.Outlook.SecureMail
         private const string SwitchDecrypted = "Switch-Dec";
         private const string SwitchEncrypted = "Switch-Enc";
         private const string SwitchDraft = "Switch-Draft";
+        private const string SwitchMessageId = "Switch-Id";
 
         #endregion
 
@@ -87,6 +88,17 @@ namespace Obrabex.Sdx.Office.Outlook.SecureMail
             {
                 Marshal.ReleaseComObject(itemProperties);
             }
+        }
+
+        /// <summary>The wrapper id kept on the item, so wrapping the same item again gives the same id; null when none is stored.</summary>
+        public static System.Guid? GetMessageIdentification(this Microsoft.Office.Interop.Outlook.ItemProperties itemProperties)
+        {
+            return System.Guid.TryParse(itemProperties.Get(SwitchMessageId)?.ToString(), out var id) ? id : (System.Guid?)null;
+        }
+
+        public static void SetMessageIdentification(this Microsoft.Office.Interop.Outlook.ItemProperties itemProperties, System.Guid id)
+        {
+            itemProperties.Add(SwitchMessageId, id.ToString(), false);
         }
 
         public static void SetSwitchDraft(this Microsoft.Office.Interop.Outlook.ItemProperties itemProperties, DraftSwitchMessge value)

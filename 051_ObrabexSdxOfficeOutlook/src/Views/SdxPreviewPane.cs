@@ -1,4 +1,5 @@
 using Obrabex.ControlLibraries.PreviewPane.Events;
+using Obrabex.ControlLibraries.PreviewPane.Models;
 namespace Obrabex.Sdx.Office.Outlook.Views
 {
     using AddinExpress.OL;

@@ -222,6 +222,10 @@ namespace Obrabex.Sdx.Office.Outlook.Analytic.Id
         /// ErrorDetails carries the failure reason or the exception of a failed call.
         /// </summary>
         [TraceEventFormat(TraceEventType.Information, "[{0}] Rbp Call Failed OpinionContextId: [{1}] Elapsed: [{2}] ErrorDetails: [{3}]", 4)]
-        RbpCallFailed = 50406
+        RbpCallFailed = 50406,
+
+        // Names the analytic layer stores under.
+        LftRemoveAllAttachments = LftRemoveAllAttachment,
+        RbpCallSucceeded = RbpCall
     }
 }

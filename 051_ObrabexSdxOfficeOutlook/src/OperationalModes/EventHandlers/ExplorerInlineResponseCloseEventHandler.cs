@@ -5,6 +5,7 @@ using Obrabex.Sdx.Office.Outlook.Analytic.Context;
 using Obrabex.Sdx.Office.Outlook.OperationalModes.EmailManagement;
 using Obrabex.Sdx.Office.Outlook.OperationalModes.Events;
 using Obrabex.Sdx.Office.Outlook.OperationalModes.Outlook;
+using Obrabex.Sdx.Office.Outlook.Wrappers.Interfaces;
 using ISdxItemWrapper = Obrabex.Sdx.Office.Outlook.Wrappers.Interfaces.ISdxItemWrapper;
 
 namespace Obrabex.Sdx.Office.Outlook.OperationalModes.EventHandlers

@@ -7,6 +7,7 @@ using Obrabex.Sdx.Office.Outlook.OperationalModes.EmailManagement;
 using Obrabex.Sdx.Office.Outlook.OperationalModes.Events;
 using Obrabex.Sdx.Office.Outlook.OperationalModes.Outlook;
 using Obrabex.Sdx.Office.Outlook.SecureMail;
+using Obrabex.Sdx.Office.Outlook.Wrappers.Interfaces;
 using ISdxItemWrapper = Obrabex.Sdx.Office.Outlook.Wrappers.Interfaces.ISdxItemWrapper;
 
 namespace Obrabex.Sdx.Office.Outlook.OperationalModes.EventHandlers

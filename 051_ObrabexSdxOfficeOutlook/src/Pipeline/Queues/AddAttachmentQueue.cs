@@ -9,7 +9,7 @@ namespace Obrabex.Sdx.Office.Outlook.Pipeline.Queues
 	{
 		public AddAttachmentQueue()
 		{
-			Queue.Enqueue(nameof(Operations.AddAttachmentPipelineOperation));
+			Queue.Enqueue(nameof(Operations.PreDlp.AddAttachmentPipelineOperation));
 			Queue.Enqueue(nameof(Operations.ScoreCalculationPipelineOperation));
 		}
 

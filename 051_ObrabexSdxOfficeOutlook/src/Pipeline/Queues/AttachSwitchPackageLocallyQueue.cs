@@ -11,18 +11,18 @@ namespace Obrabex.Sdx.Office.Outlook.Pipeline.Queues
 		public AttachSwitchPackageLocallyQueue()
 		{
 			Queue.Enqueue(nameof(Operations.UpdateBodyPipelineOperation));
-			Queue.Enqueue(nameof(Operations.RemoveAllNormalAttachmentsPipelineOperation));
-			Queue.Enqueue(nameof(Operations.CreatePackagePipelineOperation));
-			Queue.Enqueue(nameof(Operations.CreateDemTextPipelineOperation));
+			Queue.Enqueue(nameof(Operations.PostDlp.RemoveAllNormalAttachmentsPipelineOperation));
+			Queue.Enqueue(nameof(Operations.PostDlp.CreatePackagePipelineOperation));
+			Queue.Enqueue(nameof(Operations.PostDlp.CreateDemTextPipelineOperation));
 			Queue.Enqueue(nameof(Operations.EmailBodyPipelineOperation));
-			Queue.Enqueue(nameof(Operations.AddMapiTagsPipelineOperation));
-			Queue.Enqueue(nameof(Operations.ForceRecipientExpansionPipelineOperation));
-			Queue.Enqueue(nameof(Operations.RemoveAllAttachmentsPipelineOperation));
+			Queue.Enqueue(nameof(Operations.PostDlp.AddMapiTagsPipelineOperation));
+			Queue.Enqueue(nameof(Operations.PostDlp.ForceRecipientExpansionPipelineOperation));
+			Queue.Enqueue(nameof(Operations.PostDlp.RemoveAllAttachmentsPipelineOperation));
 			Queue.Enqueue(nameof(Operations.ConfigureEncryptedSwitchMessagePipelineOperation));
-			Queue.Enqueue(nameof(Operations.ApplyDemTextParametersPipelineOperation));
-			Queue.Enqueue(nameof(Operations.AttachSwitchFilePipelineOperation));
+			Queue.Enqueue(nameof(Operations.PostDlp.ApplyDemTextParametersPipelineOperation));
+			Queue.Enqueue(nameof(Operations.PostDlp.AttachSwitchFilePipelineOperation));
 			Queue.Enqueue(nameof(Operations.MailCategoriesPipelineOperation));
-			Queue.Enqueue(nameof(Operations.ClearSwitchMessagePipelineOperation));
+			Queue.Enqueue(nameof(Operations.PostDlp.ClearSwitchMessagePipelineOperation));
 
 			// The processed marker and switch header come after the body and attachments are final
 			// and before the save.
@@ -30,7 +30,7 @@ namespace Obrabex.Sdx.Office.Outlook.Pipeline.Queues
 			Queue.Enqueue(nameof(Operations.CreateSwitchHeaderPipelineOperation));
 
 			// The save is the last step so that every change above is persisted.
-			Queue.Enqueue(nameof(Operations.SaveEmailPipelineOperation));
+			Queue.Enqueue(nameof(Operations.PostDlp.SaveEmailPipelineOperation));
 		}
 
 		protected override IOperationQueue SwitchQueue()

@@ -13,7 +13,7 @@ namespace Obrabex.Sdx.Office.Outlook.Pipeline.Queues
 			_dataProvider = dataProvider;
 
 			Queue.Enqueue(nameof(Operations.UpdateBodyPipelineOperation));
-			Queue.Enqueue(nameof(Operations.RemoveAllNormalAttachmentsPipelineOperation));
+			Queue.Enqueue(nameof(Operations.PostDlp.RemoveAllNormalAttachmentsPipelineOperation));
 		}
 
 		/// <summary>

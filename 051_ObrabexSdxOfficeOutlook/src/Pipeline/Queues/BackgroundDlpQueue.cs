@@ -14,7 +14,7 @@ namespace Obrabex.Sdx.Office.Outlook.Pipeline.Queues
 		{
 			_dataProvider = dataProvider;
 
-			Queue.Enqueue(nameof(Operations.PerformDlpPipelineOperation));
+			Queue.Enqueue(nameof(Operations.DlpOperations.PerformDlpPipelineOperation));
 		}
 
 		protected override IOperationQueue SwitchQueue()

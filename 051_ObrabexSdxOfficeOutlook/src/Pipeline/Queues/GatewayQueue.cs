@@ -14,10 +14,10 @@ namespace Obrabex.Sdx.Office.Outlook.Pipeline.Queues
 			_dataProvider = dataProvider;
 			_gatewaySettings = gatewaySettings;
 
-			Queue.Enqueue(nameof(Operations.SaveEmailPipelineOperation));
-			Queue.Enqueue(nameof(Operations.ConfirmSendOperation));
-			Queue.Enqueue(nameof(Operations.DisableTnefPipelineOperation));
-			Queue.Enqueue(nameof(Operations.LogMessageSizesPipelineOperation));
+			Queue.Enqueue(nameof(Operations.PostDlp.SaveEmailPipelineOperation));
+			Queue.Enqueue(nameof(Operations.PreDlp.ConfirmSendOperation));
+			Queue.Enqueue(nameof(Operations.PostDlp.DisableTnefPipelineOperation));
+			Queue.Enqueue(nameof(Operations.PreDlp.LogMessageSizesPipelineOperation));
 		}
 
 		/// <summary>

@@ -10,7 +10,7 @@ namespace Obrabex.Sdx.Office.Outlook.Pipeline.Queues
 	{
 		public InstructGatewayQueue()
 		{
-			Queue.Enqueue(nameof(Operations.AddMapiTagsPipelineOperation));
+			Queue.Enqueue(nameof(Operations.PostDlp.AddMapiTagsPipelineOperation));
 			Queue.Enqueue(nameof(Operations.ReplaceBackingFilePipelineOperation));
 			Queue.Enqueue(nameof(Operations.MailCategoriesPipelineOperation));
 

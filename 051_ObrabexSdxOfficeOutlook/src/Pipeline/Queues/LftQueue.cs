@@ -11,14 +11,14 @@ namespace Obrabex.Sdx.Office.Outlook.Pipeline.Queues
 	{
 		public LftQueue()
 		{
-			Queue.Enqueue(nameof(Operations.PrepareServerUploadOperation));
-			Queue.Enqueue(nameof(Operations.CreateMessageBodyOperation));
+			Queue.Enqueue(nameof(Operations.PostDlp.PrepareServerUploadOperation));
+			Queue.Enqueue(nameof(Operations.PostDlp.CreateMessageBodyOperation));
 			// The download URL must be set before the upload and send steps run.
-			Queue.Enqueue(nameof(Operations.SetDownloadUrlOperation));
-			Queue.Enqueue(nameof(Operations.UploadEmailTaskOperation));
-			Queue.Enqueue(nameof(Operations.CreateOutlookLargeFileTaskOperation));
-			Queue.Enqueue(nameof(Operations.LftAddInlineAttachmentsOperation));
-			Queue.Enqueue(nameof(Operations.LftSendOperation));
+			Queue.Enqueue(nameof(Operations.PostDlp.SetDownloadUrlOperation));
+			Queue.Enqueue(nameof(Operations.PostDlp.UploadEmailTaskOperation));
+			Queue.Enqueue(nameof(Operations.PostDlp.CreateOutlookLargeFileTaskOperation));
+			Queue.Enqueue(nameof(Operations.PostDlp.LftAddInlineAttachmentsOperation));
+			Queue.Enqueue(nameof(Operations.PostDlp.LftSendOperation));
 		}
 
 		protected override IOperationQueue SwitchQueue()

@@ -19,11 +19,11 @@ namespace Obrabex.Sdx.Office.Outlook.Pipeline.Queues
 			_dataProvider = dataProvider;
 			_gatewaySettings = gatewaySettings;
 
-			Queue.Enqueue(nameof(Operations.AddMissingAttachmentsPipelineOperation));
-			Queue.Enqueue(nameof(Operations.CreateExpansionContextPipelineOperation));
-			Queue.Enqueue(nameof(Operations.PerformDlpPipelineOperation));
-			Queue.Enqueue(nameof(Operations.PersistExpansionCachePipelineOperation));
-			Queue.Enqueue(nameof(Operations.EmailClassificationPipelineOperation));
+			Queue.Enqueue(nameof(Operations.PreDlp.AddMissingAttachmentsPipelineOperation));
+			Queue.Enqueue(nameof(Operations.PreDlp.CreateExpansionContextPipelineOperation));
+			Queue.Enqueue(nameof(Operations.DlpOperations.PerformDlpPipelineOperation));
+			Queue.Enqueue(nameof(Operations.PostDlp.PersistExpansionCachePipelineOperation));
+			Queue.Enqueue(nameof(Operations.PostDlp.EmailClassificationPipelineOperation));
 		}
 
 		protected override IOperationQueue SwitchQueue()

@@ -15,8 +15,8 @@ namespace Obrabex.Sdx.Office.Outlook.Pipeline.Queues
 		{
 			_dataProvider = dataProvider;
 
-			Queue.Enqueue(nameof(Operations.BodyFormatterPipelineOperation));
-			Queue.Enqueue(nameof(Operations.AddAdditionalRecipientsPipelineOperation));
+			Queue.Enqueue(nameof(Operations.PostDlp.BodyFormatterPipelineOperation));
+			Queue.Enqueue(nameof(Operations.PostDlp.AddAdditionalRecipientsPipelineOperation));
 		}
 
 		/// <summary>

@@ -6,7 +6,7 @@ namespace Obrabex.Sdx.Office.Outlook.Pipeline.Queues
 	{
 		public RemoveAttachmentQueue()
 		{
-			Queue.Enqueue(nameof(Operations.RemoveAttachmentPipelineOperation));
+			Queue.Enqueue(nameof(Operations.PreDlp.RemoveAttachmentPipelineOperation));
 		}
 
 		protected override IOperationQueue SwitchQueue()

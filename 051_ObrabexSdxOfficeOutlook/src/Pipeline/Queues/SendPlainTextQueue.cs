@@ -10,16 +10,16 @@ namespace Obrabex.Sdx.Office.Outlook.Pipeline.Queues
 	{
 		public SendPlainTextQueue()
 		{
-			Queue.Enqueue(nameof(Operations.ReplaceLocalBackingFilePipelineOperation));
-			Queue.Enqueue(nameof(Operations.CreatePackagePipelineOperation));
-			Queue.Enqueue(nameof(Operations.CreateDemTextPipelineOperation));
-			Queue.Enqueue(nameof(Operations.ApplyDemTextParametersSubjectPipelineOperation));
+			Queue.Enqueue(nameof(Operations.PostDlp.ReplaceLocalBackingFilePipelineOperation));
+			Queue.Enqueue(nameof(Operations.PostDlp.CreatePackagePipelineOperation));
+			Queue.Enqueue(nameof(Operations.PostDlp.CreateDemTextPipelineOperation));
+			Queue.Enqueue(nameof(Operations.PostDlp.ApplyDemTextParametersSubjectPipelineOperation));
 			Queue.Enqueue(nameof(Operations.MailCategoriesPipelineOperation));
-			Queue.Enqueue(nameof(Operations.ClearSwitchMessagePipelineOperation));
+			Queue.Enqueue(nameof(Operations.PostDlp.ClearSwitchMessagePipelineOperation));
 
 			Queue.Enqueue(nameof(Operations.ClientProcessedPipelineOperation));
 			Queue.Enqueue(nameof(Operations.CreateSwitchHeaderPipelineOperation));
-			Queue.Enqueue(nameof(Operations.SaveEmailPipelineOperation));
+			Queue.Enqueue(nameof(Operations.PostDlp.SaveEmailPipelineOperation));
 		}
 
 		protected override IOperationQueue SwitchQueue()

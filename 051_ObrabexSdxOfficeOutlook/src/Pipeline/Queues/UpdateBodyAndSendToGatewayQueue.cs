@@ -12,15 +12,15 @@ namespace Obrabex.Sdx.Office.Outlook.Pipeline.Queues
 			// Package info is created first because UpdateBodyPipelineOperation follows it here.
 			Queue.Enqueue(nameof(Operations.CreatePackageInfoPipelineOperation));
 			Queue.Enqueue(nameof(Operations.UpdateBodyPipelineOperation));
-			Queue.Enqueue(nameof(Operations.AddMapiTagsPipelineOperation));
+			Queue.Enqueue(nameof(Operations.PostDlp.AddMapiTagsPipelineOperation));
 			Queue.Enqueue(nameof(Operations.ReplaceBackingFilePipelineOperation));
 
 			Queue.Enqueue(nameof(Operations.ClientProcessedPipelineOperation));
 			Queue.Enqueue(nameof(Operations.CreateSwitchHeaderPipelineOperation));
-			Queue.Enqueue(nameof(Operations.ClearSwitchMessagePipelineOperation));
+			Queue.Enqueue(nameof(Operations.PostDlp.ClearSwitchMessagePipelineOperation));
 			Queue.Enqueue(nameof(Operations.MailCategoriesPipelineOperation));
 
-			Queue.Enqueue(nameof(Operations.SaveEmailPipelineOperation));
+			Queue.Enqueue(nameof(Operations.PostDlp.SaveEmailPipelineOperation));
 		}
 
 		protected override IOperationQueue SwitchQueue()

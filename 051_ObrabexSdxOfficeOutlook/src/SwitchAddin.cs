@@ -1,0 +1,120 @@
+namespace Obrabex.Sdx.Office.Outlook
+{
+    using System;
+    using Autofac;
+    using AddinExpress.OL;
+    using CommonServiceLocator;
+    using Microsoft.Office.Interop.Outlook;
+    using Obrabex.Common.Diagnostics;
+    using Obrabex.Libraries.Core;
+    using Obrabex.Sdx.Office.Outlook.Diagnostics;
+    using Obrabex.Sdx.Office.Outlook.Extensions.DependencyInjection;
+    using Obrabex.Sdx.Office.Outlook.Internal;
+    using Obrabex.Sdx.Office.Outlook.OperationalModes;
+    using Obrabex.Sdx.Office.Outlook.Views;
+
+    /// <summary>
+    /// The VSTO add-in class: builds the container, the ribbon, the operational mode and the panes on
+    /// Startup and releases them on Shutdown.
+    /// </summary>
+    public sealed partial class SwitchAddin : Microsoft.Office.Tools.Outlook.OutlookAddInBase, ISwitchAddin
+    {
+        private IContainer _container;
+        private ITraceSource<AddinEventIds> _trace;
+        private SwitchRibbon _ribbon;
+        private ADXOlFormsManager _formsManager;
+
+        internal IOperationalMode OperationalMode { get; private set; }
+
+        internal DownloadLock DownloadLock { get; } = new DownloadLock();
+
+        internal ADXOlFormsCollectionItem SdxPreviewPaneItem { get; private set; }
+
+        internal ADXOlFormsCollectionItem SdxPreviewPaneInspectorItem { get; private set; }
+
+        internal ADXOlFormsCollectionItem LargeFileTransferForms { get; private set; }
+
+        internal ADXOlFormsCollectionItem RbpComposeSideRegion { get; private set; }
+
+        internal void InternalStartup()
+        {
+            Startup += SwitchAddinStartup;
+            Shutdown += SwitchAddinShutdown;
+        }
+
+        protected override Microsoft.Office.Core.IRibbonExtensibility CreateRibbonExtensibilityObject()
+        {
+            return _ribbon ?? (_ribbon = new SwitchRibbon());
+        }
+
+        private void SwitchAddinStartup(object sender, EventArgs e)
+        {
+            var builder = new ContainerBuilder();
+            builder.AddEmailProtection();
+            builder.RegisterInstance(this).As<ISwitchAddin>();
+            _container = builder.Build();
+            ServiceLocator.SetLocatorProvider(() => new Internal.AutofacServiceLocator(_container));
+            _trace = _container.Resolve<ITraceSource<AddinEventIds>>();
+
+            OperationalMode = _container.Resolve<IOperationalMode>();
+            _formsManager = new ADXOlFormsManager();
+            SdxPreviewPaneItem = AddForm(typeof(SdxPreviewPane), true, false);
+            SdxPreviewPaneInspectorItem = AddForm(typeof(SdxPreviewPaneInspector), false, true);
+            LargeFileTransferForms = AddForm(typeof(LftMailItemSide), false, true);
+            RbpComposeSideRegion = AddForm(typeof(RbpSideRegion), false, true);
+
+            Application.Explorers.NewExplorer += OperationalMode.OnNewExplorer;
+            Application.Inspectors.NewInspector += OperationalMode.OnNewInspector;
+            var explorer = Application.ActiveExplorer();
+            if (explorer != null)
+            {
+                OperationalMode.OnNewExplorer(explorer);
+            }
+        }
+
+        private ADXOlFormsCollectionItem AddForm(Type formType, bool forExplorers, bool forInspectors)
+        {
+            var item = new ADXOlFormsCollectionItem { FormType = formType, ForExplorers = forExplorers, ForInspectors = forInspectors };
+            _formsManager.Items.Add(item);
+            return item;
+        }
+
+        internal void SwitchAddinShutdown(object sender, EventArgs e)
+        {
+            if (OperationalMode != null)
+            {
+                Application.Explorers.NewExplorer -= OperationalMode.OnNewExplorer;
+                Application.Inspectors.NewInspector -= OperationalMode.OnNewInspector;
+                OperationalMode.ReleaseAllWrappers();
+            }
+            _formsManager?.Dispose();
+            _container?.Dispose();
+        }
+
+        internal void Trace(AddinEventIds id, params object[] args)
+        {
+            _trace?.Trace(id, args);
+        }
+
+        internal void TraceFault(Fault fault)
+        {
+            Trace(AddinEventIds.GenericFault, fault.Code, fault.Problem, fault.Source?.MemberName, fault.Source?.SourceFilePath, fault.Source?.SourceLineNumber);
+        }
+
+        internal void InvalidateRibbon()
+        {
+            _ribbon?.Invalidate();
+        }
+
+        public void RefreshSwitchRibbon()
+        {
+            InvalidateRibbon();
+        }
+
+        internal object GetMapiObject()
+        {
+            Trace(AddinEventIds.NamespaceMapiObjectGet, System.Threading.Thread.CurrentThread.Name, System.Threading.Thread.CurrentThread.ManagedThreadId);
+            return Application.Session.MAPIOBJECT;
+        }
+    }
+}
