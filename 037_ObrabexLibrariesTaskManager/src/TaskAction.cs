@@ -10,6 +10,9 @@ namespace Obrabex.Libraries.TaskManager
     {
         None    = 0x0,
         Retry   = 0x1,
-        Signout = 0x2
+        Signout = 0x2,
+        Raise   = 0x4,
+        RetryImmediately = 0x8,
+        RequestReauthentication = 0x10
     }
 }

@@ -11,6 +11,13 @@ namespace Obrabex.Libraries.TaskManager
         Stopped,
         Cancelled,
         Failed,
-        Complete
+        Complete,
+        // Names the Outlook add-in's large-file tasks use.
+        Stopping,
+        Crashed,
+        Completed,
+        Processing,
+        Queued,
+        Paused
     }
 }

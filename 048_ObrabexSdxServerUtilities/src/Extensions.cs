@@ -21,6 +21,7 @@ namespace Obrabex.Sdx.Server.Utilities
         public static bool EqualsOrdinalNoCase(this string s, string other) => string.Equals(s, other, StringComparison.OrdinalIgnoreCase);
         public static IEnumerable<T> EmptyIfNull<T>(this IEnumerable<T> items) => items ?? Enumerable.Empty<T>();
         public static string EmptyIfNull(this string s) => s ?? "";
+        public static void ForEach<T>(this IEnumerable<T> items, Action<T> action) { foreach (var item in items) action(item); }
 
         public static bool Contains(this string s, string value, StringComparison comparison) => s.IndexOf(value, comparison) >= 0;
         public static string Join(this IEnumerable<string> items, string separator) => string.Join(separator, items);

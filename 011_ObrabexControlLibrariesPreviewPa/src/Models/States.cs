@@ -3,7 +3,10 @@ namespace Obrabex.ControlLibraries.PreviewPane.Models
     /// <summary>State of a message in the message view.</summary>
     public enum MessageState
     {
-        Default
+        Default,
+        Processing,
+        Faulty,
+        Unknown
     }
 
     /// <summary>Download state of a large-file-transfer attachment; None has no progress to show.</summary>

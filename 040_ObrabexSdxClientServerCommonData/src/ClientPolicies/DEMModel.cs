@@ -170,6 +170,7 @@ namespace Obrabex.Sdx.ClientServer.CommonData.ClientPolicies
         UploadActivityLogs = 0x8,
         RbpDataEvents = 0x10,
         SessionManagement = 0x20,
+        Active = 0x40,
     }
 
     /// <summary>Values of the ForceGatewayMode setting.</summary>

@@ -11,6 +11,8 @@ namespace Obrabex.Sdx.Rbp.Client.Models
         Unknown = 0,
         Low,
         Medium,
-        High
+        High,
+        // The add-in's name for no opinion risk.
+        None = Unknown
     }
 }

@@ -23,6 +23,9 @@ namespace Obrabex.Sdx.Office.Outlook.Dialogs
     /// </summary>
     internal class DialogService : IDialogService
     {
+        // The legacy code reads the text resources through this static name; it is the registered reader.
+        private static Obrabex.ControlLibraries.DynamicTextControl.Contract.IObrabexFileReader ObrabexFileReader => CommonServiceLocator.ServiceLocator.Current.GetInstance<Obrabex.ControlLibraries.DynamicTextControl.Contract.IObrabexFileReader>();
+
         private readonly string _clientVersion;
         private readonly IShowAsDialog _dialogHost;
 

@@ -1,9 +1,11 @@
+using Obrabex.ControlLibraries.DialogViews.Data;
+
 namespace Obrabex.Sdx.Office.Outlook.Dialogs
 {
     /// <summary>
     /// Wrapper for Information control display
     /// </summary>
-    public class InformationControlData
+    public class InformationControlData : IInformationControlData
     {
         /// <summary>
         /// Initializes information control with empty data
@@ -21,6 +23,15 @@ namespace Obrabex.Sdx.Office.Outlook.Dialogs
         {
             Message = message;
         }
+
+        public InformationControlData( InformationControlIcon icon, string message, string title )
+        {
+            Icon = icon;
+            Message = message;
+            Title = title;
+        }
+
+        public InformationControlIcon Icon { get; set; }
 
         /// <summary>
         /// Gets/sets the message that information control displays

@@ -99,6 +99,8 @@ namespace Obrabex.Sdx.Office.Outlook.Dialogs
         /// line break. Part 0 becomes the title, part 1 the body, and any further parts are
         /// dropped. A null message throws.
         /// </summary>
+        public static InformationControlData Build( string message ) => TokenizeMessage( message );
+
         private static InformationControlData TokenizeMessage( string message )
         {
             var parts = message.Split( new[] { "\\r\\n" }, System.StringSplitOptions.None );

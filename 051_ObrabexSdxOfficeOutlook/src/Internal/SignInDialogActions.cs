@@ -7,6 +7,9 @@ namespace Obrabex.Sdx.Office.Outlook.Internal
 {
     internal static class SignInDialogActions
     {
+        // The legacy code reads the text resources through this static name; it is the registered reader.
+        private static Obrabex.ControlLibraries.DynamicTextControl.Contract.IObrabexFileReader ObrabexFileReader => CommonServiceLocator.ServiceLocator.Current.GetInstance<Obrabex.ControlLibraries.DynamicTextControl.Contract.IObrabexFileReader>();
+
         public static void OpenRegister()
         {
             // The address is built from the current authentication server profile at call time.

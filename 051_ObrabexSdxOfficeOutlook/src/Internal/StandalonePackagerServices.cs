@@ -17,6 +17,9 @@ namespace Obrabex.Sdx.Office.Outlook.Internal
 {
     internal sealed class StandalonePackagerServices : IPackagerServices
     {
+        // The legacy code reads the text resources through this static name; it is the registered reader.
+        private static Obrabex.ControlLibraries.DynamicTextControl.Contract.IObrabexFileReader ObrabexFileReader => CommonServiceLocator.ServiceLocator.Current.GetInstance<Obrabex.ControlLibraries.DynamicTextControl.Contract.IObrabexFileReader>();
+
         private readonly IEsiSession _session;
         private readonly IKeyConfig _keyConfig;
         private readonly IDialogMessageCoordinator _dialogMessageCoordinator;

@@ -14,6 +14,7 @@ using Obrabex.Sdx.Office.Outlook.Internal.Interfaces;
 using Obrabex.Sdx.Office.Outlook.Legacy;
 using Obrabex.Sdx.Office.Outlook.SecureMail;
 using Obrabex.Sdx.Office.Outlook.SecureMail.Dem;
+using GatewayMode = Obrabex.Sdx.ClientServer.CommonData.ClientPolicies.GatewayMode;
 using Obrabex.Sdx.Office.Outlook.SecureMail.Dem.Completors;
 using Obrabex.Sdx.Office.Outlook.SecureMail.Handlers;
 using Obrabex.Sdx.Office.Outlook.SecureMail.Mediator.Listeners;

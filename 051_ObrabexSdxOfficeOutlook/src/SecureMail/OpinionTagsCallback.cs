@@ -65,6 +65,8 @@ namespace Obrabex.Sdx.Office.Outlook.SecureMail
                 // GetAwaiter rethrows the original exception, letting OperationCanceledException
                 // reach its own handler.
                 var responseResult = Task.Run(() => _rbpService.GetOpinionResponse(opinionReq)).GetAwaiter().GetResult();
+                // RbpService wraps a failure in the result; it is rethrown so the catches below report it.
+                if (responseResult?.Exception != null) System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(responseResult.Exception).Throw();
 
                 // Matches and opinion id are stored on the item only after a response arrives, so
                 // a failed call leaves both properties untouched.

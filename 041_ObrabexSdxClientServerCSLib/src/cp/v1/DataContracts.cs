@@ -24,6 +24,10 @@ namespace Obrabex.Sdx.ClientServer.CSLib.cp.v1
         public string OrganizationName { get; set; }
         public bool OrganizationNameVerified { get; set; }
         public string[] Roles { get; set; }
+        public UserAccountType Type { get; set; }
+        public string Country { get; set; }
+        [XmlElement(IsNullable = true)]
+        public DateTime? AccountExpirationUtc { get; set; }
     }
 
     [Serializable, XmlType(Namespace = "http://sdx.obrabex.com/namespace/cp/1")]

@@ -28,6 +28,8 @@ using Obrabex.Sdx.Office.Outlook.Analytic;
 using Obrabex.Sdx.Office.Outlook.Analytic.Dialogs;
 using Obrabex.Sdx.Office.Outlook.Analytic.Journey;
 using Obrabex.Sdx.Office.Outlook.Analytic.Stores;
+using IAnalyticsStore = Obrabex.Sdx.Office.Outlook.Analytic.Stores.IAnalyticsStore;
+using TaskStorage = Obrabex.Sdx.Office.Outlook.SecureMail.Tasks.TaskStorage;
 using Obrabex.Sdx.Office.Outlook.Diagnostics;
 using Obrabex.Sdx.Office.Outlook.Dialogs;
 using Obrabex.Sdx.Office.Outlook.Dialogs.OutlookToggle;

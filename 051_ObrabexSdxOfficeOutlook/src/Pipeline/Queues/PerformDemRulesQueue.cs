@@ -37,13 +37,13 @@ namespace Obrabex.Sdx.Office.Outlook.Pipeline.Queues
 			{
 				return new UpdateBodyAndSendToGatewayQueue();
 			}
-			if (_gatewaySettings.ForceGatewayMode.Value == GatewayMode.AllEmail)
+			if ((GatewayMode)_gatewaySettings.ForceGatewayMode.Value == GatewayMode.AllEmail)
 			{
 				return new InstructGatewayQueue();
 			}
 			// In SecureMailOnly mode only the standard and attachment mechanisms go to the
 			// gateway; other mechanisms are prepared locally.
-			if (_gatewaySettings.ForceGatewayMode.Value == GatewayMode.SecureMailOnly &&
+			if ((GatewayMode)_gatewaySettings.ForceGatewayMode.Value == GatewayMode.SecureMailOnly &&
 				(demInfo.Mechanism.Type == DEMType.WithAttachment || demInfo.Mechanism.Type == DEMType.Standard))
 			{
 				return new InstructGatewayQueue();

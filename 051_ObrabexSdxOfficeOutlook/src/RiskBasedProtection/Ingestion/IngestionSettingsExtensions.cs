@@ -11,7 +11,7 @@ namespace Obrabex.Sdx.Office.Outlook.RiskBasedProtection.Ingestion
         /// </summary>
         public static string IngestionFilename(this IngestionSettings settings)
         {
-            return settings.IngestionFileSuffix.IsNullOrEmpty()
+            return string.IsNullOrEmpty(settings.IngestionFileSuffix)
                 ? "ingestionstate.log"
                 : $"ingestionstate.{settings.IngestionFileSuffix}.log".SecureFilename();
         }

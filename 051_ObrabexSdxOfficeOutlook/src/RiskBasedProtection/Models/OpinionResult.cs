@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using Obrabex.Sdx.Rbp.Client.Models;
 
 namespace Obrabex.Sdx.Office.Outlook.RiskBasedProtection.Models
@@ -15,5 +16,9 @@ namespace Obrabex.Sdx.Office.Outlook.RiskBasedProtection.Models
         public GetOpinionResponse Response { get; }
 
         public Exception Exception { get; }
+
+        public string OpinionId => Response?.OpinionId;
+
+        public ICollection<OpinionTag> Tags => Response?.Tags;
     }
 }

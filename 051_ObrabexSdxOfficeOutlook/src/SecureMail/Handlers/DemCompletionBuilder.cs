@@ -3,6 +3,7 @@ using Obrabex.Libraries.SessionRequirements;
 using Obrabex.Sdx.ClientServer.CommonData.ClientPolicies;
 using Obrabex.Sdx.Office.Outlook.DataContracts;
 using Obrabex.Sdx.Office.Outlook.SecureMail.Dem;
+using GatewayMode = Obrabex.Sdx.ClientServer.CommonData.ClientPolicies.GatewayMode;
 using Obrabex.Sdx.Office.Outlook.SecureMail.Dem.Completors;
 using Obrabex.Sdx.Office.Outlook.Wrappers.Interfaces;
 using System;
