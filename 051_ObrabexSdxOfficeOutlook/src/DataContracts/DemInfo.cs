@@ -11,6 +11,8 @@ namespace Obrabex.Sdx.Office.Outlook.DataContracts
         public DataExchangeMechanism Mechanism;
         public ActiveDEMInfo ActiveDemInfo;
 
+        public bool WizardWasShown;
+
         /// <summary>
         /// The predicate reads Mechanism when it is called, not when it is created, so later
         /// changes to Mechanism affect it.

@@ -95,9 +95,9 @@ namespace Obrabex.Sdx.Office.Outlook.Dialogs
         /// <summary>
         /// Flattens each capture into one row per matched word. Categories with no words, and
         /// captures with no categories, still produce a single "n/a" row so the match is never
-        /// dropped.
+        /// dropped. Without a DEM info (the dialogs' one-argument calls) the category is shown as is.
         /// </summary>
-        public static IEnumerable<DlpMatch> ToDlpMatches( this IEnumerable<CapturedMatch> matches, ActiveDEMInfo activeDemInfo )
+        public static IEnumerable<DlpMatch> ToDlpMatches( this IEnumerable<CapturedMatch> matches, ActiveDEMInfo activeDemInfo = null )
         {
             var processedMatches = new List<DlpMatch>();
             foreach ( var match in matches )
@@ -126,7 +126,7 @@ namespace Obrabex.Sdx.Office.Outlook.Dialogs
                         {
                             Category = item.Key,
                             Location = match.ToFriendlyFileName(),
-                            LocalisedCategory = string.IsNullOrEmpty( activeDemInfo.GetCategoryName( item.Key ) ) ? item.Key : activeDemInfo.GetCategoryName( item.Key ),
+                            LocalisedCategory = string.IsNullOrEmpty( activeDemInfo?.GetCategoryName( item.Key ) ) ? item.Key : activeDemInfo.GetCategoryName( item.Key ),
                             Match = w
                         };
 

@@ -8,10 +8,13 @@ namespace Obrabex.Sdx.Office.Outlook.Internal
     /// </summary>
     internal static class AppointmentItemClassExtensions
     {
-        public static void RemoveAllRecipients(this AppointmentItem item)
+        public static void RemoveAllRecipients(this AppointmentItem item) => RemoveAll(item.Recipients);
+
+        /// <summary>Empties a recipients collection (appointments and, via MailItemExtensions, mail items).</summary>
+        internal static void RemoveAll(Recipients recipients)
         {
             // The wrapper releases the Recipients COM object when disposed.
-            using (ComObjectWrapper<Recipients> outlookRecipients = item.Recipients.WithComCleanup())
+            using (ComObjectWrapper<Recipients> outlookRecipients = recipients.WithComCleanup())
             {
                 // Always removing index 1 empties the collection, because removal shifts the
                 // remaining items down.

@@ -14,6 +14,8 @@ namespace Obrabex.Sdx.Office.Outlook.Internal
 {
     static class MailItemExtensions
     {
+        public static void RemoveAllRecipients(this MailItem item) => AppointmentItemClassExtensions.RemoveAll(item.Recipients);
+
         /// <summary>
         /// Matches one header per line: a name, a colon, and a value that may run over folded lines
         /// (CRLF then space or tab). Each match must end in CRLF, so a final header with no

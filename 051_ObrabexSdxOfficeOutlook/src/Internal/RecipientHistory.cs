@@ -137,7 +137,7 @@ namespace Obrabex.Sdx.Office.Outlook.Internal
                     newRecipients,
                     new LambdaEqualityComparer<Recipient>(
                         (x, y) => x.Address == y.Address, recipient => recipient.GetHashCode()))
-                    .Select(x => new DataContracts.Recipient { Address = x.Address, Type = type });
+                    .Select(x => new DataContracts.Recipient { Address = x.Address, RecipientType = type });
 
             // Added holds new minus old and removed holds old minus new, both tagged with the
             // given type.
@@ -146,7 +146,7 @@ namespace Obrabex.Sdx.Office.Outlook.Internal
                 oldRecipients,
                 new LambdaEqualityComparer<Recipient>(
                     (x, y) => x.Address == y.Address, recipient => recipient.GetHashCode()))
-                .Select(x => new DataContracts.Recipient { Address = x.Address, Type = type }),
+                .Select(x => new DataContracts.Recipient { Address = x.Address, RecipientType = type }),
                 removed);
         }
     }

@@ -172,7 +172,7 @@ namespace Obrabex.Sdx.Office.Outlook.OperationalModes
             try
             {
                 var demInfo = default(DataContracts.DemInfo);
-                var attachmentProperties = new AttachmentProperties(wrapper);
+                var attachmentProperties = new AttachmentProperties(Obrabex.Sdx.Office.Outlook.Send.Abstractions.SdxItemWrapperAbstraction.CreateForWrapper(wrapper));
                 Globals.SwitchAddin.Trace(
                     AddinEventIds.GatewayModeMinimumSizeKbCalculation6,
                     attachmentProperties.MessageSize, attachmentProperties.AttachmentsSizeInKb, attachmentProperties.MessageSizeTotalSizeKb, Registry.MinimumSizeKB, attachmentProperties.ExchangeMaxSubmitMessageSize, Registry.ForceGatewayMode);
@@ -215,7 +215,7 @@ namespace Obrabex.Sdx.Office.Outlook.OperationalModes
                     .Build();
                 var dlpResult = _dlpMessageCoordinator.DoDlpProcessing(composeChangeMessage,selectionParameters, Analytic.Context.InspectorAnalyticsContext.SessionEntry(wrapper),rbpRuleMatchParameters);
                 dlpResult.Match(
-                    success => demInfo = success,
+                    success => demInfo = success.DemInfo.ValueOrDefault(() => null),
                     error => { throw error; });
                 if (demInfo == null) throw new OperationCanceledException("Wizard Cancelled");
 

@@ -367,9 +367,9 @@ namespace Obrabex.Sdx.Office.Outlook.Views
 
             // The Type values 1, 2 and 3 map to To, Cc and Bcc in this order; the same values are
             // used for the appointment below.
-            recipientsTo.ForEach(r => { m.Recipients.Add(r).Type = 1; });
-            recipientsCc.ForEach(r => { m.Recipients.Add(r).Type = 2; });
-            recipientsBcc.ForEach(r => { m.Recipients.Add(r).Type = 3; });
+            recipientsTo.ForEach(r => { m.Recipients.Add(r.Smtp).Type = 1; });
+            recipientsCc.ForEach(r => { m.Recipients.Add(r.Smtp).Type = 2; });
+            recipientsBcc.ForEach(r => { m.Recipients.Add(r.Smtp).Type = 3; });
 
             // Resolution runs once after all adds rather than after each one.
             m.Recipients.ResolveAll();
@@ -403,8 +403,8 @@ namespace Obrabex.Sdx.Office.Outlook.Views
 
             a.RemoveAllRecipients();
 
-            recipientsTo.ForEach(r => { a.Recipients.Add(r).Type = 1; });
-            recipientsCc.ForEach(r => { a.Recipients.Add(r).Type = 2; });
+            recipientsTo.ForEach(r => { a.Recipients.Add(r.Smtp).Type = 1; });
+            recipientsCc.ForEach(r => { a.Recipients.Add(r.Smtp).Type = 2; });
 
             a.Recipients.ResolveAll();
         }

@@ -29,13 +29,26 @@ namespace Obrabex.Sdx.Office.Outlook.RiskBasedProtection.Messages
         public RecipientExpansionState ExpansionState { get; set; }
     }
 
-    internal sealed class ComposeChangeMessage : GenericMessage<MailItemChangeEvent>
+    /// <summary>The change message; it reads as the change itself (IMailItemChange), as its receivers use it.</summary>
+    internal sealed class ComposeChangeMessage : GenericMessage<MailItemChangeEvent>, IMailItemChange
     {
         public ComposeChangeMessage(MailItemChangeEvent content) : base(content)
         {
         }
 
         public Recipient[] Recipients => Content.Recipients;
+        public string ClassificationId => Content.ClassificationId;
+        public string DefaultClassificationId => Content.DefaultClassificationId;
+        public long ClassificationSensitivity => Content.ClassificationSensitivity;
+        public string EmailIdentifier => Content.EmailIdentifier;
+        public string ConversationIndex => Content.ConversationIndex;
+        public string InReplyTo => Content.InReplyTo;
+        public string SendingFromAddress => Content.SendingFromAddress;
+        public string SendingSenderAddress => Content.SendingSenderAddress;
+        public string Subject => Content.Subject;
+        public string MessageClass => Content.MessageClass;
+        public string Body => Content.Body;
+        public PropertyAccessor PropertyAccessor => Content.PropertyAccessor;
     }
 
     internal sealed class RbpVisibilityEvent

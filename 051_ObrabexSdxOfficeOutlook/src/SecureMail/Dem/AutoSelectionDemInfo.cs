@@ -1,3 +1,4 @@
+using DemInfo = Obrabex.Sdx.Office.Outlook.DataContracts.DemInfo;
 using Obrabex.Sdx.ClientServer.CommonData.ClientPolicies;
 using Obrabex.Sdx.Office.Outlook.Legacy;
 

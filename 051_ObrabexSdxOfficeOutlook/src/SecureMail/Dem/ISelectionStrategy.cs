@@ -1,3 +1,4 @@
+using DemInfo = Obrabex.Sdx.Office.Outlook.DataContracts.DemInfo;
 using Obrabex.Sdx.Office.Outlook.Legacy;
 
 namespace Obrabex.Sdx.Office.Outlook.SecureMail.Dem

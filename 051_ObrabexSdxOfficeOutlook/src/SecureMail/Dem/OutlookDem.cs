@@ -1,3 +1,4 @@
+using DemInfo = Obrabex.Sdx.Office.Outlook.DataContracts.DemInfo;
 namespace Obrabex.Sdx.Office.Outlook.SecureMail.Dem
 {
     using Obrabex.Sdx.ClientServer.CommonData.ClientPolicies;

@@ -58,7 +58,7 @@ namespace Obrabex.Sdx.Office.Outlook.SecureMail.Dem
             // A null item gives an empty body rather than an exception.
             if (mailItem == null) return result;
 
-            switch (mailItem.BodyFormat)
+            switch ((OlBodyFormat)mailItem.BodyFormat)
             {
                 case OlBodyFormat.olFormatHTML:
                     {

@@ -1,3 +1,4 @@
+using DemInfo = Obrabex.Sdx.Office.Outlook.DataContracts.DemInfo;
 using System;
 using System.Linq;
 using Obrabex.ControlLibraries.SecureMail.Windows;

@@ -1,9 +1,10 @@
+using DemInfo = Obrabex.Sdx.Office.Outlook.DataContracts.DemInfo;
 using Obrabex.Sdx.ClientServer.CommonData.ClientPolicies;
 
 namespace Obrabex.Sdx.Office.Outlook.SecureMail.Interactions
 {
     /// <summary>Outcome of a user prompt: the chosen DEM, or a request for another prompt.</summary>
-    public sealed class InteractionResult
+    internal sealed class InteractionResult
     {
         public enum AlternativeInteraction
         {
@@ -11,13 +12,13 @@ namespace Obrabex.Sdx.Office.Outlook.SecureMail.Interactions
             SecurityLevel
         }
 
-        public InteractionResult(ActiveDEMInfo demInfo, AlternativeInteraction requiresAlternativeInteraction = AlternativeInteraction.None)
+        public InteractionResult(DemInfo demInfo, AlternativeInteraction requiresAlternativeInteraction = AlternativeInteraction.None)
         {
             DemInfo = demInfo;
             RequiresAlternativeInteraction = requiresAlternativeInteraction;
         }
 
-        public ActiveDEMInfo DemInfo { get; }
+        public DemInfo DemInfo { get; }
 
         public AlternativeInteraction RequiresAlternativeInteraction { get; }
     }

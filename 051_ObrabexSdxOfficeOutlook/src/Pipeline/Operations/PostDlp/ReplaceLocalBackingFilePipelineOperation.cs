@@ -17,7 +17,7 @@ namespace Obrabex.Sdx.Office.Outlook.Pipeline.Operations.PostDlp
     /// Post-DLP step that swaps backing-file attachments for normal attachments of the original
     /// file and restores every other attachment before the item is sent.
     /// </summary>
-    internal sealed class ReplaceLocalBackingFilePipelineOperation : PipelineOperation
+    internal class ReplaceLocalBackingFilePipelineOperation : PipelineOperation
     {
         public override void Process(IPipelineContext pipelineContext)
         {

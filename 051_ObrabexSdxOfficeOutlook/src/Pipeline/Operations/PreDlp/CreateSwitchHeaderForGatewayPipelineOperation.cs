@@ -40,7 +40,7 @@ namespace Obrabex.Sdx.Office.Outlook.Pipeline.Operations.PreDlp
                     .WithUpn(_userAccountInfo.UserAccountInfo.UserPrincipalName)
                     .WithVersion(Utilities.GetAddinVersion())
                     .WithLabelId(wrapper.ClassificationId)
-                    .WithProcessed(0)
+                    .WithProcessed(Processed(pipelineContext))
                     .WithNotBeforeUtc(wrapper.NotBeforeUtc)
                     .WithNotAfterUtc(wrapper.NotAfterUtc);
 
@@ -59,6 +59,9 @@ namespace Obrabex.Sdx.Office.Outlook.Pipeline.Operations.PreDlp
                     new PipelineOperationException(Name, "Unable to create switch header for gateway", e)).OperationComplete();
             }
         }
+
+        /// <summary>Processed flag written to the header: 0 for the gateway.</summary>
+        protected virtual int Processed(IPipelineContext pipelineContext) => 0;
 
         public override string Name => "CreateSwitchHeaderForGatewayPipelineOperation";
     }

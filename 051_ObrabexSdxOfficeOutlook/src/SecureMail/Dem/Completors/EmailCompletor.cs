@@ -1,3 +1,4 @@
+using DemInfo = Obrabex.Sdx.Office.Outlook.DataContracts.DemInfo;
 using Obrabex.Sdx.Office.Outlook.Internal;
 using Obrabex.Sdx.Office.Outlook.Mapi;
 using Obrabex.Sdx.Office.Outlook.Send.Abstractions;

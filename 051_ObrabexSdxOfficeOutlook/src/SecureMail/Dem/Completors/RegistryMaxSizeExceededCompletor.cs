@@ -40,7 +40,7 @@ namespace Obrabex.Sdx.Office.Outlook.SecureMail.Dem.Completors
 
             // The header marks the message with Automatic mode and no mechanism or tags, unlike
             // the packager path, which marks ForceOn.
-            HeaderWriter.SetSwitchHeader(_completionProperties.ItemWrapper, Dem.GatewayMode.Automatic, null, null, _completionProperties.RequireUserAccountInfo.UserAccountInfo.UserPrincipalName, _completionProperties.RequireClassificationPolicy.ProvideClassificationPolicy());
+            HeaderWriter.SetSwitchHeader(Obrabex.Sdx.Office.Outlook.Send.Abstractions.SdxItemWrapperAbstraction.CreateForWrapper(_completionProperties.ItemWrapper), Dem.GatewayMode.Automatic, null, null, _completionProperties.RequireUserAccountInfo.UserAccountInfo.UserPrincipalName, _completionProperties.RequireClassificationPolicy.ProvideClassificationPolicy());
         }
     }
 }

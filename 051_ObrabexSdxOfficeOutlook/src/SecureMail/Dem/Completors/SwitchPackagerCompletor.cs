@@ -1,3 +1,4 @@
+using DemInfo = Obrabex.Sdx.Office.Outlook.DataContracts.DemInfo;
 using Obrabex.Sdx.Office.Outlook.Internal;
 using Obrabex.Common.Diagnostics;
 using System;
@@ -39,7 +40,7 @@ namespace Obrabex.Sdx.Office.Outlook.SecureMail.Dem.Completors
 
                 // The header is written before the result is checked, so it is set even when the
                 // send is cancelled or discarded.
-                HeaderWriter.SetSwitchHeader(_completionProperties.ItemWrapper, Dem.GatewayMode.ForceOn, _completionProperties.DemInfo.Mechanism?.Id, _completionProperties.DemInfo.ActiveDemInfo.Tags, _completionProperties.RequireUserAccountInfo.UserAccountInfo.UserPrincipalName, _completionProperties.RequireClassificationPolicy.ProvideClassificationPolicy());
+                HeaderWriter.SetSwitchHeader(Obrabex.Sdx.Office.Outlook.Send.Abstractions.SdxItemWrapperAbstraction.CreateForWrapper(_completionProperties.ItemWrapper), Dem.GatewayMode.ForceOn, _completionProperties.DemInfo.Mechanism?.Id, _completionProperties.DemInfo.ActiveDemInfo.Tags, _completionProperties.RequireUserAccountInfo.UserAccountInfo.UserPrincipalName, _completionProperties.RequireClassificationPolicy.ProvideClassificationPolicy());
 
                 if (outlookPackager.Result == OutlookPackagerResult.Discard)
                 {

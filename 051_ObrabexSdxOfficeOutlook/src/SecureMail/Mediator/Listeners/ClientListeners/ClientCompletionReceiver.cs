@@ -1,3 +1,4 @@
+using DemInfo = Obrabex.Sdx.Office.Outlook.DataContracts.DemInfo;
 using System.Threading;
 using System.Threading.Tasks;
 using Obrabex.ControlLibraries.UserDialogs.Mediator.Messages;
