@@ -12,6 +12,30 @@ namespace Obrabex.Sdx.Office.Outlook
     using Obrabex.Sdx.Office.Outlook.Internal;
     using Obrabex.Sdx.Office.Outlook.OperationalModes;
     using Obrabex.Sdx.Office.Outlook.Views;
+    using Obrabex.ControlLibraries.Authentication.Extensions.DependencyInjection;
+    using Obrabex.ControlLibraries.DialogViews;
+    using Obrabex.ControlLibraries.Dialogs.Extensions.DependencyInjection;
+    using Obrabex.ControlLibraries.DynamicTextControl.Extensions.DependencyInjection;
+    using Obrabex.ControlLibraries.PackageList.Extensions.DependencyInjection;
+    using Obrabex.ControlLibraries.PackageProperties.Extensions.DependencyInjection;
+    using Obrabex.ControlLibraries.PreviewPane.Extensions.DependencyInjection;
+    using Obrabex.ControlLibraries.UserDialogs.Extensions.DependencyInjection;
+    using Obrabex.ControlLibraries.ViewHost.Services;
+    using Obrabex.libraries.OutlookDeveloperFramework.Extensions.DependencyInjection;
+    using Obrabex.Libraries.Configuration.Extensions.DependencyInjection;
+    using Obrabex.Libraries.Core.Extensions.DependencyInjection;
+    using Obrabex.Libraries.DemProcessor.Extensions.DependencyInjection;
+    using Obrabex.Libraries.Diagnostics.Extensions.DependencyInjection;
+    using Obrabex.Libraries.FileOperations.Extensions.DependencyInjection;
+    using Obrabex.Libraries.HealthCentre.Extensions.DependencyInjection;
+    using Obrabex.Libraries.Ingestion.Extensions.DependencyInjection;
+    using Obrabex.Libraries.MachineEnvironments.Extensions.DependencyInjection;
+    using Obrabex.Libraries.Packages.Extensions.DependencyInjection;
+    using Obrabex.Libraries.ProtectionAbstraction.Extensions.DependencyInjection;
+    using Obrabex.Libraries.Registrar.Extensions.DependencyInjection;
+    using Obrabex.Libraries.ServiceConnections.Extensions.DependencyInjection;
+    using Obrabex.Libraries.SessionManagement.Extensions.DependencyInjection;
+    using Obrabex.Libraries.SwitchPackager.Extensions.DependencyInjection;
 
     /// <summary>
     /// The VSTO add-in class: builds the container, the ribbon, the operational mode and the panes on
@@ -23,6 +47,14 @@ namespace Obrabex.Sdx.Office.Outlook
         private ITraceSource<AddinEventIds> _trace;
         private SwitchRibbon _ribbon;
         private ADXOlFormsManager _formsManager;
+
+        /// <summary>What the VSTO runtime does on load: publishes the factory and the add-in, then wires Startup/Shutdown.</summary>
+        public SwitchAddin(Microsoft.Office.Tools.Outlook.Factory factory)
+        {
+            Globals.Factory = factory;
+            Globals.SwitchAddin = this;
+            InternalStartup();
+        }
 
         internal IOperationalMode OperationalMode { get; private set; }
 
@@ -50,8 +82,33 @@ namespace Obrabex.Sdx.Office.Outlook
         private void SwitchAddinStartup(object sender, EventArgs e)
         {
             var builder = new ContainerBuilder();
-            builder.AddEmailProtection();
-            builder.RegisterInstance(this).As<ISwitchAddin>();
+            builder
+                .AddCore()
+                .AddDiagnostics()
+                .AddConfiguration()
+                .AddMachineEnvironments()
+                .AddRegistrar()
+                .AddSessionManagement()
+                .AddServiceConnections()
+                .AddProtectionAbstraction()
+                .AddSwitchPackager()
+                .AddDemProcessor()
+                .AddFileOperations()
+                .AddPackages()
+                .AddIngestion()
+                .AddHealthCentre()
+                .AddUserDialogs()
+                .AddDynamicTextControl()
+                .AddAuthentication()
+                .AddDialogs()
+                .AddPackageProperties()
+                .AddPackageList()
+                .AddPreviewPane()
+                .AddOutlookDeveloperFramework();
+            builder.RegisterType<ObrabexView>().As<IShowAsDialog>().SingleInstance();
+            builder.RegisterType<ConfigurationFactory>().As<IConfigurationFactory>().SingleInstance();
+            builder.RegisterType<Dialogs.DialogService>().As<Dialogs.IDialogService>().SingleInstance();
+            new Bootstrapper().Register(builder);
             _container = builder.Build();
             ServiceLocator.SetLocatorProvider(() => new Internal.AutofacServiceLocator(_container));
             _trace = _container.Resolve<ITraceSource<AddinEventIds>>();

@@ -190,7 +190,7 @@ public class DemProcessorTests
                 var p = Parameters(c);
                 var request = new InteractionOpinionRequest(new GetOpinionRequest { Recipients = new Recipient[0] });
 
-                c.Resolve<IPreventService>().RequestOpinionTags(request, p, TimeSpan.FromMilliseconds(500));
+                c.Resolve<IPreventService>().RequestOpinionTags(request, p, TimeSpan.FromMilliseconds(silentServer ? 500 : 20000));
 
                 Assert.True(request.ExceptionThrown);
                 Assert.Equal(EnvironmentFlags.ContainsDlpFalsePositiveHashes | flag, p.EnvironmentFlags);

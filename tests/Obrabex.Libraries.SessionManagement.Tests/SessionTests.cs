@@ -179,7 +179,7 @@ public sealed class SessionTaskExecutorTests
         Thread.Sleep(200);
         Assert.Equal(0, gated);
         open = true;
-        SessionFixture.Wait(() => gated > 0);
+        SessionFixture.Wait(() => gated > 0 && runs > 1);
 
         executor.StopWorker(worker);
         plain.Cancel();

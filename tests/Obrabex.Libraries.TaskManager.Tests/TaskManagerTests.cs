@@ -13,7 +13,8 @@ public class TaskManagerTests
         {
             var now = Interlocked.Increment(ref Running);
             lock (typeof(SleepTask)) MaxRunning = Math.Max(MaxRunning, now);
-            Thread.Sleep(100);
+            // Wait for a second runner (none comes for the last task), so the pool's limit is what caps MaxRunning.
+            SpinWait.SpinUntil(() => Volatile.Read(ref Running) >= 2 || Volatile.Read(ref Runs) >= 4, 5000);
             Interlocked.Decrement(ref Running);
             Interlocked.Increment(ref Runs);
         }
