@@ -1,4 +1,4 @@
-using Obrabex.Libraries.Ingestion.Contract;
+using Obrabex.Libraries.IngestionLibrary.Contract;
 using System.Collections.Generic;
 using System.Threading;
 

@@ -7,6 +7,13 @@ namespace Obrabex.Sdx.Office.Outlook.RiskBasedProtection.Ingestion
     /// </summary>
     internal sealed class IngestionSettings : IEquatable<IngestionSettings>
     {
+        /// <summary>The policy's UserIngest values that ShouldIngest carries (0 = no ingestion).</summary>
+        public static class IngestionOption
+        {
+            public const int V1 = 1;
+            public const int V2 = 2;
+        }
+
         /// <summary>
         /// Values are stored as given, with no null or range checks.
         /// </summary>

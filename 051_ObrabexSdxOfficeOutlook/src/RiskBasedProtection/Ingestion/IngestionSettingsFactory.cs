@@ -12,13 +12,13 @@ namespace Obrabex.Sdx.Office.Outlook.RiskBasedProtection.Ingestion
         {
             return new IngestionSettings(
                 riskBasedProtectionServer: policyProvider.GetRiskBasedProtectionServer(),
-                dlpLogging: policyProvider.ShouldPutDlpLog(),
-                subjectLoggingEnabled: policyProvider.ShouldPutSubject(),
-                hash: policyProvider.ShouldPutSubjectHash(),
+                shouldPutDlpLog: policyProvider.ShouldPutDlpLog(),
+                shouldPutSubject: policyProvider.ShouldPutSubject(),
+                shouldPutSubjectHash: policyProvider.ShouldPutSubjectHash(),
                 shouldIngest: policyProvider.ShouldIngest(),
-                ingestOnSend: policyProvider.ShouldIngestOnSend(),
+                shouldIngestOnSend: policyProvider.ShouldIngestOnSend(),
                 ingestionInterval: policyProvider.IngestionInterval,
-                ingestionStatus: policyProvider.GetIngestionStatus(),
+                ingestionFileSuffix: policyProvider.GetIngestionStatus(),
                 subjectNormalizationPattern: policyProvider.GetSubjectNormalizationPattern());
         }
     }

@@ -1,8 +1,11 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Obrabex.ControlLibraries.FileTransferMonitor.Annotations;
 using Obrabex.Libraries.Ingestion.Models;
 using Obrabex.Sdx.Office.Outlook.DataContracts;
+using Obrabex.Sdx.Office.Outlook.Internal;
+using Library = Obrabex.Libraries.IngestionLibrary.Models;
 using Obrabex.Sdx.Office.Outlook.RiskBasedProtection.Ingestion.V2;
 
 namespace Obrabex.Sdx.Office.Outlook.RiskBasedProtection.Ingestion
@@ -37,6 +40,18 @@ namespace Obrabex.Sdx.Office.Outlook.RiskBasedProtection.Ingestion
                 }
             }
             return new RecipientTo(to, cc, bcc);
+        }
+
+        /// <summary>The same lists in the IngestionLibrary model, read through a session of their own.</summary>
+        [NotNull]
+        public static Library.RecipientTo MailToRecipients(Microsoft.Office.Interop.Outlook.MailItem mailItem)
+        {
+            using (IRedemptionSession session = RedemptionSession.CreateSession())
+            {
+                RecipientTo recipients = MailToRecipients(session, mailItem.EntryID);
+                Func<IngestedRecipient, Library.IngestedRecipient> convert = r => new Library.IngestedRecipient(r.Name, r.Address);
+                return new Library.RecipientTo(recipients.To.Select(convert).ToList(), recipients.Cc.Select(convert).ToList(), recipients.Bcc.Select(convert).ToList());
+            }
         }
     }
 }

@@ -1,5 +1,5 @@
 using Obrabex.Libraries.Ingestion.Contract;
-using IHandleIngestionProcessEvent = Obrabex.Libraries.Ingestion.Contract.IHandleIngestionProcessEvent;
+using IHandleIngestionProcessEvent = Obrabex.Libraries.IngestionLibrary.Contract.IHandleIngestionProcessEvent;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -181,8 +181,8 @@ namespace Obrabex.Sdx.Office.Outlook.RiskBasedProtection.Ingestion
 							if (!string.IsNullOrEmpty(result.Sender?.Address))
 							{
 								var mailProperties = result.FromOutlook();
-								var sender = string.IsNullOrEmpty(MailProperties.SenderSmtpAddress) ?
-								result.Sender.Address : MailProperties.SenderSmtpAddress;
+								var sender = string.IsNullOrEmpty(mailProperties.SenderSmtpAddress) ?
+								result.Sender.Address : mailProperties.SenderSmtpAddress;
 								// A mail needs a conversation index or a message id to be added;
 								// otherwise it is dropped silently.
 								if (!string.IsNullOrEmpty(result.ConversationIndex) || !string.IsNullOrEmpty(mailProperties.MessageId))
@@ -192,7 +192,7 @@ namespace Obrabex.Sdx.Office.Outlook.RiskBasedProtection.Ingestion
 										mailProperties.EmailIdentifier ?? Guid.NewGuid().ToString("N"),
 										result.SentOn.ToUniversalTime(),
 										new IngestedRecipient(result.Sender.Name, sender),
-										IngestionUtilities.MailToRecipients(),
+										IngestionUtilities.MailToRecipients(result),
 										result.Subject,
 										IsSwitch(result),
 										GetOpinionIds(result.PropertyAccessor),

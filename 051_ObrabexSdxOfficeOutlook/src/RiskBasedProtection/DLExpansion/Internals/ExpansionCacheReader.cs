@@ -1,4 +1,5 @@
 using Obrabex.Common.Diagnostics;
+using Obrabex.Sdx.ClientServer.CSLib.Rbp;
 using Obrabex.Sdx.Office.Outlook.Diagnostics;
 using System;
 using System.IO;

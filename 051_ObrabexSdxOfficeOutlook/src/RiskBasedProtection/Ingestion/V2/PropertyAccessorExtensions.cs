@@ -13,7 +13,7 @@ namespace Obrabex.Sdx.Office.Outlook.RiskBasedProtection.Ingestion.V2
     {
         /// <remarks>PR_INTERNET_MESSAGE_ID - http://msdn.microsoft.com/en-us/library/office/cc842299.aspx. </remarks>
         // This is property id is used in the ingestion query in the client.
-        private const string MESSAGE_IDENTIFIER = "http://schemas.microsoft.com/mapi/string/{00020329-0000-0000-C000-000000000046}/Switch-MessageId";
+        internal const string MESSAGE_IDENTIFIER = "http://schemas.microsoft.com/mapi/string/{00020329-0000-0000-C000-000000000046}/Switch-MessageId";
 
         // Since the Switch-OpinionContextId column is getting removed from the Index, we need to handle this here while we move to X-$Rbp-Opinion 
         // Until this actually gets removed we will have to send in both.
