@@ -18,7 +18,7 @@ namespace Obrabex.Sdx.Office.Outlook.Mapi
         /// Reads the gzip-compressed JSON blob. When it is missing or unreadable, starts a fresh
         /// record stamped with the software and the current UTC time.
         /// </summary>
-        public static PutMessageInformation RetrieveMapiJson(Outlook.PropertyAccessor messageAccessor)
+        public static PutMessageInformation RetrieveMapiJson(this Outlook.PropertyAccessor messageAccessor)
         {
             try
             {
@@ -38,7 +38,7 @@ namespace Obrabex.Sdx.Office.Outlook.Mapi
         /// <summary>
         /// Write failures are only traced, so callers never see an exception.
         /// </summary>
-        public static void StoreUpdateMapiData(Outlook.PropertyAccessor messageAccessor, PutMessageInformation data)
+        public static void StoreUpdateMapiData(this Outlook.PropertyAccessor messageAccessor, PutMessageInformation data)
         {
             try
             {

@@ -15,7 +15,7 @@ namespace Obrabex.Sdx.Office.Outlook.Mapi
         /// Merges the given tags with those already stored, without duplicates, and writes them
         /// into the JSON record. A null accessor does nothing.
         /// </summary>
-        public static void StoreTags(Outlook.PropertyAccessor propertyAccessor, string[] tags)
+        public static void StoreTags(this Outlook.PropertyAccessor propertyAccessor, string[] tags)
         {
             if(propertyAccessor == null)
             {
@@ -55,7 +55,7 @@ namespace Obrabex.Sdx.Office.Outlook.Mapi
         /// <summary>
         /// This stores the email state in the MAPI
         /// </summary>
-        public static void StoreEmailState(Outlook.PropertyAccessor propertyAccessor, int value)
+        public static void StoreEmailState(this Outlook.PropertyAccessor propertyAccessor, int value)
         {
             if (propertyAccessor == null)
                 return;
@@ -67,7 +67,7 @@ namespace Obrabex.Sdx.Office.Outlook.Mapi
         /// <summary>
         /// Replaces the stored original recipients and keeps the other fields of the JSON record.
         /// </summary>
-        public static void StoreOriginalRecipients(Outlook.PropertyAccessor propertyAccessor, IEnumerable<Recipient> filteredOriginalRecipients)
+        public static void StoreOriginalRecipients(this Outlook.PropertyAccessor propertyAccessor, IEnumerable<Recipient> filteredOriginalRecipients)
         {
             if (propertyAccessor == null)
                 return;

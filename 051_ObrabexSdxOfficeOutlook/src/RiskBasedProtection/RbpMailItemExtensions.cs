@@ -76,7 +76,7 @@ namespace Obrabex.Sdx.Office.Outlook.RiskBasedProtection
         {
             // True when any embedded item attachment has a file name ending in ".switch", compared
             // case-insensitively.
-            return mailItem.Attachments.ComLinq<Attachment>().Where(x => x.Type == OlAttachmentType.olEmbeddeditem).Any(x => x.FileName.EndsWith(".switch", StringComparison.OrdinalIgnoreCase));
+            return mailItem.Attachments.ComLinq<Microsoft.Office.Interop.Outlook.Attachment>().Where(x => x.Type == OlAttachmentType.olEmbeddeditem).Any(x => x.FileName.EndsWith(".switch", StringComparison.OrdinalIgnoreCase));
         }
 
         /// <summary>
@@ -101,6 +101,35 @@ namespace Obrabex.Sdx.Office.Outlook.RiskBasedProtection
 
             // This fallback is outside the try, so COM errors raised here reach the caller.
             return new IngestedRecipient(item.SenderName, item.Sender.Address.GetSmtpAddress());
+        }
+
+        /// <summary>Takes off every recipient whose address is one of the given recipients' addresses.</summary>
+        public static void RemoveAllRecipients(this MailItem mailItem, System.Collections.Generic.IEnumerable<DataContracts.Recipient> recipients)
+        {
+            var addresses = recipients.Select(r => r.Address).ToList();
+            var outlookRecipients = mailItem.Recipients;
+            // Runs backwards because removal shifts the later recipients down.
+            for (var i = outlookRecipients.Count; i > 0; i--)
+            {
+                if (addresses.Contains(outlookRecipients[i].Address))
+                {
+                    outlookRecipients.Remove(i);
+                }
+            }
+        }
+
+        public static void MoveAllRecipientsToBcc(this MailItem mailItem)
+        {
+            foreach (Microsoft.Office.Interop.Outlook.Recipient recipient in mailItem.Recipients)
+            {
+                recipient.Type = (int)OlMailRecipientType.olBCC;
+            }
+        }
+
+        /// <summary>Traces a swallowed exception with the given message.</summary>
+        internal static void Log(this Exception exception, string message)
+        {
+            Globals.SwitchAddin.Trace(Diagnostics.AddinEventIds.GenericWarning2, message, exception.ToString());
         }
     }
 }

@@ -14,6 +14,7 @@ namespace Obrabex.Sdx.Office.Outlook.Views
     using Obrabex.Sdx.Office.Outlook.DataContracts;
     using Obrabex.Sdx.Office.Outlook.Internal;
     using Obrabex.Sdx.Office.Outlook.Messages;
+    using Obrabex.Sdx.Office.Outlook.RiskBasedProtection;
     using Obrabex.Sdx.Office.Outlook.RiskBasedProtection.Messages;
     using Obrabex.Sdx.Office.Outlook.SecureMail.Messages;
     using Obrabex.Sdx.Office.Outlook.Wrappers.Interfaces;
@@ -189,6 +190,15 @@ namespace Obrabex.Sdx.Office.Outlook.Views
         {
             base.OnLoad(e);
             this.RegisterForEvents();
+        }
+
+        /// <summary>Hooks the explorer's inline response close, so the panel closes with an inline reply.</summary>
+        private void RegisterForEvents()
+        {
+            if (ExplorerObj is Microsoft.Office.Interop.Outlook.ExplorerEvents_10_Event explorer)
+            {
+                explorer.InlineResponseClose += Explorer_InlineResponseClose;
+            }
         }
 
         private void Explorer_InlineResponseClose()

@@ -514,7 +514,7 @@ namespace Obrabex.Sdx.Office.Outlook.RiskBasedProtection.ViewModels
                     PropertyAccessor.StoreUpdateMapiData(mapiInfo);
 
                     expansionContext.ProcessOpinion(response);
-                    expansionContext.Apply();
+                    expansionContext.Apply(null);
                     if (_expansionCache.IsDirty)
                     {
                         _expansionCacheWriter.Write(_expansionCache);
@@ -772,7 +772,7 @@ namespace Obrabex.Sdx.Office.Outlook.RiskBasedProtection.ViewModels
             {
                 case OpinionProtectionInformationActionType.None:
                     break;
-                case OpinionProtectionInformationActionType.MoveToBcc:
+                case OpinionProtectionInformationActionType.AllToBcc:
                     MoveAllToBcc();
                     break;
                 default:
