@@ -36,7 +36,7 @@ namespace Obrabex.Sdx.Office.Outlook.Dialogs
             _dialogHost = dialogHost;
             InfoPanelData = infoPanelData;
             PopulateClassifications(securityLabelException.Details, policy);
-            CapturedMatches = securityLabelException.CapturedMatches.ToDlpMatches();
+            CapturedMatches = securityLabelException.CapturedMatches.ToDlpMatches().ToDialogMatches();
             ShouldCancel = true;
         }
 

@@ -86,7 +86,7 @@ namespace Obrabex.Sdx.Office.Outlook.Dialogs
             _dialogHost.DlpMatchesConfirmationDialog(new DlpMatchesData
             {
                 Classifications = Enumerable.Empty<ClassificationModels.Classification>(),
-                Matches = tagException.CapturedMatches.ToDlpMatches(),
+                Matches = tagException.CapturedMatches.ToDlpMatches().ToDialogMatches(),
                 InfoPanelData = new InformationControlData
                 {
                     Icon = InformationControlIcon.Information,
@@ -119,7 +119,7 @@ namespace Obrabex.Sdx.Office.Outlook.Dialogs
             _dialogHost.DlpMatchesNotifyDialog(new DlpMatchesData
             {
                 Classifications = Enumerable.Empty<ClassificationModels.Classification>(),
-                Matches = activeDemInfo.CapturedMatches.ToDlpMatches(),
+                Matches = activeDemInfo.CapturedMatches.ToDlpMatches().ToDialogMatches(),
                 InfoPanelData = new InformationControlData
                 {
                     Icon = InformationControlIcon.Information,
@@ -144,8 +144,8 @@ namespace Obrabex.Sdx.Office.Outlook.Dialogs
 
             _dialogHost.DlpMatchesConfirmationDialog(new DlpMatchesData
             {
-                Classifications = tagException.Details.Options.ToClassifications(),
-                Matches = tagException.CapturedMatches.ToDlpMatches(),
+                Classifications = tagException.Details.Options.ToClassifications().ToDialogClassifications(),
+                Matches = tagException.CapturedMatches.ToDlpMatches().ToDialogMatches(),
                 InfoPanelData = new InformationControlData
                 {
                     Icon = InformationControlIcon.Information,
@@ -159,7 +159,7 @@ namespace Obrabex.Sdx.Office.Outlook.Dialogs
             }, new DlpMatchesWithClassificationHandler(_dialogHost, classification =>
             {
                 cancelled = false;
-                TagListBuilder.BuildMultipleOptionResult(tagException.Details, parameters, classification);
+                TagListBuilder.BuildMultipleOptionResult(tagException.Details, parameters, new ControlLibraries.UserDialogs.Models.ClassificationItem { Id = classification.Id });
             }));
 
             return cancelled;
@@ -233,17 +233,18 @@ namespace Obrabex.Sdx.Office.Outlook.Dialogs
                     Title = ObrabexFileReader["RequestTagDialogHeaderTitle"]
                 },
                 DefaultAnswer = tagException.Details.DefaultAnswer,
-                Question = QuestionBuilder.BuildQuestion(tagException.Details.Question),
+                Question = new QuestionBuilder().BuildQuestion(tagException.Details.Question),
                 Hint = tagException.Details.Hint,
                 ValidationPattern = tagException.Details.ValidationPattern,
-                IsQuestionReadOnly = QuestionBuilder.IsQuestionReadOnly(tagException.Details.Question),
-                CapturedMatches = tagException.CapturedMatches.ToDlpMatches()
+                IsQuestionReadOnly = new QuestionBuilder().IsQuestionReadOnly(tagException.Details.Question),
+                CapturedMatches = tagException.CapturedMatches.ToDlpMatches().ToDialogMatches()
             }, new MlaPasswordHandler(_dialogHost, questionAndAnswer =>
             {
                 cancelled = false;
                 TagListBuilder.BuildQuestionAnsAnswerResult(tagException.Details,
                                                             parameters,
-                                                            questionAndAnswer);
+                                                            questionAndAnswer.Question,
+                                                            questionAndAnswer.Answer);
             }));
 
             return cancelled;
@@ -271,7 +272,7 @@ namespace Obrabex.Sdx.Office.Outlook.Dialogs
                 InfoPanelData = new InformationControlData
                 {
                     Icon = InformationControlIcon.Information,
-                    Message = DemMessageTokenizer.Tokenize(activeInfo.MessageText).Text,
+                    Message = DemMessageTokenizer.Tokenize(activeInfo.MessageText),
                     Title = ObrabexFileReader["DemWizardSelectDemPageTitle"]
                 },
                 Mechanisms = activeInfo.Where(x => x.Enabled).Select(x => new ClassificationModels.Mechanism

@@ -6,7 +6,9 @@ using System.Windows.Media.Imaging;
 using Obrabex.ControlLibraries.DynamicTextControl;
 using Obrabex.ControlLibraries.UserDialogs.Mediator.Models;
 using Obrabex.Sdx.ClientServer.CommonData.ClientPolicies;
+using Obrabex.Sdx.Office.Outlook.Wrappers.Interfaces;
 using Bitmap = System.Drawing.Bitmap;
+using DialogModels = Obrabex.ControlLibraries.DialogViews.Models;
 
 
 namespace Obrabex.Sdx.Office.Outlook.Dialogs
@@ -27,7 +29,7 @@ namespace Obrabex.Sdx.Office.Outlook.Dialogs
             }
         }
 
-        public static BitmapSource ConvertBitmap( Bitmap source )
+        public static BitmapSource ConvertBitmap( this Bitmap source )
         {
             // GetHbitmap creates a GDI handle that this method never releases.
             return Imaging.CreateBitmapSourceFromHBitmap( source.GetHbitmap(),
@@ -136,6 +138,40 @@ namespace Obrabex.Sdx.Office.Outlook.Dialogs
             }
 
             return processedMatches.ToArray();
+        }
+
+        /// <summary>The same rows as the dialog views' (007) matches, for the dialogs DialogService shows.</summary>
+        public static IEnumerable<DialogModels.DlpMatch> ToDialogMatches( this IEnumerable<DlpMatch> matches )
+        {
+            return matches.Select( m => new DialogModels.DlpMatch { Location = m.Location, Category = m.LocalisedCategory, Match = m.Match } ).ToArray();
+        }
+
+        public static IEnumerable<DialogModels.Classification> ToDialogClassifications( this IEnumerable<ControlLibraries.UserDialogs.Models.ClassificationItem> items )
+        {
+            return items.Select( i => new DialogModels.Classification { Id = i.Id, Name = i.Name, Description = i.Description, Image = i.Image } ).ToList();
+        }
+
+        /// <summary>
+        /// The item's validity window as the restrictions dialog edits it: a bound is enabled when it is set.
+        /// </summary>
+        public static DialogModels.MessageRestriction ToMessageRestriction( this ISdxItemWrapper wrapper )
+        {
+            return new DialogModels.MessageRestriction
+            {
+                IsNotBeforeEnabled = wrapper.NotBeforeUtc != null,
+                IsNotAfterEnabled = wrapper.NotAfterUtc != null,
+                NotBefore = wrapper.NotBeforeUtc,
+                NotAfter = wrapper.NotAfterUtc
+            };
+        }
+
+        /// <summary>
+        /// Writes the dialog's window back to the item (in UTC); a disabled bound clears it.
+        /// </summary>
+        public static void UpdateMessageRestriction( this ISdxItemWrapper wrapper, DialogModels.MessageRestriction restriction )
+        {
+            wrapper.NotBeforeUtc = restriction.IsNotBeforeEnabled ? restriction.NotBefore?.ToUniversalTime() : null;
+            wrapper.NotAfterUtc = restriction.IsNotAfterEnabled ? restriction.NotAfter?.ToUniversalTime() : null;
         }
 
         /// <summary>

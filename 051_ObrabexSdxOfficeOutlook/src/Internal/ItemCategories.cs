@@ -112,7 +112,7 @@ namespace Obrabex.Sdx.Office.Outlook.Internal
             }
             catch (Exception e)
             {
-                Globals.SwitchAddin.Trace(AddinEventIds.FailedToSetCategory1, e.Dump());
+                Globals.SwitchAddin.Trace(AddinEventIds.FailedToSetCategory1, Obrabex.Common.Diagnostics.ExceptionDumper.Dump(e));
             }
         }
 

@@ -129,13 +129,13 @@ namespace Obrabex.Sdx.Office.Outlook.Internal
 
                 if (contents.TotalSize != null)
                 {
-                    sb.Append(contents.TotalSize.Value.SizeSuffix());
+                    sb.Append(Utilities.SizeSuffix(contents.TotalSize));
                 }
                 if (contents.FilesCount != null)
                 {
                     if (sb.Length > 0) sb.Append(" " + FileReaderCache.ObrabexFileReader["ToolsIn"] + " ");
                     // An "s" is added for plural counts, and zero counts as plural.
-                    sb.AppendFormat(FileReaderCache.ObrabexFileReader["ToolsFile2"], contents.FilesCount.Value, (contents.FilesCount.Value == 1 ? string.Empty : "s"));
+                    sb.AppendFormat(FileReaderCache.ObrabexFileReader["ToolsFile2"], contents.FilesCount, (contents.FilesCount == 1 ? string.Empty : "s"));
                 }
 
                 return sb.ToString();

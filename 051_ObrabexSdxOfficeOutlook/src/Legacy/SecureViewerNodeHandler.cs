@@ -46,7 +46,7 @@ namespace Obrabex.Sdx.Office.Outlook.Legacy
                 builder.AppendFormat(" {0} {1}", @"/kek", _reader.GetEncodedKey());
                 builder.AppendFormat(" {0} {1}", @"/upn", _reader.GetAccessInfo().UserInfo.UserPrincipalName);
 
-                var modes = _reader.GetAccessInfo().RestrictionList.FirstOrDefault(x => x.Id == "VModes");
+                var modes = _reader.GetAccessInfo().RestrictionList.FirstOrDefault(x => x.Id == "VModes")?.Value;
 
                 if (!string.IsNullOrEmpty(modes))
                 {

@@ -49,7 +49,7 @@ namespace Obrabex.Sdx.Office.Outlook.Analytic.Context
                                 // registered, so each explorer has at most one active journey.
                                 DisposeSession(explorerWrapper);
                                 ExplorerDictionary[explorer] = newItem;
-                                Journeys.AddPointOfInterest(explorerWrapper, emailJourney);
+                                Journeys.AddPointOfInterest<IEmailJourney>(explorerWrapper, emailJourney);
                                 emailJourney.EmailJourneyStarted();
                             }
                         }

@@ -22,7 +22,7 @@ namespace Obrabex.Sdx.Office.Outlook.Analytic.Context
             {
                 // Adding a journey here does not end any earlier one on the same wrapper, so call
                 // DisposeMailSession first if one may exist.
-                Journeys.AddPointOfInterest(inspector, emailJourney);
+                Journeys.AddPointOfInterest<IEmailJourney>(inspector, emailJourney);
                 emailJourney.EmailJourneyStarted();
             }
 

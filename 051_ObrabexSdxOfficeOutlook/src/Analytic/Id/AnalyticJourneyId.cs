@@ -117,6 +117,12 @@ namespace Obrabex.Sdx.Office.Outlook.Analytic.Id
         [TraceEventFormat(TraceEventType.Information, "[{0}] Encrypted Email", 1)]
         Encrypted = 50030,
 
+        [TraceEventFormat(TraceEventType.Information, "[{0}] Email Journey Started", 1)]
+        EmailJourneyStarted = 50031,
+
+        [TraceEventFormat(TraceEventType.Information, "[{0}] Email Journey Ended", 1)]
+        EmailJourneyEnded = 50032,
+
         /// <summary>
         /// Matched text can be long, so it is capped at 1024 characters.
         /// </summary>

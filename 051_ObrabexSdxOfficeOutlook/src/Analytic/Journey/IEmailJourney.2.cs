@@ -180,5 +180,12 @@ namespace Obrabex.Sdx.Office.Outlook.Analytic.Journey
         void SetPackageInfo(IPackageInfo packageInfo);
 
         void Encrypted();
+
+        /// <summary>
+        /// Marks the start and end of the journey of the item a window shows (see the analytics contexts).
+        /// </summary>
+        void EmailJourneyStarted();
+
+        void EmailJourneyEnded();
     }
 }

@@ -433,6 +433,16 @@ namespace Obrabex.Sdx.Office.Outlook.Analytic.Journey
             _emailStore.Store(AnalyticJourneyId.Encrypted, _id);
         }
 
+        public void EmailJourneyStarted()
+        {
+            _emailStore.Store(AnalyticJourneyId.EmailJourneyStarted, _id);
+        }
+
+        public void EmailJourneyEnded()
+        {
+            _emailStore.Store(AnalyticJourneyId.EmailJourneyEnded, _id);
+        }
+
         public void DlpCaptureTag(string tag, string value, string matches)
         {
             _dlpStore.Store(AnalyticJourneyId.DlpCaptureTag, _id, tag, value, matches);
@@ -625,6 +635,14 @@ namespace Obrabex.Sdx.Office.Outlook.Analytic.Journey
         }
 
         public void Encrypted()
+        {
+        }
+
+        public void EmailJourneyStarted()
+        {
+        }
+
+        public void EmailJourneyEnded()
         {
         }
 

@@ -5,6 +5,7 @@ using Obrabex.ControlLibraries.DynamicTextControl.Contract;
 using Obrabex.ControlLibraries.SecureMail.ViewModels;
 using Obrabex.ControlLibraries.PreviewPane.Models;
 using Obrabex.ControlLibraries.PreviewPane.ViewModels;
+using Obrabex.ControlLibraries.PackageProperties.ViewModels;
 using Obrabex.ControlLibraries.UserDialogs.Activities;
 using Obrabex.ControlLibraries.UserDialogs.Factories;
 using Obrabex.ControlLibraries.UserDialogs.Mediator.Messages;
