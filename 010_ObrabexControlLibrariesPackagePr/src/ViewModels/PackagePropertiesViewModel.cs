@@ -11,7 +11,7 @@ namespace Obrabex.ControlLibraries.PackageProperties.ViewModels
     /// One package as the control shows it: an edited copy of its properties tab, kept beside the
     /// original to tell whether anything changed, and its file list.
     /// </summary>
-    internal sealed class PackagePropertiesViewModel
+    public sealed class PackagePropertiesViewModel
     {
         private readonly IPackagePropertiesService _packagePropertiesService;
         private PropertiesTabModel _original;
