@@ -110,6 +110,19 @@ namespace Obrabex.Sdx.ClientServer.CommonData
         }
 
         private static string unescape(string s) => Uri.UnescapeDataString(s.Replace('+', ' '));
+
+        /// <summary>The first http(s) link to a ".switch" package (href values when html; entities left as they are), or null.</summary>
+        public static Uri FindCloudLink(string text, bool html)
+        {
+            var pattern = html ? @"href\s*=\s*[""']?(?<u>https?://[^""'\s>]+)" : @"(?<u>https?://[^""'\s<>]+)";
+            foreach (System.Text.RegularExpressions.Match m in System.Text.RegularExpressions.Regex.Matches(text ?? string.Empty, pattern, System.Text.RegularExpressions.RegexOptions.IgnoreCase))
+            {
+                var link = m.Groups["u"].Value;
+                if (link.EndsWith(".switch", StringComparison.OrdinalIgnoreCase) && Uri.TryCreate(link, UriKind.Absolute, out var uri))
+                    return uri;
+            }
+            return null;
+        }
     }
 }
 

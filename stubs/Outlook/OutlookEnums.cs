@@ -4,6 +4,8 @@ namespace Microsoft.Office.Interop.Outlook
 {
     public enum OlAttachmentType { olByValue = 1, olEmbeddeditem = 5, olOLE = 6, olWebAttachment = 7 }
 
+    public enum OlAccountType { olImap = 1 }
+
     public enum OlBodyFormat { olFormatUnspecified = 0, olFormatPlain = 1, olFormatHTML = 2, olFormatRichText = 3 }
 
     public enum OlMailRecipientType { olOriginator = 0, olTo = 1, olCC = 2, olBCC = 3 }

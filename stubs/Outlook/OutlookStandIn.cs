@@ -224,6 +224,7 @@ namespace OutlookStandIn
     public class Store : OL.Store
     {
         public PropertyAccessor PropertyAccessor { get; } = new PropertyAccessor();
+        public string StoreID { get; } = Guid.NewGuid().ToString("N").ToUpperInvariant();
 
         OL.PropertyAccessor OL._Store.PropertyAccessor => PropertyAccessor;
     }
@@ -632,6 +633,10 @@ namespace OutlookStandIn
         }
 
         public string SmtpAddress { get; }
+        public OL.OlAccountType AccountType { get; set; }
+        public Store DeliveryStore { get; set; } = new Store();
+
+        OL.Store OL._Account.DeliveryStore => DeliveryStore;
     }
 
     public class AccountList : OneBasedList<Account>, OL.Accounts

@@ -272,6 +272,8 @@ namespace Microsoft.Office.Interop.Outlook
     public interface _Account
     {
         string SmtpAddress { get; }
+        OlAccountType AccountType { get; }
+        Store DeliveryStore { get; }
     }
 
     public interface Account : _Account { }
@@ -314,6 +316,7 @@ namespace Microsoft.Office.Interop.Outlook
     public interface _Store
     {
         PropertyAccessor PropertyAccessor { get; }
+        string StoreID { get; }
     }
 
     public interface Store : _Store { }

@@ -141,6 +141,9 @@ public class MimeMessageTests
         Assert.Equal("outlook plugin/1.0", back.GetField("SOFTWARE"));
         Assert.Equal(new DateTime(2024, 1, 1, 10, 0, 0, DateTimeKind.Utc), back.GetFieldAsDate("notbefore"));
         Assert.Null(back.GetField("missing"));
+        back.SetField("sensitivity", (long?)3);
+        Assert.Equal(3L, back.GetFieldAsLong("SENSITIVITY"));
+        Assert.Null(back.GetFieldAsLong("missing"));
         Assert.Equal(ContentTransferEncoding.QuotedPrintable, new ContentTransferEncodingHeader(" Quoted-Printable").Encoding);
     }
 

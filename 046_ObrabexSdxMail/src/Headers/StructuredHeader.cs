@@ -55,6 +55,13 @@ namespace Obrabex.Sdx.Mail.Headers
             return null;
         }
 
+        /// <summary>Null when the field is missing; a value that is no whole number throws.</summary>
+        public long? GetFieldAsLong(string name)
+        {
+            var value = GetField(name);
+            return value == null ? (long?)null : long.Parse(value, NumberStyles.Integer, CultureInfo.InvariantCulture);
+        }
+
         /// <summary>
         /// A null value removes the field; an existing field keeps its position.
         /// </summary>
@@ -77,6 +84,11 @@ namespace Obrabex.Sdx.Mail.Headers
         public void SetField(string name, DateTime? value)
         {
             SetField(name, value.HasValue ? value.Value.ToString("r", CultureInfo.InvariantCulture) : null);
+        }
+
+        public void SetField(string name, long? value)
+        {
+            SetField(name, value?.ToString(CultureInfo.InvariantCulture));
         }
 
         /// <summary>

@@ -7,6 +7,10 @@ namespace Obrabex.Sdx.Office.Outlook.SecureMail.Mediator
     {
         Prompting,
         Suppressed,
-        Suppressing
+        Suppressing,
+        // Names the receivers use, by order: not yet suppressed, suppressed for all, suppressed locally.
+        NotSuppressed = Prompting,
+        AllSuppressed = Suppressed,
+        LocalSuppressed = Suppressing
     }
 }

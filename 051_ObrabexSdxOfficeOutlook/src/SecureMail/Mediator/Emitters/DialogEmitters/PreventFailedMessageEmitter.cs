@@ -38,7 +38,7 @@ namespace Obrabex.Sdx.Office.Outlook.SecureMail.Mediator.Emitters.DialogEmitters
             // When prompts are suppressed, the request is still built but never sent; a response
             // is published instead, as if the user had already answered, so listeners waiting on
             // this correlation id are not left waiting.
-            if (_suppressionState.State is RbpProtectSuppressionState.None)
+            if (_suppressionState.State is SuppressionMode.NotSuppressed)
                 _mediator.Send(BuildRequestMessage(activeDemInfo, correlationId));
             else
                 _mediator.Publish(BuildResponseMessage(BuildRequestMessage(activeDemInfo, correlationId)));

@@ -178,7 +178,7 @@ namespace Obrabex.Sdx.Office.Outlook.SecureMail.Mediator.Listeners.ClientListene
             {
                 dlpStartMessage.ExpansionContext.ProcessOpinion(response);
                 UpdateMapi(opinionRequest.Request, response, dlpStartMessage.ComposeChangeMessage.PropertyAccessor);
-                response.Tags.ForEach(tag =>
+                response.Tags.ToList().ForEach(tag =>
                 {
                     dlpStartMessage.EmailJourney?.DlpCaptureTag(
                         tag.Name,

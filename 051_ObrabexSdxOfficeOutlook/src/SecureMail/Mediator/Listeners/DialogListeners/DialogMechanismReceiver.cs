@@ -1,5 +1,6 @@
 namespace Obrabex.Sdx.Office.Outlook.SecureMail.Mediator.Listeners.DialogListeners
 {
+    using System.Linq;
     using System.Threading;
     using System.Threading.Tasks;
 
@@ -59,7 +60,7 @@ namespace Obrabex.Sdx.Office.Outlook.SecureMail.Mediator.Listeners.DialogListene
 
             // SelectedItemId must be a key of the policies info. An unknown selection throws, and
             // no completion is emitted.
-            var demInfo = new DemInfo(policiesInfo, policiesInfo[notification.SelectedItemId].Mechanism);
+            var demInfo = new DemInfo(policiesInfo, policiesInfo.First(x => x.Mechanism.Id == notification.SelectedItemId).Mechanism);
 
             // Emits completion with the chosen mechanism instead of resuming the DLP start
             // message, so this response does not go back through DlpProcessReceiver.
