@@ -12,6 +12,7 @@ using Obrabex.Sdx.Office.Outlook.Diagnostics;
 using Obrabex.Sdx.Office.Outlook.Internal;
 using Obrabex.Sdx.Office.Outlook.Internal.Interfaces;
 using Obrabex.Sdx.Office.Outlook.Legacy;
+using Obrabex.Sdx.Office.Outlook.RiskBasedProtection.DLExpansion;
 using Obrabex.Sdx.Office.Outlook.SecureMail;
 using Obrabex.Sdx.Office.Outlook.SecureMail.Dem;
 using GatewayMode = Obrabex.Sdx.ClientServer.CommonData.ClientPolicies.GatewayMode;
@@ -213,7 +214,10 @@ namespace Obrabex.Sdx.Office.Outlook.OperationalModes
                     .WithForward(wrapper.IsForward)
                     .WithReply(wrapper.IsReply)
                     .Build();
-                var dlpResult = _dlpMessageCoordinator.DoDlpProcessing(composeChangeMessage,selectionParameters, Analytic.Context.InspectorAnalyticsContext.SessionEntry(wrapper),rbpRuleMatchParameters);
+                var expansionContext = ServiceLocator.GetInstance<IExpansionCacheWrapper>().CreateContext(CreateExpansionContextParameters.Create(
+                    RiskBasedProtection.Builders.RecipientBuilder.CreateFrom(composeChangeMessage.Recipients).Build(), Session.Policies().GetDemPolicy(),
+                    composeChangeMessage.SendingFromAddress, composeChangeMessage.SendingSenderAddress, _trace));
+                var dlpResult = _dlpMessageCoordinator.DoDlpProcessing(new DlpProcessingParameters(composeChangeMessage,selectionParameters, Analytic.Context.InspectorAnalyticsContext.SessionEntry(wrapper),rbpRuleMatchParameters, expansionContext));
                 dlpResult.Match(
                     success => demInfo = success.DemInfo.ValueOrDefault(() => null),
                     error => { throw error; });
@@ -259,12 +263,12 @@ namespace Obrabex.Sdx.Office.Outlook.OperationalModes
                 // the error propagates.
                 if (error is OperationCanceledException == false)
                 {
-                    DeleteTemporyFiles(forceHardDelete: true, tempFolder);
+                    DeleteTemporyFiles(delete: true, tempFolder);
                 }
                 throw;
             }
 
-            DeleteTemporyFiles(forceHardDelete: true, tempFolder);
+            DeleteTemporyFiles(delete: true, tempFolder);
             // No completor applied: temporary files are removed and the send stays cancelled with
             // nothing sent.
             return new NullCompletor(null, false);

@@ -42,6 +42,7 @@ namespace Obrabex.Sdx.Office.Outlook.OperationalModes
     using Task = System.Threading.Tasks.Task;
     using Obrabex.Libraries.SessionManagement;
     using CommonServiceLocator;
+    using Obrabex.ControlLibraries.Authentication.Services;
 
     internal abstract partial class SdxBaseOperationalMode : IOperationalMode, ITaskHardDelete
     {
@@ -206,7 +207,7 @@ namespace Obrabex.Sdx.Office.Outlook.OperationalModes
                 var inspectorWrapper = GetWrapperForInspector(inspector);
                 if (inspectorWrapper == null)
                 {
-                    inspectorWrapper = SdxInspectorWrapper.GetWrapperFor(inspector);
+                    inspectorWrapper = SdxInspectorWrapper.GetWrapperFor(inspector).ValueOrDefault(() => null);
                     if (inspectorWrapper != null)
                     {
                         inspectorWrapper.Closed += InspectorWrapperClosed;
@@ -593,7 +594,7 @@ namespace Obrabex.Sdx.Office.Outlook.OperationalModes
                 return true;
             }
 
-            var result = TaskDialogs.SignInUser(anonBehavoir == AnonymousSend.SendPlainOnCancel, GetSenderEmailAddress(wrapper), Session);
+            var result = TaskDialogs.SignInUser(anonBehavoir == AnonymousSend.SendPlainOnCancel, Session, ServiceLocator.GetInstance<ISsoFactory>());
             wrapper.RefreshDefaultSecurityClassificationId();
             switch (result)
             {
@@ -648,7 +649,7 @@ namespace Obrabex.Sdx.Office.Outlook.OperationalModes
                     return null;
                 }
 
-                var result = TaskDialogs.SignInUser(anonBehavoir == AnonymousSend.SendPlainOnCancel, from, Session);
+                var result = TaskDialogs.SignInUser(anonBehavoir == AnonymousSend.SendPlainOnCancel, Session, ServiceLocator.GetInstance<ISsoFactory>());
                 if (result != SignInUserResult.LoggedIn)
                 {
                     if (result == SignInUserResult.DisabledForItem)
@@ -920,9 +921,9 @@ namespace Obrabex.Sdx.Office.Outlook.OperationalModes
             var result = rec.Expand(item, SdxUserSettings.GetExpansionTimeout(), false);
             var whiteList = _policyProvider.GetConfirmSendPolicy().SendDomainWhiteList?.Split(';');
             var recipients = result.Recipients.Flatten().ToList();
-            if (recipients.Any(x => !whiteList.IsWhitelisted(x?.Smtp)))
+            if (recipients.Any(x => !Dialogs.Extensions.IsWhitelisted(whiteList, x?.Smtp)))
             {
-                var confirm = recipients.Where(x => !whiteList.IsWhitelisted(x.Smtp)).Select(x => new Confirm { Recipients = x.ToString() }).ToList();
+                var confirm = recipients.Where(x => !Dialogs.Extensions.IsWhitelisted(whiteList, x.Smtp)).Select(x => new Confirm { Recipients = x.ToString() }).ToList();
                 // If the attachments view model or its list is null, this throws instead of
                 // sending without the attachment list.
                 confirm.AddRange(item.AttachmentsViewModel?.Attachments?.Where(x => x.ShowInConfirmSendDialog).Select(x => new Confirm { Attachments = x.DisplayName }).ToList()

@@ -1,4 +1,5 @@
 using DemInfo = Obrabex.Sdx.Office.Outlook.DataContracts.DemInfo;
+using Obrabex.Libraries.DemProcessor.Services;
 using Obrabex.Libraries.SessionManagement;
 using Obrabex.Sdx.ClientServer.CommonData.ClientPolicies;
 using Obrabex.Sdx.Container;
@@ -6,6 +7,7 @@ using Obrabex.Sdx.Office.Outlook.Dialogs;
 using Obrabex.Sdx.Office.Outlook.Internal;
 using Obrabex.Sdx.Office.Outlook.Legacy;
 using Obrabex.Sdx.Office.Outlook.SecureMail;
+using Obrabex.Sdx.Office.Outlook.SecureMail.Dem;
 using Obrabex.Sdx.PackageProcessor;
 using System;
 using System.Linq;
@@ -29,7 +31,9 @@ namespace Obrabex.Sdx.Office.Outlook.OperationalModes
         {
             try
             {
-                return OutlookDemResolver.Resolve(container, parameters, sendingOperation.Progress, session, option);
+                // The active DEM from the policy engine; the legacy selection strategy picks its mechanism.
+                return CommonServiceLocator.ServiceLocator.Current.GetInstance<IActiveDemProvider>().Resolve(parameters)
+                    .Match(active => SelectionStrategyFactory.StrategyFor(active)?.GenerateDemInfo(sendingOperation.Progress), error => throw error);
             }
             catch (TagRequestException tagException)
             {

@@ -19,6 +19,12 @@ namespace Obrabex.Sdx.Office.Outlook.SecureMail
     using Obrabex.Sdx.Office.Outlook.Diagnostics;
     using Obrabex.Sdx.Office.Outlook.Dialogs;
     using Obrabex.Sdx.Office.Outlook.Wrappers.Interfaces;
+    using System.Windows.Threading;
+    using Obrabex.Libraries.SwitchPackager.Models;
+    using Obrabex.Libraries.SwitchPackager.SwitchPackages;
+    using Obrabex.Sdx.Office.Outlook.Internal;
+    using Obrabex.Sdx.Office.Outlook.OperationalModes;
+    using Obrabex.Sdx.Office.Outlook.SecureMail.Tasks;
 
     /// <summary>
     /// The legacy (Full/Gateway operational mode) packager: builds the container for a compose item,
@@ -103,6 +109,35 @@ namespace Obrabex.Sdx.Office.Outlook.SecureMail
             var scoreCalculator = CommonServiceLocator.ServiceLocator.Current.GetInstance<IScoreCalculatorFactory>().Create();
             var policyInformation = CommonServiceLocator.ServiceLocator.Current.GetInstance<Obrabex.Libraries.SessionRequirements.IRequirePolicyInformation>();
             return new ParametersConfigurationFactory(policyInformation).CreateDemSelectionParameters(model, _container, scoreCalculator, null);
+        }
+
+        /// <summary>
+        /// Packages the item through its compose context's send pipeline (DLP, package, body and headers),
+        /// the one the newer modes run; a cancelled or failed pipeline cancels the send.
+        /// </summary>
+        public void Create(ISdxItemWrapper wrapper, Dispatcher dispatcher, ITaskHardDelete hardDelete)
+        {
+            SetWrapper(wrapper);
+            var context = (wrapper as Wrappers.SdxMailItemWrapper)?.MailContext;
+            Result = context == null
+                ? OutlookPackagerResult.Cancel
+                : context.SendMail().Match(success => OutlookPackagerResult.Continue, cancel => OutlookPackagerResult.Cancel);
+        }
+
+        /// <summary>The package info for the chosen DEM, the container and the recipients, with the item's time limits.</summary>
+        public IPackageInfo GetPackageInfo(ISdxItemWrapper wrapper, DemInfo demInfo, IContainer container, DataContracts.Recipient[] recipients, string tempFolder)
+        {
+            var plan = new PackageInfoCreationPlan(new DlpResponse(demInfo.ActiveDemInfo, demInfo.Mechanism), container,
+                new UserChosenMailProperties(recipients.ToRecipientInfo(),
+                    new MediaRestrictionProperties(DateTime.UtcNow, wrapper.NotBeforeUtc, wrapper.NotAfterUtc, wrapper.Subject)));
+            return CommonServiceLocator.ServiceLocator.Current.GetInstance<IPackageInfoFactory>().Create(_id == Guid.Empty ? Guid.NewGuid() : _id, plan);
+        }
+
+        /// <summary>Brings the item's own view up to the applied label: its Outlook category.</summary>
+        public void UpdateInnerViews(IPackageInfo packageInfo, ISdxItemWrapper wrapper)
+        {
+            var policy = CommonServiceLocator.ServiceLocator.Current.GetInstance<Obrabex.Libraries.SessionRequirements.IRequireClassificationPolicy>();
+            ItemCategories.SetSwitchLabelCategory(policy.ProvideClassificationPolicy(), SdxItemWrapperAbstraction.CreateForWrapper(wrapper));
         }
 
         /// <summary>Body and attachment DEMs package HTML or plain text; a rich text item is switched to HTML.</summary>

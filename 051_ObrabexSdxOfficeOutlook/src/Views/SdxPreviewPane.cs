@@ -27,6 +27,7 @@ namespace Obrabex.Sdx.Office.Outlook.Views
     using Obrabex.Sdx.Office.Outlook.SecureMail.ViewModels;
     using Obrabex.Sdx.Office.Outlook.Wrappers.Interfaces;
     using Obrabex.Sdx.PackageProcessor;
+    using Obrabex.Sdx.Server.Utilities;
     using GalaSoft.MvvmLight.Messaging;
     using GalaSoft.MvvmLight.Threading;
     using MediatR;
@@ -102,6 +103,13 @@ namespace Obrabex.Sdx.Office.Outlook.Views
                 Hide();
                 ActivateStandardPane();
             }
+        }
+
+        /// <summary>Shown only when asked (ShowForm); the view model is hooked before the pane first shows.</summary>
+        private void BeforeFormShow()
+        {
+            Visible = _showing;
+            SetViewModel();
         }
 
         protected void ViewModelPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)

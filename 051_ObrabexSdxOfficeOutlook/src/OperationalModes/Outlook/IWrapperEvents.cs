@@ -15,7 +15,7 @@ namespace Obrabex.Sdx.Office.Outlook.OperationalModes.Outlook
         /// <summary>
         /// inLineResponse marks a reply edited in the reading pane rather than in its own window.
         /// </summary>
-        ISdxWrapper AddItemWrapper(object item, bool inLineResponse, Email email);
+        ISdxWrapper AddItemWrapper(object item, bool inLineResponse, Email email = null);
         /// <summary>
         /// Setting Cancel on args stops the open.
         /// </summary>

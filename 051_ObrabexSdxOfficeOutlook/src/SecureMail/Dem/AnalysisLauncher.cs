@@ -6,6 +6,7 @@ using Obrabex.ControlLibraries.UserDialogs.Activities;
 using Obrabex.ControlLibraries.UserDialogs.Factories;
 using Obrabex.Sdx.ClientServer.CommonData;
 using Obrabex.Sdx.Office.Outlook.Diagnostics;
+using Obrabex.Sdx.Office.Outlook.SecureMail.Tasks;
 using GalaSoft.MvvmLight.Threading;
 
 namespace Obrabex.Sdx.Office.Outlook.SecureMail.Dem
@@ -27,9 +28,19 @@ namespace Obrabex.Sdx.Office.Outlook.SecureMail.Dem
         private readonly ThrobberDialog _analysisDialog;
         private Job _job;
 
+        private readonly ITaskHardDelete _deletionCallback;
+
+        /// <summary>Called after each Launch with the job's error (null on success) and the deletion callback.</summary>
+        public Action<Exception, ITaskHardDelete> Completed { get; set; }
+
         public AnalysisLauncher(IControlService controlService)
         {
             _analysisDialog = new ThrobberDialog(controlService);
+        }
+
+        public AnalysisLauncher(IControlService controlService, ITaskHardDelete deletionCallback) : this(controlService)
+        {
+            _deletionCallback = deletionCallback;
         }
 
         /// <summary>
@@ -92,6 +103,7 @@ namespace Obrabex.Sdx.Office.Outlook.SecureMail.Dem
             // Blocks until the worker closes the dialog, so result has been assigned before it is
             // read below.
             DisplayDialog(ownerWindow);
+            Completed?.Invoke(creationError, _deletionCallback);
 
             return result;
         }

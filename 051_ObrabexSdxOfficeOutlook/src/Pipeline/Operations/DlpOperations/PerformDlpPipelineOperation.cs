@@ -71,12 +71,12 @@ namespace Obrabex.Sdx.Office.Outlook.Pipeline.Operations.DlpOperations
                 // An error result is turned into a PipelineOperationException so the catch blocks
                 // below report it; on success the result is captured for the steps that follow.
                 _dlpMessageCoordinator.DoDlpProcessing(new DlpProcessingParameters(mailItemChange, demSelectionParameters, journey, emailRbpContext, expansionContextWrapper))
-                    .Match(onSuccess: result =>
+                    .Match(some: result =>
                         {
                             dlpProcessingResult = result;
                             return result;
                         },
-                        onError: error => throw new PipelineOperationException(this.Name, error.Message, error));
+                        none: error => throw new PipelineOperationException(this.Name, error.Message, error));
 
                 // Added after DoDlpProcessing, so later operations see the parameters as they
                 // stand after processing.

@@ -55,7 +55,7 @@ namespace Obrabex.Sdx.Office.Outlook.Pipeline.Operations.PreDlp
                         (Confirm[]) ConfirmBuilder.Create()
                             .WithSubject(wrapper.Subject)
                             .WithRecipients(
-                                recipients.Where(x => !x.IsWhitelisted(whiteList))
+                                recipients.Where(x => !Dialogs.Extensions.IsWhitelisted(whiteList, x.Smtp))
                                     .Select(x => x.ToString()))
                             .WithAttachments(wrapper.AttachmentsViewModel?.Attachments
                                 ?.Where(x => x.ShowInConfirmSendDialog)

@@ -43,7 +43,7 @@ namespace Obrabex.Sdx.Office.Outlook.Pipeline.Operations.Validators
             var whiteList = _policyProvider.GetConfirmSendPolicy().SendDomainWhiteList?.Split(';');
             // The prompt is needed if at least one recipient is outside the whitelist. With no
             // recipients it returns false.
-            return recipients.Any(x => !x.IsWhitelisted(whiteList));
+            return recipients.Any(x => !Dialogs.Extensions.IsWhitelisted(whiteList, x.Smtp));
         }
     }
 }
