@@ -110,7 +110,12 @@ namespace Obrabex.Sdx.Office.Outlook
             builder.RegisterType<Dialogs.DialogService>().As<Dialogs.IDialogService>().SingleInstance();
             new Bootstrapper().Register(builder);
             _container = builder.Build();
-            ServiceLocator.SetLocatorProvider(() => new Internal.AutofacServiceLocator(_container));
+            var locator = new Internal.AutofacServiceLocator(_container);
+            ServiceLocator.SetLocatorProvider(() => locator);
+            // The classes that keep a locator of their own get the container's.
+            Obrabex.Sdx.PackageProcessor.PackageOpener.ServiceLocator = Obrabex.Sdx.PackageProcessor.PackageInfo.Locator = locator;
+            SdxPreviewPane.ServiceLocator = LftMailItemSide.ServiceLocator = TaskDialogs.ServiceLocator = SdxBaseOperationalMode.ServiceLocator = locator;
+            Wrappers.SdxMailItemWrapper.ServiceLocator = Wrappers.SdxInspectorWrapper.ServiceLocator = Wrappers.SdxAppointmentWrapper.ServiceLocator = locator;
             _trace = _container.Resolve<ITraceSource<AddinEventIds>>();
 
             OperationalMode = _container.Resolve<IOperationalMode>();

@@ -4,9 +4,10 @@ namespace Obrabex.libraries.OutlookDeveloperFramework.Extensions.DependencyInjec
 {
     public static class ContainerBuilderExtensions
     {
-        /// <summary>Registers this library's services; it has none yet (IActiveWindowNotify is registered by its implementer).</summary>
+        /// <summary>Registers this library's services (IActiveWindowNotify is registered by its implementer).</summary>
         public static ContainerBuilder AddOutlookDeveloperFramework(this ContainerBuilder builder)
         {
+            builder.RegisterType<OutlookExtenders.MailPropertiesReader>().As<OutlookExtenders.IMailProperties>().SingleInstance();
             return builder;
         }
     }

@@ -1,0 +1,48 @@
+using System.Xml.Linq;
+using Microsoft.Office.Tools.Outlook;
+using Obrabex.Sdx.Office.Outlook;
+using Obrabex.Sdx.Office.Outlook.Views;
+using OutlookStandIn;
+using Xunit;
+
+// The add-in's Startup builds its container by scanning its own and 015's assemblies, which hold WPF types
+// that Mono cannot load; so these tests create the add-in as the VSTO runtime does and drive its parts.
+public sealed class AddInFixture
+{
+    public AddInFixture()
+    {
+        AddIn = new SwitchAddin(new Factory()) { Application = new Application("16.0") };
+    }
+
+    public SwitchAddin AddIn { get; }
+}
+
+[CollectionDefinition("add-in")]
+public sealed class AddInCollection : ICollectionFixture<AddInFixture>
+{
+}
+
+[Collection("add-in")]
+public sealed class RibbonTests
+{
+    public RibbonTests(AddInFixture fixture)
+    {
+        Assert.Same(fixture.AddIn, Globals.SwitchAddin);
+    }
+
+    [Fact]
+    public void GetCustomUI_GivesEachWindowItsRibbon_WithTheInlineResponseSectionsOn()
+    {
+        var ribbon = new SwitchRibbon();
+        foreach (var id in OutlookHost.RibbonIds)
+        {
+            var xml = XDocument.Parse(ribbon.GetCustomUI(id));
+            Assert.Equal("customUI", xml.Root.Name.LocalName);
+        }
+
+        Assert.DoesNotContain("INLINERESPONSE", ribbon.GetCustomUI("Microsoft.Outlook.Explorer"));
+        Assert.Null(ribbon.GetCustomUI("Microsoft.Outlook.Contact"));
+        ribbon.DisableRibbon();
+        Assert.Null(ribbon.GetCustomUI("Microsoft.Outlook.Explorer"));
+    }
+}
