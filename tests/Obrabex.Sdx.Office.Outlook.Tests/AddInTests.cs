@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using System.Xml.Linq;
 using Microsoft.Office.Tools.Outlook;
 using Obrabex.Sdx.Office.Outlook;
@@ -7,10 +9,14 @@ using Xunit;
 
 // The add-in's Startup builds its container by scanning its own and 015's assemblies, which hold WPF types
 // that Mono cannot load; so these tests create the add-in as the VSTO runtime does and drive its parts.
+// HKLM goes to a fresh file store of Mono's (MONO_REGISTRY_PATH, read on first registry use).
 public sealed class AddInFixture
 {
     public AddInFixture()
     {
+        var machineStore = Path.Combine(Path.GetTempPath(), "obrabex-outlook-tests");
+        if (Directory.Exists(machineStore)) Directory.Delete(machineStore, true);
+        Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", machineStore);
         AddIn = new SwitchAddin(new Factory()) { Application = new Application("16.0") };
     }
 
