@@ -176,7 +176,9 @@ namespace Obrabex.Sdx.Office.Outlook.SecureMail
 				var codeData = propertyAccessor.Resource;
 				const string PR_MESSAGE_STATE_PROP = @"http://schemas.microsoft.com/mapi/proptag/0x10810003";
 				const string PR_MESSAGE_STATE_EXECUTION_PROP = @"http://schemas.microsoft.com/mapi/proptag/0x10820040";
-				var pscode = codeData.GetProperty(PR_MESSAGE_STATE_PROP);
+				object pscode;
+				try { pscode = codeData.GetProperty(PR_MESSAGE_STATE_PROP); }
+				catch (System.Runtime.InteropServices.COMException) { return; } // Outlook throws for a property never set
 				if (pscode != null && (int)pscode != 0)
 				{
 					// An execution time equal to DateTime.MinValue is treated as not set.

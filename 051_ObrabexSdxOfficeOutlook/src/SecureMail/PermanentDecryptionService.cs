@@ -56,10 +56,11 @@ namespace Obrabex.Sdx.Office.Outlook.SecureMail
 
                     // Id remembers the last package decrypted, so the same package is not
                     // decrypted and saved twice in a row.
-                    if (Id != reader.PackageLabel)
+                    var packageId = reader.GetAccessInfo()?.Id?.MediaGuid.ToString("N");
+                    if (Id != packageId)
                     {
                         PermanentlyDecrypt(item, reader, temporaryPath);
-                        Id = reader.PackageLabel;
+                        Id = packageId;
                         item.Save();
                     }
                 }
