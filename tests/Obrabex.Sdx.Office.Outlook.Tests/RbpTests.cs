@@ -1,0 +1,276 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using Autofac;
+using Newtonsoft.Json.Linq;
+using Obrabex.Common.Diagnostics;
+using Obrabex.Common.RestClient;
+using Obrabex.Libraries.Diagnostics.Logging;
+using Obrabex.Libraries.Ingestion.Extensions.DependencyInjection;
+using Obrabex.Libraries.Ingestion.Contract;
+using Obrabex.Libraries.Ingestion.Models;
+using Obrabex.Libraries.Ingestion.V2;
+using Obrabex.Libraries.ServiceConnections.Connectors;
+using Obrabex.Libraries.ServiceConnections.Rbp;
+using Obrabex.Libraries.SessionManagement;
+using Obrabex.Libraries.SessionManagement.Requires;
+using Obrabex.Libraries.Policies.Serialized;
+using Obrabex.Libraries.TaskManager;
+using Obrabex.ControlLibraries.Authentication.Contracts;
+using Obrabex.Sdx.ClientServer.CSLib;
+using Obrabex.Libraries.SessionRequirements;
+using Obrabex.Sdx.ClientServer.CommonData.ClientPolicies;
+using Obrabex.Sdx.ClientServer.CSLib.cp.v1;
+using Obrabex.Sdx.Office.Outlook.Diagnostics;
+using Obrabex.Sdx.Office.Outlook.Internal;
+using Obrabex.Sdx.Office.Outlook.Internal.Interfaces;
+using Obrabex.Sdx.Office.Outlook.RiskBasedProtection;
+using Obrabex.Sdx.Office.Outlook.RiskBasedProtection.Builders;
+using Obrabex.Sdx.Office.Outlook.RiskBasedProtection.Ingestion;
+using Obrabex.Sdx.Office.Outlook.RiskBasedProtection.Ingestion.V2;
+using Obrabex.Sdx.Office.Outlook.Send;
+using Obrabex.Sdx.Rbp.Client;
+using Obrabex.Sdx.Rbp.Client.Models;
+using Microsoft.Office.Interop.Outlook;
+using Redemption;
+using Xunit;
+using Contract = Obrabex.Sdx.Office.Outlook.DataContracts;
+using Application = OutlookStandIn.Application;
+using MailItem = OutlookStandIn.MailItem;
+
+// Job 8 (RBP opinion while composing) and job 23 (RBP ingestion) against an RBP server on 127.0.0.1. The add-in's
+// container cannot be built under Mono, so each test builds one from the classes the job goes through.
+[Collection("add-in")]
+public sealed class RbpTests : IDisposable
+{
+    private readonly Server _server = new Server();
+    private readonly Session _session = new Session();
+
+    public RbpTests(AddInFixture fixture)
+    {
+    }
+
+    public void Dispose() => _server.Dispose();
+
+    [Fact]
+    public async Task Opinion_CarriesTheComposedMailToTheServer_AndItsRiskLevelBack_ThenAllMoveToBcc()
+    {
+        _server.Routes["POST opinion"] = c => (200, "{\"opinionId\":\"op1\",\"riskLevel\":\"High\",\"tags\":[]}");
+        var recipients = new List<Contract.Recipient>
+        {
+            new Contract.Recipient { DisplayName = "Bob", Address = "/o=x/cn=bob", Smtp = "bob@y", Type = OlMailRecipientType.olTo },
+            new Contract.Recipient { DisplayName = "Team", Address = "team@y", Smtp = "team@y", Type = OlMailRecipientType.olCC,
+                Members = new[] { new Contract.Recipient { Address = "cat@y", Smtp = "cat@y", Type = OlMailRecipientType.olCC } } },
+            new Contract.Recipient { DisplayName = "Who", RecipientType = Contract.RecipientType.Unknown },
+        };
+        using (var container = Build())
+        {
+            var model = new RiskBasedProtectionModel(new RbpService(new NullTraceSource<AddinEventIds>(), container.Resolve<IOpinionServiceConnector>()));
+
+            var response = await model.GetRbpOpinion(recipients, "ann@x", "boss@x", "L2", "L1", "c1", null, "<r@x>", 2, "Hi",
+                EmailRbpContextBuilder.Create().WithDetailsRequired(true).WithReply(true).Build(), null, "IPM.Note");
+
+            Assert.Equal(OpinionRiskLevel.High, response.RiskLevel);
+            var sent = JObject.Parse(_server.Where("POST opinion").Single().Body);
+            Assert.Equal(new[] { "details", "reply" }, sent["context"].Values<string>());
+            Assert.Equal("ann@x|boss@x|c1|L2|2", string.Join("|", sent["from"], sent["sender"], sent["opinionContextId"], sent["classification"]["selectedLabelId"], sent["classification"]["sensitivity"]));
+            Assert.Equal("bob@y|/o=x/cn=bob|To", string.Join("|", sent["recipients"][0]["email"], sent["recipients"][0]["ex"], sent["recipients"][0]["type"]));
+            Assert.Equal("cat@y", (string)sent["recipients"][1]["members"][0]["email"]);
+            Assert.Null(sent["recipients"][2]["members"]);
+        }
+
+        // What the compose pane does on "move all to Bcc": the unknown recipients go, the rest move to Bcc.
+        var mail = new MailItem(new Application("16.0")) { To = "bob@y", CC = "team@y" };
+        mail.Recipients.Add("Who");
+        mail.Recipients.ResolveAll();
+        mail.RemoveAllRecipients(recipients.Where(r => r.RecipientType == Contract.RecipientType.Unknown));
+        mail.MoveAllRecipientsToBcc();
+        Assert.Equal("bob@y; team@y", mail.BCC);
+        Assert.Equal(2, mail.Recipients.Count);
+    }
+
+    [Theory]
+    [InlineData(IngestionSettings.IngestionOption.V1)]
+    [InlineData(IngestionSettings.IngestionOption.V2)]
+    public void Ingestion_SendsTheSentMailOfTheWindowToTheServer(int option)
+    {
+        _server.Routes["PUT messages"] = c => (200, "{\"insertedCount\":1}");
+        var app = new Application("16.0");
+        var mail = (MailItem)app.CreateItem(OlItemType.olMailItem);
+        mail.Subject = "Hi";
+        mail.To = "bob@y";
+        mail.Sender = new OutlookStandIn.AddressEntry("Ann", "ann@x", "SMTP");
+        mail.ConversationIndex = new string('A', 44) + "0102030405";
+        mail.PropertyAccessor.SetProperty("http://schemas.microsoft.com/mapi/proptag/0x1035001E", "<m1@x>");
+        mail.Send();
+        mail.ReceivedTime = DateTime.Now.AddMinutes(-2);
+        var rdo = new RDOMail { EntryID = mail.EntryID };
+        rdo.Recipients.Add(new RDORecipient { Name = "Bob", SMTPAddress = "bob@y", Type = 1 });
+        new RDOSession().AddMessage(rdo);
+        var settings = new IngestionSettings(null, false, true, false, option, false, TimeSpan.FromMinutes(2), Guid.NewGuid().ToString("N"), null);
+        var state = new StateHandler();
+        try
+        {
+            using (var container = Build(b => b.RegisterInstance(state).As<IIngestionStateHandler>()))
+            {
+                var runner = IngestionRunnerFactory.Create(app.Session, settings, new AutofacServiceLocator(container)).Value;
+
+                Assert.True(runner.Execute().Join(TimeSpan.FromSeconds(60)));
+            }
+        }
+        finally
+        {
+            File.Delete(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "obrabex", "6", settings.IngestionFilename()));
+        }
+
+        var put = JArray.Parse(_server.Where("PUT messages").Single().Body).Single();
+        Assert.Equal("<m1@x>|Hi|ann@x|Ann|Outlook", string.Join("|", put["messageId"], put["subject"], put["from"], put["fromDisplayName"], put["software"]["type"]));
+        Assert.Equal("bob@y|To", string.Join("|", put["recipients"][0]["email"], put["recipients"][0]["type"]));
+        Assert.Equal(new string('A', 44), (string)put["parentConversationIndex"]);
+        Assert.Equal(option == IngestionSettings.IngestionOption.V2, state.Updated > 0);
+    }
+
+    private IContainer Build(Action<ContainerBuilder> more = null)
+    {
+        var b = new ContainerBuilder();
+        b.RegisterInstance<ITraceFactory>(new Traces());
+        b.RegisterGeneric(typeof(NullTraceSource<>)).As(typeof(ITraceSource<>));
+        b.RegisterInstance(_session).As<IEsiSession>().As<IRequireThreatProtectionPolicy>().As<IRequireUserAccountInfo>().As<IRequireTicket>();
+        new Obrabex.Libraries.ServiceConnections.Bootstrapper().Register(b);
+        b.AddIngestion();
+        b.Register(c => (IRbpClientFactory)new Loopback(_server.Address, c.ResolveNamed<IRbpTokenCache>("StandardTokenCache"))).Named<IRbpClientFactory>("StandardFactory");
+        b.RegisterType<PolicyProvider>().As<IPolicyProvider>();
+        b.RegisterType<ClassificationResolver>().As<IClassificationResolver>();
+        b.RegisterType<MailClassificationFactory>().As<IMailClassificationFactory>();
+        b.RegisterType<MailFinder>().As<IMailFinder>();
+        b.RegisterType<RbpServerProviderV2>().As<IRbpServer>();
+        more?.Invoke(b);
+        return b.Build();
+    }
+
+    private sealed class StateHandler : IIngestionStateHandler
+    {
+        public int Updated;
+
+        public Task<StateInformation> LockIngestionAsync(string version) =>
+            Task.FromResult(new StateInformation { Configuration = { CurrentStart = DateTime.UtcNow.AddDays(-1) } });
+
+        public Task<StateInformation> UpdateStateAsync(StateInformation state, string version)
+        {
+            Interlocked.Increment(ref Updated);
+            return Task.FromResult(state);
+        }
+    }
+
+    private sealed class Loopback : IRbpClientFactory, IRbpServiceClient
+    {
+        private readonly RbpClient _client;
+        public Loopback(Uri address, IRbpTokenCache tokens) => _client = new RbpClient(address, "rbp.test", (n, u, s) => Encoding.UTF8.GetBytes(s), tokens);
+        public IRbpServiceClient Create() => this;
+        public string BaseAddress => _client.BaseAddress.ToString();
+        public Task<T> ExecuteAsync<T>(Func<RbpRequestFactory, RestRequest<T, IRbpRequest>> request, CancellationToken token = default) => _client.ExecuteAsync(request, token);
+    }
+
+    private sealed class Traces : ITraceFactory
+    {
+        public ITraceSource<T> Create<T>(string name) where T : struct => new NullTraceSource<T>();
+        public ITraceSource<T> CreateAnalytics<T>(string name, SourceLevels levels) where T : struct => new NullTraceSource<T>();
+    }
+
+    /// <summary>A signed-in session whose policies turn on subjects in ingestion.</summary>
+    private sealed class Session : IEsiSession, IPolicies, ISessionStatus, IRequireThreatProtectionPolicy, IRequireUserAccountInfo, IRequireTicket
+    {
+        private readonly ThreatProtection _tp = new ThreatProtection { Parameters = { new NameValue { Name = "AuditOptions", Value = "Subject" } } };
+        public UserAccountInfo UserAccountInfo { get; } = new UserRegistrationInfo { UserId = Guid.NewGuid(), UserPrincipalName = "ann@x" };
+        public ThreatProtection ProvideThreatProtection() => _tp;
+        public ThreatProtection GetThreatProtectionPolicy() => _tp;
+        public ClassificationPolicy GetClassificationPolicy() => new ClassificationPolicy { DefaultEmailLabelId = "L1" };
+        public IPolicies Policies() => this;
+        public ISessionStatus SessionStatus() => this;
+        public bool IsSignedIn => true;
+        public byte[] GetTicket(string nonce, string serviceName, string returnUrl = null) => Encoding.UTF8.GetBytes(serviceName);
+        public Task<byte[]> GetTicketAsync(string nonce, string serviceName, string returnUrl, CancellationToken cancellationToken) => Task.FromResult(GetTicket(nonce, serviceName));
+        public bool IsConnected => true;
+        public bool IsConnecting => false;
+        public bool IsSuspendMode => false;
+        public IPerformable Perform() => throw new NotSupportedException();
+        public IQueryableSession Query() => throw new NotSupportedException();
+        public ISessionWorker Workers() => throw new NotSupportedException();
+        public IServiceConnection Services() => throw new NotSupportedException();
+        public ITasks Tasks() => throw new NotSupportedException();
+        public INetworkStatus Network() => throw new NotSupportedException();
+        public Action InformAction { get; set; }
+        public Action SessionStatusChange { get; set; }
+        public RegisterRequirements ApplicationRequirements => throw new NotSupportedException();
+        public void EndSession() => throw new NotSupportedException();
+        public void Synchronise() => throw new NotSupportedException();
+        public EventFormatStringsPolicy GetEventFormatStringsPolicy() => throw new NotSupportedException();
+        public DEMPolicy GetDemPolicy() => throw new NotSupportedException();
+        public UserAccountInfo GetUserAccountInfo() => UserAccountInfo;
+        public IEnumerable<TaskInformation> TaskInformation => throw new NotSupportedException();
+        public EmailArchiveInfo GetEmailArchiveInfo() => throw new NotSupportedException();
+        public SettingsPolicy GetSettingsPolicy() => throw new NotSupportedException();
+    }
+
+    /// <summary>Plays the RBP server on 127.0.0.1: routes "METHOD path" to a JSON answer and records each call.</summary>
+    private sealed class Server : IDisposable
+    {
+        public sealed class Call { public string Route, Body; }
+
+        private readonly HttpListener _listener = new HttpListener();
+        private readonly Task _loop;
+        public readonly ConcurrentQueue<Call> Calls = new ConcurrentQueue<Call>();
+        public readonly ConcurrentDictionary<string, Func<Call, (int, string)>> Routes = new ConcurrentDictionary<string, Func<Call, (int, string)>>();
+        public Uri Address { get; }
+
+        public Server()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            Address = new Uri($"http://127.0.0.1:{((IPEndPoint)probe.LocalEndpoint).Port}/");
+            probe.Stop();
+            Routes["POST authentication/apitoken/from-esi-ticket"] = c => (200, "{\"tnpToken\":\"tok\",\"expiryInSeconds\":3600}");
+            _listener.Prefixes.Add(Address.ToString());
+            _listener.Start();
+            _loop = Task.Run(Serve);
+        }
+
+        public IEnumerable<Call> Where(string route) => Calls.Where(c => c.Route == route);
+
+        private async Task Serve()
+        {
+            while (_listener.IsListening)
+            {
+                HttpListenerContext ctx;
+                try { ctx = await _listener.GetContextAsync().ConfigureAwait(false); }
+                catch { return; }
+                var call = new Call { Route = ctx.Request.HttpMethod + " " + ctx.Request.Url.AbsolutePath.TrimStart('/'), Body = new StreamReader(ctx.Request.InputStream, Encoding.UTF8).ReadToEnd() };
+                Calls.Enqueue(call);
+                var (status, json) = Routes.TryGetValue(call.Route, out var route) ? route(call) : (404, null);
+                ctx.Response.StatusCode = status;
+                if (json != null)
+                {
+                    var bytes = Encoding.UTF8.GetBytes(json);
+                    ctx.Response.ContentType = "application/json";
+                    ctx.Response.OutputStream.Write(bytes, 0, bytes.Length);
+                }
+                ctx.Response.Close();
+            }
+        }
+
+        public void Dispose()
+        {
+            _listener.Stop();
+            _listener.Close();
+            _loop.Wait(2000);
+        }
+    }
+}
