@@ -117,6 +117,14 @@ namespace Obrabex.Sdx.Office.Outlook
             SdxPreviewPane.ServiceLocator = LftMailItemSide.ServiceLocator = TaskDialogs.ServiceLocator = SdxBaseOperationalMode.ServiceLocator = locator;
             Wrappers.SdxMailItemWrapper.ServiceLocator = Wrappers.SdxInspectorWrapper.ServiceLocator = Wrappers.SdxAppointmentWrapper.ServiceLocator = locator;
             _trace = _container.Resolve<ITraceSource<AddinEventIds>>();
+            ((SwitchRibbon)CreateRibbonExtensibilityObject()).ConfigureServices(
+                _container.Resolve<Obrabex.Sdx.PackageProcessor.IPackagerServices>(), _container.Resolve<Wrappers.Interfaces.ISignOutLock>(),
+                _container.Resolve<Obrabex.Libraries.SessionManagement.IEsiSession>(), _container.Resolve<GalaSoft.MvvmLight.Messaging.IMessenger>(),
+                _container.Resolve<Internal.Interfaces.IPolicyProvider>(), _container.Resolve<Obrabex.ControlLibraries.Dialogs.Contracts.IDialogLauncher>(),
+                _container.Resolve<Obrabex.Libraries.Registrar.Contract.IEsiRegistry>(), _container.Resolve<Analytic.Journey.IOutlookJourney>(),
+                _container.Resolve<Obrabex.Libraries.ServiceConnections.Rbp.IClearableCache>(), _container.Resolve<Obrabex.Libraries.Configuration.PolicySettings.IPreventSettings>(),
+                _container.Resolve<Obrabex.Libraries.Configuration.PolicySettings.IRibbonSettings>(), _container.Resolve<Obrabex.Libraries.Configuration.PolicySettings.ILftSettings>(),
+                _container.Resolve<Obrabex.Libraries.Configuration.PolicySettings.IGatewaySettings>());
 
             OperationalMode = _container.Resolve<IOperationalMode>();
             _formsManager = new ADXOlFormsManager();

@@ -76,8 +76,8 @@ namespace Obrabex.Sdx.Office.Outlook.Internal
 
         private static void writeSetting(string name, object value, RegistryValueKind valueKind)
         {
-            // Writes always go to the per-user key and never update the cache, so a new value is
-            // not seen by reads in this process.
+            // Writes always go to the per-user key; the cached entry is dropped so the next read
+            // sees the registry again (a machine value still wins).
             RegistryKey key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"Software\Obrabex\Switch", true)
                               ?? Microsoft.Win32.Registry.CurrentUser.CreateSubKey(@"Software\Obrabex\Switch");
 
@@ -86,6 +86,8 @@ namespace Obrabex.Sdx.Office.Outlook.Internal
                 key.SetValue(name, value, valueKind);
                 key.Close();
             }
+
+            _cachedEntries.Remove(name);
         }
 
         /// <summary>

@@ -1402,9 +1402,8 @@ namespace Obrabex.Sdx.Office.Outlook.Views
                             _rbpTokenCache.ClearCache();
                             _session.Policies().Synchronise();
                             // Raising the status change lets listeners refresh, for example
-                            // through a ribbon invalidate. It assumes at least one handler is
-                            // subscribed.
-                            _session.SessionStatusChange.Invoke();
+                            // through a ribbon invalidate, when any are subscribed.
+                            _session.SessionStatusChange?.Invoke();
                         }
                     }
                     finally
@@ -1706,7 +1705,7 @@ namespace Obrabex.Sdx.Office.Outlook.Views
             var item = GetActiveItem(control.Context).As<ISdxItemWrapper>();
             // Resend is blocked for protected messages, which are detected by the presence of an
             // encrypted payload.
-            cancelDefault = item.EncryptedSwitchMessage != null;
+            cancelDefault = item?.EncryptedSwitchMessage != null;
         }
 
         public void OnReplyOverride(IRibbonControl control, ref bool cancelDefault)
