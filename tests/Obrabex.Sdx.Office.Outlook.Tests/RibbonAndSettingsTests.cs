@@ -1,3 +1,4 @@
+using System.Reflection;
 using System;
 using System.Diagnostics;
 using System.IO;
@@ -218,9 +219,12 @@ public sealed class RibbonAndSettingsTests : IClassFixture<SignedInRibbon>
         // shows the first one's thread got through raising the status change.
         var syncs = _f.Syncs;
         var clears = _f.TokenCache.Clears;
+        var inProgress = typeof(SwitchRibbon).GetField("_policyRefreshInProgress", BindingFlags.NonPublic | BindingFlags.Instance);
         SignedInRibbon.Wait(() =>
         {
             _f.Ribbon.OnPoliciesButtonClick(new RibbonControl("policies"));
+            // No refresh thread may outlive the test: the next tests read the policies it replaces.
+            SignedInRibbon.Wait(() => !(bool)inProgress.GetValue(_f.Ribbon));
             return _f.TokenCache.Clears >= clears + 2 && _f.Syncs >= syncs + 2;
         });
     }
