@@ -14,6 +14,7 @@ namespace Obrabex.Sdx.Office.Outlook.Pipeline.Queues
 		{
 			_dataProvider = dataProvider;
 
+			Queue.Enqueue(nameof(Operations.PreDlp.CreateExpansionContextPipelineOperation));
 			Queue.Enqueue(nameof(Operations.DlpOperations.PerformDlpPipelineOperation));
 		}
 
