@@ -75,7 +75,7 @@ public sealed class SignedInRibbon : IDisposable
         Container.Resolve<IPersistentRefreshTokenFactory>().Save(new PersistentRefreshToken(
             Secret.FromString(Token("Refresh", 60)).Protect(SecretProtection.AppendComputer)) { Mode = ClientSsoMode.None, AutoSignIn = true });
         Session.Perform().Authentication(Upn);
-        Wait(() => Session.SessionStatus().IsSignedIn && Session.SessionStatus().IsConnected);
+        Wait(() => Session.SessionStatus().IsSignedIn && Session.SessionStatus().IsConnected && Session.Policies().GetClassificationPolicy() != null);
 
         Ribbon.ConfigureServices(null, new SignOutLock(), Session, Messenger, new PolicyProvider(Session), null, Container.Resolve<IEsiRegistry>(), null,
             TokenCache, Container.Resolve<IPreventSettings>(), Container.Resolve<IRibbonSettings>(), Container.Resolve<ILftSettings>(), Container.Resolve<IGatewaySettings>());
