@@ -47,6 +47,7 @@ namespace Obrabex.Sdx.Office.Outlook
         private ITraceSource<AddinEventIds> _trace;
         private SwitchRibbon _ribbon;
         private ADXOlFormsManager _formsManager;
+        private RiskBasedProtection.Ingestion.IngestionStarter _ingestion;
 
         /// <summary>What the VSTO runtime does on load: publishes the factory and the add-in, then wires Startup/Shutdown.</summary>
         public SwitchAddin(Microsoft.Office.Tools.Outlook.Factory factory)
@@ -117,6 +118,7 @@ namespace Obrabex.Sdx.Office.Outlook
             SdxPreviewPane.ServiceLocator = LftMailItemSide.ServiceLocator = TaskDialogs.ServiceLocator = SdxBaseOperationalMode.ServiceLocator = locator;
             Wrappers.SdxMailItemWrapper.ServiceLocator = Wrappers.SdxInspectorWrapper.ServiceLocator = Wrappers.SdxAppointmentWrapper.ServiceLocator = locator;
             _trace = _container.Resolve<ITraceSource<AddinEventIds>>();
+            _ingestion = new RiskBasedProtection.Ingestion.IngestionStarter(_trace);
             ((SwitchRibbon)CreateRibbonExtensibilityObject()).ConfigureServices(
                 _container.Resolve<Obrabex.Sdx.PackageProcessor.IPackagerServices>(), _container.Resolve<Wrappers.Interfaces.ISignOutLock>(),
                 _container.Resolve<Obrabex.Libraries.SessionManagement.IEsiSession>(), _container.Resolve<GalaSoft.MvvmLight.Messaging.IMessenger>(),
@@ -140,6 +142,18 @@ namespace Obrabex.Sdx.Office.Outlook
             {
                 OperationalMode.OnNewExplorer(explorer);
             }
+
+            // V2 ingestion holds off while a window of Outlook is active: the monitor tells the rate
+            // controller. A policy synchronisation starts ingestion again when its settings change.
+            _container.Resolve<Internal.ActivityMonitoring.OutlookActivityMonitor>().Attach(Application);
+            StartIngestion();
+        }
+
+        /// <summary>Starts RBP ingestion with the settings the policy gives now, unless they are the ones it runs with.</summary>
+        internal void StartIngestion()
+        {
+            _ingestion?.Start(Application.Session, RiskBasedProtection.Ingestion.IngestionSettingsFactory.Create(_container.Resolve<Internal.Interfaces.IPolicyProvider>()),
+                ServiceLocator.Current);
         }
 
         private ADXOlFormsCollectionItem AddForm(Type formType, bool forExplorers, bool forInspectors)
@@ -157,6 +171,7 @@ namespace Obrabex.Sdx.Office.Outlook
                 Application.Inspectors.NewInspector -= OperationalMode.OnNewInspector;
                 OperationalMode.ReleaseAllWrappers();
             }
+            _ingestion?.Stop();
             _formsManager?.Dispose();
             _container?.Dispose();
         }

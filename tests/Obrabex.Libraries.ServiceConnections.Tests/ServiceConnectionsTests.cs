@@ -126,6 +126,35 @@ public class ServiceConnectionsTests
     }
 
     [Fact]
+    public async Task IngestionStateHandler_MapsStateAndJob_KeepsTheJob_AndUpdatesUnderTheLatestLease()
+    {
+        using (var server = new RbpServer())
+        using (var container = Build(server))
+        {
+            var acquires = 0;
+            const string job = ",\"job\":{\"currentFromUtc\":\"2024-05-01T00:00:00Z\",\"historicalFromUtc\":\"2023-01-01T00:00:00Z\",\"historicalToUtc\":\"2024-04-01T00:00:00Z\"}";
+            server.Routes["POST ingest/state/acquire"] = c => (200, "{\"leaseToken\":\"L1\",\"state\":{\"currentCursorUtc\":\"2024-05-10T00:00:00Z\"}" + (acquires++ == 0 ? job : "") + "}");
+            server.Routes["POST ingest/state/update"] = c => (200, "{\"leaseToken\":\"L2\"}");
+            var handler = container.Resolve<Obrabex.Libraries.Ingestion.V2.IIngestionStateHandler>();
+
+            var state = await handler.LockIngestionAsync("1.2");
+            state.State.HistoricalCursor = new DateTime(2024, 3, 30, 0, 0, 0, DateTimeKind.Utc);
+            await handler.UpdateStateAsync(state, "1.2");
+            await handler.UpdateStateAsync(state, "1.2");
+            var again = await handler.LockIngestionAsync("1.2");
+
+            foreach (var s in new[] { state, again })
+            {
+                Assert.Equal("05-10|05-01|04-01|01-01", string.Join("|", new[] { s.State.CurrentCursor, s.Configuration.CurrentStart, s.Configuration.HistoricalStart, s.Configuration.HistoricalEnd }
+                    .Select(d => d.ToUniversalTime().ToString("MM-dd"))));
+            }
+            var updates = server.Where("POST ingest/state/update").Select(c => Newtonsoft.Json.Linq.JObject.Parse(c.Body)).ToList();
+            Assert.Equal(new[] { "L1", "L2" }, updates.Select(u => (string)u["leaseToken"]));
+            Assert.Equal("2024-03-30|1.2", ((DateTime)updates[0]["state"]["historicalCursorUtc"]).ToString("yyyy-MM-dd") + "|" + updates[0]["software"]["version"]);
+        }
+    }
+
+    [Fact]
     public async Task AnalyticEvents_UploadThroughTheAuditClient()
     {
         using (var server = new RbpServer())

@@ -152,6 +152,7 @@ public sealed class RbpTests : IDisposable
         b.RegisterType<MailClassificationFactory>().As<IMailClassificationFactory>();
         b.RegisterType<MailFinder>().As<IMailFinder>();
         b.RegisterType<RbpServerProviderV2>().As<IRbpServer>();
+        b.RegisterInstance<IIngestionRateAccessor>(new FullSpeed());
         more?.Invoke(b);
         return b.Build();
     }
@@ -169,6 +170,8 @@ public sealed class RbpTests : IDisposable
             return Task.FromResult(state);
         }
     }
+
+    private sealed class FullSpeed : IIngestionRateAccessor { public bool AllowIngest => true; }
 
     private sealed class Loopback : IRbpClientFactory, IRbpServiceClient
     {

@@ -37,6 +37,8 @@ namespace Obrabex.Libraries.ServiceConnections.Extensions.DependencyInjection
                                                                        reg.Resolve<SessionRequirements.IRequireUserAccountInfo>(),
                                                                        reg.Resolve<ITraceSource<ConnectionEventIds>>()))
                    .As<IIngestionStateServiceConnector>();
+            // One state handler, so the lease token and the job definition carry over between calls.
+            builder.RegisterType<IngestionStateHandler>().As<Ingestion.V2.IIngestionStateHandler>().SingleInstance();
             // Only the opinion connector is proxied, so the interceptor registered as
             // "OpinionValidator" can run around its calls; the other connectors are used
             // unwrapped.

@@ -34,6 +34,21 @@ namespace Obrabex.Sdx.Office.Outlook.Internal.ActivityMonitoring
         }
 
         /// <summary>
+        /// Follows the explorers and inspectors Outlook opens from now on, and the explorer already
+        /// open.
+        /// </summary>
+        public void Attach(Microsoft.Office.Interop.Outlook.Application application)
+        {
+            application.Explorers.NewExplorer += application_NewExplorer;
+            application.Inspectors.NewInspector += application_NewInspector;
+            var explorer = application.ActiveExplorer();
+            if (explorer != null)
+            {
+                application_NewExplorer(explorer);
+            }
+        }
+
+        /// <summary>
         /// Each new explorer gets its own monitor, so a second explorer window is tracked
         /// separately from the first.
         /// </summary>

@@ -26,7 +26,7 @@ namespace Obrabex.Sdx.Office.Outlook.RiskBasedProtection.Ingestion
             {
                 end = DateTime.Now;
             }
-            var query = "[ReceivedTime]>'" + start.ToLocalTime().ToString("g") + "' AND [ReceivedTime]<'" + end.ToString("g") + "'";
+            var query = "[ReceivedTime]>'" + start.ToLocalTime().ToString("g") + "' AND [ReceivedTime]<'" + end.ToLocalTime().ToString("g") + "'";
             var mails = new List<IngestedMail>();
             tracer.Trace(AddinEventIds.IngestingForMailOnDay, query);
             tracer.Trace(AddinEventIds.PriorToIngestionRead);

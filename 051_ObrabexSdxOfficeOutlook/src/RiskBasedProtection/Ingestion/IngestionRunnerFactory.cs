@@ -34,6 +34,7 @@ namespace Obrabex.Sdx.Office.Outlook.RiskBasedProtection.Ingestion
                     var ingestionProcessor = new IngestionV2Processor(nameSpace, serviceLocator.GetInstance<IRbpServer>(), 
                         serviceLocator.GetInstance<IMailFinder>(),
                         serviceLocator.GetInstance<IIngestionStateHandler>(),
+                        serviceLocator.GetInstance<IIngestionRateAccessor>(),
                         serviceLocator.GetInstance<ITraceSource<AddinEventIds>>());
                     return new IngestionRunner(ingestionProcessor, serviceLocator.GetInstance<ITraceSource<IngestEventIds>>());
                 }

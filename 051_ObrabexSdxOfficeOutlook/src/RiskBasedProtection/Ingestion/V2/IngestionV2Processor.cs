@@ -14,7 +14,8 @@ namespace Obrabex.Sdx.Office.Outlook.RiskBasedProtection.Ingestion.V2
     /// <summary>
     /// V2 ingestion: the state is held by the server. Current days are sent oldest first, then
     /// historical days newest first; after each accepted day its cursor moves and the state is
-    /// stored, and the pass stops at the first day the server did not accept.
+    /// stored, and the pass stops at the first day the server did not accept, or while Outlook is
+    /// in use (the rate is throttled); a later pass goes on from the stored cursors.
     /// </summary>
     internal sealed class IngestionV2Processor : IIngestionProcessor
     {
@@ -22,14 +23,16 @@ namespace Obrabex.Sdx.Office.Outlook.RiskBasedProtection.Ingestion.V2
         private readonly IRbpServer _rbpServer;
         private readonly IMailFinder _mailFinder;
         private readonly IIngestionStateHandler _stateHandler;
+        private readonly IIngestionRateAccessor _ingestionRate;
         private readonly ITraceSource<AddinEventIds> _tracer;
 
-        public IngestionV2Processor(NameSpace nameSpace, IRbpServer rbpServer, IMailFinder mailFinder, IIngestionStateHandler stateHandler, ITraceSource<AddinEventIds> tracer)
+        public IngestionV2Processor(NameSpace nameSpace, IRbpServer rbpServer, IMailFinder mailFinder, IIngestionStateHandler stateHandler, IIngestionRateAccessor ingestionRate, ITraceSource<AddinEventIds> tracer)
         {
             _nameSpace = nameSpace;
             _rbpServer = rbpServer;
             _mailFinder = mailFinder;
             _stateHandler = stateHandler;
+            _ingestionRate = ingestionRate;
             _tracer = tracer;
         }
 
@@ -54,7 +57,7 @@ namespace Obrabex.Sdx.Office.Outlook.RiskBasedProtection.Ingestion.V2
             }
         }
 
-        /// <summary>False when cancelled or a day was not accepted.</summary>
+        /// <summary>False when cancelled, throttled or a day was not accepted.</summary>
         private bool Ingest(ConcurrentStack<DateTime> dates, ref StateInformation state, Action<StateInformation, DateTime> moveCursor, CancellationToken cancellationToken)
         {
             while (dates.TryPop(out var date))
@@ -62,6 +65,10 @@ namespace Obrabex.Sdx.Office.Outlook.RiskBasedProtection.Ingestion.V2
                 if (cancellationToken.IsCancellationRequested)
                 {
                     _tracer.Trace(AddinEventIds.IngestionCancelled);
+                    return false;
+                }
+                if (!_ingestionRate.AllowIngest)
+                {
                     return false;
                 }
                 // Whole days: the generated dates carry the time of day they were counted from.
