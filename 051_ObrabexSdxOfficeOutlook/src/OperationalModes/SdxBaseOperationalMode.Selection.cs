@@ -1,34 +1,14 @@
-using Microsoft.Office.Interop.Outlook;
+using Obrabex.Sdx.Office.Outlook.OperationalModes.Outlook;
 
 namespace Obrabex.Sdx.Office.Outlook.OperationalModes
 {
     /// <summary>
-    /// Follows the explorer's selection: the selected mail item becomes _previousItem, and its
-    /// reply, reply-all and forward events are hooked (and the last item's unhooked).
+    /// Follows the explorer's selection as ExplorerHandler does: the selected mail item becomes
+    /// _previousItem, with its reply, reply-all and forward events hooked.
     /// </summary>
     internal abstract partial class SdxBaseOperationalMode
     {
-        private void OnExplorerSelectionChanged(object item)
-        {
-            if (ReferenceEquals(item, _previousItem))
-            {
-                return;
-            }
-
-            if (_previousItem is ItemEvents_10_Event previous)
-            {
-                previous.Reply -= OnExplorerReply;
-                previous.ReplyAll -= OnExplorerReplyAll;
-                previous.Forward -= OnExplorerForward;
-            }
-
-            _previousItem = item as MailItem;
-            if (_previousItem is ItemEvents_10_Event current)
-            {
-                current.Reply += OnExplorerReply;
-                current.ReplyAll += OnExplorerReplyAll;
-                current.Forward += OnExplorerForward;
-            }
-        }
+        private void OnExplorerSelectionChanged(object item) =>
+            ExplorerHandler.Follow(ref _previousItem, item, OnExplorerReply, OnExplorerReplyAll, OnExplorerForward);
     }
 }

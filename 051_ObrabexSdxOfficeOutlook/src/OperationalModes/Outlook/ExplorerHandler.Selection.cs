@@ -8,26 +8,31 @@ namespace Obrabex.Sdx.Office.Outlook.OperationalModes.Outlook
 	/// </summary>
 	internal partial class ExplorerHandler
 	{
-		private void OnExplorerSelectionChanged(object item)
+		private void OnExplorerSelectionChanged(object item) =>
+			Follow(ref _previousItem, item, OnExplorerReply, OnExplorerReplyAll, OnExplorerForward);
+
+		/// <summary>The selection follower that this handler and the legacy operational mode share.</summary>
+		internal static void Follow(ref MailItem followed, object item, ItemEvents_10_ReplyEventHandler reply,
+			ItemEvents_10_ReplyAllEventHandler replyAll, ItemEvents_10_ForwardEventHandler forward)
 		{
-			if (ReferenceEquals(item, _previousItem))
+			if (ReferenceEquals(item, followed))
 			{
 				return;
 			}
 
-			if (_previousItem is ItemEvents_10_Event previous)
+			if (followed is ItemEvents_10_Event previous)
 			{
-				previous.Reply -= OnExplorerReply;
-				previous.ReplyAll -= OnExplorerReplyAll;
-				previous.Forward -= OnExplorerForward;
+				previous.Reply -= reply;
+				previous.ReplyAll -= replyAll;
+				previous.Forward -= forward;
 			}
 
-			_previousItem = item as MailItem;
-			if (_previousItem is ItemEvents_10_Event current)
+			followed = item as MailItem;
+			if (followed is ItemEvents_10_Event current)
 			{
-				current.Reply += OnExplorerReply;
-				current.ReplyAll += OnExplorerReplyAll;
-				current.Forward += OnExplorerForward;
+				current.Reply += reply;
+				current.ReplyAll += replyAll;
+				current.Forward += forward;
 			}
 		}
 	}
