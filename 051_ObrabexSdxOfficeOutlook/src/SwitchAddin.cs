@@ -80,8 +80,13 @@ namespace Obrabex.Sdx.Office.Outlook
             return _ribbon ?? (_ribbon = new SwitchRibbon());
         }
 
-        private void SwitchAddinStartup(object sender, EventArgs e)
+        // A failure anywhere in the start is traced and shuts the add-in down.
+        private void SwitchAddinStartup(object sender, EventArgs e) =>
+            SafeExecutionBuilder.Create(isStartup: true).WithLoggingBeforeAndAfter().WithTimer().WithShutdownAddinOnFailure().Execute(_ => Start());
+
+        private void Start()
         {
+            GalaSoft.MvvmLight.Threading.DispatcherHelper.Initialize();
             var builder = new ContainerBuilder();
             builder
                 .AddCore()
@@ -147,6 +152,9 @@ namespace Obrabex.Sdx.Office.Outlook
             // controller. A policy synchronisation starts ingestion again when its settings change.
             _container.Resolve<Internal.ActivityMonitoring.OutlookActivityMonitor>().Attach(Application);
             StartIngestion();
+            // The Outlook on/off toggle is watched off the UI thread, as the watcher asks.
+            var toggleWatcher = _container.Resolve<Dialogs.OutlookToggle.RegistryEventWatcher>();
+            System.Threading.Tasks.Task.Run(() => toggleWatcher.Watch());
         }
 
         /// <summary>Starts RBP ingestion with the settings the policy gives now, unless they are the ones it runs with.</summary>
