@@ -51,7 +51,7 @@ using MailItem = OutlookStandIn.MailItem;
 [Collection("add-in")]
 public sealed class RbpTests : IDisposable
 {
-    private readonly Server _server = new Server();
+    private readonly RbpServer _server = new RbpServer();
     private readonly Session _session = new Session();
 
     public RbpTests(AddInFixture fixture)
@@ -221,59 +221,5 @@ public sealed class RbpTests : IDisposable
         public IEnumerable<TaskInformation> TaskInformation => throw new NotSupportedException();
         public EmailArchiveInfo GetEmailArchiveInfo() => throw new NotSupportedException();
         public SettingsPolicy GetSettingsPolicy() => throw new NotSupportedException();
-    }
-
-    /// <summary>Plays the RBP server on 127.0.0.1: routes "METHOD path" to a JSON answer and records each call.</summary>
-    private sealed class Server : IDisposable
-    {
-        public sealed class Call { public string Route, Body; }
-
-        private readonly HttpListener _listener = new HttpListener();
-        private readonly Task _loop;
-        public readonly ConcurrentQueue<Call> Calls = new ConcurrentQueue<Call>();
-        public readonly ConcurrentDictionary<string, Func<Call, (int, string)>> Routes = new ConcurrentDictionary<string, Func<Call, (int, string)>>();
-        public Uri Address { get; }
-
-        public Server()
-        {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            Address = new Uri($"http://127.0.0.1:{((IPEndPoint)probe.LocalEndpoint).Port}/");
-            probe.Stop();
-            Routes["POST authentication/apitoken/from-esi-ticket"] = c => (200, "{\"tnpToken\":\"tok\",\"expiryInSeconds\":3600}");
-            _listener.Prefixes.Add(Address.ToString());
-            _listener.Start();
-            _loop = Task.Run(Serve);
-        }
-
-        public IEnumerable<Call> Where(string route) => Calls.Where(c => c.Route == route);
-
-        private async Task Serve()
-        {
-            while (_listener.IsListening)
-            {
-                HttpListenerContext ctx;
-                try { ctx = await _listener.GetContextAsync().ConfigureAwait(false); }
-                catch { return; }
-                var call = new Call { Route = ctx.Request.HttpMethod + " " + ctx.Request.Url.AbsolutePath.TrimStart('/'), Body = new StreamReader(ctx.Request.InputStream, Encoding.UTF8).ReadToEnd() };
-                Calls.Enqueue(call);
-                var (status, json) = Routes.TryGetValue(call.Route, out var route) ? route(call) : (404, null);
-                ctx.Response.StatusCode = status;
-                if (json != null)
-                {
-                    var bytes = Encoding.UTF8.GetBytes(json);
-                    ctx.Response.ContentType = "application/json";
-                    ctx.Response.OutputStream.Write(bytes, 0, bytes.Length);
-                }
-                ctx.Response.Close();
-            }
-        }
-
-        public void Dispose()
-        {
-            _listener.Stop();
-            _listener.Close();
-            _loop.Wait(2000);
-        }
     }
 }

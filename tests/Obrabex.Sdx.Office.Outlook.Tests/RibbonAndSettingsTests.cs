@@ -1,3 +1,4 @@
+using Obrabex.Sdx.ClientServer.CSLib.Tests;
 using System.Reflection;
 using System;
 using System.Diagnostics;
@@ -43,7 +44,7 @@ public sealed class SignedInRibbon : IDisposable
 {
     public const string Upn = "alice@example.com";
     private readonly string _home = Path.Combine(Path.GetTempPath(), "outlook-ribbon-" + Guid.NewGuid().ToString("N"));
-    private readonly HttpListener _server = new HttpListener();
+    private readonly SoapServer _server;
     public readonly string Host;
     public int Syncs;
     public readonly IContainer Container;
@@ -55,13 +56,8 @@ public sealed class SignedInRibbon : IDisposable
     {
         Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(_home, "local"));
         Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(_home, "roaming"));
-        var probe = new TcpListener(IPAddress.Loopback, 0);
-        probe.Start();
-        Host = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/";
-        probe.Stop();
-        _server.Prefixes.Add(Host);
-        _server.Start();
-        new Thread(Serve) { IsBackground = true }.Start();
+        _server = new SoapServer((op, request) => Answer(op));
+        Host = _server.Url;
 
         var builder = new ContainerBuilder();
         builder.AddAuthentication().AddDiagnostics().AddMachineEnvironments().AddRegistrar().AddSessionManagement()
@@ -96,15 +92,12 @@ public sealed class SignedInRibbon : IDisposable
     private static string Token(string type, int minutes) =>
         $"$token:{Upn}:{DateTime.UtcNow.AddMinutes(minutes).ToFileTimeUtc():X}:{type}/esi.test:127.0.0.1:{DateTime.UtcNow.ToFileTimeUtc():X}:x";
 
-    private static string Result(string op, string value) =>
-        $"<{op}Response xmlns=\"http://sdx.obrabex.com/namespace/cp/1\"><{op}Result>{value}</{op}Result></{op}Response>";
-
     private string Answer(string op)
     {
         switch (op)
         {
-            case "Ping": return Result(op, "pong");
-            case "GetToken": return Result(op, Token("Full", 10));
+            case "Ping": return SoapServer.Result(op, "pong");
+            case "GetToken": return SoapServer.Result(op, Token("Full", 10));
             case "Synchronize":
                 Interlocked.Increment(ref Syncs);
                 var policy = new ClassificationPolicy { ShowRestrictions = true };
@@ -115,7 +108,7 @@ public sealed class SignedInRibbon : IDisposable
                     new SecurityLabel { Id = "hr", Name = "Internal\\HR", Description = "hr mail", ShowInEmailClient = true },
                     new SecurityLabel { Id = "old", Name = "Old", ShowInEmailClient = false },
                 });
-                return Result(op,
+                return SoapServer.Result(op,
                     $"<Version><AccountVersion>a{Syncs}</AccountVersion></Version><TimeStampUtc>{DateTime.UtcNow:o}</TimeStampUtc>" +
                     $"<RefreshAfterUtc>{DateTime.UtcNow.AddHours(1):o}</RefreshAfterUtc><NewPolicies><EncodedPolicy><PolicyType>{Policy.GetPolicyTypeFromType(typeof(ClassificationPolicy))}</PolicyType>" +
                     $"<Id>c{Syncs}</Id><Data>{Convert.ToBase64String(policy.Serialize())}</Data></EncodedPolicy></NewPolicies><MustChangePassword>false</MustChangePassword>" +
@@ -125,27 +118,11 @@ public sealed class SignedInRibbon : IDisposable
         }
     }
 
-    private void Serve()
-    {
-        while (_server.IsListening)
-        {
-            HttpListenerContext ctx;
-            try { ctx = _server.GetContext(); } catch { return; }
-            using (var r = new StreamReader(ctx.Request.InputStream)) r.ReadToEnd();
-            var body = Answer(Regex.Match(ctx.Request.ContentType + " " + ctx.Request.Headers["SOAPAction"], "/([A-Za-z]+)\"").Groups[1].Value);
-            var bytes = Encoding.UTF8.GetBytes("<s:Envelope xmlns:s=\"http://www.w3.org/2003/05/soap-envelope\"><s:Body>" + body + "</s:Body></s:Envelope>");
-            ctx.Response.StatusCode = body.StartsWith("<s:Fault") ? 500 : 200;
-            ctx.Response.ContentType = "application/soap+xml; charset=utf-8";
-            ctx.Response.OutputStream.Write(bytes, 0, bytes.Length);
-            ctx.Response.Close();
-        }
-    }
-
     public void Dispose()
     {
         Session.EndSession();
         Container.Dispose();
-        _server.Close();
+        _server.Dispose();
         if (Directory.Exists(_home)) Directory.Delete(_home, true);
     }
 }
