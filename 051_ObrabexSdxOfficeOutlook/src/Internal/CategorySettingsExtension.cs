@@ -9,7 +9,7 @@ namespace Obrabex.Sdx.Office.Outlook.Internal
         public static Outlook.OlCategoryColor ToCategoryColor(this ICategorySettings categorySettings)
         {
             // An unset or unknown color falls back to orange.
-            if (System.Enum.IsDefined(typeof(Outlook.OlCategoryColor) , categorySettings.OutlookCategoriesColor))
+            if (System.Enum.IsDefined(typeof(Outlook.OlCategoryColor) , categorySettings.OutlookCategoriesColor.Value))
             {
                 return (Outlook.OlCategoryColor) categorySettings.OutlookCategoriesColor.Value;
             }

@@ -142,7 +142,7 @@ namespace Obrabex.Sdx.Office.Outlook.Internal
             finally
             {
                 // Releases the accessor on every path, including the early returns above.
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(propertyAccessor);
+                if (System.Runtime.InteropServices.Marshal.IsComObject(propertyAccessor)) System.Runtime.InteropServices.Marshal.ReleaseComObject(propertyAccessor);
             }
 
             return false;

@@ -28,7 +28,7 @@ namespace Obrabex.Sdx.Office.Outlook.SecureMail
         {
             itemProperties.Add(key, Microsoft.Office.Interop.Outlook.OlUserPropertyType.olYesNo);
             itemProperties[key].Value = value;
-            Marshal.ReleaseComObject(itemProperties);
+            if (Marshal.IsComObject(itemProperties)) Marshal.ReleaseComObject(itemProperties);
         }
 
         public static void Add(this Microsoft.Office.Interop.Outlook.ItemProperties itemProperties, string key, string value, bool printable = true)
@@ -48,7 +48,7 @@ namespace Obrabex.Sdx.Office.Outlook.SecureMail
             }
             finally
             {
-                Marshal.ReleaseComObject(itemProperties);
+                if (Marshal.IsComObject(itemProperties)) Marshal.ReleaseComObject(itemProperties);
             }
         }
 
@@ -86,7 +86,7 @@ namespace Obrabex.Sdx.Office.Outlook.SecureMail
             }
             finally
             {
-                Marshal.ReleaseComObject(itemProperties);
+                if (Marshal.IsComObject(itemProperties)) Marshal.ReleaseComObject(itemProperties);
             }
         }
 

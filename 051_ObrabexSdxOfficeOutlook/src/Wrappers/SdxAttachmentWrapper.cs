@@ -409,7 +409,7 @@ namespace Obrabex.Sdx.Office.Outlook.Wrappers
             // reads it throws.
             if (disposing && !_disposed)
             {
-                var references = Marshal.ReleaseComObject(_attachment);
+                var references = Marshal.IsComObject(_attachment) ? Marshal.ReleaseComObject(_attachment) : 0;
                 Globals.SwitchAddin.Trace(AddinEventIds.ComItemReleasing2, "SdxAttachment", references);
                 _attachment = null; //set to null cos its been disposed, so we dont want to use it ever again.
                 // Signals holders of CancellationToken that the wrapper is gone.

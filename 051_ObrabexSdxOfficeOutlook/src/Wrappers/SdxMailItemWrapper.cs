@@ -1099,14 +1099,14 @@ namespace Obrabex.Sdx.Office.Outlook.Wrappers
         {
             var accssor = _item.PropertyAccessor;
             accssor.SetProperty("http://schemas.microsoft.com/mapi/string/{00020386-0000-0000-c000-000000000046}/" + header, value);
-            Marshal.ReleaseComObject(accssor);
+            if (Marshal.IsComObject(accssor)) Marshal.ReleaseComObject(accssor);
         }
 
         public void SetUseTnef(bool value)
         {
             var accssor = _item.PropertyAccessor;
             accssor.SetProperty("http://schemas.microsoft.com/mapi/id/{00062008-0000-0000-C000-000000000046}/8582000B", value);
-            Marshal.ReleaseComObject(accssor);
+            if (Marshal.IsComObject(accssor)) Marshal.ReleaseComObject(accssor);
         }
 
         public void SetBodyFormat(int value)

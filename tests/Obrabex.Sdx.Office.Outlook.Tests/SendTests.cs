@@ -1,0 +1,319 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Threading;
+using Autofac;
+using GalaSoft.MvvmLight.Messaging;
+using MediatR;
+using Microsoft.Win32;
+using Obrabex.Libraries.ProtectCore.ComponentExtensions;
+using Obrabex.Libraries.MachineEnvironments;
+using Obrabex.Sdx.Office.Outlook.Faults;
+using Registry = Microsoft.Win32.Registry;
+using Obrabex.Common.Crypto;
+using Obrabex.Common.Diagnostics;
+using Obrabex.ControlLibraries.Authentication.Extensions.DependencyInjection;
+using Obrabex.ControlLibraries.Authentication.Services.Token;
+using Obrabex.ControlLibraries.DynamicTextControl.Extensions.DependencyInjection;
+using Obrabex.ControlLibraries.UserDialogs.Factories;
+using Obrabex.libraries.OutlookDeveloperFramework.Extensions.DependencyInjection;
+using Obrabex.Libraries.Configuration.Extensions.DependencyInjection;
+using Obrabex.Libraries.Configuration.PolicySettings;
+using Obrabex.Libraries.Core.Extensions.DependencyInjection;
+using Obrabex.Libraries.DemProcessor.Extensions.DependencyInjection;
+using Obrabex.Libraries.Diagnostics.Extensions.DependencyInjection;
+using Obrabex.Libraries.Diagnostics.Logging;
+using Obrabex.Libraries.FileOperations.Extensions.DependencyInjection;
+using Obrabex.Libraries.MachineEnvironments.Extensions.DependencyInjection;
+using Obrabex.Libraries.ProtectionAbstraction.Extensions.DependencyInjection;
+using Obrabex.Libraries.Registrar.Extensions.DependencyInjection;
+using Obrabex.Libraries.ServiceConnections.Extensions.DependencyInjection;
+using Obrabex.Libraries.SessionManagement;
+using Obrabex.Libraries.SessionManagement.Extensions.DependencyInjection;
+using Obrabex.Libraries.SwitchPackager.Attributes;
+using Obrabex.Libraries.SwitchPackager.Completors.States;
+using Obrabex.Libraries.SwitchPackager.Diagnostics;
+using Obrabex.Libraries.SwitchPackager.Extensions.DependencyInjection;
+using Obrabex.Libraries.SwitchPackager.Pipelines;
+using Obrabex.Libraries.SwitchPackager.Pipelines.Validators;
+using Obrabex.Libraries.TaskManager;
+using Obrabex.Sdx.ClientServer.CommonData;
+using Obrabex.Sdx.ClientServer.CommonData.ClientPolicies;
+using Obrabex.Sdx.Office.Outlook.Diagnostics;
+using Obrabex.Sdx.Office.Outlook.Dialogs;
+using Obrabex.Sdx.Office.Outlook.Extensions.DependencyInjection;
+using Obrabex.Sdx.Office.Outlook.Internal;
+using Obrabex.Sdx.Office.Outlook.Internal.Interfaces;
+using Obrabex.Sdx.Office.Outlook.Pipeline;
+using Obrabex.Sdx.Office.Outlook.Pipeline.Context;
+using Obrabex.Sdx.Office.Outlook.Pipeline.Context.Validators;
+using Obrabex.Sdx.Office.Outlook.Pipeline.Enricher;
+using Obrabex.Sdx.Office.Outlook.Pipeline.Operations;
+using Obrabex.Sdx.Office.Outlook.Pipeline.Operations.PostDlp;
+using Obrabex.Sdx.Office.Outlook.Pipeline.Operations.PreDlp;
+using Obrabex.Sdx.Office.Outlook.Pipeline.Operations.Validators;
+using Obrabex.Sdx.Office.Outlook.Pipeline.Queues.Factories;
+using Obrabex.Sdx.Office.Outlook.SecureMail;
+using Obrabex.Sdx.Office.Outlook.SecureMail.Dem;
+using Obrabex.Sdx.Office.Outlook.SecureMail.Interfaces;
+using Obrabex.Sdx.Office.Outlook.SecureMail.Mediator;
+using Obrabex.Sdx.Office.Outlook.SecureMail.Mediator.Listeners;
+using Obrabex.Sdx.Office.Outlook.Wrappers;
+using OutlookStandIn;
+using Obrabex.Libraries.SwitchPackager.Pipelines.Senders;
+using Xunit;
+
+/// <summary>The libraries the send joins, built as the add-in builds them (without the scans Mono cannot load),
+/// the add-in's own send classes registered as it registers them, and a session signed in against a SOAP listener on 127.0.0.1.</summary>
+public sealed class SendFixture : IDisposable
+{
+    private const string Upn = "alice@example.com";
+    private readonly string _home = Path.Combine(Path.GetTempPath(), "outlook-send-" + Guid.NewGuid().ToString("N"));
+    private readonly HttpListener _listener = new HttpListener();
+    public readonly IContainer Container;
+
+    public SendFixture()
+    {
+        Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(_home, "local"));
+        Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(_home, "roaming"));
+        var b = new ContainerBuilder();
+        b.AddCore().AddDiagnostics().AddConfiguration().AddMachineEnvironments().AddRegistrar().AddSessionManagement()
+            .AddProtectionAbstraction().AddSwitchPackager().AddDemProcessor().AddFileOperations().AddDynamicTextControl().AddAuthentication()
+            .AddOutlookDeveloperFramework();
+        b.Register(c => c.Resolve<ITraceFactory>().Create<AddinEventIds>("Sdx.Client.Outlook")).As<ITraceSource<AddinEventIds>>().SingleInstance();
+        b.Register<ServiceFactory>(c => { var ctx = c.Resolve<IComponentContext>(); return t => ctx.Resolve(t); });
+        b.RegisterType<Mediator>().As<IMediator>().SingleInstance();
+        b.RegisterType<Messenger>().As<IMessenger>().SingleInstance();
+        b.RegisterType<DialogLifetimeController>().As<IDialogLifetimeController>().SingleInstance();
+        b.RegisterType<DisplayHandlerContainer>().As<IDisplayHandlerContainer>().SingleInstance();
+        b.RegisterType<InformationControlDataBuilder>().As<IInformationControlDataBuilder>();
+        b.RegisterType<FaultDescriptionArgumentsProvider>().As<IFaultDescriptionArgumentsProvider>();
+        b.RegisterType<DialogMessageCoordinator>().As<IDialogMessageCoordinator>().SingleInstance();
+        b.RegisterType<MarshalObject>().As<IMarshalObject>();
+        b.RegisterType<StandaloneMediaInfoProvider>().As<IMediaInfoProvider>().SingleInstance();
+        b.RegisterType<PolicyProvider>().As<IPolicyProvider>().SingleInstance();
+        b.RegisterType<DemEngineLoader>().As<IDemEngineLoader>().SingleInstance();
+        b.RegisterType<TimedEngineLoader>().As<IEngineLoader>().SingleInstance();
+        b.RegisterType<SdxItemWrapperFactory>().As<ISdxItemWrapperFactory>().SingleInstance();
+        b.RegisterType<MailLifetime>().As<IMailLifetime>().SingleInstance();
+        b.RegisterType<EmptyMailComposeEvents>().As<IMailComposeEvents>().SingleInstance();
+        b.RegisterType<ContextValidator>().As<IContextValidator>();
+        b.RegisterType<ValidateStopDoubleEncryption>().Named<ISendValidator>("1");
+        b.RegisterType<ValidateUserSignedInWithBackingFiles>().Named<ISendValidator>("2");
+        b.RegisterType<ValidateInlineResponseWithBackingFiles>().Named<ISendValidator>("3");
+        b.RegisterType<ConfirmSendValidatorWithMissingFiles>().Named<ISendValidator>("4");
+        b.RegisterType<ConfirmSendValidatorWithUnsafeAttachments>().Named<ISendValidator>("5");
+        b.RegisterType<ValidateSwitchDisabledForItem>().Named<ISendValidator>("6");
+        b.RegisterType<ValidateLoggedOffCanSendAnonymously>().Named<ISendValidator>("7");
+        b.RegisterType<ConfirmUserIsSignedIn>().Named<ISendValidator>("8");
+        b.RegisterType<ValidateSwitchIdEnabledCheck>().Named<ISendValidator>("9");
+        b.RegisterType<ConfirmSendWithSwitchIdMismatch>().Named<ISendValidator>("10");
+        b.Register(c => Enumerable.Range(1, 10).Aggregate(new SendValidators(), (v, i) => { v.WithValidator(c.ResolveNamed<ISendValidator>(i.ToString())); return v; }))
+            .As<ISendValidators>().SingleInstance();
+        Operation<SaveEmailPipelineOperation>(b);
+        Operation<ConfirmSendOperation>(b, typeof(ValidateConfirmSendPrompt));
+        Operation<DisableTnefPipelineOperation>(b);
+        Operation<LogMessageSizesPipelineOperation>(b);
+        Operation<ReplaceBackingFilePipelineOperation>(b, typeof(ValidateAttachmentSize));
+        Operation<BodyFormatterPipelineOperation>(b);
+        Operation<CreateSwitchHeaderForGatewayPipelineOperation>(b, typeof(ValidateUserAccount));
+        Operation<GatewayProcessedPipelineOperation>(b);
+        Operation<CreateSwitchHeaderPipelineOperation>(b, typeof(ValidateUserAccount));
+        Operation<ClearSwitchMessagePipelineOperation>(b);
+        Operation<MailCategoriesPipelineOperation>(b, typeof(ValidateDisabledCategoriesForLabels), typeof(ValidateDisabledCategories), typeof(ValidatePolicyLabelMatchClassificationId));
+        Operation<AddAttachmentPipelineOperation>(b, typeof(ValidateAttachment));
+        Operation<RemoveAttachmentPipelineOperation>(b);
+        Operation<ScoreCalculationPipelineOperation>(b, typeof(ValidatePolicyHasContentHashes));
+        b.Register(c => c.Resolve<IEnumerable<IPipelineOperation>>().Aggregate((ISupportedOperation)new SupportedOperation(), (s, o) => s.WithOperation(o)))
+            .As<ISupportedOperation>().InstancePerLifetimeScope();
+        foreach (var enricher in new[] { typeof(ProvideMailItemEnricher), typeof(ProvideFlatAddressesEnricher), typeof(ProvideMimeHeaders), typeof(MailSizeVerifierEnricher), typeof(MessageSizeCalculatorEnricher) })
+            b.RegisterType(enricher).Named<IPipelineEnricher>(enricher.Name);
+        PipelineRegistration.Create(b).Register<AttachmentPipeline>("AddAttachment").As<IAttachmentPipeline>().WithFactory<AddAttachmentPipelineQueueFactory>();
+        PipelineRegistration.Create(b).Register<AttachmentPipeline>("RemoveAttachment").As<IAttachmentPipeline>().WithFactory<RemoveAttachmentQueueFactory>();
+        PipelineRegistration.Create(b).Register<DlpPipeline>("DlpBackground").As<IDlpPipeline>().WithFactory<DlpPipelineQueueFactory>();
+        PipelineRegistration.Create(b).Register<DlpPipeline>("DlpGui").As<IDlpPipeline>().WithFactory<DlpPipelineQueueFactory>();
+        // The send pipeline as the add-in registers it, save the progress dialog (WPF) it runs behind.
+        PipelineRegistration.Create(b).Register<SendPipeline>("Send").As<ISendPipeline>().WithFactory<SendPipelineQueueFactory>();
+        Container = b.Build();
+        var locator = new AutofacServiceLocator(Container);
+        SdxMailItemWrapper.ServiceLocator = locator;
+        CommonServiceLocator.ServiceLocator.SetLocatorProvider(() => locator);
+        _listener.Prefixes.Add(Url);
+        _listener.Start();
+        new Thread(Serve) { IsBackground = true }.Start();
+        var session = Container.Resolve<IEsiSession>();
+        Container.Resolve<IEsiServerConfiguration>().EsiHost = Url;
+        Container.Resolve<IPersistentRefreshTokenFactory>().Save(new PersistentRefreshToken(
+            Secret.FromString(Token("Refresh", 60)).Protect(SecretProtection.AppendComputer)) { Mode = ClientSsoMode.None, AutoSignIn = true });
+        session.Perform().Authentication(Upn);
+        Wait(() => session.SessionStatus().IsSignedIn && session.SessionStatus().IsConnected && Container.Resolve<ITaskManager>().IsRunning());
+    }
+
+    private string Url { get; } = "http://127.0.0.1:" + FreePort() + "/";
+
+    private static int FreePort()
+    {
+        var probe = new TcpListener(IPAddress.Loopback, 0);
+        probe.Start();
+        var port = ((IPEndPoint)probe.LocalEndpoint).Port;
+        probe.Stop();
+        return port;
+    }
+
+    private static void Operation<T>(ContainerBuilder b, params Type[] validators) where T : PipelineOperation
+    {
+        foreach (var validator in validators) b.RegisterType(validator).Named<IPipelineValidator>(validator.Name);
+        b.RegisterType<T>().Named<IPipelineOperation>(typeof(T).Name).As<IPipelineOperation>().InstancePerLifetimeScope()
+            .OnActivated(e => { foreach (var v in validators) e.Instance.Validators.Add(e.Context.ResolveNamed<IPipelineValidator>(v.Name)); });
+    }
+
+    public static void Wait(Func<bool> done)
+    {
+        var clock = Stopwatch.StartNew();
+        while (!done() && clock.Elapsed < TimeSpan.FromSeconds(40)) Thread.Sleep(50);
+        Assert.True(done());
+    }
+
+    private static string Token(string type, int minutes) =>
+        $"$token:{Upn}:{DateTime.UtcNow.AddMinutes(minutes).ToFileTimeUtc():X}:{type}/esi.test:127.0.0.1:{DateTime.UtcNow.ToFileTimeUtc():X}:x";
+
+    private static string Encoded(string id, Policy policy) =>
+        $"<EncodedPolicy><PolicyType>{Policy.GetPolicyTypeFromType(policy.GetType())}</PolicyType><Id>{id}</Id><Data>{Convert.ToBase64String(policy.Serialize())}</Data></EncodedPolicy>";
+
+    private static string Answer(string op)
+    {
+        switch (op)
+        {
+            case "Ping": return "pong";
+            case "GetToken": return Token("Full", 10);
+            case "Synchronize":
+                var labels = new ClassificationPolicy { DefaultEmailLabelId = "secret", Labels = new List<SecurityLabel> { new SecurityLabel { Id = "secret", Name = "Secret", ShowInEmailClient = true } } };
+                return $"<Version><AccountVersion>a1</AccountVersion></Version><TimeStampUtc>{DateTime.UtcNow:o}</TimeStampUtc>" +
+                       $"<RefreshAfterUtc>{DateTime.UtcNow.AddHours(1):o}</RefreshAfterUtc><NewPolicies>{Encoded("c1", labels)}{Encoded("d1", new DEMPolicy())}{Encoded("t1", new ThreatProtection())}</NewPolicies>" +
+                       $"<MustChangePassword>false</MustChangePassword><AccountInformation><DisplayName>Alice</DisplayName><UserPrincipalName>{Upn}</UserPrincipalName></AccountInformation>";
+            default: return null;
+        }
+    }
+
+    private void Serve()
+    {
+        while (_listener.IsListening)
+        {
+            HttpListenerContext ctx;
+            try { ctx = _listener.GetContext(); } catch { return; }
+            using (var r = new StreamReader(ctx.Request.InputStream)) r.ReadToEnd();
+            var op = Regex.Match(ctx.Request.ContentType + " " + ctx.Request.Headers["SOAPAction"], "/([A-Za-z]+)\"").Groups[1].Value;
+            var value = Answer(op);
+            var body = value == null
+                ? "<s:Fault><s:Code><s:Value>s:Sender</s:Value><s:Subcode><s:Value>InternalError</s:Value></s:Subcode></s:Code><s:Reason><s:Text xml:lang=\"en\">no</s:Text></s:Reason></s:Fault>"
+                : $"<{op}Response xmlns=\"http://sdx.obrabex.com/namespace/cp/1\"><{op}Result>{value}</{op}Result></{op}Response>";
+            var bytes = Encoding.UTF8.GetBytes("<s:Envelope xmlns:s=\"http://www.w3.org/2003/05/soap-envelope\"><s:Body>" + body + "</s:Body></s:Envelope>");
+            ctx.Response.StatusCode = value == null ? 500 : 200;
+            ctx.Response.ContentType = "application/soap+xml; charset=utf-8";
+            ctx.Response.OutputStream.Write(bytes, 0, bytes.Length);
+            ctx.Response.Close();
+        }
+    }
+
+    public void Dispose()
+    {
+        Container.Resolve<IEsiSession>().EndSession();
+        Container.Dispose();
+        _listener.Stop();
+        _listener.Close();
+        if (Directory.Exists(_home)) Directory.Delete(_home, true);
+    }
+}
+
+[Collection("add-in")]
+public sealed class SendTests : IClassFixture<SendFixture>
+{
+    private readonly SendFixture _f;
+    private readonly Application _outlook;
+
+    public SendTests(AddInFixture addIn, SendFixture fixture)
+    {
+        _f = fixture;
+        _outlook = (Application)addIn.AddIn.Application;
+    }
+
+    private SdxMailItemWrapper Compose(string to)
+    {
+        var item = (MailItem)_outlook.CreateItem(Microsoft.Office.Interop.Outlook.OlItemType.olMailItem);
+        item.Subject = "Quarterly";
+        item.Body = "figures";
+        item.To = to;
+        item.PropertyAccessor.SetProperty("http://schemas.microsoft.com/mapi/proptag/0x1042001F", "");
+        var c = _f.Container; return (SdxMailItemWrapper)new SdxMailItemWrapper(c.Resolve<IMediaInfoProvider>(), c.Resolve<IEsiSession>(), c.Resolve<IPolicyProvider>()).WithItem(item).WithLifetimeContext(c.Resolve<IMailLifetime>().CreateOutlookContext());
+    }
+
+    /// <summary>Sets an HKLM Switch value while the action runs, then leaves HKLM as it was (a Switch key makes a sign-in reload the server from it).</summary>
+    private static void WithMachineValue(string name, object value, Action action)
+    {
+        const string machineSwitch = @"Software\Wow6432Node\Obrabex\Switch";
+        var existed = Registry.LocalMachine.OpenSubKey(machineSwitch) != null;
+        using (var key = Registry.LocalMachine.CreateSubKey(machineSwitch)) key.SetValue(name, value);
+        try { action(); }
+        finally
+        {
+            if (existed) using (var key = Registry.LocalMachine.OpenSubKey(machineSwitch, true)) key.DeleteValue(name);
+            else Registry.LocalMachine.DeleteSubKeyTree(machineSwitch);
+        }
+    }
+
+    [Fact]
+    public void GatewaySend_ValidatesThenMarksTheMailForTheGateway_WithHeaderCategoryAndSave()
+    {
+        WithMachineValue("GatewayAddress", "gateway.example.com", () =>
+        {
+            var wrapper = Compose("bob@example.com");
+            wrapper.RefreshDefaultSecurityClassificationId();
+            var item = (MailItem)wrapper.Item;
+
+            var validation = wrapper.MailContext.ValidateForSend();
+            Assert.True(validation.IsSuccess && validation.Value.ShouldPipelineSend);
+            // SendMail's run, behind the progress dialog: the executor gets the context and enrichers, then runs the queue.
+            var executor = _f.Container.ResolveNamed<IPipelineOperationExecutor>("SendPipelineExecutor");
+            executor.WithConfiguredContext(wrapper.MailContext);
+            Assert.True(executor.EnrichContext(typeof(SendPipeline).GetCustomAttributes(typeof(PipelineEnricherAttribute), false)
+                .Select(a => _f.Container.ResolveNamed<IPipelineEnricher>(((PipelineEnricherAttribute)a).Name)).ToList() as IList<IPipelineEnricher>));
+            var result = executor.RunPipelineOperation();
+
+            Assert.True(result.HasValue);
+            var header = (string)item.PropertyAccessor.GetProperty("http://schemas.microsoft.com/mapi/string/{00020386-0000-0000-c000-000000000046}/" + (string)_f.Container.Resolve<IEmailSendSettings>().XSwitchHeader);
+            // The gateway is left to process it (processed=0), under the sender's id and the mail's label.
+            Assert.StartsWith("switchID=\"alice@example.com\";", header);
+            Assert.EndsWith("labelID=secret; processed=0", header);
+            Assert.EndsWith(": Secret;", item.Categories);
+            Assert.Equal(false, item.PropertyAccessor.GetProperty("http://schemas.microsoft.com/mapi/id/{00062008-0000-0000-C000-000000000046}/8582000B"));
+            Assert.NotNull(item.EntryID);
+        });
+    }
+
+    [Fact]
+    public void AttachmentAddAndRemove_PutTheFileInTheMailsPackage_AndTakeItOutAgain()
+    {
+        var wrapper = Compose("bob@example.com");
+        var root = wrapper.MailContext.MailCompositionContainer.Container.Root;
+        var file = Path.Combine(Path.GetTempPath(), "figures-" + Guid.NewGuid().ToString("N") + ".txt");
+        File.WriteAllText(file, "q3");
+        try
+        {
+            var attachments = ((MailItem)wrapper.Item).Attachments;
+            attachments.Add(file);
+            SendFixture.Wait(() => root.Entries.Any(n => n.Name == Path.GetFileName(file)));
+            attachments.Remove(1);
+            SendFixture.Wait(() => !root.Entries.Any());
+        }
+        finally
+        {
+            File.Delete(file);
+        }
+    }
+}
