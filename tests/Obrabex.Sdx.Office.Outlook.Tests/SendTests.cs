@@ -151,7 +151,8 @@ public sealed class SendFixture : IDisposable
         Container.Resolve<IEsiServerConfiguration>().EsiHost = Url;
         Container.Resolve<IPersistentRefreshTokenFactory>().Save(new PersistentRefreshToken(
             Secret.FromString(Token("Refresh", 60)).Protect(SecretProtection.AppendComputer)) { Mode = ClientSsoMode.None, AutoSignIn = true });
-        session.Perform().Authentication(Upn);
+        // The session is one per process: another class may have ended its connectivity thread, so the sign-in is also run here.
+        session.Perform().Authentication(Upn).Perform().AuthenticationAndWait();
         Wait(() => session.SessionStatus().IsSignedIn && session.SessionStatus().IsConnected && Container.Resolve<ITaskManager>().IsRunning());
     }
 
@@ -223,7 +224,6 @@ public sealed class SendFixture : IDisposable
 
     public void Dispose()
     {
-        Container.Resolve<IEsiSession>().EndSession();
         Container.Dispose();
         _listener.Stop();
         _listener.Close();
