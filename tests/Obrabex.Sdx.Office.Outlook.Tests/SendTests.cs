@@ -1,3 +1,4 @@
+using Obrabex.Sdx.ClientServer.CSLib.Tests;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -75,7 +76,7 @@ public sealed class SendFixture : IDisposable
 {
     private const string Upn = "alice@example.com";
     private readonly string _home = Path.Combine(Path.GetTempPath(), "outlook-send-" + Guid.NewGuid().ToString("N"));
-    private readonly HttpListener _listener = new HttpListener();
+    private readonly SoapServer _server = new SoapServer((op, request) => Answer(op));
     public readonly IContainer Container;
 
     public SendFixture()
@@ -144,9 +145,6 @@ public sealed class SendFixture : IDisposable
         var locator = new AutofacServiceLocator(Container);
         SdxMailItemWrapper.ServiceLocator = locator;
         CommonServiceLocator.ServiceLocator.SetLocatorProvider(() => locator);
-        _listener.Prefixes.Add(Url);
-        _listener.Start();
-        new Thread(Serve) { IsBackground = true }.Start();
         var session = Container.Resolve<IEsiSession>();
         Container.Resolve<IEsiServerConfiguration>().EsiHost = Url;
         Container.Resolve<IPersistentRefreshTokenFactory>().Save(new PersistentRefreshToken(
@@ -156,16 +154,7 @@ public sealed class SendFixture : IDisposable
         Wait(() => session.SessionStatus().IsSignedIn && session.SessionStatus().IsConnected && Container.Resolve<ITaskManager>().IsRunning());
     }
 
-    private string Url { get; } = "http://127.0.0.1:" + FreePort() + "/";
-
-    private static int FreePort()
-    {
-        var probe = new TcpListener(IPAddress.Loopback, 0);
-        probe.Start();
-        var port = ((IPEndPoint)probe.LocalEndpoint).Port;
-        probe.Stop();
-        return port;
-    }
+    private string Url => _server.Url;
 
     private static void Operation<T>(ContainerBuilder b, params Type[] validators) where T : PipelineOperation
     {
@@ -191,42 +180,21 @@ public sealed class SendFixture : IDisposable
     {
         switch (op)
         {
-            case "Ping": return "pong";
-            case "GetToken": return Token("Full", 10);
+            case "Ping": return SoapServer.Result(op, "pong");
+            case "GetToken": return SoapServer.Result(op, Token("Full", 10));
             case "Synchronize":
                 var labels = new ClassificationPolicy { DefaultEmailLabelId = "secret", Labels = new List<SecurityLabel> { new SecurityLabel { Id = "secret", Name = "Secret", ShowInEmailClient = true } } };
-                return $"<Version><AccountVersion>a1</AccountVersion></Version><TimeStampUtc>{DateTime.UtcNow:o}</TimeStampUtc>" +
+                return SoapServer.Result(op, $"<Version><AccountVersion>a1</AccountVersion></Version><TimeStampUtc>{DateTime.UtcNow:o}</TimeStampUtc>" +
                        $"<RefreshAfterUtc>{DateTime.UtcNow.AddHours(1):o}</RefreshAfterUtc><NewPolicies>{Encoded("c1", labels)}{Encoded("d1", new DEMPolicy())}{Encoded("t1", new ThreatProtection())}</NewPolicies>" +
-                       $"<MustChangePassword>false</MustChangePassword><AccountInformation><DisplayName>Alice</DisplayName><UserPrincipalName>{Upn}</UserPrincipalName></AccountInformation>";
-            default: return null;
-        }
-    }
-
-    private void Serve()
-    {
-        while (_listener.IsListening)
-        {
-            HttpListenerContext ctx;
-            try { ctx = _listener.GetContext(); } catch { return; }
-            using (var r = new StreamReader(ctx.Request.InputStream)) r.ReadToEnd();
-            var op = Regex.Match(ctx.Request.ContentType + " " + ctx.Request.Headers["SOAPAction"], "/([A-Za-z]+)\"").Groups[1].Value;
-            var value = Answer(op);
-            var body = value == null
-                ? "<s:Fault><s:Code><s:Value>s:Sender</s:Value><s:Subcode><s:Value>InternalError</s:Value></s:Subcode></s:Code><s:Reason><s:Text xml:lang=\"en\">no</s:Text></s:Reason></s:Fault>"
-                : $"<{op}Response xmlns=\"http://sdx.obrabex.com/namespace/cp/1\"><{op}Result>{value}</{op}Result></{op}Response>";
-            var bytes = Encoding.UTF8.GetBytes("<s:Envelope xmlns:s=\"http://www.w3.org/2003/05/soap-envelope\"><s:Body>" + body + "</s:Body></s:Envelope>");
-            ctx.Response.StatusCode = value == null ? 500 : 200;
-            ctx.Response.ContentType = "application/soap+xml; charset=utf-8";
-            ctx.Response.OutputStream.Write(bytes, 0, bytes.Length);
-            ctx.Response.Close();
+                       $"<MustChangePassword>false</MustChangePassword><AccountInformation><DisplayName>Alice</DisplayName><UserPrincipalName>{Upn}</UserPrincipalName></AccountInformation>");
+            default: return SoapServer.Fault("InternalError", "no");
         }
     }
 
     public void Dispose()
     {
         Container.Dispose();
-        _listener.Stop();
-        _listener.Close();
+        _server.Dispose();
         if (Directory.Exists(_home)) Directory.Delete(_home, true);
     }
 }
