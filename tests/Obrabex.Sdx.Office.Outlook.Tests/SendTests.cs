@@ -38,6 +38,7 @@ using Obrabex.Libraries.ServiceConnections.Extensions.DependencyInjection;
 using Obrabex.Libraries.SessionManagement;
 using Obrabex.Libraries.SessionManagement.Extensions.DependencyInjection;
 using Obrabex.Libraries.SwitchPackager.Attributes;
+using Obrabex.Libraries.SwitchPackager.Completors;
 using Obrabex.Libraries.SwitchPackager.Completors.States;
 using Obrabex.Libraries.SwitchPackager.Diagnostics;
 using Obrabex.Libraries.SwitchPackager.Extensions.DependencyInjection;
@@ -69,6 +70,21 @@ using Obrabex.Sdx.Office.Outlook.Wrappers;
 using OutlookStandIn;
 using Obrabex.Libraries.SwitchPackager.Pipelines.Senders;
 using Xunit;
+using MediatR.Pipeline;
+using Obrabex.Libraries.Core.Functional;
+using DemInfo = Obrabex.Sdx.Office.Outlook.DataContracts.DemInfo;
+using Obrabex.Libraries.SessionRequirements;
+using Obrabex.Sdx.Office.Outlook.Pipeline.Operations.DlpOperations;
+using Obrabex.Sdx.Office.Outlook.RiskBasedProtection.DLExpansion;
+using Obrabex.Sdx.Office.Outlook.RiskBasedProtection.DLExpansion.Internals;
+using Obrabex.Sdx.Office.Outlook.RiskBasedProtection.Stores;
+using Obrabex.Sdx.Office.Outlook.Send.Abstractions;
+using Obrabex.Sdx.Office.Outlook.SecureMail.Mediator.Emitters.DialogEmitters;
+using Obrabex.Sdx.Office.Outlook.SecureMail.Mediator.Emitters.ProviderEmitters;
+using Obrabex.Sdx.Office.Outlook.SecureMail.Mediator.Factories;
+using Obrabex.Sdx.Office.Outlook.SecureMail.Mediator.Listeners.ClientListeners;
+using Obrabex.Sdx.Office.Outlook.SecureMail.Mediator.Messages.Dlp;
+using Obrabex.Sdx.Office.Outlook.SecureMail.Mediator.Pipeline;
 
 /// <summary>The libraries the send joins, built as the add-in builds them (without the scans Mono cannot load),
 /// the add-in's own send classes registered as it registers them, and a session signed in against a SOAP listener on 127.0.0.1.</summary>
@@ -84,7 +100,7 @@ public sealed class SendFixture : IDisposable
         Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(_home, "local"));
         Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(_home, "roaming"));
         var b = new ContainerBuilder();
-        b.AddCore().AddDiagnostics().AddConfiguration().AddMachineEnvironments().AddRegistrar().AddSessionManagement()
+        b.AddCore().AddDiagnostics().AddConfiguration().AddMachineEnvironments().AddRegistrar().AddSessionManagement().AddServiceConnections()
             .AddProtectionAbstraction().AddSwitchPackager().AddDemProcessor().AddFileOperations().AddDynamicTextControl().AddAuthentication()
             .AddOutlookDeveloperFramework();
         b.Register(c => c.Resolve<ITraceFactory>().Create<AddinEventIds>("Sdx.Client.Outlook")).As<ITraceSource<AddinEventIds>>().SingleInstance();
@@ -117,6 +133,38 @@ public sealed class SendFixture : IDisposable
         b.RegisterType<ConfirmSendWithSwitchIdMismatch>().Named<ISendValidator>("10");
         b.Register(c => Enumerable.Range(1, 10).Aggregate(new SendValidators(), (v, i) => { v.WithValidator(c.ResolveNamed<ISendValidator>(i.ToString())); return v; }))
             .As<ISendValidators>().SingleInstance();
+        // The client-handled route: the DLP coordinators and their mediator handlers, the DEM prompts' emitters, the expansion cache, the packager's services.
+        b.RegisterType<DlpBackgroundCoordinator>().Named<IDlpMessageCoordinator>("DlpBackgroundCoordinator").SingleInstance();
+        b.Register(c => new PromptFreeCoordinator(c.ResolveNamed<IDlpMessageCoordinator>("DlpBackgroundCoordinator"))).Named<IDlpMessageCoordinator>("DlpGuiCoordinator").SingleInstance();
+        b.RegisterTypes(typeof(ClientDlpStartReceiver), typeof(ClientCompletionReceiver)).AsClosedTypesOf(typeof(IRequestHandler<,>));
+        foreach (var behavior in new[] { typeof(RequestPostProcessorBehavior<,>), typeof(RequestPreProcessorBehavior<,>), typeof(RequestExceptionActionProcessorBehavior<,>), typeof(RequestExceptionProcessorBehavior<,>) })
+            b.RegisterGeneric(behavior).As(typeof(IPipelineBehavior<,>));
+        b.RegisterType<DlpStartMessageErrorHandler>().As<IRequestExceptionHandler<DlpStartMessage, bool, Exception>>();
+        b.RegisterTypes(typeof(HandlerContainer), typeof(SuppressionState), typeof(DataProviderMessageEmitter), typeof(DialogMessageEmitter), typeof(VersionManager),
+            typeof(OpinionIdStore), typeof(RecipientExpanderAbstraction), typeof(ExpansionCacheInitialiser), typeof(StandalonePackagerServices)).AsImplementedInterfaces().SingleInstance();
+        b.RegisterTypes(typeof(QuestionTypeResolver), typeof(QuestionBuilder), typeof(CommonDlpQuestionMessageFactory), typeof(SingleLineDlpQuestionMessageFactory), typeof(MultiLineDlpQuestionMessageFactory),
+            typeof(DlpQuestionMessageFactory), typeof(ExpansionCacheReader), typeof(ExpansionCacheWriter), typeof(ExpansionCacheProvider), typeof(ExpansionCacheFactory), typeof(DummyMailProvider)).AsImplementedInterfaces();
+        b.RegisterType<Obrabex.Sdx.Office.Outlook.Package.ProcessCompletion.PackageProcessCompletor>().As<IPackageProcessCompletor>();
+        b.Register(c => c.Resolve<IExpansionCacheProvider>().GetExpansionCache()).AsSelf();
+        b.Register(c => new PerformDlpPipelineOperation(c.ResolveNamed<IDlpMessageCoordinator>("DlpGuiCoordinator"), c.Resolve<IRequirePolicyInformation>(), c.Resolve<IDlpSettings>(),
+            c.Resolve<IVersionChangedProvider>())).Named<IPipelineOperation>("PerformGuiDlpPipelineOperation").InstancePerLifetimeScope();
+        Operation<AddMissingAttachmentsPipelineOperation>(b);
+        Operation<CreateExpansionContextPipelineOperation>(b);
+        Operation<PersistExpansionCachePipelineOperation>(b);
+        Operation<AddMapiTagsPipelineOperation>(b, typeof(ValidateRbpServiceLocation));
+        Operation<CreatePackageInfoPipelineOperation>(b);
+        Operation<AddAdditionalRecipientsPipelineOperation>(b);
+        Operation<UpdateBodyPipelineOperation>(b);
+        Operation<RemoveAllNormalAttachmentsPipelineOperation>(b);
+        Operation<CreatePackagePipelineOperation>(b);
+        Operation<CreateDemTextPipelineOperation>(b);
+        Operation<EmailBodyPipelineOperation>(b);
+        Operation<ForceRecipientExpansionPipelineOperation>(b, typeof(ValidateRequireExpandedDistributionList));
+        Operation<RemoveAllAttachmentsPipelineOperation>(b);
+        Operation<ConfigureEncryptedSwitchMessagePipelineOperation>(b, typeof(ValidatePackageInfo));
+        Operation<ApplyDemTextParametersPipelineOperation>(b);
+        Operation<AttachSwitchFilePipelineOperation>(b);
+        Operation<ClientProcessedPipelineOperation>(b);
         Operation<SaveEmailPipelineOperation>(b);
         Operation<ConfirmSendOperation>(b, typeof(ValidateConfirmSendPrompt));
         Operation<DisableTnefPipelineOperation>(b);
@@ -140,7 +188,7 @@ public sealed class SendFixture : IDisposable
         PipelineRegistration.Create(b).Register<DlpPipeline>("DlpBackground").As<IDlpPipeline>().WithFactory<DlpPipelineQueueFactory>();
         PipelineRegistration.Create(b).Register<DlpPipeline>("DlpGui").As<IDlpPipeline>().WithFactory<DlpPipelineQueueFactory>();
         // The send pipeline as the add-in registers it, save the progress dialog (WPF) it runs behind.
-        PipelineRegistration.Create(b).Register<SendPipeline>("Send").As<ISendPipeline>().WithFactory<SendPipelineQueueFactory>();
+        PipelineRegistration.Create(b).Register<SendPipeline>("Send").As<ISendPipeline>("PerformGuiDlpPipelineOperation").WithFactory<SendPipelineQueueFactory>();
         Container = b.Build();
         var locator = new AutofacServiceLocator(Container);
         SdxMailItemWrapper.ServiceLocator = locator;
@@ -185,10 +233,30 @@ public sealed class SendFixture : IDisposable
             case "Synchronize":
                 var labels = new ClassificationPolicy { DefaultEmailLabelId = "secret", Labels = new List<SecurityLabel> { new SecurityLabel { Id = "secret", Name = "Secret", ShowInEmailClient = true } } };
                 return SoapServer.Result(op, $"<Version><AccountVersion>a1</AccountVersion></Version><TimeStampUtc>{DateTime.UtcNow:o}</TimeStampUtc>" +
-                       $"<RefreshAfterUtc>{DateTime.UtcNow.AddHours(1):o}</RefreshAfterUtc><NewPolicies>{Encoded("c1", labels)}{Encoded("d1", new DEMPolicy())}{Encoded("t1", new ThreatProtection())}</NewPolicies>" +
+                       $"<RefreshAfterUtc>{DateTime.UtcNow.AddHours(1):o}</RefreshAfterUtc><NewPolicies>{Encoded("c1", labels)}{Encoded("d1", Dem())}{Encoded("t1", new ThreatProtection())}</NewPolicies>" +
                        $"<MustChangePassword>false</MustChangePassword><AccountInformation><DisplayName>Alice</DisplayName><UserPrincipalName>{Upn}</UserPrincipalName></AccountInformation>");
             default: return SoapServer.Fault("InternalError", "no");
         }
+    }
+
+    /// <summary>One email-attachment mechanism and no rule that asks the user: the selection needs no prompt.</summary>
+    private static DEMPolicy Dem()
+    {
+        var dem = new DEMPolicy();
+        dem.Mechanisms.Add(new DataExchangeMechanism { Id = "att", Type = DEMType.AttachmentOverEmail, Configuration = new Email_DEMConfiguration() });
+        dem.Texts.Add(new DEMText { TextId = "@AttachmentOverEmail", SubjectTemplate = "[[DESCRIPTION]]", Text = "Open [[MEDIALABEL]].", TextHtml = "<p>Open [[MEDIALABEL]].</p>" });
+        return dem;
+    }
+
+    /// <summary>The GUI coordinator where no prompt is due: its ResolveDemHandler hands the choice to WPF's dispatcher (Dispatcher.Invoke(Action), missing
+    /// in Mono), so the DEM rules run through the background coordinator and the mechanism is chosen as that choice does, by SelectionStrategyFactory.</summary>
+    private sealed class PromptFreeCoordinator : IDlpMessageCoordinator
+    {
+        private readonly IDlpMessageCoordinator _rules;
+        public PromptFreeCoordinator(IDlpMessageCoordinator rules) => _rules = rules;
+
+        public Optional.Option<DlpProcessingResult, Exception> DoDlpProcessing(DlpProcessingParameters parameters) => _rules.DoDlpProcessing(parameters).Map(r =>
+            new DlpProcessingResult(r.DemInfo.Bind(d => Maybe<DemInfo>.Some(SelectionStrategyFactory.StrategyFor(d.ActiveDemInfo).GenerateDemInfo())), r.ExpansionResults));
     }
 
     public void Dispose()
@@ -262,6 +330,70 @@ public sealed class SendTests : IClassFixture<SendFixture>
             Assert.Equal(false, item.PropertyAccessor.GetProperty("http://schemas.microsoft.com/mapi/id/{00062008-0000-0000-C000-000000000046}/8582000B"));
             Assert.NotNull(item.EntryID);
         });
+    }
+
+    [Fact]
+    public void ClientHandledSend_PackagesTheAttachmentsUnderThePolicysOneMechanism_AndSavesTheMailWithDemTextAndHeader()
+    {
+        var wrapper = Compose("bob@example.com");
+        wrapper.RefreshDefaultSecurityClassificationId();
+        var item = (MailItem)wrapper.Item;
+        item.SendUsingAccount = new Account("alice@example.com");
+        var file = Path.Combine(Path.GetTempPath(), "figures-" + Guid.NewGuid().ToString("N") + ".txt");
+        File.WriteAllText(file, "q3");
+        item.Attachments.Add(file);
+        SendFixture.Wait(() => wrapper.MailContext.MailCompositionContainer.Container.Root.Entries.Any());
+        // Outlook's ItemSend handler (OnItemSend) marks the send first: attachment changes then leave the package alone.
+        typeof(SdxMailItemWrapper).GetProperty(nameof(wrapper.IsSendPressed)).SetValue(wrapper, true);
+        Func<string> header = () => (string)item.PropertyAccessor.GetProperty("http://schemas.microsoft.com/mapi/string/{00020386-0000-0000-c000-000000000046}/" + (string)_f.Container.Resolve<IEmailSendSettings>().XSwitchHeader);
+        string savedHeader = null;
+        ((Microsoft.Office.Interop.Outlook.ItemEvents_10_Event)item).AfterWrite += () => { try { savedHeader = header(); } catch (System.Runtime.InteropServices.COMException) { } };
+
+        // The packagers resolve their services through BasePackager.Locator, which the first container built in this process took.
+        var packagers = Obrabex.Sdx.PackageProcessor.Internal.BasePackager.Locator;
+        using (var scope = _f.Container.BeginLifetimeScope())
+        try
+        {
+            Obrabex.Sdx.PackageProcessor.Internal.BasePackager.Locator = new AutofacServiceLocator(scope);
+            // SendMail's run in the mail's own scope; on a thread with a SynchronizationContext, as OnItemSend installs one.
+            var executor = scope.ResolveNamed<IPipelineOperationExecutor>("SendPipelineExecutor");
+            executor.WithConfiguredContext(wrapper.MailContext);
+            Assert.True(executor.EnrichContext(typeof(SendPipeline).GetCustomAttributes(typeof(PipelineEnricherAttribute), false)
+                .Select(a => scope.ResolveNamed<IPipelineEnricher>(((PipelineEnricherAttribute)a).Name)).ToList() as IList<IPipelineEnricher>));
+            var run = System.Threading.Tasks.Task.Run(() => { SynchronizationContext.SetSynchronizationContext(new SynchronizationContext()); return executor.RunPipelineOperation(); });
+            Assert.True(run.Wait(TimeSpan.FromSeconds(60)) && run.Result.HasValue);
+        }
+        finally
+        {
+            Obrabex.Sdx.PackageProcessor.Internal.BasePackager.Locator = packagers;
+        }
+
+        // The attachment has left the mail for the package, the body is the mechanism's DEM text, and the mail was saved marked as client-processed.
+        var package = item.Attachments.Cast<Attachment>().Single();
+        Assert.EndsWith(".switch", package.FileName);
+        Assert.Matches("^<p>Open A-[0-9-]+\\.</p>$", item.HTMLBody);
+        Assert.Equal("Quarterly", item.Subject);
+        Assert.StartsWith("switchID=\"alice@example.com\";", savedHeader);
+        Assert.EndsWith("labelID=secret; processed=1", savedHeader);
+        Assert.EndsWith(": Secret;", item.Categories);
+        var path = Path.GetTempFileName();
+        package.SaveAsFile(path);
+        try
+        {
+            using (var stream = File.OpenRead(path))
+            {
+                // The sender's own key, kept in the session's key store, opens it.
+                var reader = new Obrabex.Sdx.PackageProcessor.ContainerReader(stream,
+                    new Obrabex.Sdx.ClientServer.CSLib.cp.v1.MediaAccessInfo { Key = _f.Container.Resolve<Obrabex.Libraries.SessionTasks.IKeyConfig>().KeyCollection.Last().Key });
+                var node = reader.RootNode.FindChild(Path.GetFileName(file));
+                using (var text = new StreamReader(reader.OpenNodeStream(node.NodeId))) Assert.Equal("q3", text.ReadToEnd());
+            }
+        }
+        finally
+        {
+            File.Delete(path);
+            File.Delete(file);
+        }
     }
 
     [Fact]
