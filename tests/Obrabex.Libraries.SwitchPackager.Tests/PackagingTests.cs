@@ -74,7 +74,7 @@ namespace Obrabex.Libraries.SwitchPackager.Tests
             Assert.Equal("bob@example.org", info.Properties.RecipientList.Single().Filter);
             Assert.Equal(new[] { "finance" }, info.Properties.TagList);
             Assert.Same(_mediaId, info.MediaId);
-            Assert.Equal(DEMApplication.Outlook, info.Application);
+            Assert.Equal(DEMApplication.Email, info.Application);
         }
 
         [Theory]

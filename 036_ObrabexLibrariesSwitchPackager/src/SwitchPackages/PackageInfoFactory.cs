@@ -49,7 +49,7 @@ namespace Obrabex.Libraries.SwitchPackager.SwitchPackages
                 .WithContainerFile(Path.Combine(_tempPathGenerator.ForPackage(newPackageId), $"{creationPlan.Container.MediaLabel}.switch"))
                 .WithRecipients(creationPlan.UserChosenMailProperties.Recipients)
                 .WithMediaId(_packagerServices.GetMediaId())
-                .WithApplication(DEMApplication.Outlook)
+                .WithApplication(DEMApplication.Email)
                 .WithTags(creationPlan.DlpResponse.Tags).Build();
         }
 

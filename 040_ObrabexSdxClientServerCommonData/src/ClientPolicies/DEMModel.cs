@@ -81,9 +81,10 @@ namespace Obrabex.Sdx.ClientServer.CommonData.ClientPolicies
     public enum DEMApplication
     {
         Unknown = 0,
+        // One application under three names: 036 packages mail as Email, 053 asks for EmailClient, 027 and 051 for Outlook.
         Email = 1,
-        EmailClient = 2,
-        Outlook = 3,
+        [XmlIgnore] EmailClient = 1,
+        [XmlIgnore] Outlook = 1,
         SDX = 4,
         Edit = 5,
         SDX2 = 6,
