@@ -2,9 +2,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using Xunit;
 
-// Mono crashed the test host now and then when these tests ran side by side.
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
 namespace Obrabex.Common.Diagnostics.Tests
 {
     public enum Codes

@@ -8,9 +8,6 @@ using System.Threading.Tasks;
 using Obrabex.Sdx.Mail.Smtp;
 using Xunit;
 
-// Mono crashed the test host now and then when these tests ran side by side.
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
 public class SmtpTests
 {
     /// <summary>A one-connection SMTP server on 127.0.0.1; returns the lines it received.</summary>
