@@ -23,6 +23,20 @@ public sealed class AddInFixture
     public SwitchAddin AddIn { get; }
 }
 
+/// <summary>What the fixtures that sign the process's one session in against a SOAP server on 127.0.0.1 share.</summary>
+internal static class SignedInSession
+{
+    public static void Wait(Func<bool> done)
+    {
+        var clock = System.Diagnostics.Stopwatch.StartNew();
+        while (!done() && clock.Elapsed < TimeSpan.FromSeconds(40)) System.Threading.Thread.Sleep(50);
+        Assert.True(done());
+    }
+
+    public static string Token(string upn, string type, int minutes) =>
+        $"$token:{upn}:{DateTime.UtcNow.AddMinutes(minutes).ToFileTimeUtc():X}:{type}/esi.test:127.0.0.1:{DateTime.UtcNow.ToFileTimeUtc():X}:x";
+}
+
 [CollectionDefinition("add-in")]
 public sealed class AddInCollection : ICollectionFixture<AddInFixture>
 {

@@ -69,9 +69,9 @@ public sealed class SignedInRibbon : IDisposable
         Container = builder.Build();
         Container.Resolve<IEsiServerConfiguration>().EsiHost = Host;
         Container.Resolve<IPersistentRefreshTokenFactory>().Save(new PersistentRefreshToken(
-            Secret.FromString(Token("Refresh", 60)).Protect(SecretProtection.AppendComputer)) { Mode = ClientSsoMode.None, AutoSignIn = true });
+            Secret.FromString(SignedInSession.Token(Upn, "Refresh", 60)).Protect(SecretProtection.AppendComputer)) { Mode = ClientSsoMode.None, AutoSignIn = true });
         Session.Perform().Authentication(Upn);
-        Wait(() => Session.SessionStatus().IsSignedIn && Session.SessionStatus().IsConnected && Session.Policies().GetClassificationPolicy() != null);
+        SignedInSession.Wait(() => Session.SessionStatus().IsSignedIn && Session.SessionStatus().IsConnected && Session.Policies().GetClassificationPolicy() != null);
 
         Ribbon.ConfigureServices(null, new SignOutLock(), Session, Messenger, new PolicyProvider(Session), null, Container.Resolve<IEsiRegistry>(), null,
             TokenCache, Container.Resolve<IPreventSettings>(), Container.Resolve<IRibbonSettings>(), Container.Resolve<ILftSettings>(), Container.Resolve<IGatewaySettings>());
@@ -82,22 +82,12 @@ public sealed class SignedInRibbon : IDisposable
 
     public readonly RbpTokenCacheProbe TokenCache = new RbpTokenCacheProbe();
 
-    public static void Wait(Func<bool> done)
-    {
-        var clock = Stopwatch.StartNew();
-        while (!done() && clock.Elapsed < TimeSpan.FromSeconds(40)) Thread.Sleep(50);
-        Assert.True(done());
-    }
-
-    private static string Token(string type, int minutes) =>
-        $"$token:{Upn}:{DateTime.UtcNow.AddMinutes(minutes).ToFileTimeUtc():X}:{type}/esi.test:127.0.0.1:{DateTime.UtcNow.ToFileTimeUtc():X}:x";
-
     private string Answer(string op)
     {
         switch (op)
         {
             case "Ping": return SoapServer.Result(op, "pong");
-            case "GetToken": return SoapServer.Result(op, Token("Full", 10));
+            case "GetToken": return SoapServer.Result(op, SignedInSession.Token(Upn, "Full", 10));
             case "Synchronize":
                 Interlocked.Increment(ref Syncs);
                 var policy = new ClassificationPolicy { ShowRestrictions = true };
@@ -197,11 +187,11 @@ public sealed class RibbonAndSettingsTests : IClassFixture<SignedInRibbon>
         var syncs = _f.Syncs;
         var clears = _f.TokenCache.Clears;
         var inProgress = typeof(SwitchRibbon).GetField("_policyRefreshInProgress", BindingFlags.NonPublic | BindingFlags.Instance);
-        SignedInRibbon.Wait(() =>
+        SignedInSession.Wait(() =>
         {
             _f.Ribbon.OnPoliciesButtonClick(new RibbonControl("policies"));
             // No refresh thread may outlive the test: the next tests read the policies it replaces.
-            SignedInRibbon.Wait(() => !(bool)inProgress.GetValue(_f.Ribbon));
+            SignedInSession.Wait(() => !(bool)inProgress.GetValue(_f.Ribbon));
             return _f.TokenCache.Clears >= clears + 2 && _f.Syncs >= syncs + 2;
         });
     }

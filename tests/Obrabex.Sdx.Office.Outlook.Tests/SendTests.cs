@@ -196,10 +196,10 @@ public sealed class SendFixture : IDisposable
         var session = Container.Resolve<IEsiSession>();
         Container.Resolve<IEsiServerConfiguration>().EsiHost = Url;
         Container.Resolve<IPersistentRefreshTokenFactory>().Save(new PersistentRefreshToken(
-            Secret.FromString(Token("Refresh", 60)).Protect(SecretProtection.AppendComputer)) { Mode = ClientSsoMode.None, AutoSignIn = true });
+            Secret.FromString(SignedInSession.Token(Upn, "Refresh", 60)).Protect(SecretProtection.AppendComputer)) { Mode = ClientSsoMode.None, AutoSignIn = true });
         // The session is one per process: another class may have ended its connectivity thread, so the sign-in is also run here.
         session.Perform().Authentication(Upn).Perform().AuthenticationAndWait();
-        Wait(() => session.SessionStatus().IsSignedIn && session.SessionStatus().IsConnected && Container.Resolve<ITaskManager>().IsRunning());
+        SignedInSession.Wait(() => session.SessionStatus().IsSignedIn && session.SessionStatus().IsConnected && Container.Resolve<ITaskManager>().IsRunning());
     }
 
     private string Url => _server.Url;
@@ -211,16 +211,6 @@ public sealed class SendFixture : IDisposable
             .OnActivated(e => { foreach (var v in validators) e.Instance.Validators.Add(e.Context.ResolveNamed<IPipelineValidator>(v.Name)); });
     }
 
-    public static void Wait(Func<bool> done)
-    {
-        var clock = Stopwatch.StartNew();
-        while (!done() && clock.Elapsed < TimeSpan.FromSeconds(40)) Thread.Sleep(50);
-        Assert.True(done());
-    }
-
-    private static string Token(string type, int minutes) =>
-        $"$token:{Upn}:{DateTime.UtcNow.AddMinutes(minutes).ToFileTimeUtc():X}:{type}/esi.test:127.0.0.1:{DateTime.UtcNow.ToFileTimeUtc():X}:x";
-
     private static string Encoded(string id, Policy policy) =>
         $"<EncodedPolicy><PolicyType>{Policy.GetPolicyTypeFromType(policy.GetType())}</PolicyType><Id>{id}</Id><Data>{Convert.ToBase64String(policy.Serialize())}</Data></EncodedPolicy>";
 
@@ -229,7 +219,7 @@ public sealed class SendFixture : IDisposable
         switch (op)
         {
             case "Ping": return SoapServer.Result(op, "pong");
-            case "GetToken": return SoapServer.Result(op, Token("Full", 10));
+            case "GetToken": return SoapServer.Result(op, SignedInSession.Token(Upn, "Full", 10));
             case "Synchronize":
                 var labels = new ClassificationPolicy { DefaultEmailLabelId = "secret", Labels = new List<SecurityLabel> { new SecurityLabel { Id = "secret", Name = "Secret", ShowInEmailClient = true } } };
                 return SoapServer.Result(op, $"<Version><AccountVersion>a1</AccountVersion></Version><TimeStampUtc>{DateTime.UtcNow:o}</TimeStampUtc>" +
@@ -342,7 +332,7 @@ public sealed class SendTests : IClassFixture<SendFixture>
         var file = Path.Combine(Path.GetTempPath(), "figures-" + Guid.NewGuid().ToString("N") + ".txt");
         File.WriteAllText(file, "q3");
         item.Attachments.Add(file);
-        SendFixture.Wait(() => wrapper.MailContext.MailCompositionContainer.Container.Root.Entries.Any());
+        SignedInSession.Wait(() => wrapper.MailContext.MailCompositionContainer.Container.Root.Entries.Any());
         // Outlook's ItemSend handler (OnItemSend) marks the send first: attachment changes then leave the package alone.
         typeof(SdxMailItemWrapper).GetProperty(nameof(wrapper.IsSendPressed)).SetValue(wrapper, true);
         Func<string> header = () => (string)item.PropertyAccessor.GetProperty("http://schemas.microsoft.com/mapi/string/{00020386-0000-0000-c000-000000000046}/" + (string)_f.Container.Resolve<IEmailSendSettings>().XSwitchHeader);
@@ -407,9 +397,9 @@ public sealed class SendTests : IClassFixture<SendFixture>
         {
             var attachments = ((MailItem)wrapper.Item).Attachments;
             attachments.Add(file);
-            SendFixture.Wait(() => root.Entries.Any(n => n.Name == Path.GetFileName(file)));
+            SignedInSession.Wait(() => root.Entries.Any(n => n.Name == Path.GetFileName(file)));
             attachments.Remove(1);
-            SendFixture.Wait(() => !root.Entries.Any());
+            SignedInSession.Wait(() => !root.Entries.Any());
         }
         finally
         {
