@@ -45,7 +45,7 @@ using MailItem = OutlookStandIn.MailItem;
 // model, permanently decrypted, and its attachments downloaded. The key server and the signed-in
 // session are the only parts played by the test.
 [Collection("add-in")]
-public sealed class ReadMailTests : IDisposable
+public sealed partial class ReadMailTests : IDisposable
 {
     private static readonly KeyServer Server = new KeyServer();
     private static readonly IEsiSession Session = Fake.Of<IEsiSession>(m => m.Name == "get_IsSignedIn" ? (object)true : null);
@@ -81,15 +81,15 @@ public sealed class ReadMailTests : IDisposable
         return builder.Build();
     }
 
-    /// <summary>A received mail whose only attachment is a package holding the message body and report.txt.</summary>
-    private MailItem SwitchMail(string label, string figures)
+    /// <summary>A received mail whose only attachment is a package holding the message body (plain text unless given) and report.txt.</summary>
+    private MailItem SwitchMail(string label, string figures, string messageBody = null)
     {
         var container = ContainerFactory.Create();
         container.MediaLabel = label;
         container.InfoProvider = new FileSystemInfoProvider();
         var files = new[]
         {
-            ("MessageBody.eml", "From: Alice <alice@example.org>\r\nSubject: Q3\r\nMIME-Version: 1.0\r\nContent-Type: text/plain; charset=utf-8\r\n\r\nThe figures are " + figures + ".\r\n"),
+            ("MessageBody.eml", messageBody ?? "From: Alice <alice@example.org>\r\nSubject: Q3\r\nMIME-Version: 1.0\r\nContent-Type: text/plain; charset=utf-8\r\n\r\nThe figures are " + figures + ".\r\n"),
             ("report.txt", "secret " + figures)
         };
         var source = Directory.CreateDirectory(Path.Combine(_dir, Guid.NewGuid().ToString("N"))).FullName;

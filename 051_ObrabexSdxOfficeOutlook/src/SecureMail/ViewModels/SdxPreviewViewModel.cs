@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
@@ -28,6 +29,7 @@ namespace Obrabex.Sdx.Office.Outlook.SecureMail.ViewModels
         private PreviewState _state;
         private SdxBaseViewModel _content;
         private OutlookPreviewModel _model;
+        private string _body;
 
         public SdxPreviewViewModel(IMediaInfoProvider mediaInfoProvider, IEsiSession session)
         {
@@ -183,9 +185,15 @@ namespace Obrabex.Sdx.Office.Outlook.SecureMail.ViewModels
                     {
                         using (var text = new StreamReader(view.CreateContentStreamReader()))
                         {
-                            Message.MessageBody = text.ReadToEnd();
+                            _body = text.ReadToEnd();
                         }
                     }
+
+                    // The browser gets the body as ModelExtensions gives it a policy note: remote images
+                    // removed, so opening the mail fetches nothing, and inline (cid:) images embedded.
+                    // Reply and forward keep the body as sent, with its cid: references.
+                    Message.MessageBody = HtmlWebBrowserServices.FixDocumentType(
+                        new HtmlSanitizer().Sanitize(message, "data:", "data:", HtmlSanitizerOptions.RemoveRemoteImages, out _));
                 }
             }
         }
@@ -235,9 +243,74 @@ namespace Obrabex.Sdx.Office.Outlook.SecureMail.ViewModels
             }
         }
 
-        public void Reply(bool all) => OnReply?.Invoke(new OnReplyEventArgs(EntryId, Message.MessageBody, all, new InlineAttachment[0]));
+        public void Reply(bool all) => OnReply?.Invoke(new OnReplyEventArgs(EntryId, _body, all, ExtractInlineAttachments(NewExtractFolder())));
 
-        public void Forward() => OnForward?.Invoke(new OnForwardEventArgs(EntryId, Message.MessageBody, new InlineAttachment[0], new string[0]));
+        public void Forward()
+        {
+            var folder = NewExtractFolder();
+            OnForward?.Invoke(new OnForwardEventArgs(EntryId, _body, ExtractInlineAttachments(folder), ExtractFiles(folder)));
+        }
+
+        /// <summary>A new folder under TemporaryPath for one reply or forward; the pane deletes the files once attached.</summary>
+        private string NewExtractFolder() => Directory.CreateDirectory(Path.Combine(TemporaryPath, Guid.NewGuid().ToString("N"))).FullName;
+
+        /// <summary>The package's files (all but the message body), extracted for a forward to attach.</summary>
+        private string[] ExtractFiles(string folder)
+        {
+            var reader = OpenPackageResult?.Reader;
+            if (reader == null)
+            {
+                return new string[0];
+            }
+
+            var extractor = new NodeExtractor(reader);
+            var files = new List<string>();
+            foreach (var node in reader.RootNode.Entries.OfType<IFileNode>().Where(n => n.Name != MessageBodyName))
+            {
+                var file = Path.Combine(folder, Path.GetFileName(node.Name));
+                extractor.ExtractNode(node.NodeId, file, null);
+                files.Add(file);
+            }
+
+            return files.ToArray();
+        }
+
+        /// <summary>
+        /// The message body's parts that it references as cid: images, each written to its own folder so that
+        /// equal names don't collide; the pane adds them inline under their content id.
+        /// </summary>
+        private InlineAttachment[] ExtractInlineAttachments(string folder)
+        {
+            var reader = OpenPackageResult?.Reader;
+            if (_body == null || reader == null || !(reader.RootNode.FindChild(MessageBodyName) is INode body))
+            {
+                return new InlineAttachment[0];
+            }
+
+            var inline = new List<InlineAttachment>();
+            using (var message = new MimeMessage(reader.OpenNodeStream(body.NodeId), true, true))
+            {
+                foreach (var part in message.Attachments.Where(p => !string.IsNullOrEmpty(p.ContentId)))
+                {
+                    if (!_body.Contains("cid:" + MimeParseTools.ConvertToRfc2392Url(part.ContentId)))
+                    {
+                        continue;
+                    }
+
+                    var name = Path.GetFileName(part.Name ?? string.Empty);
+                    var file = Path.Combine(Directory.CreateDirectory(Path.Combine(folder, "inline" + inline.Count)).FullName, name.Trim('.', ' ').Length == 0 ? "image" : name);
+                    using (var source = part.CreateContentStreamReader())
+                    using (var target = File.Create(file))
+                    {
+                        source.CopyTo(target);
+                    }
+
+                    inline.Add(new InlineAttachment(file, part.Name, part.ContentId.Trim().Trim('<', '>')));
+                }
+            }
+
+            return inline.ToArray();
+        }
 
         public void SaveAttachment(bool all, uint nodeId) => OnSaveAttachment?.Invoke(new AttachmentEventArgs(all, nodeId));
 
@@ -258,6 +331,7 @@ namespace Obrabex.Sdx.Office.Outlook.SecureMail.ViewModels
             _model?.Cancel();
             _model = null;
             Message.Clear();
+            _body = null;
             CloseResult();
             Sender = null;
             MediaId = null;
