@@ -3,6 +3,7 @@ namespace Obrabex.Libraries.Ingestion
     using System.IO;
     using System.Text;
     using Contract;
+    using Obrabex.Libraries.IngestionLibrary.Contract;
     using System;
     using System.Globalization;
 

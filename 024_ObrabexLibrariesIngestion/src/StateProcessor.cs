@@ -71,5 +71,17 @@ namespace Obrabex.Libraries.Ingestion
         {
             return _stateFileProcessor.ReadFromFile().Emails.Any(x => x.MessageId == id && x.Completed);
         }
+
+        public void MarkCompleted(DateTime date)
+        {
+            ProcessingState state = _stateFileProcessor.ReadFromFile();
+
+            foreach (IngestionProcess process in state.IngestionProcesses.Where(x => x.Date.Date == date.Date))
+            {
+                process.Completed = true;
+            }
+
+            _stateFileProcessor.WriteToFile(state);
+        }
     }
 }

@@ -41,7 +41,7 @@ namespace OutlookStandIn
         public Application(string version)
         {
             Version = version;
-            Session = new NameSpace();
+            Session = new NameSpace { Application = this };
         }
 
         public string Version { get; }
@@ -90,12 +90,14 @@ namespace OutlookStandIn
         private readonly Dictionary<string, object> _items = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
 
         public AccountList Accounts { get; } = new AccountList();
+        public Application Application { get; internal set; }
         public CategoryList Categories { get; } = new CategoryList();
         public OL.Recipient CurrentUser { get; set; }
         public OL.OlExchangeConnectionMode ExchangeConnectionMode { get; set; }
         public object MAPIOBJECT { get; set; }
 
         OL.Accounts OL._NameSpace.Accounts => Accounts;
+        OL.Application OL._NameSpace.Application => Application;
         OL.Categories OL._NameSpace.Categories => Categories;
 
         public Folder GetDefaultFolder(OL.OlDefaultFolders FolderType)

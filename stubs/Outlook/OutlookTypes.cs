@@ -31,6 +31,7 @@ namespace Microsoft.Office.Interop.Outlook
     public interface _NameSpace
     {
         Accounts Accounts { get; }
+        Application Application { get; }
         Categories Categories { get; }
         Recipient CurrentUser { get; }
         OlExchangeConnectionMode ExchangeConnectionMode { get; }

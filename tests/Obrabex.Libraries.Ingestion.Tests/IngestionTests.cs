@@ -63,6 +63,18 @@ public sealed class IngestionTests : IDisposable
         Assert.False(processor.HasBeenIngested("m2"));
     }
 
+    [Fact]
+    public void MarkCompleted_LeavesTheDayOutOfTheNextPlan()
+    {
+        var processor = new StateProcessor(Files());
+        DateTime yesterday = processor.ProcessingTimes().ElementAt(1);
+
+        processor.MarkCompleted(yesterday);
+
+        Assert.DoesNotContain(processor.ProcessingTimes(), d => d.Date == yesterday);
+        Assert.Equal(364, processor.ProcessingTimes().Count());
+    }
+
     [Theory]
     [InlineData("not json")]
     [InlineData("null")]

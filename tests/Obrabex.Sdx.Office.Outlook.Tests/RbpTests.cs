@@ -10,6 +10,7 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using Autofac;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Obrabex.Common.Diagnostics;
 using Obrabex.Common.RestClient;
@@ -73,7 +74,7 @@ public sealed class RbpTests : IDisposable
         };
         using (var container = Build())
         {
-            var model = new RiskBasedProtectionModel(new RbpService(new NullTraceSource<AddinEventIds>(), container.Resolve<IOpinionServiceConnector>()));
+            var model = new RiskBasedProtectionModel(new RbpService(new NullTraceSource<AddinEventIds>(), container.Resolve<IOpinionServiceConnector>(), container.Resolve<IIngestionServiceConnector>()));
 
             var response = await model.GetRbpOpinion(recipients, "ann@x", "boss@x", "L2", "L1", "c1", null, "<r@x>", 2, "Hi",
                 EmailRbpContextBuilder.Create().WithDetailsRequired(true).WithReply(true).Build(), null, "IPM.Note");
@@ -98,23 +99,11 @@ public sealed class RbpTests : IDisposable
     }
 
     [Theory]
-    [InlineData(IngestionSettings.IngestionOption.V1)]
     [InlineData(IngestionSettings.IngestionOption.V2)]
     public void Ingestion_SendsTheSentMailOfTheWindowToTheServer(int option)
     {
         _server.Routes["PUT messages"] = c => (200, "{\"insertedCount\":1}");
-        var app = new Application("16.0");
-        var mail = (MailItem)app.CreateItem(OlItemType.olMailItem);
-        mail.Subject = "Hi";
-        mail.To = "bob@y";
-        mail.Sender = new OutlookStandIn.AddressEntry("Ann", "ann@x", "SMTP");
-        mail.ConversationIndex = new string('A', 44) + "0102030405";
-        mail.PropertyAccessor.SetProperty("http://schemas.microsoft.com/mapi/proptag/0x1035001E", "<m1@x>");
-        mail.Send();
-        mail.ReceivedTime = DateTime.Now.AddMinutes(-2);
-        var rdo = new RDOMail { EntryID = mail.EntryID };
-        rdo.Recipients.Add(new RDORecipient { Name = "Bob", SMTPAddress = "bob@y", Type = 1 });
-        new RDOSession().AddMessage(rdo);
+        var app = SentMail(DateTime.Now.AddMinutes(-2));
         var settings = new IngestionSettings(null, false, true, false, option, false, TimeSpan.FromMinutes(2), Guid.NewGuid().ToString("N"), null);
         var state = new StateHandler();
         try
@@ -136,6 +125,116 @@ public sealed class RbpTests : IDisposable
         Assert.Equal("bob@y|To", string.Join("|", put["recipients"][0]["email"], put["recipients"][0]["type"]));
         Assert.Equal(new string('A', 44), (string)put["parentConversationIndex"]);
         Assert.Equal(option == IngestionSettings.IngestionOption.V2, state.Updated > 0);
+    }
+
+    // V1 as the add-in starts it: the policy's settings, RbpLoader's runs, yesterday's mail sent once and its day marked done.
+    [Fact]
+    public void IngestionV1_SendsTheMailOfADayOnce_AndMarksTheDayDone()
+    {
+        _server.Routes["PUT messages"] = c => (200, "{\"insertedCount\":1}");
+        var app = SentMail(DateTime.Now.AddDays(-1));
+        var starter = new IngestionStarter(new NullTraceSource<AddinEventIds>());
+        using (var container = Build(b => b.RegisterType<RbpService>().As<Obrabex.Sdx.Office.Outlook.RiskBasedProtection.Contract.IRbpService>()))
+        {
+            var settings = V1Settings(container);
+            try
+            {
+                starter.Start(app.Session, settings, new AutofacServiceLocator(container));
+                // Each run logs its start and its end: two runs have ended at four entries.
+                Assert.True(SpinWait.SpinUntil(() => History(settings).Length >= 4, 60000));
+                starter.Stop();
+                Assert.True(SpinWait.SpinUntil(() => History(settings).Length % 2 == 0, 10000));
+
+                var put = JArray.Parse(_server.Where("PUT messages").Single().Body).Single();
+                Assert.Equal("<m1@x>|Hi|ann@x|bob@y", string.Join("|", put["messageId"], put["subject"], put["from"], put["recipients"][0]["email"]));
+                Assert.True(Day(settings, -1).Completed);
+            }
+            finally
+            {
+                starter.Stop();
+                Delete(settings);
+            }
+        }
+    }
+
+    [Fact]
+    public void IngestionV1_AServerFailureLeavesTheDayNotDone()
+    {
+        _server.Routes["PUT messages"] = c => (400, "{}");
+        var app = SentMail(DateTime.Now.AddDays(-1));
+        using (var container = Build(b => b.RegisterType<RbpService>().As<Obrabex.Sdx.Office.Outlook.RiskBasedProtection.Contract.IRbpService>()))
+        {
+            var settings = V1Settings(container);
+            try
+            {
+                var runner = IngestionRunnerFactory.Create(app.Session, settings, new AutofacServiceLocator(container)).Value;
+
+                Assert.True(runner.Execute().Join(60000));
+                // The batch, then the mail on its own, both refused.
+                Assert.Equal(2, _server.Where("PUT messages").Count());
+                Assert.False(Day(settings, -1).Completed);
+                Assert.True(Day(settings, -2).Completed);
+            }
+            finally
+            {
+                Delete(settings);
+            }
+        }
+    }
+
+    /// <summary>An Outlook session online, whose Sent Mail holds one mail from Ann to Bob received at the given time.</summary>
+    private static Application SentMail(DateTime receivedTime)
+    {
+        var app = new Application("16.0");
+        app.Session.ExchangeConnectionMode = OlExchangeConnectionMode.olOnline;
+        var mail = (MailItem)app.CreateItem(OlItemType.olMailItem);
+        mail.Subject = "Hi";
+        mail.To = "bob@y";
+        mail.Sender = new OutlookStandIn.AddressEntry("Ann", "ann@x", "SMTP");
+        mail.ConversationIndex = new string('A', 44) + "0102030405";
+        mail.PropertyAccessor.SetProperty("http://schemas.microsoft.com/mapi/proptag/0x1035001E", "<m1@x>");
+        mail.Send();
+        mail.ReceivedTime = receivedTime;
+        var rdo = new RDOMail { EntryID = mail.EntryID };
+        rdo.Recipients.Add(new RDORecipient { Name = "Bob", SMTPAddress = "bob@y", Type = 1 });
+        new RDOSession().AddMessage(rdo);
+        return app;
+    }
+
+    /// <summary>The settings of a policy that turns V1 ingestion on, every 50 ms, with a state file of its own.</summary>
+    private IngestionSettings V1Settings(IContainer container)
+    {
+        var parameters = _session.GetThreatProtectionPolicy().Parameters;
+        parameters.Add(new NameValue { Name = "IngestEmails", Value = "1" });
+        parameters.Add(new NameValue { Name = "RbpServiceLocation", Value = "https://rbp.test/" });
+        parameters.Add(new NameValue { Name = "IngestionInterval", Value = "50" });
+        parameters.Add(new NameValue { Name = "IngestionStatus", Value = Guid.NewGuid().ToString("N") });
+        return IngestionSettingsFactory.Create(container.Resolve<IPolicyProvider>());
+    }
+
+    private static string AppData(string name) => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "obrabex", "6", name);
+
+    private static string[] History(IngestionSettings settings)
+    {
+        try
+        {
+            using (var reader = new StreamReader(new FileStream(AppData(settings.IngestionHistoryFilename()), FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+                return reader.ReadToEnd().Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
+        }
+        catch (IOException)
+        {
+            return new string[0];
+        }
+    }
+
+    private static IngestionProcess Day(IngestionSettings settings, int daysFromToday) =>
+        JsonConvert.DeserializeObject<ProcessingState>(File.ReadAllText(AppData(settings.IngestionFilename())))
+            .IngestionProcesses.Single(p => p.Date.Date == DateTime.UtcNow.Date.AddDays(daysFromToday));
+
+    private static void Delete(IngestionSettings settings)
+    {
+        File.Delete(AppData(settings.IngestionFilename()));
+        File.Delete(AppData(settings.IngestionHistoryFilename()));
     }
 
     private IContainer Build(Action<ContainerBuilder> more = null)

@@ -18,5 +18,10 @@ namespace Obrabex.Libraries.Ingestion.Contract
         /// Whether a get has been successfully ingested
         /// </summary>
         bool HasBeenIngested(string id);
+
+        /// <summary>
+        /// Marks the planned day of this date done, so that later plans leave it out
+        /// </summary>
+        void MarkCompleted(DateTime date);
     }
 }

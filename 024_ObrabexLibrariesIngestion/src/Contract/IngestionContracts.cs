@@ -21,13 +21,6 @@ namespace Obrabex.Libraries.Ingestion.Contract
         void WriteStream(Stream stream);
     }
 
-    public interface IHandleIngestionEvents
-    {
-        void ProcessingStarted(DateTime startTime);
-
-        void ProcessingCompleted(DateTime endTime);
-    }
-
     public interface IHandleIngestionProcessEvent
     {
         Task LoadProcessed(IEnumerable<IngestedMail> mails);

@@ -19,16 +19,19 @@ namespace Obrabex.Sdx.Office.Outlook.RiskBasedProtection
     {
         private readonly ITraceSource<AddinEventIds> _tracer;
         private readonly IOpinionServiceConnector _serviceConnector;
+        private readonly IIngestionServiceConnector _ingestionConnector;
 
         /// <summary>
         /// Initializes a new instance of the <see cref="RbpService"/> class.
         /// </summary>
         /// <param name="tracer">A tracing source.</param>
         /// <param name="serviceConnector">An opinion service connector.</param>
-        public RbpService(ITraceSource<AddinEventIds> tracer, IOpinionServiceConnector serviceConnector)
+        /// <param name="ingestionConnector">An ingestion service connector.</param>
+        public RbpService(ITraceSource<AddinEventIds> tracer, IOpinionServiceConnector serviceConnector, IIngestionServiceConnector ingestionConnector)
         {
             _tracer = tracer;
             _serviceConnector = serviceConnector;
+            _ingestionConnector = ingestionConnector;
         }
 
         /// <summary>
@@ -70,6 +73,30 @@ namespace Obrabex.Sdx.Office.Outlook.RiskBasedProtection
 
             // No cancellation is offered; the request runs until the connector finishes or fails.
             await _serviceConnector.MakeRbpOpinionRequestAsync(interaction, CancellationToken.None);
+
+            return result;
+        }
+
+        /// <summary>
+        ///     Puts ingested messages to the service; a failure is traced and thrown.
+        /// </summary>
+        public async Task<PutMessageResponse> PutMessageResponse(PutMessageInformation[] messages)
+        {
+            PutMessageResponse result = null;
+            System.Exception failure = null;
+            var interaction = new RbpInteractionIngestionRequest(messages)
+            {
+                OnSuccess = response => result = response,
+                OnException = exception => failure = exception,
+                OnRbpException = exception => failure = exception.RbpException
+            };
+
+            await _ingestionConnector.MakeRbpIngestionRequestAsync(interaction, CancellationToken.None);
+            if (failure != null)
+            {
+                _tracer.Trace(AddinEventIds.RbpRequestError1, failure.Message);
+                throw failure;
+            }
 
             return result;
         }

@@ -5,10 +5,12 @@ using System.Threading.Tasks;
 namespace Obrabex.Sdx.Office.Outlook.RiskBasedProtection.Contract
 {
     /// <summary>
-    /// Sends an opinion request and returns the result.
+    /// Sends an opinion request and returns the result, and puts ingested messages.
     /// </summary>
     internal interface IRbpService
     {
         Task<OpinionResult> GetOpinionResponse(GetOpinionRequest request);
+
+        Task<PutMessageResponse> PutMessageResponse(PutMessageInformation[] messages);
     }
 }

@@ -15,5 +15,11 @@ namespace Obrabex.Sdx.Office.Outlook.RiskBasedProtection.Ingestion
                 ? "ingestionstate.log"
                 : $"ingestionstate.{settings.IngestionFileSuffix}.log".SecureFilename();
         }
+
+        /// <summary>The V1 load log beside the state file: "ingestionstate.log" gives "ingestionstate.history.log".</summary>
+        public static string IngestionHistoryFilename(this IngestionSettings settings)
+        {
+            return System.IO.Path.ChangeExtension(settings.IngestionFilename(), ".history.log");
+        }
     }
 }

@@ -16,7 +16,7 @@ namespace Obrabex.Sdx.Office.Outlook.RiskBasedProtection.Ingestion
         private readonly ITraceSource<AddinEventIds> _tracer;
         private readonly object _syncRoot = new object();
         private IngestionSettings _settings;
-        private IngestionRunner _runner;
+        private IIngestionRunner _runner;
 
         public IngestionStarter(ITraceSource<AddinEventIds> tracer)
         {
@@ -43,7 +43,7 @@ namespace Obrabex.Sdx.Office.Outlook.RiskBasedProtection.Ingestion
                 }
                 _settings = settings;
                 var runner = string.IsNullOrEmpty(settings.RiskBasedProtectionServer)
-                    ? Maybe<IngestionRunner>.None()
+                    ? Maybe<IIngestionRunner>.None()
                     : IngestionRunnerFactory.Create(nameSpace, settings, serviceLocator);
                 runner.Match(
                     r => (_runner = r).Execute(settings.IngestionInterval),

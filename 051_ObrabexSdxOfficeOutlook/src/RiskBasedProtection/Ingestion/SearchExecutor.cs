@@ -14,6 +14,7 @@ using Obrabex.Libraries.Diagnostics;
 using Obrabex.Libraries.IngestionLibrary.Contract;
 using Obrabex.Libraries.IngestionLibrary.Models;
 using Obrabex.Sdx.Office.Outlook.Diagnostics;
+using Obrabex.Sdx.Office.Outlook.RiskBasedProtection.Ingestion.V2;
 using Obrabex.Sdx.Server.Utilities;
 
 namespace Obrabex.Sdx.Office.Outlook.RiskBasedProtection.Ingestion
@@ -77,7 +78,7 @@ namespace Obrabex.Sdx.Office.Outlook.RiskBasedProtection.Ingestion
 			// The Restrict filter uses "g" format, which has minute precision; ProcessMailItem
 			// refilters to the second in code.
 			var query = "[ReceivedTime]>'" + startDate.ToLocalTime().ToString("g") + "'" +
-				" AND [ReceivedTime]<'" + endDate.ToString("g") + "'";
+				" AND [ReceivedTime]<'" + endDate.ToLocalTime().ToString("g") + "'";
 			var ingestMails = new List<IngestableMail>();
 			_tracer.Trace(AddinEventIds.IngestingForMailOnDay, query);
 			_tracer.Trace(AddinEventIds.PriorToIngestionRead);
@@ -90,12 +91,17 @@ namespace Obrabex.Sdx.Office.Outlook.RiskBasedProtection.Ingestion
 			_tracer.Trace(AddinEventIds.AfterIngestionRead, ingestMails.Count);
 			_tracer.Trace(AddinEventIds.PriorToIngestionSend);
 			// Every processor receives the same list, including any FailedMail entries added
-			// during the read.
+			// during the read. The day is marked done only when every send succeeded.
+			var sent = true;
 			foreach (var processor in processors)
 			{
-				SendToServer(processor, ingestMails);
+				sent &= SendToServer(processor, ingestMails);
 			}
 			_tracer.Trace(AddinEventIds.AfterIngestionSend, ingestMails.Count);
+			if (sent)
+			{
+				_dateProcessor.MarkCompleted(startDate);
+			}
 			// Signalled only after all processors have finished, because SendToServer blocks on
 			// each send.
 			completion.Set();
@@ -119,8 +125,9 @@ namespace Obrabex.Sdx.Office.Outlook.RiskBasedProtection.Ingestion
 			}
 		}
 
-		private void SendToServer(IHandleIngestionProcessEvent processor, List<IngestableMail> ingestMails)
+		private bool SendToServer(IHandleIngestionProcessEvent processor, List<IngestableMail> ingestMails)
 		{
+			var sent = true;
 			try
 			{
 				// Blocks on the asynchronous load so that failures surface here and trigger the
@@ -133,7 +140,7 @@ namespace Obrabex.Sdx.Office.Outlook.RiskBasedProtection.Ingestion
 				// to find which email is causing the failure
 				_tracer.Trace(AddinEventIds.FailedOnSend, ingestMails.Count);
 				// Each mail is retried on its own, so one failing message does not stop the others
-				// being sent; individual failures are only traced.
+				// being sent; an individual failure is traced and leaves the day not done.
 				ingestMails.ForEach(mail =>
 				{
 					try
@@ -143,9 +150,11 @@ namespace Obrabex.Sdx.Office.Outlook.RiskBasedProtection.Ingestion
 					catch (Exception ex)
 					{
 						_tracer.Trace(AddinEventIds.FailedOnSendIndividual, mail.MessageId, ex.Message);
+						sent = false;
 					}
 				});
 			}
+			return sent;
 		}
 
 		/// <summary>
@@ -251,18 +260,15 @@ namespace Obrabex.Sdx.Office.Outlook.RiskBasedProtection.Ingestion
 
 		private string GetInReplyTo(Outlook.PropertyAccessor properties)
 		{
-			// Unlike the named-property readers, these are not wrapped in try/catch, so an
-			// exception reaches the per-item catch and turns the mail into a FailedMail.
-			return properties.GetProperty("http://schemas.microsoft.com/mapi/proptag/0x1042001F") as string;
+			// A mail that replies to none lacks the property: null, as V2 reads it.
+			return properties.GetInReplyTo();
 		}
 
 		private string[] GetReferences(Outlook.PropertyAccessor properties)
 		{
-			var referencesTo = properties.GetProperty("http://schemas.microsoft.com/mapi/proptag/0x1039001F") as string;
-
-			// The value is space-separated; null is returned for an empty value rather than an
-			// empty array.
-			return string.IsNullOrEmpty(referencesTo) ? null : referencesTo.Split(new[] {' '}, StringSplitOptions.RemoveEmptyEntries);
+			// The value is space-separated; null is returned for a missing or empty value rather
+			// than an empty array.
+			return properties.GetInternetReferences()?.ToArray();
 		}
 
 		private string GetOpinionContextId(Outlook.PropertyAccessor properties)

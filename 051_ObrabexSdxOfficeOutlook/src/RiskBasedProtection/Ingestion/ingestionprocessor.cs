@@ -21,6 +21,8 @@ namespace Obrabex.Sdx.Office.Outlook.RiskBasedProtection.Ingestion
         [ItemNotNull]
         private readonly List<IHandleIngestionProcessEvent> _processEvents = new List<IHandleIngestionProcessEvent>();
 
+        private readonly List<IHandleIngestionEvents> _ingestionEvents = new List<IHandleIngestionEvents>();
+
         internal IngestionProcessor([NotNull] ISearchExecutor executor, [NotNull]ITraceWrapper tracer)
         {
             _executor = executor;
@@ -29,13 +31,15 @@ namespace Obrabex.Sdx.Office.Outlook.RiskBasedProtection.Ingestion
 
         /// <summary>
         /// Runs searches until none remain, waiting for each one to signal before starting the
-        /// next. Errors are traced and stop the loop, and true is returned in every case.
+        /// next; the ingestion event handlers hear when the run starts and when it ended. Errors
+        /// are traced and stop the loop (with no end told), and true is returned in every case.
         /// </summary>
         public bool StartIngestingFrom()
         {
             try
             {
                 _tracer.Trace(AddinEventIds.IngestingProcessStart);
+                _ingestionEvents.ForEach(e => e.ProcessingStarted(DateTime.UtcNow));
                 // Dates are reset before the loop so each run starts its searches afresh.
                 _executor.ResetDates();
 
@@ -48,6 +52,7 @@ namespace Obrabex.Sdx.Office.Outlook.RiskBasedProtection.Ingestion
                     // thread.
                     resetEvent.Wait();
                 }
+                _ingestionEvents.ForEach(e => e.ProcessingCompleted(DateTime.UtcNow));
             }
             catch (Exception e)
             {
@@ -59,6 +64,7 @@ namespace Obrabex.Sdx.Office.Outlook.RiskBasedProtection.Ingestion
 
         public void AcceptIngestionEvents(IHandleIngestionEvents ingestionEvents)
         {
+            _ingestionEvents.Add(ingestionEvents);
         }
 
         /// <summary>
