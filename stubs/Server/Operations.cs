@@ -179,13 +179,13 @@ namespace ServerStandIn
 
         private static DateTime Utc(DateTime value) => value.Kind == DateTimeKind.Local ? value.ToUniversalTime() : value;
 
-        /// <summary>The stored status of an envelope (UnknownEnvelope when the envelopes file does not hold it); its key once Success.</summary>
+        /// <summary>The stored status of an envelope (UnknownEnvelope when the envelopes file, if any, does not hold it); its key once Success.</summary>
         private EnvelopeInfo GetEnvelopeInfo(byte[] envelopeData)
         {
             var now = DateTime.UtcNow;
             var info = new EnvelopeInfo { Status = EnvelopeStatus.UnknownEnvelope, TimestampUtc = now };
             var wanted = envelopeData == null ? null : Convert.ToBase64String(envelopeData);
-            var line = _envelopesFile == null ? null : File.ReadAllLines(_envelopesFile)
+            var line = _envelopesFile == null || !File.Exists(_envelopesFile) ? null : File.ReadAllLines(_envelopesFile)
                 .Select(l => l.Split((char[])null, StringSplitOptions.RemoveEmptyEntries))
                 .FirstOrDefault(f => f.Length >= 2 && f[0] == wanted);
             if (line != null)
