@@ -102,9 +102,10 @@ namespace Obrabex.ControlLibraries.PreviewPane.Tests
                 new SoapFaultSubCode(new XmlQualifiedName("AccessDenied"), new SoapFaultSubCode(new XmlQualifiedName(subCode))), null),
                 new CPFaultDetails { RequiredPolicyNotes = notes });
 
-        private T Open<T>()
+        private T Open<T>(Action<IPreviewViewModelConfigurator> join = null)
         {
             var configurator = _container.Resolve<IPreviewViewModelConfigurator>();
+            join?.Invoke(configurator);
             configurator.ControlViewStateChanged = _states.Add;
             configurator.InformDecryptionComplete = _done.Add;
             SynchronizationContext.SetSynchronizationContext(null); // as off the UI thread: the engine runs inline
@@ -126,6 +127,27 @@ namespace Obrabex.ControlLibraries.PreviewPane.Tests
             var done = _done.Single();
             Assert.True(done.Success);
             Assert.Equal("alice@example.com", done.UserPrincipalName);
+        }
+
+        [Fact]
+        public void AttachmentMenu_CopyAndSaveAll_ReachThePanesRequests()
+        {
+            WritePackage();
+            _server = r => Access();
+            var copied = new List<uint>();
+            var saved = new List<Events.AttachmentEventArgs>();
+            var view = Open<SdxViewMessageViewModel>(c =>
+            {
+                c.CopyAttachmentRequest = (context, id) => copied.Add(id);
+                c.SaveAttachmentRequest = (context, args) => saved.Add(args);
+            });
+            var report = view.Attachments.Single(a => a.FileName == "report.txt");
+
+            view.CopyCommand.Execute(report); // the menu's Copy item, with the attachment
+            view.SaveAttachmentCommand.Execute(null); // the menu's Save all item, with no parameter
+
+            Assert.Equal(new[] { report.NodeId }, copied);
+            Assert.True(saved.Single().All);
         }
 
         [Fact]
