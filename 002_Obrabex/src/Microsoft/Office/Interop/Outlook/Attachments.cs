@@ -11,6 +11,7 @@ namespace Microsoft.Office.Interop.Outlook
     /// access.
     /// </summary>
     [ComImport]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     [DefaultMember("Item")]
     [Guid("0006303C-0000-0000-C000-000000000046")]
     [TypeIdentifier]

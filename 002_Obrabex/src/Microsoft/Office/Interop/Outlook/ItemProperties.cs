@@ -10,6 +10,7 @@ namespace Microsoft.Office.Interop.Outlook
     /// DispId.
     /// </summary>
     [ComImport]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     [Guid("000630A8-0000-0000-C000-000000000046")]
     [TypeIdentifier]
     public interface ItemProperties : IEnumerable

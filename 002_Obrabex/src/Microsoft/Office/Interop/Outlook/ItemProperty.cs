@@ -8,6 +8,7 @@ namespace Microsoft.Office.Interop.Outlook
     /// Value is the default member, so the property object reads as its value.
     /// </summary>
     [ComImport]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     [DefaultMember("Value")]
     [Guid("000630A7-0000-0000-C000-000000000046")]
     [TypeIdentifier]

@@ -7,6 +7,7 @@ namespace Microsoft.Office.Interop.Outlook {
     /// Embedded COM type; the DispIds must match Outlook's Recipient interface.
     /// </summary>
     [ComImport]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     [Guid("00063045-0000-0000-C000-000000000046")]
     [TypeIdentifier]
     public interface Recipient {

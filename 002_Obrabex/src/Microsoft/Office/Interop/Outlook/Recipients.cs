@@ -10,6 +10,7 @@ namespace Microsoft.Office.Interop.Outlook
     /// The Guid must match Outlook's Recipients interface; Item is its default member.
     /// </summary>
     [ComImport]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     [DefaultMember("Item")]
     [Guid("0006303B-0000-0000-C000-000000000046")]
     [TypeIdentifier]

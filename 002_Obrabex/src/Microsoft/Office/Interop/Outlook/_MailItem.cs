@@ -9,6 +9,7 @@ namespace Microsoft.Office.Interop.Outlook
     /// the wrong member.
     /// </summary>
     [ComImport]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     [Guid("00063034-0000-0000-C000-000000000046")]
     [TypeIdentifier]
     public interface _MailItem
