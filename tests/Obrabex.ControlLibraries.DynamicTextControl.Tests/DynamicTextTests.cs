@@ -1,7 +1,9 @@
 using System;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using Autofac;
 using Obrabex.ControlLibraries.DynamicTextControl;
@@ -41,6 +43,36 @@ namespace Obrabex.ControlLibraries.DynamicTextControl.Tests
                 Assert.Equal(reader["ProductName"], reader["WpfObrabexSwitch"]);
                 Assert.Equal("Version 1.2", reader.ReplaceWithParameters("TaskDialogVersionFormat1", "1.2"));
                 Assert.Equal("$NoSuchKey", reader["NoSuchKey"]);
+            }
+        }
+
+        // The lookups as the parts write them: the XAML markup extension, the reader's indexer and
+        // ReplaceWithParameters (in files that use 008), and the keys handed on to them anywhere
+        // (error dialogs, failed queues, dialog titles).
+        private static readonly Regex Xaml = new Regex(@"TranslatableText\s+(\w+)");
+        private static readonly Regex Reader = new Regex(@"(?:[Rr]eader\s*\[\s*|ReplaceWithParameters\(\s*)""(\w+)""");
+        private static readonly Regex HandedOn = new Regex(
+            @"(?:ErrorDialogResult\(\s*|CompleteFailedQueue\(\s*|\b(?:Title|Description) = |(?:FromActiveDemInfo|DetermineTitle)\([^;]*?,\s*)""(\w+)""");
+
+        [Fact]
+        public void Every_key_the_parts_look_up_is_in_the_shipped_texts()
+        {
+            var root = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
+            while (!File.Exists(Path.Combine(root.FullName, "Obrabex.sln")))
+                root = root.Parent;
+            var keys = root.EnumerateFiles("*.*", SearchOption.AllDirectories)
+                .Where(f => (f.Extension == ".xaml" || f.Extension == ".cs") && !Regex.IsMatch(f.FullName.Substring(root.FullName.Length), @"[\\/](obj|bin|tests)[\\/]"))
+                .Select(f => new { f.Extension, Text = File.ReadAllText(f.FullName) })
+                .SelectMany(f => f.Extension == ".xaml" ? Xaml.Matches(f.Text).Cast<Match>()
+                    : HandedOn.Matches(f.Text).Cast<Match>().Concat(f.Text.Contains("DynamicTextControl") ? Reader.Matches(f.Text).Cast<Match>() : Enumerable.Empty<Match>()))
+                .Select(m => m.Groups[1].Value).Distinct().ToList();
+
+            var builder = new ContainerBuilder();
+            builder.AddDynamicTextControl();
+            using (builder.Build())
+            {
+                Assert.Contains("WpfSignInRequired", keys);
+                Assert.Empty(keys.Where(k => FileReaderCache.ObrabexFileReader[k] == "$" + k));
             }
         }
 
