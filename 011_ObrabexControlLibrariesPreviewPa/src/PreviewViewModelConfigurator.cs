@@ -6,6 +6,7 @@ using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
 using Obrabex.Common.Crypto;
+using Obrabex.ControlLibraries.DynamicTextControl;
 using Obrabex.ControlLibraries.PreviewPane.Events;
 using Obrabex.ControlLibraries.PreviewPane.Interfaces;
 using Obrabex.ControlLibraries.PreviewPane.Models;
@@ -257,6 +258,7 @@ namespace Obrabex.ControlLibraries.PreviewPane
                 try
                 {
                     _sendAccessRequest.ProvideSendAccessRequest(open.MediaId, viewModel.RequestAccessMessage, viewModel.NotifyOnResponse);
+                    viewModel.CompleteText = FileReaderCache.ObrabexFileReader["WpfRequestAccessComplete"];
                     viewModel.AccessRequestState = AccessRequestState.Complete;
                 }
                 catch (Exception ex)

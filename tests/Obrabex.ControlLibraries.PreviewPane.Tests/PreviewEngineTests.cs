@@ -62,7 +62,7 @@ namespace Obrabex.ControlLibraries.PreviewPane.Tests
         public MediaAccessInfo ProvideMediaAccessInfo(MediaAccessRequest accessRequest) => _server(accessRequest);
         public DEMPolicy DemPolicy => new DEMPolicy();
         public string Upn => "bob@example.com";
-        public IEnumerable<PolicyNote> ProvidePolicyNotes(MediaId mediaId, string[] ids) => ids.Select(id => new PolicyNote { Id = id, Title = "Terms" });
+        public IEnumerable<PolicyNote> ProvidePolicyNotes(MediaId mediaId, string[] ids) => ids.Select(id => new PolicyNote { Id = id, Title = "Terms", BodyHtml = "<p>Keep it secret</p>" });
         public Guid ProvideSendAccessRequest(MediaId mediaId, string message, bool notifyOnDecision) { _sentRequest = message; return Guid.NewGuid(); }
         public string InstallLocation { get; set; }
         public IRegistryProvider Create() => this;
@@ -174,6 +174,7 @@ namespace Obrabex.ControlLibraries.PreviewPane.Tests
 
             var notes = Open<SdxPolicyNotesViewModel>();
             Assert.Equal("Terms", notes.RequiredPolicyNotes.Single().Title);
+            Assert.Equal("<p>Keep it secret</p>", notes.RequiredPolicyNotes.Single().BodyHtml); // the template's browser shows it
             Assert.False(_done.Any());
 
             notes.RequiredPolicyNotes[0].IsQuestion = true;
@@ -201,6 +202,7 @@ namespace Obrabex.ControlLibraries.PreviewPane.Tests
 
             Assert.Equal("please", _sentRequest);
             Assert.Equal(AccessRequestState.Complete, request.AccessRequestState);
+            Assert.Equal("WpfRequestAccessComplete", request.CompleteText); // this test's text reader gives the key back
             Assert.False(_done.Single().Success);
         }
 
