@@ -21,6 +21,7 @@ using Xunit;
 public class HealthCentreTests
 {
     private const string Office = @"Software\Microsoft\Office\16.0\Outlook\Resiliency";
+    private const string Policies = @"Software\Policies\Microsoft\Office\16.0\Outlook\Resiliency";
 
     /// <summary>Plays the add-in's (051) environment providers.</summary>
     private sealed class Host : IAddInVersionProvider, IOutlookVersionProvider, IWebView2VersionProvider,
@@ -88,6 +89,32 @@ public class HealthCentreTests
         Assert.Equal("A.Addin", (string)json["outlookComAddIns"]["disabled"][0]["progId"]);
         Assert.Equal("Org", (string)json["userAccount"]["Organisation"]["Name"]);
         Assert.Equal(4, ((JArray)json["resiliencyKeys"]).Count);
+    }
+
+    [Fact]
+    public void GenerateReport_MarksRightKeysConfigured_InBothViews()
+    {
+        using (new HkcuLock())
+        {
+            using (var key = Registry.CurrentUser.CreateSubKey(Office + @"\DoNotDisableAddinList"))
+                key.SetValue("Obrabex.Sdx.Office.Outlook", 1, RegistryValueKind.DWord);
+            using (var key = Registry.CurrentUser.CreateSubKey(Policies + @"\AddinList"))
+                key.SetValue("Obrabex.Sdx.Office.Outlook", "1");
+            try
+            {
+                var report = Resolve<IDiagnosticReportGenerator>().GenerateReport();
+                var json = JObject.Parse(File.ReadAllText(report.Value));
+                File.Delete(report.Value);
+
+                // The 32-bit rows come first; HKCU is not redirected, so they read the same keys.
+                Assert.Equal(Enumerable.Repeat("ConfiguredAsExpected", 4), json["resiliencyKeys"].Select(k => (string)k["status"]));
+            }
+            finally
+            {
+                Registry.CurrentUser.DeleteSubKeyTree(Office);
+                Registry.CurrentUser.DeleteSubKeyTree(Policies);
+            }
+        }
     }
 
     [Theory]
@@ -168,7 +195,7 @@ public class HealthCentreTests
         {
             using (var key = Registry.CurrentUser.CreateSubKey(Office + @"\DoNotDisableAddinList"))
                 key.SetValue("Obrabex.Sdx.Office.Outlook", 1, RegistryValueKind.DWord);
-            using (var key = Registry.CurrentUser.CreateSubKey(@"Software\Policies\Microsoft\Office\16.0\Outlook\Resiliency\AddinList"))
+            using (var key = Registry.CurrentUser.CreateSubKey(Policies + @"\AddinList"))
                 key.SetValue("obrabex.sdx.office.outlook", "0");
             try
             {
@@ -182,7 +209,7 @@ public class HealthCentreTests
             finally
             {
                 Registry.CurrentUser.DeleteSubKeyTree(Office);
-                Registry.CurrentUser.DeleteSubKeyTree(@"Software\Policies\Microsoft\Office\16.0\Outlook\Resiliency");
+                Registry.CurrentUser.DeleteSubKeyTree(Policies);
             }
         }
     }

@@ -24,7 +24,8 @@ namespace Obrabex.Libraries.HealthCentre.ResiliencyKeys.Internals
 
         /// <summary>
         /// Outlook never disables an add-in in DoNotDisableAddinList (DWORD 1); the policy AddinList
-        /// value "1" keeps it always enabled. Both under HKCU, with the view's reflected key name.
+        /// value "1" keeps it always enabled. Both under HKCU, which is not redirected: the paths are the
+        /// same in each view, and the view only opens the base key.
         /// </summary>
         public ResiliencyKey[] GetExpectedResiliencyKeys(OfficeVersion officeVersion, RegView regView)
         {
@@ -32,9 +33,9 @@ namespace Obrabex.Libraries.HealthCentre.ResiliencyKeys.Internals
             return new[]
             {
                 new ResiliencyKey(new ResiliencyKeyLocation(RegHive.CurrentUser,
-                    $@"Software\{regView.ReflectedKeyName}{office}\DoNotDisableAddinList"), AddInProgId, RegValueKind.DWord, 1),
+                    $@"Software\{office}\DoNotDisableAddinList"), AddInProgId, RegValueKind.DWord, 1),
                 new ResiliencyKey(new ResiliencyKeyLocation(RegHive.CurrentUser,
-                    $@"Software\{regView.ReflectedKeyName}Policies\{office}\AddinList"), AddInProgId, RegValueKind.String, "1")
+                    $@"Software\Policies\{office}\AddinList"), AddInProgId, RegValueKind.String, "1")
             };
         }
 
