@@ -67,6 +67,27 @@ public class HealthCentreTests
         return builder.Build().Resolve<T>();
     }
 
+    /// <summary>Office 16's two resiliency keys in HKCU, the policy one with the given value name and data.</summary>
+    private static void WithResiliencyKeys(string addinListName, string addinListData, Action check)
+    {
+        using (new HkcuLock())
+        {
+            using (var key = Registry.CurrentUser.CreateSubKey(Office + @"\DoNotDisableAddinList"))
+                key.SetValue("Obrabex.Sdx.Office.Outlook", 1, RegistryValueKind.DWord);
+            using (var key = Registry.CurrentUser.CreateSubKey(Policies + @"\AddinList"))
+                key.SetValue(addinListName, addinListData);
+            try
+            {
+                check();
+            }
+            finally
+            {
+                Registry.CurrentUser.DeleteSubKeyTree(Office);
+                Registry.CurrentUser.DeleteSubKeyTree(Policies);
+            }
+        }
+    }
+
     private static string UnhandledLog(int daysAgo)
     {
         var path = Path.Combine(Path.GetTempPath(), $"switch-outlook-unhandled-{DateTime.Today.AddDays(-daysAgo):ddMMyy}-120000.log");
@@ -94,27 +115,15 @@ public class HealthCentreTests
     [Fact]
     public void GenerateReport_MarksRightKeysConfigured_InBothViews()
     {
-        using (new HkcuLock())
+        WithResiliencyKeys("Obrabex.Sdx.Office.Outlook", "1", () =>
         {
-            using (var key = Registry.CurrentUser.CreateSubKey(Office + @"\DoNotDisableAddinList"))
-                key.SetValue("Obrabex.Sdx.Office.Outlook", 1, RegistryValueKind.DWord);
-            using (var key = Registry.CurrentUser.CreateSubKey(Policies + @"\AddinList"))
-                key.SetValue("Obrabex.Sdx.Office.Outlook", "1");
-            try
-            {
-                var report = Resolve<IDiagnosticReportGenerator>().GenerateReport();
-                var json = JObject.Parse(File.ReadAllText(report.Value));
-                File.Delete(report.Value);
+            var report = Resolve<IDiagnosticReportGenerator>().GenerateReport();
+            var json = JObject.Parse(File.ReadAllText(report.Value));
+            File.Delete(report.Value);
 
-                // The 32-bit rows come first; HKCU is not redirected, so they read the same keys.
-                Assert.Equal(Enumerable.Repeat("ConfiguredAsExpected", 4), json["resiliencyKeys"].Select(k => (string)k["status"]));
-            }
-            finally
-            {
-                Registry.CurrentUser.DeleteSubKeyTree(Office);
-                Registry.CurrentUser.DeleteSubKeyTree(Policies);
-            }
-        }
+            // The 32-bit rows come first; HKCU is not redirected, so they read the same keys.
+            Assert.Equal(Enumerable.Repeat("ConfiguredAsExpected", 4), json["resiliencyKeys"].Select(k => (string)k["status"]));
+        });
     }
 
     [Theory]
@@ -191,26 +200,14 @@ public class HealthCentreTests
     [Fact]
     public void CheckResiliencyKeys_ReportsEachStatus()
     {
-        using (new HkcuLock())
+        WithResiliencyKeys("obrabex.sdx.office.outlook", "0", () =>
         {
-            using (var key = Registry.CurrentUser.CreateSubKey(Office + @"\DoNotDisableAddinList"))
-                key.SetValue("Obrabex.Sdx.Office.Outlook", 1, RegistryValueKind.DWord);
-            using (var key = Registry.CurrentUser.CreateSubKey(Policies + @"\AddinList"))
-                key.SetValue("obrabex.sdx.office.outlook", "0");
-            try
-            {
-                var checker = Resolve<IResiliencyKeysChecker>();
-                var statuses = checker.CheckResiliencyKeys(RegView.Registry64, OfficeVersion.FromOutlookVersion(_host.Outlook).Value)
-                    .Concat(checker.CheckResiliencyKeys(RegView.Registry64, OfficeVersion.FromOutlookVersion(new Version(15, 0)).Value))
-                    .Select(r => r.GetRegKeyStatus().Value.Name);
+            var checker = Resolve<IResiliencyKeysChecker>();
+            var statuses = checker.CheckResiliencyKeys(RegView.Registry64, OfficeVersion.FromOutlookVersion(_host.Outlook).Value)
+                .Concat(checker.CheckResiliencyKeys(RegView.Registry64, OfficeVersion.FromOutlookVersion(new Version(15, 0)).Value))
+                .Select(r => r.GetRegKeyStatus().Value.Name);
 
-                Assert.Equal(new[] { "ConfiguredAsExpected", "Misconfigured", "Missing", "Missing" }, statuses);
-            }
-            finally
-            {
-                Registry.CurrentUser.DeleteSubKeyTree(Office);
-                Registry.CurrentUser.DeleteSubKeyTree(Policies);
-            }
-        }
+            Assert.Equal(new[] { "ConfiguredAsExpected", "Misconfigured", "Missing", "Missing" }, statuses);
+        });
     }
 }
