@@ -62,7 +62,7 @@ namespace Obrabex.ControlLibraries.PreviewPane.Tests
         public MediaAccessInfo ProvideMediaAccessInfo(MediaAccessRequest accessRequest) => _server(accessRequest);
         public DEMPolicy DemPolicy => new DEMPolicy();
         public string Upn => "bob@example.com";
-        public IEnumerable<PolicyNote> ProvidePolicyNotes(MediaId mediaId, string[] ids) => ids.Select(id => new PolicyNote { Id = id, Title = "Terms" });
+        public IEnumerable<PolicyNote> ProvidePolicyNotes(MediaId mediaId, string[] ids) => ids.Select(id => new PolicyNote { Id = id, Title = "Terms", BodyHtml = "<p>Keep it secret</p>" });
         public Guid ProvideSendAccessRequest(MediaId mediaId, string message, bool notifyOnDecision) { _sentRequest = message; return Guid.NewGuid(); }
         public string InstallLocation { get; set; }
         public IRegistryProvider Create() => this;
@@ -102,9 +102,10 @@ namespace Obrabex.ControlLibraries.PreviewPane.Tests
                 new SoapFaultSubCode(new XmlQualifiedName("AccessDenied"), new SoapFaultSubCode(new XmlQualifiedName(subCode))), null),
                 new CPFaultDetails { RequiredPolicyNotes = notes });
 
-        private T Open<T>()
+        private T Open<T>(Action<IPreviewViewModelConfigurator> join = null)
         {
             var configurator = _container.Resolve<IPreviewViewModelConfigurator>();
+            join?.Invoke(configurator);
             configurator.ControlViewStateChanged = _states.Add;
             configurator.InformDecryptionComplete = _done.Add;
             SynchronizationContext.SetSynchronizationContext(null); // as off the UI thread: the engine runs inline
@@ -126,6 +127,27 @@ namespace Obrabex.ControlLibraries.PreviewPane.Tests
             var done = _done.Single();
             Assert.True(done.Success);
             Assert.Equal("alice@example.com", done.UserPrincipalName);
+        }
+
+        [Fact]
+        public void AttachmentMenu_CopyAndSaveAll_ReachThePanesRequests()
+        {
+            WritePackage();
+            _server = r => Access();
+            var copied = new List<uint>();
+            var saved = new List<Events.AttachmentEventArgs>();
+            var view = Open<SdxViewMessageViewModel>(c =>
+            {
+                c.CopyAttachmentRequest = (context, id) => copied.Add(id);
+                c.SaveAttachmentRequest = (context, args) => saved.Add(args);
+            });
+            var report = view.Attachments.Single(a => a.FileName == "report.txt");
+
+            view.CopyCommand.Execute(report); // the menu's Copy item, with the attachment
+            view.SaveAttachmentCommand.Execute(null); // the menu's Save all item, with no parameter
+
+            Assert.Equal(new[] { report.NodeId }, copied);
+            Assert.True(saved.Single().All);
         }
 
         [Fact]
@@ -152,6 +174,7 @@ namespace Obrabex.ControlLibraries.PreviewPane.Tests
 
             var notes = Open<SdxPolicyNotesViewModel>();
             Assert.Equal("Terms", notes.RequiredPolicyNotes.Single().Title);
+            Assert.Equal("<p>Keep it secret</p>", notes.RequiredPolicyNotes.Single().BodyHtml); // the template's browser shows it
             Assert.False(_done.Any());
 
             notes.RequiredPolicyNotes[0].IsQuestion = true;
@@ -179,6 +202,7 @@ namespace Obrabex.ControlLibraries.PreviewPane.Tests
 
             Assert.Equal("please", _sentRequest);
             Assert.Equal(AccessRequestState.Complete, request.AccessRequestState);
+            Assert.Equal("WpfRequestAccessComplete", request.CompleteText); // this test's text reader gives the key back
             Assert.False(_done.Single().Success);
         }
 

@@ -21,6 +21,7 @@ using Xunit;
 public class HealthCentreTests
 {
     private const string Office = @"Software\Microsoft\Office\16.0\Outlook\Resiliency";
+    private const string Policies = @"Software\Policies\Microsoft\Office\16.0\Outlook\Resiliency";
 
     /// <summary>Plays the add-in's (051) environment providers.</summary>
     private sealed class Host : IAddInVersionProvider, IOutlookVersionProvider, IWebView2VersionProvider,
@@ -66,6 +67,27 @@ public class HealthCentreTests
         return builder.Build().Resolve<T>();
     }
 
+    /// <summary>Office 16's two resiliency keys in HKCU, the policy one with the given value name and data.</summary>
+    private static void WithResiliencyKeys(string addinListName, string addinListData, Action check)
+    {
+        using (new HkcuLock())
+        {
+            using (var key = Registry.CurrentUser.CreateSubKey(Office + @"\DoNotDisableAddinList"))
+                key.SetValue("Obrabex.Sdx.Office.Outlook", 1, RegistryValueKind.DWord);
+            using (var key = Registry.CurrentUser.CreateSubKey(Policies + @"\AddinList"))
+                key.SetValue(addinListName, addinListData);
+            try
+            {
+                check();
+            }
+            finally
+            {
+                Registry.CurrentUser.DeleteSubKeyTree(Office);
+                Registry.CurrentUser.DeleteSubKeyTree(Policies);
+            }
+        }
+    }
+
     private static string UnhandledLog(int daysAgo)
     {
         var path = Path.Combine(Path.GetTempPath(), $"switch-outlook-unhandled-{DateTime.Today.AddDays(-daysAgo):ddMMyy}-120000.log");
@@ -88,6 +110,20 @@ public class HealthCentreTests
         Assert.Equal("A.Addin", (string)json["outlookComAddIns"]["disabled"][0]["progId"]);
         Assert.Equal("Org", (string)json["userAccount"]["Organisation"]["Name"]);
         Assert.Equal(4, ((JArray)json["resiliencyKeys"]).Count);
+    }
+
+    [Fact]
+    public void GenerateReport_MarksRightKeysConfigured_InBothViews()
+    {
+        WithResiliencyKeys("Obrabex.Sdx.Office.Outlook", "1", () =>
+        {
+            var report = Resolve<IDiagnosticReportGenerator>().GenerateReport();
+            var json = JObject.Parse(File.ReadAllText(report.Value));
+            File.Delete(report.Value);
+
+            // The 32-bit rows come first; HKCU is not redirected, so they read the same keys.
+            Assert.Equal(Enumerable.Repeat("ConfiguredAsExpected", 4), json["resiliencyKeys"].Select(k => (string)k["status"]));
+        });
     }
 
     [Theory]
@@ -164,26 +200,14 @@ public class HealthCentreTests
     [Fact]
     public void CheckResiliencyKeys_ReportsEachStatus()
     {
-        using (new HkcuLock())
+        WithResiliencyKeys("obrabex.sdx.office.outlook", "0", () =>
         {
-            using (var key = Registry.CurrentUser.CreateSubKey(Office + @"\DoNotDisableAddinList"))
-                key.SetValue("Obrabex.Sdx.Office.Outlook", 1, RegistryValueKind.DWord);
-            using (var key = Registry.CurrentUser.CreateSubKey(@"Software\Policies\Microsoft\Office\16.0\Outlook\Resiliency\AddinList"))
-                key.SetValue("obrabex.sdx.office.outlook", "0");
-            try
-            {
-                var checker = Resolve<IResiliencyKeysChecker>();
-                var statuses = checker.CheckResiliencyKeys(RegView.Registry64, OfficeVersion.FromOutlookVersion(_host.Outlook).Value)
-                    .Concat(checker.CheckResiliencyKeys(RegView.Registry64, OfficeVersion.FromOutlookVersion(new Version(15, 0)).Value))
-                    .Select(r => r.GetRegKeyStatus().Value.Name);
+            var checker = Resolve<IResiliencyKeysChecker>();
+            var statuses = checker.CheckResiliencyKeys(RegView.Registry64, OfficeVersion.FromOutlookVersion(_host.Outlook).Value)
+                .Concat(checker.CheckResiliencyKeys(RegView.Registry64, OfficeVersion.FromOutlookVersion(new Version(15, 0)).Value))
+                .Select(r => r.GetRegKeyStatus().Value.Name);
 
-                Assert.Equal(new[] { "ConfiguredAsExpected", "Misconfigured", "Missing", "Missing" }, statuses);
-            }
-            finally
-            {
-                Registry.CurrentUser.DeleteSubKeyTree(Office);
-                Registry.CurrentUser.DeleteSubKeyTree(@"Software\Policies\Microsoft\Office\16.0\Outlook\Resiliency");
-            }
-        }
+            Assert.Equal(new[] { "ConfiguredAsExpected", "Misconfigured", "Missing", "Missing" }, statuses);
+        });
     }
 }
