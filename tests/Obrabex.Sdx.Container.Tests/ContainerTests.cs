@@ -179,4 +179,31 @@ public class ContainerTests
 		Assert.Equal(Body, ReadAll(open(hashFilter.InputDataProperties.Hash)));
 		Assert.Throws<ContainerCorruptedException>(() => ReadAll(open(new byte[32])));
 	}
+	[Fact]
+	public void Aes256OfbContainerReadsBack_AndItsCipherIsOfb()
+	{
+		// NIST SP 800-38A F.4.5 (OFB-AES256.Encrypt), cut to 60 bytes: OFB has no padding, so the last block stays short.
+		var key = CryptoUtil.FromHex("603deb1015ca71be2b73aef0857d77811f352c073b6108d72d9810a30914dff4");
+		var iv = CryptoUtil.FromHex("000102030405060708090a0b0c0d0e0f");
+		var plain = CryptoUtil.FromHex("6bc1bee22e409f96e93d7e117393172aae2d8a571e03ac9c9eb76fac45af8e5130c81c46a35ce411e5fbc1191a0a52eff69f2445df4f9b17ad2b417be66c3710").Take(60).ToArray();
+		var cipher = CryptoUtil.FromHex("dc7e84bfda79164b7ecd8486985d38604febdc6740d20b3ac88f6ad82a4fb08d71ab47a086e86eedf39d1c5bba97c4080126141d67f37be8538f5a8be740e484").Take(60).ToArray();
+		using (var ofb = AlgorithmId.CreateCryptor(EncryptionAlgorithmId.Aes256Ofb))
+		{
+			using (var t = CryptoUtil.CreateCryptor(ofb, true, Secret.FromByteArray((byte[])key.Clone()), iv))
+				Assert.Equal(cipher, t.TransformFinalBlock(plain, 0, plain.Length));
+			using (var t = CryptoUtil.CreateCryptor(ofb, false, Secret.FromByteArray((byte[])key.Clone()), iv))
+				Assert.Equal(plain, t.TransformFinalBlock(cipher, 0, cipher.Length));
+		}
+
+		// The large-file storage algorithm of 051's upload task, for the header and the contents.
+		var c = NewContainer(CompressionAlgorithmId.None);
+		var lft = new AlgorithmId(HashAlgorithmId.Sha512, CompressionAlgorithmId.Uncompressed, EncryptionAlgorithmId.Aes256Ofb);
+		c.HeaderProtectionAlgorithm = c.DefaultContentsAlgorithm = lft;
+		c.Root.CreateFile("nist.bin", true).AddStream(null, plain, lft);
+		var data = Write(c);
+		var stream = new MemoryStream(data);
+		var read = Read(data, Key);
+		Assert.Equal(plain, ReadAll(read.Root.FindChild("nist.bin").ToFile().FindStream(null).Open(stream, true)));
+		Assert.Equal(Body, ReadAll(read.Root.FindChild("MessageBody.eml").ToFile().FindStream(null).Open(stream, true)));
+	}
 }

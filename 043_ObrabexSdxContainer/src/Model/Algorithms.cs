@@ -83,10 +83,13 @@ namespace Obrabex.Sdx.Container
 			return id & (EncryptionAlgorithmId)0xFF;
 		}
 
+		/// <summary>AES for the cipher id: CBC (PKCS7) for the CBC ids, OFB on AES-ECB for Aes256Ofb.</summary>
 		public static SymmetricAlgorithm CreateCryptor(EncryptionAlgorithmId id)
 		{
 			if (cipher(id) == EncryptionAlgorithmId.None)
 				return null;
+			if (cipher(id) == EncryptionAlgorithmId.Aes256Ofb)
+				return new Details.OfbAlgorithm(GetKeySize(id) * 8);
 			SymmetricAlgorithm aes = CryptoFactory.CreateAES();
 			aes.KeySize = GetKeySize(id) * 8;
 			return aes;
