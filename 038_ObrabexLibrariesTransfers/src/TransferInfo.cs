@@ -1,9 +1,17 @@
 namespace Obrabex.Libraries.Transfers
 {
     /// <summary>
-    /// Describes one file to upload through IConnection.Upload (no caller reads members yet).
+    /// Describes one file to upload through IConnection.Upload.
     /// </summary>
     public sealed class TransferInfo
     {
+        /// <summary>The local file to upload.</summary>
+        public string SourceFile { get; set; }
+
+        /// <summary>The file's name at the location, as the location's PackageFilenameTemplate gives it.</summary>
+        public string DestinationName { get; set; }
+
+        /// <summary>Where the location takes the file in parts: the size of each part (0: one part).</summary>
+        public long PartSize { get; set; }
     }
 }

@@ -202,6 +202,9 @@ namespace Obrabex.Sdx.Office.Outlook.Extensions.DependencyInjection
 			// reach every subscriber resolved from it.
 			builder.RegisterType<Messenger>().As<IMessenger>().SingleInstance();
 			builder.RegisterType<StandalonePackagerServices>().As<IPackagerServices>();
+			// The upload task's connections (038), one factory tracing through its own source.
+			builder.Register(c => new Obrabex.Libraries.Transfers.ConnectionFactory(c.Resolve<ITraceFactory>().Create<Obrabex.Libraries.Transfers.Logging.TraceEventIds>("Sdx.Transfers")))
+				.As<Obrabex.Libraries.Transfers.IConnectionFactory>().SingleInstance();
 			builder.RegisterType<StandaloneMediaInfoProvider>().As<IMediaInfoProvider>().SingleInstance();
 			builder.RegisterType<PolicyProvider>().As<IPolicyProvider>().SingleInstance();
 			// A single VersionManager instance backs both interfaces, so a change raised through

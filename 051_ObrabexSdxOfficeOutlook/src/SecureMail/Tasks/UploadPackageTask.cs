@@ -1,6 +1,8 @@
 namespace Obrabex.Sdx.Office.Outlook.SecureMail.Tasks
 {
     using System;
+    using System.IO;
+    using System.Linq;
     using System.Xml.Serialization;
     using CommonServiceLocator;
     using Obrabex.Libraries.TaskManager;
@@ -41,11 +43,28 @@ namespace Obrabex.Sdx.Office.Outlook.SecureMail.Tasks
 
             var connection = ServiceLocator.Current.GetInstance<IConnectionFactory>().Create(UploadInfo.Location);
             SetProgress("TaskStatusUploading", 0);
-            connection.Upload(new TransferInfo(), this);
+            connection.Upload(new TransferInfo
+            {
+                SourceFile = UploadInfo.ContainerFile,
+                DestinationName = DestinationName(),
+                PartSize = UploadInfo.Parts?.FirstOrDefault()?.Size ?? 0
+            }, this);
             if (State == TaskState.Stopped || State == TaskState.Cancelled)
             {
                 throw new OperationCanceledException();
             }
+        }
+
+        /// <summary>
+        /// The package's name at the location: the one its download link ends in (the location's
+        /// PackageFilenameTemplate, expanded when the link was made), else the container's own name.
+        /// </summary>
+        private string DestinationName()
+        {
+            var url = MediaInfo?.Properties?.DownloadUrl;
+            return string.IsNullOrEmpty(url)
+                ? Path.GetFileName(UploadInfo.ContainerFile)
+                : Uri.UnescapeDataString(url.Substring(url.LastIndexOfAny(new[] { '/', '=', '?', '&' }) + 1));
         }
 
         public bool ShouldCancel(State currentState, long totalSize, long done, long startOffset, int partIndex)

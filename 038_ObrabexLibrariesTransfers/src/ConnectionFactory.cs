@@ -1,0 +1,41 @@
+using System;
+using Obrabex.Common.Diagnostics;
+using Obrabex.Libraries.Transfers.Logging;
+using Obrabex.Sdx.ClientServer.CommonData.ClientPolicies;
+
+namespace Obrabex.Libraries.Transfers
+{
+    /// <summary>
+    /// Builds the connection for an upload location's protocol: http(s), ftp (ftps/ftpes over TLS),
+    /// or multipart (http parts whose targets the GetPartInfo handler gives).
+    /// </summary>
+    public sealed class ConnectionFactory : IConnectionFactory
+    {
+        private readonly ITraceSource<TraceEventIds> _trace;
+        private readonly ITransferRequestCreate _requests = new TransferRequestCreate();
+
+        public ConnectionFactory(ITraceSource<TraceEventIds> trace)
+        {
+            _trace = trace;
+        }
+
+        public IConnection Create(UploadLocation location)
+        {
+            _trace.Trace(TraceEventIds.ConnectionFactoryCreate, location?.Server?.Uri);
+            switch (location.Protocol)
+            {
+                case UploadProtocol.Http:
+                case UploadProtocol.Https:
+                    return new HttpConnection(location, _requests);
+                case UploadProtocol.Ftp:
+                case UploadProtocol.Ftps:
+                case UploadProtocol.Ftpes:
+                    return new FtpConnection(location, _requests, _trace);
+                case UploadProtocol.Multipart:
+                    return new MultipartConnection(location, _requests, _trace);
+                default:
+                    throw new NotSupportedException("No connection for the upload location " + location.Server);
+            }
+        }
+    }
+}
