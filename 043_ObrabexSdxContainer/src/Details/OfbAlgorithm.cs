@@ -23,22 +23,17 @@ namespace Obrabex.Sdx.Container.Details
 			PaddingValue = PaddingMode.None;
 		}
 
-		public override ICryptoTransform CreateEncryptor(byte[] rgbKey, byte[] rgbIV)
-		{
-			if (Mode == CipherMode.OFB)
-				return new OfbTransform(keystream(rgbKey), rgbIV);
-			_aes.Mode = Mode;
-			_aes.Padding = Padding;
-			return _aes.CreateEncryptor(rgbKey, rgbIV);
-		}
+		public override ICryptoTransform CreateEncryptor(byte[] rgbKey, byte[] rgbIV) => create(true, rgbKey, rgbIV);
 
-		public override ICryptoTransform CreateDecryptor(byte[] rgbKey, byte[] rgbIV)
+		public override ICryptoTransform CreateDecryptor(byte[] rgbKey, byte[] rgbIV) => create(false, rgbKey, rgbIV);
+
+		ICryptoTransform create(bool encrypt, byte[] key, byte[] iv)
 		{
 			if (Mode == CipherMode.OFB)
-				return new OfbTransform(keystream(rgbKey), rgbIV);
+				return new OfbTransform(keystream(key), iv);
 			_aes.Mode = Mode;
 			_aes.Padding = Padding;
-			return _aes.CreateDecryptor(rgbKey, rgbIV);
+			return encrypt ? _aes.CreateEncryptor(key, iv) : _aes.CreateDecryptor(key, iv);
 		}
 
 		ICryptoTransform keystream(byte[] key)
