@@ -18,8 +18,8 @@ namespace Obrabex.ControlLibraries.UserDialogs.Extensions.DependencyInjection
         public static ContainerBuilder AddUserDialogs(this ContainerBuilder builder)
         {
             // Registers the listeners (each under its closed IRequestHandler/INotificationHandler interface)
-            // and the other types of this assembly as single instances
-            builder.RegisterAssemblyTypes(typeof(ContainerBuilderExtensions).Assembly).AsImplementedInterfaces().SingleInstance();
+            // and the other types of this assembly that can be created (a public constructor) as single instances
+            builder.RegisterAssemblyTypes(typeof(ContainerBuilderExtensions).Assembly).Where(t => t.GetConstructors().Length > 0).AsImplementedInterfaces().SingleInstance();
 
             // Lets MediatR resolve handlers from the container at run time.
             builder.Register<ServiceFactory>(context =>
