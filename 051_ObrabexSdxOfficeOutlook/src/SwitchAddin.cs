@@ -84,10 +84,9 @@ namespace Obrabex.Sdx.Office.Outlook
         private void SwitchAddinStartup(object sender, EventArgs e) =>
             SafeExecutionBuilder.Create(isStartup: true).WithLoggingBeforeAndAfter().WithTimer().WithShutdownAddinOnFailure().Execute(_ => Start());
 
-        private void Start()
+        /// <summary>Registers the library modules, the dialog host and the add-in's own services.</summary>
+        internal static void Register(ContainerBuilder builder)
         {
-            GalaSoft.MvvmLight.Threading.DispatcherHelper.Initialize();
-            var builder = new ContainerBuilder();
             builder
                 .AddCore()
                 .AddDiagnostics()
@@ -115,13 +114,30 @@ namespace Obrabex.Sdx.Office.Outlook
             builder.RegisterType<ConfigurationFactory>().As<IConfigurationFactory>().SingleInstance();
             builder.RegisterType<Dialogs.DialogService>().As<Dialogs.IDialogService>().SingleInstance();
             new Bootstrapper().Register(builder);
-            _container = builder.Build();
-            var locator = new Internal.AutofacServiceLocator(_container);
+        }
+
+        /// <summary>Builds the container and hands it to CommonServiceLocator and to the classes that keep a locator of their own.</summary>
+        internal static IContainer Build(ContainerBuilder builder)
+        {
+            var container = builder.Build();
+            var locator = new Internal.AutofacServiceLocator(container);
             ServiceLocator.SetLocatorProvider(() => locator);
             // The classes that keep a locator of their own get the container's.
             Obrabex.Sdx.PackageProcessor.PackageOpener.ServiceLocator = Obrabex.Sdx.PackageProcessor.PackageInfo.Locator = locator;
-            SdxPreviewPane.ServiceLocator = LftMailItemSide.ServiceLocator = TaskDialogs.ServiceLocator = SdxBaseOperationalMode.ServiceLocator = locator;
+            TaskDialogs.ServiceLocator = SdxBaseOperationalMode.ServiceLocator = locator;
             Wrappers.SdxMailItemWrapper.ServiceLocator = Wrappers.SdxInspectorWrapper.ServiceLocator = Wrappers.SdxAppointmentWrapper.ServiceLocator = locator;
+            SecureMail.Tasks.OutlookLargeFileTask.ServiceLocator = SecureMail.Dem.UserSelectionDemInfo.ServiceLocator = Wrappers.SdxExplorerWrapper.ServiceLocator = locator;
+            return container;
+        }
+
+        private void Start()
+        {
+            GalaSoft.MvvmLight.Threading.DispatcherHelper.Initialize();
+            var builder = new ContainerBuilder();
+            Register(builder);
+            _container = Build(builder);
+            // So do the panes: Add-in Express regions that host WPF, kept apart from Build, whose classes load without WPF.
+            SdxPreviewPane.ServiceLocator = LftMailItemSide.ServiceLocator = RbpSideRegion.ServiceLocator = ServiceLocator.Current;
             _trace = _container.Resolve<ITraceSource<AddinEventIds>>();
             _ingestion = new RiskBasedProtection.Ingestion.IngestionStarter(_trace);
             ((SwitchRibbon)CreateRibbonExtensibilityObject()).ConfigureServices(
