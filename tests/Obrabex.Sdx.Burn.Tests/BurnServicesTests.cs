@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using Obrabex.Sdx.Burn;
@@ -40,6 +41,23 @@ namespace Obrabex.Sdx.Burn.Tests
         }
     }
 
+    /// <summary>The client side of a burn, run as its own process by the test below: prints the progress it is called back with.</summary>
+    public static class BurnClientProcess
+    {
+        public static int Main(string[] args)
+        {
+            var client = BurnClientServices.Create();
+            var progress = new Progress();
+            client.Progress = progress;
+            var project = new SDXProject("LABEL");
+            project.AddFile(@"docs\a.txt", args[0]);
+            client.Start(new RecorderControlJob { Action = RecorderAction.Burn, Device = 1, Project = project, Verify = true });
+            Console.WriteLine(progress.Next("write"));
+            Console.WriteLine(progress.Next("verify"));
+            return 0;
+        }
+    }
+
     public class BurnServicesTests : IClassFixture<BurnServer>, IDisposable
     {
         readonly Progress _progress = new Progress();
@@ -65,12 +83,19 @@ namespace Obrabex.Sdx.Burn.Tests
         }
 
         [Fact]
-        public void BurnWritesAndVerifiesTheProjectOnTheDisc()
+        public void ABurnStartedFromAnotherProcessWritesAndVerifiesTheDiscAndReportsBack()
         {
             Assert.True(_client.Service.GetDiscInRecorder(1).Blank);
-            _client.Start(new RecorderControlJob { Action = RecorderAction.Burn, Device = 1, Project = Project(), Verify = true });
-            Assert.Equal("write False", _progress.Next("write"));
-            Assert.Equal("verify False", _progress.Next("verify"));
+            var start = new ProcessStartInfo("mono", "\"" + new Uri(typeof(BurnClientProcess).Assembly.CodeBase).LocalPath + "\" \"" + Path.Combine(_dir, "a.txt") + "\"")
+            { UseShellExecute = false, RedirectStandardOutput = true };
+            string output;
+            using (var client = Process.Start(start))
+            {
+                output = client.StandardOutput.ReadToEnd();
+                Assert.True(client.WaitForExit(30000));
+            }
+            Assert.True(output.Contains("write False"), output);
+            Assert.Contains("verify False", output);
             Assert.False(_client.Service.GetDiscInRecorder(1).Blank);
         }
 
