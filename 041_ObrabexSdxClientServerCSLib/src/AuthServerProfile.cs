@@ -303,7 +303,8 @@ namespace Obrabex.Sdx.ClientServer.CSLib
 
         private static object getRegistryValue(string valueName, object def)
         {
-            if (!Obrabex.Common.Crypto.CryptoFactory.IsWindows)
+            // Mono keeps the registry in its own file store, so the settings are read there too.
+            if (!Obrabex.Common.Crypto.CryptoFactory.IsWindows && !Obrabex.Common.Crypto.CryptoFactory.IsMono)
                 return def;
             string hive = (Obrabex.Common.Crypto.CryptoFactory.IsMono || (IntPtr.Size == 4)
                 ? "HKEY_LOCAL_MACHINE\\Software"

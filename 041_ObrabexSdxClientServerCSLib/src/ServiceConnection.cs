@@ -418,6 +418,18 @@ namespace Obrabex.Sdx.ClientServer.CSLib
         }
 
         /// <summary>
+        /// Asks the gateway for the status of an envelope (and its key once it is ready).
+        /// </summary>
+        public EnvelopeInfo GetEnvelopeInfo(byte[] envelopeData, byte[] containerKey)
+        {
+            return callService<CustomBinding_IGateway, EnvelopeInfo>(delegate(CustomBinding_IGateway proxy)
+                {
+                    return DebugInfo.Callback("IGateway.GetEnvelopeInfo",
+                        proxy.GetEnvelopeInfo(envelopeData, containerKey));
+                });
+        }
+
+        /// <summary>
         /// Sends a web reader link to the specified user.
         /// </summary>
         /// <param name="mid">Media Id of media for which a link needs to be sent.</param>
@@ -1328,7 +1340,7 @@ namespace Obrabex.Sdx.ClientServer.CSLib
                     // The hash becomes the serializer context key only when ExtraProtection is on
                     // and the proxy is not ReplyService. Reply calls always run with a null key.
                     using (new SecretSerializerXmlContext(
-                        ExtraProtection && typeof(I) != typeof(ReplyService) ? Secret.FromByteArray(sha.Hash, SecretProtection.ProtectedMemory).Protect() : null, true))
+                        ExtraProtection && typeof(I) != typeof(ReplyService) ? Secret.FromByteArray(sha.Hash).Protect() : null, true))
                     {
                         // A SAML assertion, when given, replaces the username/password header
                         // entirely. A null _username still falls back to "anonymous@user".

@@ -190,7 +190,9 @@ namespace Obrabex.Sdx.ClientServer.CSLib.cp.v1
         public MediaId Id { get; set; }
         /// <summary>The media key; sent on the wire as <see cref="xml_Key"/>.</summary>
         [XmlIgnore]
-        public Secret Key { get; set; }
+        public Secret Key { get => _key?.Secret; set => _key = value == null ? null : new SecretSerializerProtected(value); }
+        /// <summary>Holds the key so that it crosses remoting (the tray's IClientServices.AccessPackage) protected for the user.</summary>
+        private SecretSerializerProtected _key;
         [XmlElement("Key", DataType = "base64Binary")]
         public byte[] xml_Key
         {

@@ -55,6 +55,9 @@ namespace Obrabex.Sdx.ClientServer.CSLib.cp.v1 {
             }
         }
         
+        // Not carried across remoting (the tray's IUserSession.GetPolicy): Mono cannot serialize the type, and the getter
+        // parses it again from Data.
+        [System.NonSerialized]
         private System.Xml.XmlElement memberDOMField;
 
         /// <summary>The policy as XML: an inline element, else the parsed Data.</summary>
