@@ -40,17 +40,14 @@ namespace Obrabex.SystemTray
         /// <summary>Posts work to the tray's UI thread.</summary>
         public AsyncOperation AsyncOperation { get; private set; }
 
-        /// <summary>Shows the sign-in form on the UI thread and returns when it closes; any thread may call it.</summary>
+        /// <summary>Shows the sign-in form on the UI thread and returns when it closes (signed in or cancelled); any thread may call it.</summary>
         public void ShowLoginModal(string userId, IWin32Window parent)
         {
             AsyncOperation.SynchronizationContext.Send(
                 o =>
                 {
                     using (var form = new LoginForm(userId))
-                    {
-                        if (form.ShowDialog(parent) == DialogResult.OK && form.UserName.Length > 0)
-                            SessionManager.SignIn(form.UserName);
-                    }
+                        form.ShowDialog(parent);
                 },
                 null);
         }

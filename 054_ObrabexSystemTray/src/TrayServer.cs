@@ -6,6 +6,7 @@ using System.Runtime.Remoting;
 using System.Runtime.Remoting.Channels;
 using System.Runtime.Remoting.Channels.Ipc;
 using System.Runtime.Serialization.Formatters;
+using Obrabex.Sdx.ClientServer.CSLib;
 using Obrabex.Sdx.ClientServer.CSLib.cp.v1;
 using Obrabex.Sdx.Common;
 
@@ -14,7 +15,7 @@ namespace Obrabex.SystemTray
     /// <summary>Publishes the tray's remote objects at ipc://sdxtray_session&lt;N&gt;/*.rem for the Obrabex.Sdx.Common clients.</summary>
     internal class TrayServer
     {
-        private IpcServerChannel _channel;
+        private IpcChannel _channel;
         private readonly List<MarshalByRefObject> _published = new List<MarshalByRefObject>();
 
         public TrayApplication Application { get; private set; }
@@ -26,9 +27,10 @@ namespace Obrabex.SystemTray
                 { "portName", IpcHelper.GetSystemTrayIpcChannelName() },
                 { "name", "sdxtray" }
             };
-            // Clients hand in their callback objects by reference, which needs the full filter level.
+            // Clients hand in their callback objects by reference, which needs the full filter level; the channel
+            // also calls out, to the callbacks of the registered applications.
             var provider = new BinaryServerFormatterSinkProvider { TypeFilterLevel = TypeFilterLevel.Full };
-            _channel = new IpcServerChannel(props, provider);
+            _channel = new IpcChannel(props, new BinaryClientFormatterSinkProvider(), provider);
             // Mono cannot secure a channel and throws when asked to.
             ChannelServices.RegisterChannel(_channel, Type.GetType("Mono.Runtime") == null);
 
@@ -84,10 +86,10 @@ namespace Obrabex.SystemTray
             return SessionManager.Account;
         }
 
-        /// <summary>The sign-in stand-in fetches no client policies: null means the policy is not present.</summary>
+        /// <summary>The signed-in user's policy of that type from the last synchronisation; null when there is none.</summary>
         public EncodedPolicy GetPolicy(string policyType)
         {
-            return null;
+            return SessionManager.GetPolicy(policyType);
         }
     }
 
@@ -142,9 +144,15 @@ namespace Obrabex.SystemTray
             return Connection.AccessMediaEx(request);
         }
 
+        /// <summary>Asks the configured gateway (the server when none is set) as the signed-in user.</summary>
         public EnvelopeInfo Gateway_GetEnvelopeInfo(byte[] envelopeData, byte[] key)
         {
-            throw new NotSupportedException("The gateway service is not part of this build");
+            var account = SessionManager.Account;
+            var token = SessionManager.Token;
+            if (account == null || token == null)
+                throw new InvalidOperationException("No user is signed in to the tray");
+            using (var gateway = new Obrabex.Sdx.ClientServer.CSLib.ServiceConnection(AuthServerProfile.Current.GatewayServer, account.UserPrincipalName, token))
+                return gateway.GetEnvelopeInfo(envelopeData, key);
         }
 
         public PolicyNote[] GetPolicyNotes(MediaId mediaId, string[] policyNoteIds)

@@ -1,10 +1,16 @@
 using System;
-using System.Diagnostics;
+using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
+using System.Text;
 using System.Windows.Forms;
+using Obrabex.Common.Crypto;
+using Obrabex.Sdx.ClientServer.CommonData.ClientPolicies;
+using Obrabex.Sdx.ClientServer.CSLib;
 using Obrabex.Sdx.ClientServer.CSLib.cp.v1;
-using Obrabex.Sdx.Common;
+using Obrabex.Sdx.Container;
+using Obrabex.Sdx.Container.Details;
+using Obrabex.Sdx.Container.Streams;
 using Obrabex.Sdx.Project;
 using Obrabex.Sdx.Project.Container;
 using Obrabex.SystemTray;
@@ -30,19 +36,148 @@ public class TrayTests : IDisposable
         Directory.Delete(_dir, true);
     }
 
-    [Fact]
-    public void ClientsOfSdxCommonReachTheTraysSessionOverIpc()
+    /// <summary>Answers the tray's login form with a user name and password; a form left open (refused) is cancelled.</summary>
+    void AnswerLogin(string user, string password, string choice = null)
     {
-        var services = TrayServiceFactory.CreateService(false);
-        Assert.Equal(Process.GetCurrentProcess().Id, services.Application.ProcessId);
-        Assert.False(services.UserConnected);
-        Assert.Equal(ConnectionType.Offline, services.ConnectionType);
-        Assert.ThrowsAny<InvalidOperationException>(() => services.ServiceConnection.AccessPackage(new MediaAccessRequest()));
+        Message = null;
+        _tray.Answer = f =>
+        {
+            if (!(f is LoginForm))
+            {
+                TrayFixture.Click(f, choice);
+                return;
+            }
+            if (user != null)
+                f.Controls.Find("user", false).Single().Text = user;
+            f.Controls.Find("password", false).Single().Text = password;
+            TrayFixture.Click(f, "Sign in");
+            if (f.DialogResult == DialogResult.None)
+            {
+                Message = ((LoginForm)f).Message;
+                TrayFixture.Click(f, "Cancel");
+            }
+        };
+    }
 
-        SessionManager.SignIn("jo@example.org");
-        Assert.True(services.UserConnected);
-        Assert.Equal("jo@example.org", services.UserAccountInfo.DisplayName);
-        Assert.Null(services.ClassificationPolicy);
+    /// <summary>What the login form showed when it was left open.</summary>
+    string Message;
+
+    /// <summary>Signs in through the tray's login form; returns the message the form shows when it stays open.</summary>
+    string SignIn(string user, string password)
+    {
+        AnswerLogin(user, password);
+        SdxTrayApplicationContext.Current.ShowLoginModal(null, null);
+        return Message;
+    }
+
+    static string Next(BlockingCollection<string> lines)
+    {
+        string line;
+        return lines.TryTake(out line, 30000) ? line : "timeout";
+    }
+
+    [Fact]
+    public void ARegisteredApplicationHearsTheSignInAndTheSignOut()
+    {
+        var lines = new BlockingCollection<string>();
+        using (var client = TrayFixture.StartClient(lines, "events"))
+        {
+            Assert.Equal("ready", Next(lines));
+            SignIn("jo@example.org", "right");
+            Assert.Equal("login True jo@example.org", Next(lines));
+            SessionManager.SignOut();
+            Assert.Equal("login False jo@example.org", Next(lines));
+            client.StandardInput.Close();
+            Assert.True(client.WaitForExit(30000));
+        }
+    }
+
+    [Fact]
+    public void SignInWithTheRightPasswordFillsTheAccountAndServesThePolicies()
+    {
+        Assert.Null(SignIn("jo@example.org", "right"));
+        Assert.True(SessionManager.HasSession);
+        Assert.Equal("Jo Example", SessionManager.Account.DisplayName);
+        Assert.Equal(new[] { "Jo Example", "public,secret", "DEM policy True" }, TrayFixture.RunClient("policies"));
+    }
+
+    [Fact]
+    public void AWrongPasswordIsRefusedWithTheServersMessageAndLeavesTheTraySignedOut()
+    {
+        SignIn("jo@example.org", "right");
+        string message = SignIn("jo@example.org", "wrong");
+        Assert.False(SessionManager.HasSession);
+        Assert.Equal("Unknown username or password", message);
+    }
+
+    [Fact]
+    public void AnEmptyUserNameDoesNothing()
+    {
+        Assert.Equal("", SignIn(" ", "right"));
+        Assert.False(SessionManager.HasSession);
+    }
+
+    /// <summary>A package with a.txt = "hello", registered on the server by Al for the recipient; optionally in a gateway envelope.</summary>
+    string Package(string recipient, out Guid mediaId, bool envelope = false)
+    {
+        var key = Secret.FromRandomBytes(32);
+        var container = ContainerFactory.Create();
+        container.MediaLabel = "label";
+        mediaId = Guid.NewGuid();
+        container.SDXParameters = new SDXParameters { MediaId = mediaId, OrganizationId = Guid.NewGuid(), ServerName = "s" };
+        container.KeyRetrieval = new Keys(key);
+        container.Root.CreateFile("a.txt", true).AddStream(null, Encoding.UTF8.GetBytes("hello"), container.DefaultContentsAlgorithm);
+        var package = new MemoryStream();
+        container.Write(null, package, ContainerWriteOptions.Default);
+
+        // The server hands the key out packed: byte 0 names the algorithm, the rest is the media key.
+        var packed = new byte[33];
+        key.Copy().Unprotect().ToArray().CopyTo(packed, 1);
+        using (var sender = new ServiceConnection(_tray.Server.Url, "al@example.org", Secret.FromString("other")))
+            sender.Register(DEMType.Automatic, new MediaId { MediaGuid = mediaId }, new MediaProperties { RecipientList = new[] { new RecipientInfo(recipient, recipient) } }, Secret.FromByteArray(packed), null);
+
+        byte[] bytes = package.ToArray();
+        if (envelope)
+        {
+            var envelopeKey = Secret.FromRandomBytes(32);
+            var enveloped = new MemoryStream();
+            var processor = new StreamProcessor();
+            processor.Add(new EnvelopeEncryptFilter(new byte[] { 1, 2, 3 }, envelopeKey, EncryptionAlgorithmId.Aes256Cbc));
+            processor.Process(null, new MemoryStream(bytes), enveloped);
+            bytes = enveloped.ToArray();
+            File.WriteAllText(_tray.Envelopes, "AQID " + Convert.ToBase64String(envelopeKey.Copy().Unprotect().ToArray()) + "\n");
+        }
+        string file = Path.Combine(_dir, mediaId + ".switch");
+        File.WriteAllBytes(file, bytes);
+        return file;
+    }
+
+    class Keys : IKeyRetrieval
+    {
+        readonly Secret _key;
+        public Keys(Secret key) { _key = key; }
+        public Secret GetDataKey(IContainer c, KeyOperation o, EncryptionAlgorithmId a, IStreamInfo s) { return _key.Copy(); }
+        public Secret GetHeaderKey(IContainer c, KeyOperation o, EncryptionAlgorithmId a, TransactionHeader t) { return _key.Copy(); }
+    }
+
+    [Theory]
+    [InlineData("jo@example.org", "hello")]
+    [InlineData("someone@example.org", "AccessDeniedException RecipientNotAllowed: jo@example.org is not a recipient of this package")]
+    public void AClientOpensAPackageRegisteredForItsUserThroughTheTray(string recipient, string result)
+    {
+        SignIn("jo@example.org", "right");
+        Guid mediaId;
+        string file = Package(recipient, out mediaId);
+        Assert.Equal(new[] { result }, TrayFixture.RunClient("open", file, mediaId.ToString()));
+    }
+
+    [Fact]
+    public void AGatewayEnvelopeOpensOnceTheGatewayGivesItsStatus()
+    {
+        SignIn("jo@example.org", "right");
+        Guid mediaId;
+        string file = Package("jo@example.org", out mediaId, true);
+        Assert.Equal(new[] { "ConnectingToGateway", "hello" }, TrayFixture.RunClient("open", file, mediaId.ToString()));
     }
 
     [Theory]
@@ -50,17 +185,8 @@ public class TrayTests : IDisposable
     [InlineData("Sign in to Switch later", false)]
     public void SignInAsksThenShowsTheLoginForm(string choice, bool signedIn)
     {
-        _tray.Answer = f =>
-        {
-            if (f is LoginForm)
-            {
-                f.Controls.OfType<TextBox>().Single().Text = "jo@example.org";
-                TrayFixture.Click(f, "Sign in");
-            }
-            else
-                TrayFixture.Click(f, choice);
-        };
-        Assert.Equal(signedIn, ComUiHelper.SignInUser("jo", null, false));
+        AnswerLogin(null, "right", choice);
+        Assert.Equal(signedIn, ComUiHelper.SignInUser("jo@example.org", null, false));
         Assert.Equal(signedIn, SessionManager.HasSession);
     }
 
