@@ -37,7 +37,8 @@ namespace Obrabex.SystemTray
             // Whoever was signed in is signed out first, so that a refused sign-in leaves the tray signed out.
             SignOut();
             string token;
-            using (var credentials = new ServiceConnection(null, userName, Secret.FromString(password)))
+            using (var secretPassword = Secret.FromString(password))
+            using (var credentials = new ServiceConnection(null, userName, secretPassword))
                 token = credentials.GetToken(new TokenRequest { TokenType = "Full" });
 
             var secret = Secret.FromString(token);

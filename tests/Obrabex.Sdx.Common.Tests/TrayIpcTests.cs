@@ -19,7 +19,7 @@ public class TrayIpcTests
         public bool IsUserSignedIn() { return true; }
         public UserAccountInfo GetUserAccountInfo() { return new UserAccountInfo { DisplayName = "Jo" }; }
         public static string AskedPolicy;
-        // EncodedPolicy does not cross remoting under Mono (its XmlElement field), so no policy is held here.
+        // No policy is held here: the tray's own tests (054) serve real ones to a client in another process.
         public EncodedPolicy GetPolicy(string type) { AskedPolicy = type; return null; }
         public int ProcessId { get { return System.Diagnostics.Process.GetCurrentProcess().Id; } }
         public void RegisterApplication(RegisteredApp app) { Registered = app; }
