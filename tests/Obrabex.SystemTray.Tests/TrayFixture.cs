@@ -24,12 +24,13 @@ public sealed class TrayFixture : IDisposable
 
     /// <summary>
     /// Mono's registry is files: HKLM goes to a store of this run's own (MONO_REGISTRY_PATH, read at the first registry
-    /// use, so set as the test assembly loads).
+    /// use, so set as the test assembly loads; the client processes inherit it).
     /// </summary>
     [System.Runtime.CompilerServices.ModuleInitializer]
     internal static void UseOwnRegistry()
     {
-        Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Dir, "registry"));
+        if (Environment.GetEnvironmentVariable("MONO_REGISTRY_PATH") == null)
+            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Dir, "registry"));
     }
 
     public readonly StandInServer Server;
