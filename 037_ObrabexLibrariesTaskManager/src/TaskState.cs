@@ -15,7 +15,6 @@ namespace Obrabex.Libraries.TaskManager
         // Names the Outlook add-in's large-file tasks use.
         Stopping,
         Crashed,
-        Completed,
         Processing,
         Queued,
         Paused

@@ -78,6 +78,22 @@ public class TaskManagerTests
         Assert.Empty(manager.GetTasksInformation());
     }
 
+    [Fact]
+    public void FinishedTask_EndsComplete_AndLeavesTheManagerWhenItAsksTo()
+    {
+        var manager = new TaskManager(1);
+        var kept = new StopProbe();
+        var removed = new StopProbe { RemoveOnComplete = true };
+        manager.Add(kept);
+        manager.Add(removed);
+
+        manager.Start();
+        Assert.True(WaitFor(() => manager.Find(t => t.Id == removed.Id) == null && kept.State == TaskState.Complete));
+
+        Assert.Equal(kept.Id, Assert.Single(manager.GetTasksInformation()).Id);
+        manager.Stop();
+    }
+
     private sealed class StopProbe : BaseTask
     {
         public int Runs;

@@ -31,10 +31,10 @@ namespace Obrabex.Sdx.Office.Outlook.SecureMail.LargeFileTransfer
                     task.Description,
                     task.Progress?.Message ?? "TaskStatusUpload",
                     task.State == TaskState.Processing && task.Progress != null ? Math.Round(task.Progress.Percentage, 2) * 100 : 0,
-                    task.Progress?.Message == "TaskStatusFinalizing" || (task.Progress?.Message == null &&  task.State != TaskState.Completed),
+                    task.Progress?.Message == "TaskStatusFinalizing" || (task.Progress?.Message == null &&  task.State != TaskState.Complete),
                     task.State == TaskState.Paused,
                     task.State == TaskState.Failed || task.State == TaskState.Queued,
-                    task.State == TaskState.Completed || (task.State == TaskState.Processing && task.Progress?.Message == "TaskStatusUploadComplete"),
+                    task.State == TaskState.Complete || (task.State == TaskState.Processing && task.Progress?.Message == "TaskStatusUploadComplete"),
                     task.State == TaskState.Cancelled,
                     task.ErrorInfo?.Message);
             }

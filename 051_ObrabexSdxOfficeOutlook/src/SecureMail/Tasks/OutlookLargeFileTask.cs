@@ -87,7 +87,7 @@ namespace Obrabex.Sdx.Office.Outlook.SecureMail.Tasks
             {
                 session.Tasks().Cancel(Id);
                 Cleanup();
-                State = TaskState.Completed;
+                State = TaskState.Complete;
                 return;
             }
 
@@ -278,7 +278,7 @@ namespace Obrabex.Sdx.Office.Outlook.SecureMail.Tasks
                     session.Tasks().Cancel(Id);
 
                     Cleanup();
-                    State = TaskState.Completed;
+                    State = TaskState.Complete;
                 }
             }
             catch (Exception ex)
@@ -296,7 +296,7 @@ namespace Obrabex.Sdx.Office.Outlook.SecureMail.Tasks
             var session = ServiceLocator.GetInstance<IEsiSession>();
             try
             {
-                if (State == TaskState.Running || State == TaskState.Completed)
+                if (State == TaskState.Running || State == TaskState.Complete)
                 {
                     return false;
                 }
@@ -316,7 +316,7 @@ namespace Obrabex.Sdx.Office.Outlook.SecureMail.Tasks
                     return true;
                 }
 
-                return task.State == TaskState.Completed;
+                return task.State == TaskState.Complete;
             }
             catch (Exception)
             {
