@@ -275,7 +275,6 @@ public sealed class SendTests : IClassFixture<SendFixture>
         item.Subject = "Quarterly";
         item.Body = "figures";
         item.To = to;
-        item.PropertyAccessor.SetProperty("http://schemas.microsoft.com/mapi/proptag/0x1042001F", "");
         var c = _f.Container; return (SdxMailItemWrapper)new SdxMailItemWrapper(c.Resolve<IMediaInfoProvider>(), c.Resolve<IEsiSession>(), c.Resolve<IPolicyProvider>()).WithItem(item).WithLifetimeContext(c.Resolve<IMailLifetime>().CreateOutlookContext());
     }
 

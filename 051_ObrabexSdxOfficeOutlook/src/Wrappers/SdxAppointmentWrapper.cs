@@ -10,6 +10,7 @@ namespace Obrabex.Sdx.Office.Outlook.Wrappers
     using Microsoft.Office.Interop.Outlook;
     using Internal;
     using RiskBasedProtection.Contract;
+    using RiskBasedProtection.Ingestion.V2;
     using RiskBasedProtection.Messages;
     using SecureMail;
 
@@ -175,7 +176,7 @@ namespace Obrabex.Sdx.Office.Outlook.Wrappers
             var args = new MailItemChangeEvent
             {
                 ConversationIndex = _item.ConversationIndex,
-                InReplyTo = (string)_item.PropertyAccessor.GetProperty(@"http://schemas.microsoft.com/mapi/proptag/0x1042001F"),
+                InReplyTo = _item.PropertyAccessor.GetInReplyTo(),
                 EmailIdentifier = Id.ToString("N"),
                 Recipients = recipients?.ToArray(),
                 SendingFromAddress = _senderEmailAddress,

@@ -761,7 +761,7 @@ namespace Obrabex.Sdx.Office.Outlook.Wrappers
                 DefaultClassificationId = IsReply ? policy.DefaultReplyLabelId : policy.DefaultEmailLabelId,
                 ClassificationSensitivity = securityLabel?.Sensitivity ?? 0,
                 ConversationIndex = _item.ConversationIndex,
-                InReplyTo = (string)_item.PropertyAccessor.GetProperty("http://schemas.microsoft.com/mapi/proptag/0x1042001F"),
+                InReplyTo = _item.PropertyAccessor.GetInReplyTo(),
                 EmailIdentifier = Id.ToString("N"),
                 Recipients = recipientResult.Recipients?.ToArray(),
                 SendingFromAddress = GetAdd(),
