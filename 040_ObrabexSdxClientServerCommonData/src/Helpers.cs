@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using System.Xml;
 using System.Xml.Serialization;
@@ -302,7 +303,10 @@ namespace Obrabex.Sdx.ClientServer.CommonData.ClientPolicies
             }
         }
 
-        public static string ToString(Enum value) => value?.ToString();
+        /// <summary>The value's XML name: where a value has several names, the one without [XmlIgnore] (its aliases are not written).</summary>
+        public static string ToString(Enum value) =>
+            value?.GetType().GetFields(BindingFlags.Public | BindingFlags.Static)
+                .FirstOrDefault(f => Equals(f.GetValue(null), value) && !f.IsDefined(typeof(XmlIgnoreAttribute), false))?.Name ?? value?.ToString();
     }
 }
 

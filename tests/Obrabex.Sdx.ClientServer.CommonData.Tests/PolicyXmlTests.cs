@@ -31,6 +31,30 @@ namespace Obrabex.Sdx.ClientServer.CommonData.Tests
         }
 
         [Fact]
+        public void DemType_AnAliasIsItsMechanismsValue_WrittenAndReadUnderTheWireName()
+        {
+            var policy = DemSelectionTests.Policy();
+            policy.Mechanisms.Clear();
+            foreach (var type in new[] { DEMType.AttachmentOverEmail, DEMType.PlainTextEmailPackage, DEMType.LftPlainText, DEMType.Lft, DEMType.WebUploadCompress, DEMType.SwitchPrivate, DEMType.FilesCompress, DEMType.FilesNoCompress })
+                policy.Mechanisms.Add(new DataExchangeMechanism { Id = type.ToString(), Type = type });
+            policy.Rules[0].TypeMatchNot = DEMType.LargeFileTransfer;
+            policy.Texts.Add(new DEMText { TextId = "@EmailAttachment", Text = "attached" });
+
+            var xml = Encoding.UTF8.GetString(policy.Serialize());
+            var copy = Policy.Deserialize<DEMPolicy>(policy.Serialize());
+
+            Assert.Equal(new[] { "EmailAttachment", "EmailPlainText", "EmailPlainText", "ServerUpload", "ServerUpload", "EmailBody", "FileContainer", "FilesNoCompress", "EmailPlainText", "ServerUpload" },
+                XDocument.Parse(xml).Descendants().Where(e => e.Name.LocalName.StartsWith("Type")).Select(e => e.Value));
+
+            Assert.Equal(DEMType.ServerUpload, copy.Rules.Single().TypeMatchNot);
+            Assert.True(new[] { DEMType.EmailAttachment, DEMType.EmailPlainText, DEMType.EmailPlainText, DEMType.ServerUpload, DEMType.ServerUpload, DEMType.EmailBody, DEMType.FileContainer, DEMType.FilesNoCompress }
+                .SequenceEqual(copy.Mechanisms.Select(m => m.Type)));
+            Assert.Equal(DEMType.EmailPlainText, copy.Rules.Single().TypeMatch);
+            Assert.Equal("attached", copy.GetDEMText(DEMType.AttachmentOverEmail, null, null).Text);
+            Assert.Equal(DEMType.EmailBody, copy.Mechanisms[5].DeepCopy().Type);
+        }
+
+        [Fact]
         public void ReferenceDoc_ReadsRulesWrittenWithoutNamespaces()
         {
             var doc = XDocument.Parse(@"<Policy><Parameters><level>high</level></Parameters>

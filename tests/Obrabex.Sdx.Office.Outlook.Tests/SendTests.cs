@@ -223,18 +223,21 @@ public sealed class SendFixture : IDisposable
             case "Synchronize":
                 var labels = new ClassificationPolicy { DefaultEmailLabelId = "secret", Labels = new List<SecurityLabel> { new SecurityLabel { Id = "secret", Name = "Secret", ShowInEmailClient = true } } };
                 return SoapServer.Result(op, $"<Version><AccountVersion>a1</AccountVersion></Version><TimeStampUtc>{DateTime.UtcNow:o}</TimeStampUtc>" +
-                       $"<RefreshAfterUtc>{DateTime.UtcNow.AddHours(1):o}</RefreshAfterUtc><NewPolicies>{Encoded("c1", labels)}{Encoded("d1", Dem())}{Encoded("t1", new ThreatProtection())}</NewPolicies>" +
+                       $"<RefreshAfterUtc>{DateTime.UtcNow.AddHours(1):o}</RefreshAfterUtc><NewPolicies>{Encoded("c1", labels)}{Encoded("d1", DemPolicy ?? Dem())}{Encoded("t1", new ThreatProtection())}</NewPolicies>" +
                        $"<MustChangePassword>false</MustChangePassword><AccountInformation><DisplayName>Alice</DisplayName><UserPrincipalName>{Upn}</UserPrincipalName></AccountInformation>");
             default: return SoapServer.Fault("InternalError", "no");
         }
     }
 
+    /// <summary>The DEM policy the server sends when a test sets one (then Policies().Synchronise()); Dem() otherwise.</summary>
+    public static DEMPolicy DemPolicy;
+
     /// <summary>One email-attachment mechanism and no rule that asks the user: the selection needs no prompt.</summary>
     private static DEMPolicy Dem()
     {
         var dem = new DEMPolicy();
-        dem.Mechanisms.Add(new DataExchangeMechanism { Id = "att", Type = DEMType.AttachmentOverEmail, Configuration = new Email_DEMConfiguration() });
-        dem.Texts.Add(new DEMText { TextId = "@AttachmentOverEmail", SubjectTemplate = "[[DESCRIPTION]]", Text = "Open [[MEDIALABEL]].", TextHtml = "<p>Open [[MEDIALABEL]].</p>" });
+        dem.Mechanisms.Add(new DataExchangeMechanism { Id = "att", Type = DEMType.EmailAttachment, Configuration = new Email_DEMConfiguration() });
+        dem.Texts.Add(new DEMText { TextId = "@EmailAttachment", SubjectTemplate = "[[DESCRIPTION]]", Text = "Open [[MEDIALABEL]].", TextHtml = "<p>Open [[MEDIALABEL]].</p>" });
         return dem;
     }
 

@@ -10,7 +10,8 @@ namespace Obrabex.Sdx.ClientServer.CommonData.ClientPolicies
 {
     /// <summary>
     /// Digital envelope type (joined from the SOAP proxy's copy; wire values 0-10 unchanged).
-    /// None is the same value as Unknown: both mean "no type".
+    /// Each mechanism is one value: the SOAP proxy's name is written and read on the wire, and the other names
+    /// the parts use for the same mechanism are [XmlIgnore] aliases of it (None is Unknown: both mean "no type").
     /// </summary>
     [Serializable]
     [XmlType(Namespace = "http://sdx.obrabex.com/namespace/clientpolicies/1")]
@@ -20,38 +21,44 @@ namespace Obrabex.Sdx.ClientServer.CommonData.ClientPolicies
         [XmlIgnore] None = 0,
         PlainTextCD = 1,
         EncryptedCD = 2,
+        // File_DEMConfiguration; 053 packages it with FilePackager (compressed, unlike FilesNoCompress).
         FileContainer = 3,
+        [XmlIgnore] FilesCompress = 3,
         ServerUploadLocal = 4,
+        // Email_DEMConfiguration; EmailAttachmentPackager (036 as AttachmentOverEmail); 051's size check and the gateway as WithAttachment/AttachmentOnly.
         EmailAttachment = 5,
+        [XmlIgnore] AttachmentOverEmail = 5,
+        [XmlIgnore] WithAttachment = 5,
+        [XmlIgnore] AttachmentOnly = 5,
+        // EmailPlainText_DEMConfiguration; PlainTextEmailPackager (036 as PlainText, 053 as PlainTextEmailPackage);
+        // 051's plain-text route as LftPlainText, its gateway plain-text completor as EmailEncryption.
         EmailPlainText = 6,
+        [XmlIgnore] PlainText = 6,
+        [XmlIgnore] PlainTextEmailPackage = 6,
+        [XmlIgnore] LftPlainText = 6,
+        [XmlIgnore] EmailEncryption = 6,
+        // ServerUpload_DEMConfiguration; UploadPackager (053 as WebUploadCompress); 051's large file transfer route as LargeFileTransfer/Lft.
         ServerUpload = 7,
+        [XmlIgnore] WebUploadCompress = 7,
+        [XmlIgnore] LargeFileTransfer = 7,
+        [XmlIgnore] Lft = 7,
+        // EmailBody_DEMConfiguration; 036's email body package as SwitchPrivate; 051's size check and the gateway as Standard/BodyAndAttachment.
         EmailBody = 8,
+        [XmlIgnore] SwitchPrivate = 8,
+        [XmlIgnore] Standard = 8,
+        [XmlIgnore] BodyAndAttachment = 8,
         Workspace = 9,
         Transfer = 10,
         CaseManagement = 11,
         Automatic = 12,
-        WebUploadCompress = 13,
-        LargeFileTransfer = 14,
-        Lft = 15,
-        LftPlainText = 16,
-        Standard = 17,
-        WithAttachment = 18,
         SendOnly = 19,
         OutlookPreview = 20,
         Unavailable = 21,
         ComputerNamespace = 22,
-        AttachmentOnly = 23,
-        AttachmentOverEmail = 24,
-        BodyAndAttachment = 25,
         ClientExtraction = 26,
         DEMPreset = 27,
-        EmailEncryption = 28,
         FTPClientCompress = 29,
-        FilesCompress = 30,
         FilesNoCompress = 31,
-        PlainText = 32,
-        PlainTextEmailPackage = 33,
-        SwitchPrivate = 34,
     }
 
     /// <summary>Actions of a DEM rule; SetDescription/SetTooltip sit on 0x40/0x80 (see DEMRule.ToString).</summary>

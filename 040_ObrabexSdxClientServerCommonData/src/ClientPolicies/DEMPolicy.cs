@@ -182,7 +182,7 @@ namespace Obrabex.Sdx.ClientServer.CommonData.ClientPolicies
       // "@Type", then the empty id.
       var idsToMatch = new[] {
                                (demTextId + '/' + securityLabelId), demTextId,
-                               "@" + demType.ToString() + '/' + securityLabelId, "@" + demType.ToString(),
+                               "@" + XmlConversionHelper.ToString(demType) + '/' + securityLabelId, "@" + XmlConversionHelper.ToString(demType),
                                String.Empty
                              };
       foreach ( var idToMatch in idsToMatch )
