@@ -290,10 +290,10 @@ namespace OutlookStandIn
         public bool Submitted { get; private set; }
         public bool UnRead { get; set; }
 
-        /// <summary>Setting the HTML body makes the item an HTML mail.</summary>
+        /// <summary>Setting the HTML body makes the item an HTML mail; until then, as in Outlook, it is the text body rendered as an HTML page.</summary>
         public string HTMLBody
         {
-            get => _htmlBody;
+            get => _htmlBody ?? "<html><body>" + System.Net.WebUtility.HtmlEncode(Body ?? "") + "</body></html>";
             set
             {
                 _htmlBody = value;

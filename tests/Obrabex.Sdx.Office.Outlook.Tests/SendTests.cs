@@ -224,7 +224,7 @@ public sealed class SendFixture : IDisposable
                 var labels = new ClassificationPolicy { DefaultEmailLabelId = "secret", Labels = new List<SecurityLabel> { new SecurityLabel { Id = "secret", Name = "Secret", ShowInEmailClient = true } } };
                 return SoapServer.Result(op, $"<Version><AccountVersion>a1</AccountVersion></Version><TimeStampUtc>{DateTime.UtcNow:o}</TimeStampUtc>" +
                        $"<RefreshAfterUtc>{DateTime.UtcNow.AddHours(1):o}</RefreshAfterUtc><NewPolicies>{Encoded("c1", labels)}{Encoded("d1", DemPolicy ?? Dem())}{Encoded("t1", new ThreatProtection())}</NewPolicies>" +
-                       $"<MustChangePassword>false</MustChangePassword><AccountInformation><DisplayName>Alice</DisplayName><UserPrincipalName>{Upn}</UserPrincipalName></AccountInformation>");
+                       $"<MustChangePassword>false</MustChangePassword><AccountInformation xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xsi:type=\"UserRegistrationInfo\"><DisplayName>Alice</DisplayName><UserPrincipalName>{Upn}</UserPrincipalName></AccountInformation>");
             default: return SoapServer.Fault("InternalError", "no");
         }
     }
