@@ -59,10 +59,9 @@ namespace Obrabex.Libraries.Ingestion
 
                 DateTime now = DateTime.Now;
                 now = now.ToUniversalTime();
-                // The cast truncates, so a cursor with a time of day counts the part-day as not
-                // elapsed. Example: now.Date 4 June minus 2 June 15:00 is 1.375 days, which
-                // becomes 1.
-                daysRange = (int) (now.Date - lastSoughtEmailDate).TotalDays;
+                // Whole days from the cursor's day, so every day after it is planned. Example:
+                // now.Date 4 June and a cursor of 2 June 15:00 give 2 days: 4 and 3 June.
+                daysRange = (int) (now.Date - lastSoughtEmailDate.Date).TotalDays;
 
                 // When the cursor is today, the last email's exact timestamp is kept if it was
                 // sent today, so the day is resumed from that time rather than from midnight.

@@ -2,6 +2,7 @@ namespace Obrabex.Libraries.Ingestion
 {
     using Contract;
     using Models;
+    using Obrabex.Libraries.IngestionLibrary.Models;
     using System;
     using System.Collections.Generic;
     using System.Linq;
@@ -72,7 +73,7 @@ namespace Obrabex.Libraries.Ingestion
             return _stateFileProcessor.ReadFromFile().Emails.Any(x => x.MessageId == id && x.Completed);
         }
 
-        public void MarkCompleted(DateTime date)
+        public void MarkCompleted(DateTime date, IEnumerable<IngestableMail> sent)
         {
             ProcessingState state = _stateFileProcessor.ReadFromFile();
 
@@ -80,6 +81,8 @@ namespace Obrabex.Libraries.Ingestion
             {
                 process.Completed = true;
             }
+
+            state.Emails = state.Emails.Concat(sent.Select(m => new IngestedEmail { MessageId = m.MessageId, SentUtc = m.SentUtc, Completed = true })).ToList();
 
             _stateFileProcessor.WriteToFile(state);
         }

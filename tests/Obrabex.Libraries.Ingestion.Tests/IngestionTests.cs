@@ -15,6 +15,7 @@ using Obrabex.Libraries.Ingestion.Contract;
 using Obrabex.Libraries.Ingestion.Logging;
 using Obrabex.Libraries.Ingestion.Models;
 using Obrabex.Libraries.Ingestion.V2;
+using IngestionLibrary = Obrabex.Libraries.IngestionLibrary.Models;
 using Xunit;
 
 public sealed class IngestionTests : IDisposable
@@ -64,15 +65,32 @@ public sealed class IngestionTests : IDisposable
     }
 
     [Fact]
-    public void MarkCompleted_LeavesTheDayOutOfTheNextPlan()
+    public void MarkCompleted_LeavesTheDayOutOfTheNextPlan_AndTodayResumesAfterTheLastMailSent()
     {
         var processor = new StateProcessor(Files());
-        DateTime yesterday = processor.ProcessingTimes().ElementAt(1);
+        List<DateTime> first = processor.ProcessingTimes().ToList();
+        DateTime sent = DateTime.UtcNow.AddMinutes(-1);
 
-        processor.MarkCompleted(yesterday);
+        processor.MarkCompleted(first[1], new IngestionLibrary.IngestableMail[0]);
+        processor.MarkCompleted(first[0], new[] { new IngestionLibrary.IngestedMail(null, "m1", null, sent, null, null, null, false, null, null, null, null, null) });
 
-        Assert.DoesNotContain(processor.ProcessingTimes(), d => d.Date == yesterday);
-        Assert.Equal(364, processor.ProcessingTimes().Count());
+        List<DateTime> next = processor.ProcessingTimes().ToList();
+        Assert.DoesNotContain(next, d => d.Date == first[1]);
+        Assert.Equal(sent, next.Single(d => d.Date == first[0]));
+        Assert.True(processor.HasBeenIngested("m1"));
+    }
+
+    [Fact]
+    public void ProcessingTimes_PlansEveryDayAfterTheLastMailSentOnAnEarlierDay()
+    {
+        DateTime sent = DateTime.UtcNow.Date.AddDays(-2).AddHours(15);
+        Files().WriteToFile(new ProcessingState
+        {
+            IngestionProcesses = new List<IngestionProcess> { new IngestionProcess { Date = sent.Date, Completed = true } },
+            Emails = new List<IngestedEmail> { new IngestedEmail { MessageId = "m1", SentUtc = sent, Completed = true } }
+        });
+
+        Assert.Equal(new[] { DateTime.UtcNow.Date, DateTime.UtcNow.Date.AddDays(-1) }, new StateProcessor(Files()).ProcessingTimes());
     }
 
     [Theory]

@@ -182,19 +182,48 @@ public sealed class RbpTests : IDisposable
         }
     }
 
-    /// <summary>An Outlook session online, whose Sent Mail holds one mail from Ann to Bob received at the given time.</summary>
-    private static Application SentMail(DateTime receivedTime)
+    // Two passes on one day: today's mail is sent once, and a mail that reaches Sent Mail after the first pass goes with the second.
+    [Fact]
+    public void IngestionV1_ASecondPassTodaySendsOnlyTheMailSentSinceTheFirst()
     {
-        var app = new Application("16.0");
+        _server.Routes["PUT messages"] = c => (200, "{\"insertedCount\":1}");
+        var sent = DateTime.Now.AddMinutes(-3);
+        sent = sent.AddTicks(-(sent.Ticks % TimeSpan.TicksPerSecond)); // Outlook gives whole seconds
+        var app = SentMail(sent);
+        using (var container = Build(b => b.RegisterType<RbpService>().As<Obrabex.Sdx.Office.Outlook.RiskBasedProtection.Contract.IRbpService>()))
+        {
+            var settings = V1Settings(container);
+            try
+            {
+                var runner = IngestionRunnerFactory.Create(app.Session, settings, new AutofacServiceLocator(container)).Value;
+
+                Assert.True(runner.Execute().Join(60000));
+                SentMail(sent.AddMinutes(1), app, "<m2@x>");
+                Assert.True(runner.Execute().Join(60000));
+
+                Assert.Equal(new[] { "<m1@x>", "<m2@x>" }, _server.Where("PUT messages").SelectMany(r => JArray.Parse(r.Body)).Select(m => (string)m["messageId"]));
+            }
+            finally
+            {
+                Delete(settings);
+            }
+        }
+    }
+
+    /// <summary>An Outlook session online (a new one unless given), whose Sent Mail gets a mail from Ann to Bob sent and received at the given time.</summary>
+    private static Application SentMail(DateTime receivedTime, Application app = null, string messageId = "<m1@x>")
+    {
+        app = app ?? new Application("16.0");
         app.Session.ExchangeConnectionMode = OlExchangeConnectionMode.olOnline;
         var mail = (MailItem)app.CreateItem(OlItemType.olMailItem);
         mail.Subject = "Hi";
         mail.To = "bob@y";
         mail.Sender = new OutlookStandIn.AddressEntry("Ann", "ann@x", "SMTP");
         mail.ConversationIndex = new string('A', 44) + "0102030405";
-        mail.PropertyAccessor.SetProperty("http://schemas.microsoft.com/mapi/proptag/0x1035001E", "<m1@x>");
+        mail.PropertyAccessor.SetProperty("http://schemas.microsoft.com/mapi/proptag/0x1035001E", messageId);
         mail.Send();
         mail.ReceivedTime = receivedTime;
+        typeof(MailItem).GetProperty(nameof(MailItem.SentOn)).SetValue(mail, receivedTime);
         var rdo = new RDOMail { EntryID = mail.EntryID };
         rdo.Recipients.Add(new RDORecipient { Name = "Bob", SMTPAddress = "bob@y", Type = 1 });
         new RDOSession().AddMessage(rdo);

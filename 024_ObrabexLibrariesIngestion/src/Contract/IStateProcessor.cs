@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Obrabex.Libraries.IngestionLibrary.Models;
 
 namespace Obrabex.Libraries.Ingestion.Contract
 {
@@ -20,8 +21,9 @@ namespace Obrabex.Libraries.Ingestion.Contract
         bool HasBeenIngested(string id);
 
         /// <summary>
-        /// Marks the planned day of this date done, so that later plans leave it out
+        /// Marks the planned day of this date done and records the mails sent for it, so that later
+        /// plans leave the day out and resume today after the last mail sent
         /// </summary>
-        void MarkCompleted(DateTime date);
+        void MarkCompleted(DateTime date, IEnumerable<IngestableMail> sent);
     }
 }

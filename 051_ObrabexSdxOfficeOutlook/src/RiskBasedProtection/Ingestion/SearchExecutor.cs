@@ -91,7 +91,8 @@ namespace Obrabex.Sdx.Office.Outlook.RiskBasedProtection.Ingestion
 			_tracer.Trace(AddinEventIds.AfterIngestionRead, ingestMails.Count);
 			_tracer.Trace(AddinEventIds.PriorToIngestionSend);
 			// Every processor receives the same list, including any FailedMail entries added
-			// during the read. The day is marked done only when every send succeeded.
+			// during the read. The day is marked done, and the mails sent recorded (today's next
+			// search starts after the last), only when every send succeeded.
 			var sent = true;
 			foreach (var processor in processors)
 			{
@@ -100,7 +101,7 @@ namespace Obrabex.Sdx.Office.Outlook.RiskBasedProtection.Ingestion
 			_tracer.Trace(AddinEventIds.AfterIngestionSend, ingestMails.Count);
 			if (sent)
 			{
-				_dateProcessor.MarkCompleted(startDate);
+				_dateProcessor.MarkCompleted(startDate, ingestMails.OfType<IngestedMail>());
 			}
 			// Signalled only after all processors have finished, because SendToServer blocks on
 			// each send.
