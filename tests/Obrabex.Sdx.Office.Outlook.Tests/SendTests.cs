@@ -1,198 +1,55 @@
 using Obrabex.Sdx.ClientServer.CSLib.Tests;
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
-using System.Text;
-using System.Text.RegularExpressions;
 using System.Threading;
 using Autofac;
-using GalaSoft.MvvmLight.Messaging;
-using MediatR;
-using Microsoft.Win32;
-using Obrabex.Libraries.ProtectCore.ComponentExtensions;
 using Obrabex.Libraries.MachineEnvironments;
-using Obrabex.Sdx.Office.Outlook.Faults;
 using Registry = Microsoft.Win32.Registry;
 using Obrabex.Common.Crypto;
-using Obrabex.Common.Diagnostics;
-using Obrabex.ControlLibraries.Authentication.Extensions.DependencyInjection;
 using Obrabex.ControlLibraries.Authentication.Services.Token;
-using Obrabex.ControlLibraries.DynamicTextControl.Extensions.DependencyInjection;
-using Obrabex.ControlLibraries.UserDialogs.Factories;
-using Obrabex.libraries.OutlookDeveloperFramework.Extensions.DependencyInjection;
-using Obrabex.Libraries.Configuration.Extensions.DependencyInjection;
 using Obrabex.Libraries.Configuration.PolicySettings;
-using Obrabex.Libraries.Core.Extensions.DependencyInjection;
-using Obrabex.Libraries.DemProcessor.Extensions.DependencyInjection;
-using Obrabex.Libraries.Diagnostics.Extensions.DependencyInjection;
-using Obrabex.Libraries.Diagnostics.Logging;
-using Obrabex.Libraries.FileOperations.Extensions.DependencyInjection;
-using Obrabex.Libraries.MachineEnvironments.Extensions.DependencyInjection;
-using Obrabex.Libraries.ProtectionAbstraction.Extensions.DependencyInjection;
-using Obrabex.Libraries.Registrar.Extensions.DependencyInjection;
-using Obrabex.Libraries.ServiceConnections.Extensions.DependencyInjection;
 using Obrabex.Libraries.SessionManagement;
-using Obrabex.Libraries.SessionManagement.Extensions.DependencyInjection;
 using Obrabex.Libraries.SwitchPackager.Attributes;
-using Obrabex.Libraries.SwitchPackager.Completors;
-using Obrabex.Libraries.SwitchPackager.Completors.States;
-using Obrabex.Libraries.SwitchPackager.Diagnostics;
-using Obrabex.Libraries.SwitchPackager.Extensions.DependencyInjection;
 using Obrabex.Libraries.SwitchPackager.Pipelines;
-using Obrabex.Libraries.SwitchPackager.Pipelines.Validators;
 using Obrabex.Libraries.TaskManager;
 using Obrabex.Sdx.ClientServer.CommonData;
 using Obrabex.Sdx.ClientServer.CommonData.ClientPolicies;
-using Obrabex.Sdx.Office.Outlook.Diagnostics;
-using Obrabex.Sdx.Office.Outlook.Dialogs;
-using Obrabex.Sdx.Office.Outlook.Extensions.DependencyInjection;
 using Obrabex.Sdx.Office.Outlook.Internal;
 using Obrabex.Sdx.Office.Outlook.Internal.Interfaces;
 using Obrabex.Sdx.Office.Outlook.Pipeline;
 using Obrabex.Sdx.Office.Outlook.Pipeline.Context;
-using Obrabex.Sdx.Office.Outlook.Pipeline.Context.Validators;
-using Obrabex.Sdx.Office.Outlook.Pipeline.Enricher;
-using Obrabex.Sdx.Office.Outlook.Pipeline.Operations;
-using Obrabex.Sdx.Office.Outlook.Pipeline.Operations.PostDlp;
-using Obrabex.Sdx.Office.Outlook.Pipeline.Operations.PreDlp;
-using Obrabex.Sdx.Office.Outlook.Pipeline.Operations.Validators;
-using Obrabex.Sdx.Office.Outlook.Pipeline.Queues.Factories;
-using Obrabex.Sdx.Office.Outlook.SecureMail;
 using Obrabex.Sdx.Office.Outlook.SecureMail.Dem;
 using Obrabex.Sdx.Office.Outlook.SecureMail.Interfaces;
-using Obrabex.Sdx.Office.Outlook.SecureMail.Mediator;
 using Obrabex.Sdx.Office.Outlook.SecureMail.Mediator.Listeners;
 using Obrabex.Sdx.Office.Outlook.Wrappers;
 using OutlookStandIn;
-using Obrabex.Libraries.SwitchPackager.Pipelines.Senders;
 using Xunit;
-using MediatR.Pipeline;
 using Obrabex.Libraries.Core.Functional;
 using DemInfo = Obrabex.Sdx.Office.Outlook.DataContracts.DemInfo;
-using Obrabex.Libraries.SessionRequirements;
-using Obrabex.Sdx.Office.Outlook.Pipeline.Operations.DlpOperations;
-using Obrabex.Sdx.Office.Outlook.RiskBasedProtection.DLExpansion;
-using Obrabex.Sdx.Office.Outlook.RiskBasedProtection.DLExpansion.Internals;
-using Obrabex.Sdx.Office.Outlook.RiskBasedProtection.Stores;
-using Obrabex.Sdx.Office.Outlook.Send.Abstractions;
-using Obrabex.Sdx.Office.Outlook.SecureMail.Mediator.Emitters.DialogEmitters;
-using Obrabex.Sdx.Office.Outlook.SecureMail.Mediator.Emitters.ProviderEmitters;
-using Obrabex.Sdx.Office.Outlook.SecureMail.Mediator.Factories;
-using Obrabex.Sdx.Office.Outlook.SecureMail.Mediator.Listeners.ClientListeners;
-using Obrabex.Sdx.Office.Outlook.SecureMail.Mediator.Messages.Dlp;
-using Obrabex.Sdx.Office.Outlook.SecureMail.Mediator.Pipeline;
 
-/// <summary>The libraries the send joins, built as the add-in builds them (without the scans Mono cannot load),
-/// the add-in's own send classes registered as it registers them, and a session signed in against a SOAP listener on 127.0.0.1.</summary>
+/// <summary>The add-in's container as its start builds it (<see cref="StartFixture"/>), its session signed in against a SOAP listener on 127.0.0.1,
+/// and what the send tests share: a new mail, its send, the server's DEM policy.</summary>
 public sealed class SendFixture : IDisposable
 {
     private const string Upn = "alice@example.com";
     private readonly string _home = Path.Combine(Path.GetTempPath(), "outlook-send-" + Guid.NewGuid().ToString("N"));
     private readonly SoapServer _server = new SoapServer((op, request) => Answer(op));
-    public readonly IContainer Container;
+    private readonly StartFixture _start;
+    public readonly Application Outlook;
 
-    public SendFixture()
+    public SendFixture(AddInFixture addIn)
     {
+        Outlook = (Application)addIn.AddIn.Application;
         Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(_home, "local"));
         Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(_home, "roaming"));
-        var b = new ContainerBuilder();
-        b.AddCore().AddDiagnostics().AddConfiguration().AddMachineEnvironments().AddRegistrar().AddSessionManagement().AddServiceConnections()
-            .AddProtectionAbstraction().AddSwitchPackager().AddDemProcessor().AddFileOperations().AddDynamicTextControl().AddAuthentication()
-            .AddOutlookDeveloperFramework();
-        b.Register(c => c.Resolve<ITraceFactory>().Create<AddinEventIds>("Sdx.Client.Outlook")).As<ITraceSource<AddinEventIds>>().SingleInstance();
-        b.Register<ServiceFactory>(c => { var ctx = c.Resolve<IComponentContext>(); return t => ctx.Resolve(t); });
-        b.RegisterType<Mediator>().As<IMediator>().SingleInstance();
-        b.RegisterType<Messenger>().As<IMessenger>().SingleInstance();
-        b.RegisterType<DialogLifetimeController>().As<IDialogLifetimeController>().SingleInstance();
-        b.RegisterType<DisplayHandlerContainer>().As<IDisplayHandlerContainer>().SingleInstance();
-        b.RegisterType<InformationControlDataBuilder>().As<IInformationControlDataBuilder>();
-        b.RegisterType<FaultDescriptionArgumentsProvider>().As<IFaultDescriptionArgumentsProvider>();
-        b.RegisterType<DialogMessageCoordinator>().As<IDialogMessageCoordinator>().SingleInstance();
-        b.RegisterType<MarshalObject>().As<IMarshalObject>();
-        b.RegisterType<StandaloneMediaInfoProvider>().As<IMediaInfoProvider>().SingleInstance();
-        b.RegisterType<PolicyProvider>().As<IPolicyProvider>().SingleInstance();
-        b.RegisterType<DemEngineLoader>().As<IDemEngineLoader>().SingleInstance();
-        b.RegisterType<TimedEngineLoader>().As<IEngineLoader>().SingleInstance();
-        b.RegisterType<SdxItemWrapperFactory>().As<ISdxItemWrapperFactory>().SingleInstance();
-        b.RegisterType<MailLifetime>().As<IMailLifetime>().SingleInstance();
-        b.RegisterType<EmptyMailComposeEvents>().As<IMailComposeEvents>().SingleInstance();
-        b.RegisterType<ContextValidator>().As<IContextValidator>();
-        b.RegisterType<ValidateStopDoubleEncryption>().Named<ISendValidator>("1");
-        b.RegisterType<ValidateUserSignedInWithBackingFiles>().Named<ISendValidator>("2");
-        b.RegisterType<ValidateInlineResponseWithBackingFiles>().Named<ISendValidator>("3");
-        b.RegisterType<ConfirmSendValidatorWithMissingFiles>().Named<ISendValidator>("4");
-        b.RegisterType<ConfirmSendValidatorWithUnsafeAttachments>().Named<ISendValidator>("5");
-        b.RegisterType<ValidateSwitchDisabledForItem>().Named<ISendValidator>("6");
-        b.RegisterType<ValidateLoggedOffCanSendAnonymously>().Named<ISendValidator>("7");
-        b.RegisterType<ConfirmUserIsSignedIn>().Named<ISendValidator>("8");
-        b.RegisterType<ValidateSwitchIdEnabledCheck>().Named<ISendValidator>("9");
-        b.RegisterType<ConfirmSendWithSwitchIdMismatch>().Named<ISendValidator>("10");
-        b.Register(c => Enumerable.Range(1, 10).Aggregate(new SendValidators(), (v, i) => { v.WithValidator(c.ResolveNamed<ISendValidator>(i.ToString())); return v; }))
-            .As<ISendValidators>().SingleInstance();
-        // The client-handled route: the DLP coordinators and their mediator handlers, the DEM prompts' emitters, the expansion cache, the packager's services.
-        b.RegisterType<DlpBackgroundCoordinator>().Named<IDlpMessageCoordinator>("DlpBackgroundCoordinator").SingleInstance();
-        b.Register(c => new PromptFreeCoordinator(c.ResolveNamed<IDlpMessageCoordinator>("DlpBackgroundCoordinator"))).Named<IDlpMessageCoordinator>("DlpGuiCoordinator").SingleInstance();
-        b.RegisterTypes(typeof(ClientDlpStartReceiver), typeof(ClientCompletionReceiver)).AsClosedTypesOf(typeof(IRequestHandler<,>));
-        foreach (var behavior in new[] { typeof(RequestPostProcessorBehavior<,>), typeof(RequestPreProcessorBehavior<,>), typeof(RequestExceptionActionProcessorBehavior<,>), typeof(RequestExceptionProcessorBehavior<,>) })
-            b.RegisterGeneric(behavior).As(typeof(IPipelineBehavior<,>));
-        b.RegisterType<DlpStartMessageErrorHandler>().As<IRequestExceptionHandler<DlpStartMessage, bool, Exception>>();
-        b.RegisterTypes(typeof(HandlerContainer), typeof(SuppressionState), typeof(DataProviderMessageEmitter), typeof(DialogMessageEmitter), typeof(VersionManager),
-            typeof(OpinionIdStore), typeof(RecipientExpanderAbstraction), typeof(ExpansionCacheInitialiser), typeof(StandalonePackagerServices)).AsImplementedInterfaces().SingleInstance();
-        b.RegisterTypes(typeof(QuestionTypeResolver), typeof(QuestionBuilder), typeof(CommonDlpQuestionMessageFactory), typeof(SingleLineDlpQuestionMessageFactory), typeof(MultiLineDlpQuestionMessageFactory),
-            typeof(DlpQuestionMessageFactory), typeof(ExpansionCacheReader), typeof(ExpansionCacheWriter), typeof(ExpansionCacheProvider), typeof(ExpansionCacheFactory), typeof(DummyMailProvider)).AsImplementedInterfaces();
-        b.RegisterType<Obrabex.Sdx.Office.Outlook.Package.ProcessCompletion.PackageProcessCompletor>().As<IPackageProcessCompletor>();
-        b.Register(c => c.Resolve<IExpansionCacheProvider>().GetExpansionCache()).AsSelf();
-        b.Register(c => new PerformDlpPipelineOperation(c.ResolveNamed<IDlpMessageCoordinator>("DlpGuiCoordinator"), c.Resolve<IRequirePolicyInformation>(), c.Resolve<IDlpSettings>(),
-            c.Resolve<IVersionChangedProvider>())).Named<IPipelineOperation>("PerformGuiDlpPipelineOperation").InstancePerLifetimeScope();
-        Operation<AddMissingAttachmentsPipelineOperation>(b);
-        Operation<CreateExpansionContextPipelineOperation>(b);
-        Operation<PersistExpansionCachePipelineOperation>(b);
-        Operation<AddMapiTagsPipelineOperation>(b, typeof(ValidateRbpServiceLocation));
-        Operation<CreatePackageInfoPipelineOperation>(b);
-        Operation<AddAdditionalRecipientsPipelineOperation>(b);
-        Operation<UpdateBodyPipelineOperation>(b);
-        Operation<RemoveAllNormalAttachmentsPipelineOperation>(b);
-        Operation<CreatePackagePipelineOperation>(b);
-        Operation<CreateDemTextPipelineOperation>(b);
-        Operation<EmailBodyPipelineOperation>(b);
-        Operation<ForceRecipientExpansionPipelineOperation>(b, typeof(ValidateRequireExpandedDistributionList));
-        Operation<RemoveAllAttachmentsPipelineOperation>(b);
-        Operation<ConfigureEncryptedSwitchMessagePipelineOperation>(b, typeof(ValidatePackageInfo));
-        Operation<ApplyDemTextParametersPipelineOperation>(b);
-        Operation<AttachSwitchFilePipelineOperation>(b);
-        Operation<ClientProcessedPipelineOperation>(b);
-        Operation<SaveEmailPipelineOperation>(b);
-        Operation<ConfirmSendOperation>(b, typeof(ValidateConfirmSendPrompt));
-        Operation<DisableTnefPipelineOperation>(b);
-        Operation<LogMessageSizesPipelineOperation>(b);
-        Operation<ReplaceBackingFilePipelineOperation>(b, typeof(ValidateAttachmentSize));
-        Operation<BodyFormatterPipelineOperation>(b);
-        Operation<CreateSwitchHeaderForGatewayPipelineOperation>(b, typeof(ValidateUserAccount));
-        Operation<GatewayProcessedPipelineOperation>(b);
-        Operation<CreateSwitchHeaderPipelineOperation>(b, typeof(ValidateUserAccount));
-        Operation<ClearSwitchMessagePipelineOperation>(b);
-        Operation<MailCategoriesPipelineOperation>(b, typeof(ValidateDisabledCategoriesForLabels), typeof(ValidateDisabledCategories), typeof(ValidatePolicyLabelMatchClassificationId));
-        Operation<AddAttachmentPipelineOperation>(b, typeof(ValidateAttachment));
-        Operation<RemoveAttachmentPipelineOperation>(b);
-        Operation<ScoreCalculationPipelineOperation>(b, typeof(ValidatePolicyHasContentHashes));
-        b.Register(c => c.Resolve<IEnumerable<IPipelineOperation>>().Aggregate((ISupportedOperation)new SupportedOperation(), (s, o) => s.WithOperation(o)))
-            .As<ISupportedOperation>().InstancePerLifetimeScope();
-        foreach (var enricher in new[] { typeof(ProvideMailItemEnricher), typeof(ProvideFlatAddressesEnricher), typeof(ProvideMimeHeaders), typeof(MailSizeVerifierEnricher), typeof(MessageSizeCalculatorEnricher) })
-            b.RegisterType(enricher).Named<IPipelineEnricher>(enricher.Name);
-        PipelineRegistration.Create(b).Register<AttachmentPipeline>("AddAttachment").As<IAttachmentPipeline>().WithFactory<AddAttachmentPipelineQueueFactory>();
-        PipelineRegistration.Create(b).Register<AttachmentPipeline>("RemoveAttachment").As<IAttachmentPipeline>().WithFactory<RemoveAttachmentQueueFactory>();
-        PipelineRegistration.Create(b).Register<DlpPipeline>("DlpBackground").As<IDlpPipeline>().WithFactory<DlpPipelineQueueFactory>();
-        PipelineRegistration.Create(b).Register<DlpPipeline>("DlpGui").As<IDlpPipeline>().WithFactory<DlpPipelineQueueFactory>();
-        // The send pipeline as the add-in registers it, save the progress dialog (WPF) it runs behind.
-        PipelineRegistration.Create(b).Register<SendPipeline>("Send").As<ISendPipeline>("PerformGuiDlpPipelineOperation").WithFactory<SendPipelineQueueFactory>();
-        Container = b.Build();
-        var locator = new AutofacServiceLocator(Container);
-        SdxMailItemWrapper.ServiceLocator = locator;
-        CommonServiceLocator.ServiceLocator.SetLocatorProvider(() => locator);
+        // Replaced, as Mono can't run them: the GUI DLP coordinator and the progress dialog (the start leaves AnalysisLauncher out).
+        _start = new StartFixture(b =>
+        {
+            b.Register(c => new PromptFreeCoordinator(c.ResolveNamed<IDlpMessageCoordinator>("DlpBackgroundCoordinator"))).Named<IDlpMessageCoordinator>("DlpGuiCoordinator").SingleInstance();
+            b.RegisterType<ProgressDialog>().As<IAnalysisLauncher>();
+        });
         var session = Container.Resolve<IEsiSession>();
         Container.Resolve<IEsiServerConfiguration>().EsiHost = Url;
         Container.Resolve<IPersistentRefreshTokenFactory>().Save(new PersistentRefreshToken(
@@ -202,14 +59,64 @@ public sealed class SendFixture : IDisposable
         SignedInSession.Wait(() => session.SessionStatus().IsSignedIn && session.SessionStatus().IsConnected && Container.Resolve<ITaskManager>().IsRunning());
     }
 
-    private string Url => _server.Url;
+    public IContainer Container => _start.Container;
 
-    private static void Operation<T>(ContainerBuilder b, params Type[] validators) where T : PipelineOperation
+    /// <summary>A new mail from the host's Outlook, wrapped as the add-in wraps it.</summary>
+    internal SdxMailItemWrapper Compose(string to)
     {
-        foreach (var validator in validators) b.RegisterType(validator).Named<IPipelineValidator>(validator.Name);
-        b.RegisterType<T>().Named<IPipelineOperation>(typeof(T).Name).As<IPipelineOperation>().InstancePerLifetimeScope()
-            .OnActivated(e => { foreach (var v in validators) e.Instance.Validators.Add(e.Context.ResolveNamed<IPipelineValidator>(v.Name)); });
+        var item = (MailItem)Outlook.CreateItem(Microsoft.Office.Interop.Outlook.OlItemType.olMailItem);
+        item.Subject = "Quarterly";
+        item.Body = "figures";
+        item.To = to;
+        return (SdxMailItemWrapper)new SdxMailItemWrapper(Container.Resolve<IMediaInfoProvider>(), Container.Resolve<IEsiSession>(), Container.Resolve<IPolicyProvider>())
+            .WithItem(item).WithLifetimeContext(Container.Resolve<IMailLifetime>().CreateOutlookContext());
     }
+
+    /// <summary>A new mail to bob with the file attached, its send pressed: Outlook's ItemSend handler (OnItemSend) marks the send first,
+    /// so attachment changes then leave the package alone.</summary>
+    internal SdxMailItemWrapper ComposeWithFile(string file)
+    {
+        var wrapper = Compose("bob@example.com");
+        wrapper.RefreshDefaultSecurityClassificationId();
+        var item = (MailItem)wrapper.Item;
+        item.SendUsingAccount = new Account("alice@example.com");
+        item.Attachments.Add(file);
+        SignedInSession.Wait(() => wrapper.MailContext.MailCompositionContainer.Container.Root.Entries.Any());
+        typeof(SdxMailItemWrapper).GetProperty(nameof(wrapper.IsSendPressed)).SetValue(wrapper, true);
+        return wrapper;
+    }
+
+    /// <summary>SendMail's run behind the progress dialog, in the given scope: the executor gets the context and enrichers, then runs the queue,
+    /// on a thread with a SynchronizationContext, as OnItemSend installs one.</summary>
+    internal static void Send(ILifetimeScope scope, SdxMailItemWrapper wrapper)
+    {
+        var executor = scope.ResolveNamed<IPipelineOperationExecutor>("SendPipelineOperationExecutor");
+        executor.WithConfiguredContext(wrapper.MailContext);
+        Assert.True(executor.EnrichContext(typeof(SendPipeline).GetCustomAttributes(typeof(PipelineEnricherAttribute), false)
+            .Select(a => scope.ResolveNamed<IPipelineEnricher>(((PipelineEnricherAttribute)a).Name)).ToList() as IList<IPipelineEnricher>));
+        var run = System.Threading.Tasks.Task.Run(() => { SynchronizationContext.SetSynchronizationContext(new SynchronizationContext()); return executor.RunPipelineOperation(); });
+        Assert.True(run.Wait(TimeSpan.FromSeconds(60)) && run.Result.HasValue);
+    }
+
+    /// <summary>The server's DEM policy is this one mechanism while the action runs, then the fixture's own again.</summary>
+    public void UnderPolicy(DataExchangeMechanism mechanism, DEMText text, Action action)
+    {
+        var session = Container.Resolve<IEsiSession>();
+        DemPolicy = new DEMPolicy { Mechanisms = { mechanism }, Texts = { text } };
+        try
+        {
+            session.Policies().Synchronise();
+            Assert.Equal(mechanism.Type, session.Policies().GetDemPolicy().Mechanisms.Single().Type);
+            action();
+        }
+        finally
+        {
+            DemPolicy = null;
+            session.Policies().Synchronise();
+        }
+    }
+
+    private string Url => _server.Url;
 
     private static string Encoded(string id, Policy policy) =>
         $"<EncodedPolicy><PolicyType>{Policy.GetPolicyTypeFromType(policy.GetType())}</PolicyType><Id>{id}</Id><Data>{Convert.ToBase64String(policy.Serialize())}</Data></EncodedPolicy>";
@@ -229,8 +136,8 @@ public sealed class SendFixture : IDisposable
         }
     }
 
-    /// <summary>The DEM policy the server sends when a test sets one (then Policies().Synchronise()); Dem() otherwise.</summary>
-    public static DEMPolicy DemPolicy;
+    /// <summary>The DEM policy the server sends while UnderPolicy runs; Dem() otherwise.</summary>
+    private static DEMPolicy DemPolicy;
 
     /// <summary>One email-attachment mechanism and no rule that asks the user: the selection needs no prompt.</summary>
     private static DEMPolicy Dem()
@@ -252,9 +159,18 @@ public sealed class SendFixture : IDisposable
             new DlpProcessingResult(r.DemInfo.Bind(d => Maybe<DemInfo>.Some(SelectionStrategyFactory.StrategyFor(d.ActiveDemInfo).GenerateDemInfo())), r.ExpansionResults));
     }
 
+    /// <summary>The progress dialog the send pipeline's user interface runs the send behind: the add-in's own (AnalysisLauncher) holds 015's
+    /// ThrobberDialog, a WPF window, which Mono cannot load. The tests run the send's queue themselves (Send), so nothing launches it.</summary>
+    private sealed class ProgressDialog : IAnalysisLauncher
+    {
+        public void ConfigureAnalysis(AnalysisLauncher.Job job) => throw new NotSupportedException();
+        public object Launch(IntPtr ownerWindow) => throw new NotSupportedException();
+        public void Hide() { }
+    }
+
     public void Dispose()
     {
-        Container.Dispose();
+        _start.Dispose();
         _server.Dispose();
         if (Directory.Exists(_home)) Directory.Delete(_home, true);
     }
@@ -264,22 +180,8 @@ public sealed class SendFixture : IDisposable
 public sealed class SendTests : IClassFixture<SendFixture>
 {
     private readonly SendFixture _f;
-    private readonly Application _outlook;
 
-    public SendTests(AddInFixture addIn, SendFixture fixture)
-    {
-        _f = fixture;
-        _outlook = (Application)addIn.AddIn.Application;
-    }
-
-    private SdxMailItemWrapper Compose(string to)
-    {
-        var item = (MailItem)_outlook.CreateItem(Microsoft.Office.Interop.Outlook.OlItemType.olMailItem);
-        item.Subject = "Quarterly";
-        item.Body = "figures";
-        item.To = to;
-        var c = _f.Container; return (SdxMailItemWrapper)new SdxMailItemWrapper(c.Resolve<IMediaInfoProvider>(), c.Resolve<IEsiSession>(), c.Resolve<IPolicyProvider>()).WithItem(item).WithLifetimeContext(c.Resolve<IMailLifetime>().CreateOutlookContext());
-    }
+    public SendTests(SendFixture fixture) => _f = fixture;
 
     /// <summary>Sets an HKLM Switch value while the action runs, then leaves HKLM as it was (a Switch key makes a sign-in reload the server from it).</summary>
     private static void WithMachineValue(string name, object value, Action action)
@@ -300,20 +202,14 @@ public sealed class SendTests : IClassFixture<SendFixture>
     {
         WithMachineValue("GatewayAddress", "gateway.example.com", () =>
         {
-            var wrapper = Compose("bob@example.com");
+            var wrapper = _f.Compose("bob@example.com");
             wrapper.RefreshDefaultSecurityClassificationId();
             var item = (MailItem)wrapper.Item;
 
             var validation = wrapper.MailContext.ValidateForSend();
             Assert.True(validation.IsSuccess && validation.Value.ShouldPipelineSend);
-            // SendMail's run, behind the progress dialog: the executor gets the context and enrichers, then runs the queue.
-            var executor = _f.Container.ResolveNamed<IPipelineOperationExecutor>("SendPipelineExecutor");
-            executor.WithConfiguredContext(wrapper.MailContext);
-            Assert.True(executor.EnrichContext(typeof(SendPipeline).GetCustomAttributes(typeof(PipelineEnricherAttribute), false)
-                .Select(a => _f.Container.ResolveNamed<IPipelineEnricher>(((PipelineEnricherAttribute)a).Name)).ToList() as IList<IPipelineEnricher>));
-            var result = executor.RunPipelineOperation();
+            SendFixture.Send(_f.Container, wrapper);
 
-            Assert.True(result.HasValue);
             var header = (string)item.PropertyAccessor.GetProperty("http://schemas.microsoft.com/mapi/string/{00020386-0000-0000-c000-000000000046}/" + (string)_f.Container.Resolve<IEmailSendSettings>().XSwitchHeader);
             // The gateway is left to process it (processed=0), under the sender's id and the mail's label.
             Assert.StartsWith("switchID=\"alice@example.com\";", header);
@@ -327,16 +223,10 @@ public sealed class SendTests : IClassFixture<SendFixture>
     [Fact]
     public void ClientHandledSend_PackagesTheAttachmentsUnderThePolicysOneMechanism_AndSavesTheMailWithDemTextAndHeader()
     {
-        var wrapper = Compose("bob@example.com");
-        wrapper.RefreshDefaultSecurityClassificationId();
-        var item = (MailItem)wrapper.Item;
-        item.SendUsingAccount = new Account("alice@example.com");
         var file = Path.Combine(Path.GetTempPath(), "figures-" + Guid.NewGuid().ToString("N") + ".txt");
         File.WriteAllText(file, "q3");
-        item.Attachments.Add(file);
-        SignedInSession.Wait(() => wrapper.MailContext.MailCompositionContainer.Container.Root.Entries.Any());
-        // Outlook's ItemSend handler (OnItemSend) marks the send first: attachment changes then leave the package alone.
-        typeof(SdxMailItemWrapper).GetProperty(nameof(wrapper.IsSendPressed)).SetValue(wrapper, true);
+        var wrapper = _f.ComposeWithFile(file);
+        var item = (MailItem)wrapper.Item;
         Func<string> header = () => (string)item.PropertyAccessor.GetProperty("http://schemas.microsoft.com/mapi/string/{00020386-0000-0000-c000-000000000046}/" + (string)_f.Container.Resolve<IEmailSendSettings>().XSwitchHeader);
         string savedHeader = null;
         ((Microsoft.Office.Interop.Outlook.ItemEvents_10_Event)item).AfterWrite += () => { try { savedHeader = header(); } catch (System.Runtime.InteropServices.COMException) { } };
@@ -347,13 +237,8 @@ public sealed class SendTests : IClassFixture<SendFixture>
         try
         {
             Obrabex.Sdx.PackageProcessor.Internal.BasePackager.Locator = new AutofacServiceLocator(scope);
-            // SendMail's run in the mail's own scope; on a thread with a SynchronizationContext, as OnItemSend installs one.
-            var executor = scope.ResolveNamed<IPipelineOperationExecutor>("SendPipelineExecutor");
-            executor.WithConfiguredContext(wrapper.MailContext);
-            Assert.True(executor.EnrichContext(typeof(SendPipeline).GetCustomAttributes(typeof(PipelineEnricherAttribute), false)
-                .Select(a => scope.ResolveNamed<IPipelineEnricher>(((PipelineEnricherAttribute)a).Name)).ToList() as IList<IPipelineEnricher>));
-            var run = System.Threading.Tasks.Task.Run(() => { SynchronizationContext.SetSynchronizationContext(new SynchronizationContext()); return executor.RunPipelineOperation(); });
-            Assert.True(run.Wait(TimeSpan.FromSeconds(60)) && run.Result.HasValue);
+            // SendMail's run in the mail's own scope.
+            SendFixture.Send(scope, wrapper);
         }
         finally
         {
@@ -391,7 +276,7 @@ public sealed class SendTests : IClassFixture<SendFixture>
     [Fact]
     public void AttachmentAddAndRemove_PutTheFileInTheMailsPackage_AndTakeItOutAgain()
     {
-        var wrapper = Compose("bob@example.com");
+        var wrapper = _f.Compose("bob@example.com");
         var root = wrapper.MailContext.MailCompositionContainer.Container.Root;
         var file = Path.Combine(Path.GetTempPath(), "figures-" + Guid.NewGuid().ToString("N") + ".txt");
         File.WriteAllText(file, "q3");

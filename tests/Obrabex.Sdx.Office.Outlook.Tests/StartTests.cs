@@ -38,13 +38,17 @@ public sealed class StartFixture : IDisposable
     public readonly UserAtDialogHost User = new UserAtDialogHost();
     public readonly IContainer Container;
 
-    public StartFixture()
+    public StartFixture() : this(null) { }
+
+    /// <summary>The same container, with <paramref name="replace"/>'s registrations after the start's (a test's stand-ins for what Mono can't run).</summary>
+    internal StartFixture(Action<ContainerBuilder> replace)
     {
         var builder = new ContainerBuilder();
         SwitchAddin.Register(builder);
         LeaveOutWhatNeedsWpf(builder);
         // The WPF dialog host (ObrabexView) is left out: the user answers its prompts here.
         builder.RegisterInstance((IShowAsDialog)User.GetTransparentProxy());
+        replace?.Invoke(builder);
         Container = SwitchAddin.Build(builder);
     }
 
