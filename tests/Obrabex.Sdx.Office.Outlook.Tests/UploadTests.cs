@@ -23,18 +23,11 @@ public sealed class UploadTests : IClassFixture<SendFixture>
         {
             var location = new UploadLocation { Server = new ServerLocation { Uri = new Uri(server.Url + "lft/") }, PackageFilenameTemplate = "[[label]]-[[sguid]].switch" };
             var dem = new DataExchangeMechanism { Id = "up", Type = DEMType.ServerUpload, Configuration = new ServerUpload_DEMConfiguration { UploadLocation = location } };
-            // A container the task wrote before (its hash recorded), so the task goes on to the upload.
-            var file = Path.GetTempFileName();
             var bytes = Enumerable.Range(0, 200000).Select(i => (byte)(i * 7)).ToArray();
-            File.WriteAllBytes(file, bytes);
-            var task = new UploadEmailTask(Guid.NewGuid())
-            {
-                ContainerFile = file,
-                ContainerHash = CryptoFactory.CreateMD5().ComputeHash(bytes),
-                MediaInfo = new MediaInfo { DEMId = "up", Properties = new MediaProperties { DownloadUrl = "https://dl.example.org/lft/Q3_report-1a2b3c4d5e6f7a8b.switch" }, Contents = new MediaContents() },
-            };
+            var task = WrittenTask(bytes);
+            var file = task.ContainerFile;
             // The task finds the session and the packager's services through the locator the start set.
-            _f.UnderPolicy(dem, new DEMText { TextId = "@ServerUpload", Text = "Download it.", TextHtml = "<p>Download it.</p>" }, () =>
+            _f.UnderPolicy(dem, Text, () =>
             {
                 try
                 {
@@ -51,5 +44,39 @@ public sealed class UploadTests : IClassFixture<SendFixture>
             Assert.Equal(bytes, request.Body);
             Assert.Equal("TaskStatusUploadComplete", task.Progress.Message);
         }
+    }
+
+    [Fact]
+    public void StoppedUpload_DeletesItsContainer_ACancelledOneKeepsItForAResume()
+    {
+        var location = new UploadLocation { Server = new ServerLocation { Uri = new Uri("http://127.0.0.1:9/lft/") } };
+        var dem = new DataExchangeMechanism { Id = "up", Type = DEMType.ServerUpload, Configuration = new ServerUpload_DEMConfiguration { UploadLocation = location } };
+        var (stopped, cancelled) = (WrittenTask(new byte[] { 1, 2, 3 }), WrittenTask(new byte[] { 4, 5, 6 }));
+        stopped.Stop();
+        cancelled.Cancel();
+        _f.UnderPolicy(dem, Text, () =>
+        {
+            stopped.Run();
+            cancelled.Run();
+        });
+
+        Assert.False(File.Exists(stopped.ContainerFile));
+        Assert.True(File.Exists(cancelled.ContainerFile));
+        File.Delete(cancelled.ContainerFile);
+    }
+
+    private static readonly DEMText Text = new DEMText { TextId = "@ServerUpload", Text = "Download it.", TextHtml = "<p>Download it.</p>" };
+
+    /// <summary>A task whose container was written before (its hash recorded), so that it goes on to the upload.</summary>
+    private static UploadEmailTask WrittenTask(byte[] bytes)
+    {
+        var file = Path.GetTempFileName();
+        File.WriteAllBytes(file, bytes);
+        return new UploadEmailTask(Guid.NewGuid())
+        {
+            ContainerFile = file,
+            ContainerHash = CryptoFactory.CreateMD5().ComputeHash(bytes),
+            MediaInfo = new MediaInfo { DEMId = "up", Properties = new MediaProperties { DownloadUrl = "https://dl.example.org/lft/Q3_report-1a2b3c4d5e6f7a8b.switch" }, Contents = new MediaContents() },
+        };
     }
 }

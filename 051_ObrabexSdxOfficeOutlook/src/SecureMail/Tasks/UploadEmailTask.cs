@@ -127,7 +127,7 @@ namespace Obrabex.Sdx.Office.Outlook.SecureMail.Tasks
             {
                 // The container file is deleted only on a requested stop, so it is kept for a
                 // resume after other cancellations.
-                if (State == TaskState.Stopping)
+                if (State == TaskState.Stopped)
                 {
                     cleanup();
                 }
@@ -302,7 +302,7 @@ namespace Obrabex.Sdx.Office.Outlook.SecureMail.Tasks
         {
             // The container is removed only after a stop or a crash; on success the file is left
             // in place.
-            if (State == TaskState.Stopping || State == TaskState.Crashed)
+            if (State == TaskState.Stopped || State == TaskState.Crashed)
             {
                 try
                 {
