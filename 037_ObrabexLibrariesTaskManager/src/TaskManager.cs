@@ -314,19 +314,22 @@ namespace Obrabex.Libraries.TaskManager
                 // for it.
                 if (task.State == TaskState.Cancelled ||
                     task.State == TaskState.Complete && task.RemoveOnComplete)
-                    _taskQueue.Remove(task);
+                    lock (_listLock)
+                        _taskQueue.Remove(task);
             }
             catch (Exception e)
             {
                 task.State = TaskState.Failed;
                 task.ErrorInfo = new TaskErrorInfo {Message = e.Message};
-                _taskQueue.MarkAsInactive(task);
+                lock (_listLock)
+                    _taskQueue.MarkAsInactive(task);
             }
             finally
             {
                 // This runs on every path. It frees the slot and wakes the dispatcher so the next
                 // task can start.
-                _taskQueue.MarkAsInactive(task);
+                lock (_listLock)
+                    _taskQueue.MarkAsInactive(task);
                 Interlocked.Decrement(ref _runningCount);
                 _taskComplete.Set();
                 OnTaskStopped(task);

@@ -142,8 +142,11 @@ public sealed class RbpTests : IDisposable
                 starter.Start(app.Session, settings, new AutofacServiceLocator(container));
                 // Each run logs its start and its end: two runs have ended at four entries.
                 Assert.True(SpinWait.SpinUntil(() => History(settings).Length >= 4, 60000));
+                // The loader ends after the pass it is in; its state is read once its thread has ended.
+                var runner = (Obrabex.Libraries.Ingestion.V2.IIngestionRunner)typeof(IngestionStarter)
+                    .GetField("_runner", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(starter);
                 starter.Stop();
-                Assert.True(SpinWait.SpinUntil(() => History(settings).Length % 2 == 0, 10000));
+                Assert.True(SpinWait.SpinUntil(() => !runner.IsAlive, 10000));
 
                 var put = JArray.Parse(_server.Where("PUT messages").Single().Body).Single();
                 Assert.Equal("<m1@x>|Hi|ann@x|bob@y", string.Join("|", put["messageId"], put["subject"], put["from"], put["recipients"][0]["email"]));

@@ -44,13 +44,11 @@ public sealed class SendFixture : IDisposable
         Outlook = (Application)addIn.AddIn.Application;
         Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(_home, "local"));
         Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(_home, "roaming"));
-        // Replaced, as Mono can't run them: the GUI DLP coordinator and the progress dialog (the start leaves AnalysisLauncher out);
-        // and the RBP pane's model, for the reason RbpPaneModel gives.
+        // Replaced, as Mono can't run them: the GUI DLP coordinator and the progress dialog (the start leaves AnalysisLauncher out).
         _start = new StartFixture(b =>
         {
             b.Register(c => new PromptFreeCoordinator(c.ResolveNamed<IDlpMessageCoordinator>("DlpBackgroundCoordinator"))).Named<IDlpMessageCoordinator>("DlpGuiCoordinator").SingleInstance();
             b.RegisterType<ProgressDialog>().As<IAnalysisLauncher>();
-            b.RegisterType<RbpPaneModel>().As<Obrabex.Sdx.Office.Outlook.RiskBasedProtection.Contract.IRiskBasedProtectionViewModel>();
         });
         var session = Container.Resolve<IEsiSession>();
         Container.Resolve<IEsiServerConfiguration>().EsiHost = Url;
@@ -168,17 +166,6 @@ public sealed class SendFixture : IDisposable
         public void ConfigureAnalysis(AnalysisLauncher.Job job) => throw new NotSupportedException();
         public object Launch(IntPtr ownerWindow) => throw new NotSupportedException();
         public void Hide() { }
-    }
-
-    /// <summary>The RBP pane's model that each mail wrapper takes. The add-in's own (RiskBasedProtectionViewModel) resolves here, but with it the
-    /// large-file test failed in 4 of 75 runs: its poll of TaskManager.Find met "Collection was modified", as 037's processTask takes a finished
-    /// task out of the queue without the lock that Find holds; with this model, in none of 75.</summary>
-    private sealed class RbpPaneModel : Obrabex.Sdx.Office.Outlook.RiskBasedProtection.Contract.IRiskBasedProtectionViewModel
-    {
-        public Guid Id { get; set; }
-        public Obrabex.Sdx.Rbp.Client.Models.OpinionRiskLevel RiskLevel => default;
-        public string EmailIdentifier => Id.ToString("N");
-        public void Cleanup() { }
     }
 
     public void Dispose()
