@@ -180,9 +180,10 @@ namespace Obrabex.Sdx.ClientServer.CommonData.ClientPolicies
       // candidate wins, whatever its position in Texts. For example, TextId "simple.type" with
       // label "Secret" tries "simple.type/Secret", then "simple.type", then "@Type/Secret", then
       // "@Type", then the empty id.
+      var typeId = "@" + XmlConversionHelper.ToString(demType);
       var idsToMatch = new[] {
                                (demTextId + '/' + securityLabelId), demTextId,
-                               "@" + XmlConversionHelper.ToString(demType) + '/' + securityLabelId, "@" + XmlConversionHelper.ToString(demType),
+                               typeId + '/' + securityLabelId, typeId,
                                String.Empty
                              };
       foreach ( var idToMatch in idsToMatch )
