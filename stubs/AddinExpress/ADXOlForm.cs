@@ -1,6 +1,7 @@
 // Stand-in for Add-in Express AddinExpress.OL.ADXOlForm (not served here): a WinForms form hosted in an Outlook
 // window region. The forms manager (the host) creates it per window and shows it; every show raises
 // ADXBeforeFormShow, where a handler may set Visible back; the final state raises ADXAfterFormShow/ADXAfterFormHide.
+// The host raises ADXSelectionChange and ADXViewSwitch when the selection or the view of the form's explorer changes.
 using System;
 using System.Windows.Forms;
 
@@ -9,6 +10,10 @@ namespace AddinExpress.OL
     public delegate void BeforeFormShow_EventHandler();
 
     public delegate void AfterFormShow_EventHandler();
+
+    public delegate void SelectionChange_EventHandler();
+
+    public delegate void ViewSwitch_EventHandler();
 
     public delegate void ADXAfterFormHideEventHandler(object sender, ADXOlForm.ADXAfterFormHideEventArgs e);
 
@@ -25,6 +30,10 @@ namespace AddinExpress.OL
         public event AfterFormShow_EventHandler ADXAfterFormShow;
 
         public event ADXAfterFormHideEventHandler ADXAfterFormHide;
+
+        public event SelectionChange_EventHandler ADXSelectionChange;
+
+        public event ViewSwitch_EventHandler ADXViewSwitch;
 
         /// <summary>The Outlook Explorer whose region holds this form (null in an inspector).</summary>
         public object ExplorerObj { get; internal set; }

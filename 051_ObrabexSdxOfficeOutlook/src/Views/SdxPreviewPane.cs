@@ -97,6 +97,8 @@ namespace Obrabex.Sdx.Office.Outlook.Views
                 SetClipboardViewer(Handle);
                 this.InitializeTimer();
                 ADXBeforeFormShow += BeforeFormShow;
+                ADXSelectionChange += SelectionChange;
+                ADXViewSwitch += ViewSwitch;
             } else {
                 // With protection off the pane never registers for the clipboard, the timer or
                 // BeforeFormShow, and Outlook's standard reading pane is used instead.
