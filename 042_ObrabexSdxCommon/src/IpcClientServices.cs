@@ -59,6 +59,10 @@ namespace Obrabex.Sdx.Common
 
             // Mono cannot secure a channel and throws when asked to.
             ChannelServices.RegisterChannel(channel, Type.GetType("Mono.Runtime") == null);
+
+            // The tray calls SystemTrayNotification back through a server channel, registered as SystemTrayMonitor's is;
+            // a name of its own keeps it apart from the monitor's channel in the same process.
+            ChannelServices.RegisterChannel(new IpcServerChannel(Guid.NewGuid().ToString(), Guid.NewGuid().ToString()), false);
         }
 
         public IUserSession Session

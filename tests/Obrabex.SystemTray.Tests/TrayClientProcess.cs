@@ -19,6 +19,11 @@ public static class TrayClientProcess
                     Console.WriteLine("ready");
                     Console.In.ReadToEnd();
                     break;
+                case "service events":
+                    TrayServiceFactory.CreateService().UserLogin += (s, e) => Console.WriteLine("login " + e.UserSignedIn + " " + e.UserAccountInfo.UserPrincipalName);
+                    Console.WriteLine("ready");
+                    Console.In.ReadToEnd();
+                    break;
                 case "policies":
                     var tray = TrayServiceFactory.CreateService();
                     Console.WriteLine(tray.UserAccountInfo.DisplayName);

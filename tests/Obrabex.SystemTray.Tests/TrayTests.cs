@@ -93,6 +93,22 @@ public class TrayTests : IDisposable
     }
 
     [Fact]
+    public void AClientSubscribedThroughTheFactorysServiceHearsTheSignInAndTheSignOut()
+    {
+        var lines = new BlockingCollection<string>();
+        using (var client = TrayFixture.StartClient(lines, "service events"))
+        {
+            Assert.Equal("ready", Next(lines));
+            SignIn("jo@example.org", "right");
+            Assert.Equal("login True jo@example.org", Next(lines));
+            SessionManager.SignOut();
+            Assert.Equal("login False jo@example.org", Next(lines));
+            client.StandardInput.Close();
+            Assert.True(client.WaitForExit(30000));
+        }
+    }
+
+    [Fact]
     public void SignInWithTheRightPasswordFillsTheAccountAndServesThePolicies()
     {
         Assert.Null(SignIn("jo@example.org", "right"));
