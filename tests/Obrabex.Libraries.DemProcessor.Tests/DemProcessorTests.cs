@@ -89,6 +89,24 @@ public class DemProcessorTests
         }
     }
 
+    [Fact]
+    public void Resolve_ARuleOnSelectedType_MatchesTheSelectedMechanismsWireName()
+    {
+        _session.Dem = Policy.Deserialize<DEMPolicy>(Encoding.UTF8.GetBytes(
+            "<DEMPolicy xmlns='http://sdx.obrabex.example/namespace/clientpolicies/1' xmlns:q='http://sdx.obrabex.example/namespace/queryexpr/1'>" +
+            "<Mechanisms><DataExchangeMechanism id='att'><Type>EmailAttachment</Type></DataExchangeMechanism></Mechanisms><Rules>" +
+            "<DEMRule><Action>Select</Action><TypeMatch>EmailAttachment</TypeMatch></DEMRule>" +
+            "<DEMRule><Rule operator='And'><q:StringMatch name='SelectedType' value='EmailAttachment' /></Rule><Action>SetTag</Action><SetTagText>attached</SetTagText></DEMRule>" +
+            "</Rules></DEMPolicy>"));
+        using (var c = Build())
+        {
+            var info = c.Resolve<IActiveDemProvider>().Resolve(Parameters(c)).ValueOr(e => throw e);
+
+            Assert.Equal("att", info.SelectedItem.Mechanism.Id);
+            Assert.Contains("attached", info.Tags);
+        }
+    }
+
     [Theory]
     [InlineData(DEMApplication.SDX2, "L1", null, false, "L1")]
     [InlineData(DEMApplication.Email, "L1", null, false, null)]

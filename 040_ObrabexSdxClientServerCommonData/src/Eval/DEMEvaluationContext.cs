@@ -100,7 +100,7 @@ namespace Obrabex.Sdx.ClientServer.CommonData.Eval
 			_nv = new Dictionary<string, object>()
 			{
 				["EngineVersion"] = EngineVersion,
-				["SelectedType"] = selectedItem?.Mechanism?.Type.ToString() ?? string.Empty,
+				["SelectedType"] = XmlConversionHelper.ToString(selectedItem?.Mechanism?.Type) ?? string.Empty,
 				["SelectedId"] = selectedItem?.Mechanism?.Id ?? string.Empty,
 				["ContentsSizeKb"] = (int)((arg.Size + 1023) / 1024),
 				["HasRestrictions"] = arg.HasRestrictions ? 1 : 0,
@@ -220,7 +220,7 @@ namespace Obrabex.Sdx.ClientServer.CommonData.Eval
 							xx.Selected = false;
 						ad[i].Selected = true;
 						_nv["SelectedId"] = ad[i].Mechanism.Id;
-						_nv["SelectedType"] = ad[i].Mechanism.Type.ToString();
+						_nv["SelectedType"] = XmlConversionHelper.ToString(ad[i].Mechanism.Type);
 					}
 					if ((r.Action & DEMRuleAction.Hide) == DEMRuleAction.Hide)
 					{
