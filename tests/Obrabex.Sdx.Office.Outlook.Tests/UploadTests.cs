@@ -1,50 +1,129 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using Autofac;
 using Obrabex.Common.Crypto;
+using Obrabex.ControlLibraries.Authentication.Services.Token;
+using Obrabex.Libraries.MachineEnvironments;
+using Obrabex.Libraries.SessionManagement;
+using Obrabex.Libraries.SessionTasks;
+using Obrabex.Libraries.TaskManager;
 using Obrabex.Libraries.Transfers.Tests;
+using Obrabex.Sdx.ClientServer.CommonData;
 using Obrabex.Sdx.ClientServer.CommonData.ClientPolicies;
+using Obrabex.Sdx.ClientServer.CSLib;
 using Obrabex.Sdx.ClientServer.CSLib.cp.v1;
+using Obrabex.Sdx.Container;
 using Obrabex.Sdx.Office.Outlook.SecureMail.Tasks;
+using Obrabex.Sdx.PackageProcessor;
+using ServerStandIn;
 using Xunit;
 
-/// <summary>051's upload task sends its written package through the connection factory the add-in registers, to an HTTP location on 127.0.0.1.</summary>
+/// <summary>stubs/Server on 127.0.0.1 with alice and bob, its DEM policy one ServerUpload mechanism to an upload listener on 127.0.0.1,
+/// and the add-in's container as its start builds it (<see cref="StartFixture"/>), its session signed in there as alice.</summary>
+public sealed class SignedInAtStandInServer : IDisposable
+{
+    private readonly string _home = Path.Combine(Path.GetTempPath(), "outlook-upload-" + Guid.NewGuid().ToString("N"));
+    private readonly StartFixture _start;
+    internal readonly UploadServer Location = new UploadServer();
+    public readonly StandInServer Server;
+    public readonly DataExchangeMechanism Mechanism;
+
+    public SignedInAtStandInServer()
+    {
+        Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(_home, "local"));
+        Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(_home, "roaming"));
+        Directory.CreateDirectory(Path.Combine(_home, "policies"));
+        File.WriteAllText(Path.Combine(_home, "users.txt"), "alice@example.com alice-pw Alice\nbob@example.com bob-pw Bob\n");
+        Mechanism = new DataExchangeMechanism { Id = "up", Type = DEMType.ServerUpload, Configuration = new ServerUpload_DEMConfiguration { UploadLocation = new UploadLocation { Server = new ServerLocation { Uri = new Uri(Location.Url + "lft/") } } } };
+        File.WriteAllBytes(Path.Combine(_home, "policies", "dem.xml"), new DEMPolicy { Mechanisms = { Mechanism } }.Serialize());
+        var free = new TcpListener(IPAddress.Loopback, 0);
+        free.Start();
+        var port = ((IPEndPoint)free.LocalEndpoint).Port;
+        free.Stop();
+        Server = new StandInServer(port, Path.Combine(_home, "users.txt"), Path.Combine(_home, "policies"));
+        Server.Start();
+
+        _start = new StartFixture();
+        Container.Resolve<IEsiServerConfiguration>().EsiHost = Server.Url;
+        using (var alice = new ServiceConnection(Server.Url, "alice@example.com", Secret.FromString("alice-pw")))
+            Container.Resolve<IPersistentRefreshTokenFactory>().Save(new PersistentRefreshToken(
+                Secret.FromString(alice.GetToken(new TokenRequest { TokenType = "Refresh" })).Protect(SecretProtection.AppendComputer)) { Mode = ClientSsoMode.None, AutoSignIn = true });
+        // The session is one per process: another class may have ended its connectivity thread, so the sign-in is also run here.
+        var session = Container.Resolve<IEsiSession>();
+        session.Perform().Authentication("alice@example.com").Perform().AuthenticationAndWait();
+        SignedInSession.Wait(() => session.SessionStatus().IsSignedIn && session.SessionStatus().IsConnected && Container.Resolve<ITaskManager>().IsRunning());
+        session.Policies().Synchronise();
+    }
+
+    public Autofac.IContainer Container => _start.Container;
+
+    public void Dispose()
+    {
+        _start.Dispose();
+        Server.Dispose();
+        Location.Dispose();
+        if (Directory.Exists(_home)) Directory.Delete(_home, true);
+    }
+}
+
+[Collection("add-in")]
+public sealed class UploadRegistrationTests : IClassFixture<SignedInAtStandInServer>
+{
+    private readonly SignedInAtStandInServer _f;
+
+    public UploadRegistrationTests(SignedInAtStandInServer fixture) => _f = fixture;
+
+    [Fact]
+    public void UploadTask_UploadsItsPackage_ThenRegistersIt_SoItsRecipientOpensWhatArrived()
+    {
+        // Written as the packagers write one, for bob: its media id and key from the add-in's packager services (the key kept in the session's key store).
+        var services = _f.Container.Resolve<IPackagerServices>();
+        var mediaId = services.GetMediaId();
+        var file = Path.GetTempFileName();
+        using (var key = services.GetEncryptionKey(new KeyIdentifier(mediaId.MediaGuid), _f.Mechanism.GetEncryptionAlgorithm()))
+        using (var output = File.Create(file))
+        {
+            var package = ContainerFactory.Create();
+            package.SDXParameters = CommonTools.MediaIdToSDXParameters(mediaId);
+            package.KeyRetrieval = new Obrabex.Sdx.PackageProcessor.KeyManager(key);
+            package.Root.CreateFile("figures.txt", true).AddStream(null, Encoding.UTF8.GetBytes("q3"), package.DefaultContentsAlgorithm);
+            package.Write(null, output, ContainerWriteOptions.Default);
+        }
+        // The task as UploadEmailTask leaves it once its package is written: its MediaInfo filled, the container's hash recorded.
+        var task = new UploadEmailTask(Guid.NewGuid())
+        {
+            ContainerFile = file,
+            ContainerHash = CryptoFactory.CreateMD5().ComputeHash(File.ReadAllBytes(file)),
+            MediaInfo = new MediaInfo { Id = mediaId, DEMId = "up", DEMType = DEMType.ServerUpload, Contents = new MediaContents(),
+                Properties = new MediaProperties { RecipientList = new[] { new RecipientInfo("bob@example.com", "Bob") } } },
+        };
+        try { task.Run(); }
+        finally { File.Delete(file); }
+
+        // Bob asks the server for the package's key until the session's registration has run (the last refusal is thrown).
+        MediaAccessInfo access = null;
+        using (var bob = new ServiceConnection(_f.Server.Url, "bob@example.com", Secret.FromString("bob-pw")))
+            for (var clock = Stopwatch.StartNew(); access == null; Thread.Sleep(100))
+                try { access = bob.AccessMedia(mediaId); }
+                catch (Exception) when (clock.Elapsed < TimeSpan.FromSeconds(20)) { }
+        var reader = new ContainerReader(new MemoryStream(_f.Location.Received.Single().Body), access);
+        using (var text = new StreamReader(reader.OpenNodeStream(reader.RootNode.FindChild("figures.txt").NodeId))) Assert.Equal("q3", text.ReadToEnd());
+    }
+}
+
+/// <summary>051's upload task stopped or cancelled before its upload.</summary>
 [Collection("add-in")]
 public sealed class UploadTests : IClassFixture<SendFixture>
 {
     private readonly SendFixture _f;
 
     public UploadTests(SendFixture fixture) => _f = fixture;
-
-    [Fact]
-    public void UploadTask_SendsTheContainerUnderItsDownloadLinksName_ThroughTheRegisteredConnection()
-    {
-        using (var server = new UploadServer())
-        {
-            var location = new UploadLocation { Server = new ServerLocation { Uri = new Uri(server.Url + "lft/") }, PackageFilenameTemplate = "[[label]]-[[sguid]].switch" };
-            var dem = new DataExchangeMechanism { Id = "up", Type = DEMType.ServerUpload, Configuration = new ServerUpload_DEMConfiguration { UploadLocation = location } };
-            var bytes = Enumerable.Range(0, 200000).Select(i => (byte)(i * 7)).ToArray();
-            var task = WrittenTask(bytes);
-            var file = task.ContainerFile;
-            // The task finds the session and the packager's services through the locator the start set.
-            _f.UnderPolicy(dem, Text, () =>
-            {
-                try
-                {
-                    task.Run();
-                }
-                finally
-                {
-                    File.Delete(file);
-                }
-            });
-
-            var request = server.Received.Single();
-            Assert.Equal(("PUT", "/lft/Q3_report-1a2b3c4d5e6f7a8b.switch", true), (request.Method, request.Path, request.Complete));
-            Assert.Equal(bytes, request.Body);
-            Assert.Equal("TaskStatusUploadComplete", task.Progress.Message);
-        }
-    }
 
     [Fact]
     public void StoppedUpload_DeletesItsContainer_ACancelledOneKeepsItForAResume()

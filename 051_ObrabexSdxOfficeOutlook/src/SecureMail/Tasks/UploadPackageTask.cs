@@ -11,7 +11,8 @@ namespace Obrabex.Sdx.Office.Outlook.SecureMail.Tasks
     using Obrabex.Sdx.PackageProcessor;
 
     /// <summary>
-    /// Uploads a written package (UploadInfo) through the connection for its upload location.
+    /// Uploads a written package (UploadInfo) through the connection for its upload location, then
+    /// registers its MediaInfo with the server (the packagers leave an upload unregistered).
     /// </summary>
     public abstract class UploadPackageTask : BaseTask, ITransferProgress
     {
@@ -53,6 +54,8 @@ namespace Obrabex.Sdx.Office.Outlook.SecureMail.Tasks
             {
                 throw new OperationCanceledException();
             }
+
+            ServiceLocator.Current.GetInstance<IPackagerServices>().Register(MediaInfo.Id, MediaInfo);
         }
 
         /// <summary>
