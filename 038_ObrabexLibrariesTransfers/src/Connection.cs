@@ -30,10 +30,6 @@ namespace Obrabex.Libraries.Transfers
 
         public event EventHandler<CompleteMultiPartEventArgs> CompleteMultiPart;
 
-        protected void OnGetPartInfo(GetMultiPartInfoEventArgs e) => GetPartInfo?.Invoke(this, e);
-
-        protected void OnCompleteMultiPart(CompleteMultiPartEventArgs e) => CompleteMultiPart?.Invoke(this, e);
-
         public abstract string[] GetDirectories(string path);
 
         public abstract void Delete(string filename);
@@ -46,7 +42,7 @@ namespace Obrabex.Libraries.Transfers
             {
                 return;
             }
-            if (Send(Request(Target(info.DestinationName), UploadMethod), info.SourceFile, 0, length, length, 0, progress))
+            if (Send(Request(Target(info.DestinationName), UploadMethod), info.SourceFile, length, progress))
             {
                 progress.ShouldCancel(State.Complete, length, length, 0, 0);
             }
@@ -59,14 +55,13 @@ namespace Obrabex.Libraries.Transfers
         /// <summary>A request for the location: its server's credentials, then what the protocol sets.</summary>
         protected virtual WebRequest Request(Uri uri, string method) => Requests.Create(uri, method, Location.Server.Credentials);
 
-        /// <summary>Sends size bytes of the file from offset; false when the progress asked to stop.</summary>
-        protected bool Send(WebRequest request, string file, long offset, long size, long total, int partIndex, ITransferProgress progress)
+        /// <summary>Sends the file's size bytes; false when the progress asked to stop.</summary>
+        private static bool Send(WebRequest request, string file, long size, ITransferProgress progress)
         {
             var cancelled = false;
             request.ContentLength = size;
             using (var source = File.OpenRead(file))
             {
-                source.Position = offset;
                 var buffer = new byte[BufferSize];
                 var body = request.GetRequestStream();
                 try
@@ -80,7 +75,7 @@ namespace Obrabex.Libraries.Transfers
                         }
                         body.Write(buffer, 0, read);
                         sent += read;
-                        cancelled = progress.ShouldCancel(State.Processing, total, offset + sent, 0, partIndex);
+                        cancelled = progress.ShouldCancel(State.Processing, size, sent, 0, 0);
                     }
                     if (cancelled)
                     {

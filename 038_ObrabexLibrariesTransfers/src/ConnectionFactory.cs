@@ -6,8 +6,8 @@ using Obrabex.Sdx.ClientServer.CommonData.ClientPolicies;
 namespace Obrabex.Libraries.Transfers
 {
     /// <summary>
-    /// Builds the connection for an upload location's protocol: http(s), ftp (ftps/ftpes over TLS),
-    /// or multipart (http parts whose targets the GetPartInfo handler gives).
+    /// Builds the connection for an upload location's protocol: http(s) or ftp (ftps/ftpes over TLS).
+    /// A multipart location is not supported (nothing gives a part's address), nor is sftp.
     /// </summary>
     public sealed class ConnectionFactory : IConnectionFactory
     {
@@ -31,8 +31,6 @@ namespace Obrabex.Libraries.Transfers
                 case UploadProtocol.Ftps:
                 case UploadProtocol.Ftpes:
                     return new FtpConnection(location, _requests, _trace);
-                case UploadProtocol.Multipart:
-                    return new MultipartConnection(location, _requests, _trace);
                 default:
                     throw new NotSupportedException("No connection for the upload location " + location.Server);
             }

@@ -3,19 +3,10 @@ using System;
 namespace Obrabex.Libraries.Transfers
 {
     /// <summary>
-    /// Raised by IConnection.GetPartInfo to ask for the upload target of one part: the handler sets
-    /// Uri (and Method, PUT when left empty) for the part at Offset, Size bytes long.
+    /// Raised by IConnection.GetPartInfo to ask for the upload target of one part. No connection raises
+    /// it: a multipart location is not supported, as nothing gives a part's address.
     /// </summary>
     public sealed class GetMultiPartInfoEventArgs : EventArgs
     {
-        public int PartIndex { get; set; }
-
-        public long Offset { get; set; }
-
-        public long Size { get; set; }
-
-        public Uri Uri { get; set; }
-
-        public string Method { get; set; }
     }
 }

@@ -8,7 +8,7 @@ namespace Obrabex.Libraries.Transfers
     /// Uploads to an http(s) location with its HTTP method (PUT when none is set), through its proxy,
     /// skipping the server certificate check where the location says so. HTTP lists no directories.
     /// </summary>
-    internal class HttpConnection : Connection
+    internal sealed class HttpConnection : Connection
     {
         public HttpConnection(UploadLocation location, ITransferRequestCreate requests) : base(location, requests)
         {

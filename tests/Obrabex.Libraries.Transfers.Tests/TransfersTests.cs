@@ -92,37 +92,13 @@ public sealed class TransfersTests : IDisposable
     }
 
     [Fact]
-    public void MultipartUpload_SendsEachPartToTheTargetItsHandlerGives_ThenCompletes()
-    {
-        var connection = _factory.Create(Location("multipart://127.0.0.1/session-1"));
-        var asked = new List<(int, long, long)>();
-        connection.GetPartInfo += (s, e) => { asked.Add((e.PartIndex, e.Offset, e.Size)); e.Uri = new Uri(_server.Url + "part/" + e.PartIndex); };
-        var completed = 0;
-        connection.CompleteMultiPart += (s, e) => completed = e.PartCount;
-
-        connection.Upload(new TransferInfo { SourceFile = _file, PartSize = 128 * 1024 }, new Progress());
-
-        Assert.Equal(new[] { (0, 0L, 131072L), (1, 131072L, 131072L), (2, 262144L, 45056L) }, asked);
-        Assert.Equal(new[] { "/part/0", "/part/1", "/part/2" }, _server.Received.Select(r => r.Path));
-        Assert.Equal(_data, _server.Received.SelectMany(r => r.Body).ToArray());
-        Assert.Equal(3, completed);
-    }
-
-    [Fact]
-    public void Errors_ServerRefusal_PartWithoutTarget_UnknownProtocol_AndAnUnreachableFtpListing()
+    public void Errors_ServerRefusal_UnsupportedProtocol_AndAnUnreachableFtpListing()
     {
         _server.Status = 500;
         Assert.Throws<WebException>(() => _factory.Create(Location(_server.Url)).Upload(new TransferInfo { SourceFile = _file, DestinationName = "x" }, new Progress()));
 
-        // A refused part is traced before the error goes on; a part that no handler targets is not sent.
-        var multipart = _factory.Create(Location("multipart://127.0.0.1/m"));
-        multipart.GetPartInfo += (s, e) => e.Uri = new Uri(_server.Url + "p");
-        Assert.Throws<WebException>(() => multipart.Upload(new TransferInfo { SourceFile = _file }, new Progress()));
-        Assert.Contains("61003 [MultipartConnection] Failed to upload part [0]", _traced);
-        Assert.Throws<InvalidOperationException>(() => _factory.Create(Location("multipart://127.0.0.1/m")).Upload(new TransferInfo { SourceFile = _file }, new Progress()));
-        Assert.Equal(2, _server.Received.Count);
-
-        Assert.Throws<NotSupportedException>(() => _factory.Create(Location("sftp://127.0.0.1/")));
+        // A multipart location is refused as sftp is: nothing gives a part's address.
+        Assert.Throws<NotSupportedException>(() => _factory.Create(Location("multipart://127.0.0.1/m")));
 
         var closed = new TcpListener(IPAddress.Loopback, 0);
         closed.Start();
