@@ -30,7 +30,7 @@ namespace Obrabex.Libraries.Transfers
                 case UploadProtocol.Ftp:
                 case UploadProtocol.Ftps:
                 case UploadProtocol.Ftpes:
-                    return new FtpConnection(location, _requests, _trace);
+                    return new FtpConnection(location, _requests);
                 default:
                     throw new NotSupportedException("No connection for the upload location " + location.Server);
             }

@@ -6,7 +6,8 @@ namespace Obrabex.Libraries.Transfers
 {
     /// <summary>
     /// Uploads to an http(s) location with its HTTP method (PUT when none is set), through its proxy,
-    /// skipping the server certificate check where the location says so. HTTP lists no directories.
+    /// skipping the server certificate check where the location says so. HTTP lists no directories
+    /// and deletes no files.
     /// </summary>
     internal sealed class HttpConnection : Connection
     {
@@ -36,11 +37,6 @@ namespace Obrabex.Libraries.Transfers
 
         public override string[] GetDirectories(string path) => throw new NotSupportedException("An HTTP location lists no directories");
 
-        public override void Delete(string filename)
-        {
-            using (Request(Target(filename), "DELETE").GetResponse())
-            {
-            }
-        }
+        public override void Delete(string filename) => throw new NotSupportedException("An HTTP location deletes no files");
     }
 }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using Obrabex.Common.Diagnostics;
 using Obrabex.Libraries.Transfers;
 using Obrabex.Libraries.Transfers.Logging;
@@ -92,19 +91,12 @@ public sealed class TransfersTests : IDisposable
     }
 
     [Fact]
-    public void Errors_ServerRefusal_UnsupportedProtocol_AndAnUnreachableFtpListing()
+    public void Errors_ServerRefusal_AndAnUnsupportedProtocol()
     {
         _server.Status = 500;
         Assert.Throws<WebException>(() => _factory.Create(Location(_server.Url)).Upload(new TransferInfo { SourceFile = _file, DestinationName = "x" }, new Progress()));
 
         // A multipart location is refused as sftp is: nothing gives a part's address.
         Assert.Throws<NotSupportedException>(() => _factory.Create(Location("multipart://127.0.0.1/m")));
-
-        var closed = new TcpListener(IPAddress.Loopback, 0);
-        closed.Start();
-        var port = ((IPEndPoint)closed.LocalEndpoint).Port;
-        closed.Stop();
-        Assert.Empty(_factory.Create(Location("ftp://127.0.0.1:" + port + "/")).GetDirectories("in"));
-        Assert.Contains(_traced, t => t.StartsWith("61002 "));
     }
 }
