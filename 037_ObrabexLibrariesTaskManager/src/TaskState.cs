@@ -13,7 +13,6 @@ namespace Obrabex.Libraries.TaskManager
         Failed,
         Complete,
         // Names the Outlook add-in's large-file tasks use.
-        Stopping,
         Crashed,
         Processing,
         Queued,
