@@ -127,9 +127,6 @@ namespace Obrabex.SystemTray
 
         public string UserName { get { return _user.Text.Trim(); } }
 
-        /// <summary>What the server said when it refused the last sign-in.</summary>
-        public string Message { get { return _message.Text; } }
-
         /// <summary>An empty user name does nothing; a refusal keeps the form open with the server's message.</summary>
         private void SignIn()
         {

@@ -53,7 +53,7 @@ public class TrayTests : IDisposable
             TrayFixture.Click(f, "Sign in");
             if (f.DialogResult == DialogResult.None)
             {
-                Message = ((LoginForm)f).Message;
+                Message = f.Controls.Find("message", false).Single().Text;
                 TrayFixture.Click(f, "Cancel");
             }
         };
