@@ -10,8 +10,5 @@ namespace Obrabex.Libraries.Transfers
 
         /// <summary>The file's name at the location, as the location's PackageFilenameTemplate gives it.</summary>
         public string DestinationName { get; set; }
-
-        /// <summary>Where the location takes the file in parts: the size of each part (0: one part).</summary>
-        public long PartSize { get; set; }
     }
 }

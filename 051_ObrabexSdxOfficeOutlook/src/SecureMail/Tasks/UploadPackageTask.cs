@@ -2,7 +2,6 @@ namespace Obrabex.Sdx.Office.Outlook.SecureMail.Tasks
 {
     using System;
     using System.IO;
-    using System.Linq;
     using System.Xml.Serialization;
     using CommonServiceLocator;
     using Obrabex.Libraries.TaskManager;
@@ -47,8 +46,7 @@ namespace Obrabex.Sdx.Office.Outlook.SecureMail.Tasks
             connection.Upload(new TransferInfo
             {
                 SourceFile = UploadInfo.ContainerFile,
-                DestinationName = DestinationName(),
-                PartSize = UploadInfo.Parts?.FirstOrDefault()?.Size ?? 0
+                DestinationName = DestinationName()
             }, this);
             if (State == TaskState.Stopped || State == TaskState.Cancelled)
             {
