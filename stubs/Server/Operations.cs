@@ -5,9 +5,12 @@ using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Xml;
+using System.Xml.Serialization;
 using Obrabex.Sdx.ClientServer.CommonData;
 using Obrabex.Sdx.ClientServer.CommonData.ClientPolicies;
+using Obrabex.Sdx.ClientServer.CommonData.Search;
 using Obrabex.Sdx.ClientServer.CSLib;
 using Obrabex.Sdx.ClientServer.CSLib.cp.v1;
 
@@ -15,6 +18,7 @@ namespace ServerStandIn
 {
     public sealed partial class StandInServer
     {
+        private static readonly XmlSerializer s_query = new XmlSerializer(typeof(Query));
         private readonly Dictionary<Guid, Media> _media = new Dictionary<Guid, Media>();
 
         private object Dispatch(string operation, Caller caller, object[] args)
@@ -30,8 +34,31 @@ namespace ServerStandIn
                     return new UserBriefDetails();
                 case "IAccount/Synchronize":
                     return Synchronize(SignedIn(caller), (SynchronisationVersion)args[0], (string[])args[1]);
+                case "IAccount/GetTicket":
+                    return GetTicket(SignedIn(caller), (string)args[0], (string)args[1]);
+                case "IAccount/Logout":
+                    // The stand-in tells no devices apart: the user's tokens issued until now stop being accepted.
+                    SignedIn(caller).SignedOutUtc = DateTime.UtcNow;
+                    return null;
+                case "IAccount/GetService":
+                    SignedIn(caller);
+                    if ((ServiceType)args[0] != ServiceType.Sender || _senderUrl == null)
+                        throw new Fault(CPFaultCode.InvalidParameter, CPFaultSubCode.GeneralFailure, "The stand-in server was given no location for the " + args[0] + " service");
+                    return new ServiceInfo { ServiceLocation = _senderUrl, UserId = caller.User.Info.UserId };
+                case "IAccount/GetLoginUri":
+                    Account known;
+                    if ((string)args[0] == null || !_accounts.TryGetValue((string)args[0], out known))
+                        throw new Fault(CPFaultCode.Authentication, CPFaultSubCode.UnknownUsernameOrPassword, "Unknown user " + args[0]);
+                    return known.LoginUri ?? "";
+                case "IAccount/ChangePassword":
+                    if (SignedIn(caller).Password != (string)args[0])
+                        throw new Fault(CPFaultCode.Authentication, CPFaultSubCode.UnknownUsernameOrPassword, "The old password is not right");
+                    caller.User.Password = (string)args[1];
+                    return null;
                 case "IMedia/Register":
                     return Register(SignedIn(caller), (DEMType)args[0], (MediaId)args[2], (MediaProperties)args[3], caller.Unwrap((byte[])args[4]), (MediaContents)args[5]);
+                case "IMedia/SearchMediaHistory":
+                    return SearchMediaHistory(SignedIn(caller), (MediaId)args[0], (byte[])args[1], (MediaSearchFlags)args[2]);
                 case "IMediaAccess/AccessMedia":
                     return AccessMedia(caller.User, new MediaAccessRequest { MediaId = (MediaId)args[0] });
                 case "IMediaAccess/AccessMediaEx":
@@ -40,6 +67,12 @@ namespace ServerStandIn
                     var notes = Find(SignedIn(caller), (MediaId)args[0]).Notes;
                     var ids = (string[])args[1];
                     return ids == null ? notes : notes.Where(n => ids.Contains(n.Id)).ToArray();
+                case "IMediaAccess/SendAccessRequest":
+                    var request = new AccessRequest { Id = Guid.NewGuid(), User = SignedIn(caller), Message = (string)args[1], NotifyOnDecision = (bool)args[2], Utc = DateTime.UtcNow };
+                    var asked = Find((MediaId)args[0]);
+                    lock (asked.Requests)
+                        asked.Requests.Add(request);
+                    return request.Id;
                 case "IGateway/GetEnvelopeInfo":
                     SignedIn(caller);
                     return GetEnvelopeInfo((byte[])args[0]);
@@ -64,6 +97,13 @@ namespace ServerStandIn
             var expires = issued + (type == "Refresh" ? TimeSpan.FromDays(30) : TimeSpan.FromHours(8));
             var payload = string.Format("$token:{0}:{1:X}:{2}/stand-in:{3}:{4:X}", user.Upn, expires.ToFileTimeUtc(), type, caller.Address, issued.ToFileTimeUtc());
             return payload + ":" + Sign(payload);
+        }
+
+        /// <summary>A ticket for the user, the service and the nonce ("$ticket:user:service:nonce:issued:signature", UTF-8), signed as the tokens are.</summary>
+        private byte[] GetTicket(Account user, string nonce, string serviceName)
+        {
+            var payload = string.Format("$ticket:{0}:{1}:{2}:{3:X}", user.Upn, serviceName, nonce, DateTime.UtcNow.ToFileTimeUtc());
+            return Encoding.UTF8.GetBytes(payload + ":" + Sign(payload));
         }
 
         /// <summary>The account, and the folder's policies the client does not hold at the folder's present version.</summary>
@@ -140,6 +180,8 @@ namespace ServerStandIn
             var required = media.Notes.Select(n => n.Id).Except(request.AcceptedPolicyIds ?? new string[0]).ToArray();
             if (required.Length > 0)
                 throw Denied(media, CPFaultSubCode.PolicyNoteMustBeAccepted, "Policy notes must be accepted", required);
+            lock (media.Accesses)
+                media.Accesses.Add(new KeyValuePair<Account, DateTime>(user, now));
             return new MediaAccessInfo
             {
                 Id = media.Id,
@@ -153,13 +195,19 @@ namespace ServerStandIn
             };
         }
 
-        private Media Find(Account user, MediaId mid)
+        private Media Find(MediaId mid)
         {
             Media media;
             lock (_media)
                 _media.TryGetValue(mid?.MediaGuid ?? Guid.Empty, out media);
             if (media == null)
                 throw new Fault(CPFaultCode.InvalidParameter, CPFaultSubCode.UnknownMedia, "Unknown package " + mid?.MediaGuid);
+            return media;
+        }
+
+        private Media Find(Account user, MediaId mid)
+        {
+            var media = Find(mid);
             var named = media.Creator == user || (media.Properties.RecipientList ?? new RecipientInfo[0])
                 .Any(r => string.Equals(r.Filter, user.Upn, StringComparison.OrdinalIgnoreCase));
             if (!named)
@@ -175,6 +223,55 @@ namespace ServerStandIn
                 RequiredPolicyNotes = requiredNotes,
                 CreatorInfo = new CreatorInfoData { UserPrincipalName = creator.UserPrincipalName, EmailAddress = creator.EmailAddress, DisplayName = creator.DisplayName }
             });
+        }
+
+        /// <summary>To the package's sender: who opened it, first and last time, the receipts the filter's clauses match
+        /// (fields userPrincipalName, displayName, firstAccessUtc, lastAccessUtc; times as ISO 8601 "o" text).</summary>
+        private MediaSearchHistoryResult SearchMediaHistory(Account user, MediaId mid, byte[] filter, MediaSearchFlags flags)
+        {
+            var media = Find(mid);
+            if (media.Creator != user)
+                throw Denied(media, CPFaultSubCode.InsufficientPrivileges, "Only the package's sender sees who opened it");
+            var query = filter == null ? null : (Query)s_query.Deserialize(new MemoryStream(filter));
+            MediaReceipt[] receipts;
+            lock (media.Accesses)
+                receipts = media.Accesses.GroupBy(a => a.Key).Select(g => new MediaReceipt { UserInfo = g.Key.Info, FirstAccessUtc = g.Min(a => a.Value), LastAccessUtc = g.Max(a => a.Value) })
+                    .Where(r => query?.Expression == null || Matches(query.Expression, r)).ToArray();
+            return new MediaSearchHistoryResult
+            {
+                Status = receipts.Length == 0 ? MediaSearchResultStatus.NotFound : MediaSearchResultStatus.ResultFound,
+                Data = (flags & MediaSearchFlags.NoResults) != 0 ? null : new[]
+                {
+                    new MediaInfo { Id = media.Id, Status = MediaStatus.Active, RegistrationUtc = media.RegistrationUtc, Properties = media.Properties, Receipts = receipts }
+                }
+            };
+        }
+
+        private static bool Matches(Subexpression e, MediaReceipt receipt)
+        {
+            var expression = e as Expression;
+            if (expression != null)
+                return expression.Operator == Operator.Or ? expression.Data.Any(d => Matches(d, receipt))
+                    : expression.Data.All(d => Matches(d, receipt)) == (expression.Operator == Operator.And);
+            string value;
+            switch ((((Clause)e).Name ?? "").ToLowerInvariant())
+            {
+                case "userprincipalname": value = receipt.UserInfo.UserPrincipalName; break;
+                case "displayname": value = receipt.UserInfo.DisplayName; break;
+                case "firstaccessutc": value = receipt.FirstAccessUtc?.ToString("o"); break;
+                case "lastaccessutc": value = receipt.LastAccessUtc?.ToString("o"); break;
+                default: value = null; break;
+            }
+            var match = e as StringMatchClause;
+            var wildcard = e as StringWildcardMatchClause;
+            var regex = e as StringRegexpMatchClause;
+            var range = e as StringRangeClause;
+            if (match == null && wildcard == null && regex == null && range == null)
+                throw new Fault(CPFaultCode.InvalidParameter, CPFaultSubCode.GeneralFailure, "The stand-in server does not filter history by " + e.GetType().Name);
+            return value != null && (match != null ? string.Equals(value, match.Value, StringComparison.OrdinalIgnoreCase)
+                : wildcard != null ? Regex.IsMatch(value, StringWildcardMatchClause.WildcardToRegex(wildcard.Value), RegexOptions.IgnoreCase)
+                : regex != null ? Regex.IsMatch(value, regex.Value)
+                : (range.NotBefore == null || string.CompareOrdinal(value, range.NotBefore) >= 0) && (range.NotAfter == null || string.CompareOrdinal(value, range.NotAfter) <= 0));
         }
 
         private static DateTime Utc(DateTime value) => value.Kind == DateTimeKind.Local ? value.ToUniversalTime() : value;
@@ -208,6 +305,17 @@ namespace ServerStandIn
             public MediaProperties Properties;
             public DateTime RegistrationUtc;
             public PolicyNote[] Notes;
+            public readonly List<KeyValuePair<Account, DateTime>> Accesses = new List<KeyValuePair<Account, DateTime>>();
+            public readonly List<AccessRequest> Requests = new List<AccessRequest>();
+        }
+
+        private sealed class AccessRequest
+        {
+            public Guid Id;
+            public Account User;
+            public string Message;
+            public bool NotifyOnDecision;
+            public DateTime Utc;
         }
 
         private sealed class Account
@@ -220,10 +328,15 @@ namespace ServerStandIn
             }
 
             public string Upn { get; }
-            public string Password { get; }
+            public string Password { get; set; }
             public string DisplayName { get; }
+            /// <summary>The sign-in mode that GetLoginUri gives; null for password sign-in.</summary>
+            public string LoginUri { get; set; }
+            /// <summary>Tokens issued until then are no longer accepted (Logout).</summary>
+            public DateTime SignedOutUtc { get; set; }
 
-            public UserAccountInfo Info => new UserAccountInfo { UserId = UserId, UserPrincipalName = Upn, DisplayName = DisplayName, EmailAddress = Upn };
+            /// <summary>The account as the server sends it: the client's callers read it as a UserRegistrationInfo.</summary>
+            public UserAccountInfo Info => new UserRegistrationInfo { UserId = UserId, UserPrincipalName = Upn, DisplayName = DisplayName, EmailAddress = Upn };
 
             public CreatorInfo Creator => new CreatorInfo { UserPrincipalName = Upn, DisplayName = DisplayName, EmailAddress = Upn };
 

@@ -1,16 +1,21 @@
 // Stand-in for the product's own SOAP server (the cp/1 services that 041's proxies call); not the product's code.
 // It listens on 127.0.0.1 (SOAP 1.2, document/literal wrapped, the operation taken from the action) and does the
 // real work of the operations that 041's callers use, and no more: IPing/Ping; IAccount/GetToken, GetUserDetails,
-// Synchronize; IMedia/Register; IMediaAccess/AccessMedia, AccessMediaEx, GetPolicyNotes; IGateway/GetEnvelopeInfo.
+// Synchronize, GetTicket, Logout, GetService, GetLoginUri, ChangePassword; IMedia/Register, SearchMediaHistory;
+// IMediaAccess/AccessMedia, AccessMediaEx, GetPolicyNotes, SendAccessRequest; IGateway/GetEnvelopeInfo.
 // Every reply is computed from the request and from what the server stored or was given at start:
-// - the users file: one user a line, "<user principal name> <password> [<display name>]"; blank lines and lines
-//   starting with '#' are skipped. The password signs in; GetToken gives a token ("$token:<user>:…") signed by
-//   this server, which later calls may send as the password to act as that user.
+// - the users file: one user a line, "<user principal name> <password> [<display name>] [<sign-in mode>]"; blank
+//   lines and lines starting with '#' are skipped. The password signs in (ChangePassword replaces it in memory);
+//   GetToken gives a token ("$token:<user>:…") signed by this server, which later calls may send as the password to
+//   act as that user, until the user's Logout. The sign-in mode, a word with "://" (as 040's ClientSsoConfiguration
+//   reads it, e.g. "wsfed://idp.example/adfs/ls"), is what GetLoginUri gives; empty (password sign-in) without it.
+// - the Sender service location (optional): what GetService gives for ServiceType.Sender.
 // - the policy folder: policy XML files (*.xml) as 040's Policy.Serialize writes them, read at each Synchronize and
 //   served as EncodedPolicy entries (PolicyType: the root element's name; Id: the file name without .xml).
 // - the envelopes file (optional): the envelopes a gateway made, one a line, "<envelope data, base64> <envelope
 //   key, base64> [<EnvelopeStatus>]" (Success when left out), read at each GetEnvelopeInfo.
-// Packages registered through IMedia/Register (key, properties, recipients, policy notes) live in memory.
+// Packages registered through IMedia/Register (key, properties, recipients, policy notes), who opened each (AccessMedia,
+// as SearchMediaHistory gives it) and the access requests made for each (SendAccessRequest) live in memory.
 // Secrets that 041 wraps with its per-call context key (CSLib.ExtraProtection) are unwrapped here with the same key:
 // SHA-256 of the RequestId cookie's bytes and the ClientInfo cookie.
 using System;
@@ -48,6 +53,7 @@ namespace ServerStandIn
         private readonly Dictionary<string, Account> _accounts = new Dictionary<string, Account>(StringComparer.OrdinalIgnoreCase);
         private readonly string _policyFolder;
         private readonly string _envelopesFile;
+        private readonly string _senderUrl;
         private readonly byte[] _tokenKey = new byte[32];
         private Thread _thread;
 
@@ -66,7 +72,8 @@ namespace ServerStandIn
         /// <param name="usersFile">Users and passwords, "&lt;upn&gt; &lt;password&gt; [&lt;display name&gt;]" a line.</param>
         /// <param name="policyFolder">Folder of policy XML files.</param>
         /// <param name="envelopesFile">Gateway envelopes, "&lt;data base64&gt; &lt;key base64&gt; [&lt;status&gt;]" a line; may be null.</param>
-        public StandInServer(int port, string usersFile, string policyFolder, string envelopesFile = null)
+        /// <param name="senderUrl">The Sender service's location, which GetService gives; may be null.</param>
+        public StandInServer(int port, string usersFile, string policyFolder, string envelopesFile = null, string senderUrl = null)
         {
             if (!Directory.Exists(policyFolder))
                 throw new DirectoryNotFoundException("No policy folder " + policyFolder);
@@ -74,14 +81,18 @@ namespace ServerStandIn
             {
                 if (line.Trim().Length == 0 || line.Trim().StartsWith("#"))
                     continue;
-                var m = Regex.Match(line.Trim(), @"^(\S+)\s+(\S+)(?:\s+(.+))?$");
+                var m = Regex.Match(line.Trim(), @"^(\S+)\s+(\S+)(?:\s+(.+?))??(?:\s+(\S+://\S*))?$");
                 if (!m.Success)
-                    throw new FormatException("Users file: \"<user> <password> [<display name>]\" expected, not: " + line);
-                _accounts[m.Groups[1].Value] = new Account(m.Groups[1].Value, m.Groups[2].Value, m.Groups[3].Success ? m.Groups[3].Value : m.Groups[1].Value);
+                    throw new FormatException("Users file: \"<user> <password> [<display name>] [<sign-in mode>]\" expected, not: " + line);
+                _accounts[m.Groups[1].Value] = new Account(m.Groups[1].Value, m.Groups[2].Value, m.Groups[3].Success ? m.Groups[3].Value : m.Groups[1].Value)
+                {
+                    LoginUri = m.Groups[4].Success ? m.Groups[4].Value : null
+                };
             }
             Port = port;
             _policyFolder = policyFolder;
             _envelopesFile = envelopesFile;
+            _senderUrl = senderUrl;
             using (var random = RandomNumberGenerator.Create())
                 random.GetBytes(_tokenKey);
             _listener.Prefixes.Add(Url);
@@ -233,7 +244,7 @@ namespace ServerStandIn
             TokenDetails details;
             Account account;
             if (cut < 0 || token.Substring(cut + 1) != Sign(token.Substring(0, cut)) || !TokenDetails.TryParse(token, out details) ||
-                details.ExpirationUtc < DateTime.UtcNow || !_accounts.TryGetValue(details.Username, out account))
+                details.ExpirationUtc < DateTime.UtcNow || !_accounts.TryGetValue(details.Username, out account) || details.IssueUtc <= account.SignedOutUtc)
                 return null;
             return account;
         }
