@@ -3,6 +3,10 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Security.Authentication;
+using System.Text;
 using System.Threading;
 using Autofac;
 using Obrabex.Common.Crypto;
@@ -21,17 +25,18 @@ using Obrabex.Libraries.SessionRequirements;
 using Obrabex.Libraries.TaskManager;
 using Obrabex.Sdx.ClientServer.CommonData;
 using Obrabex.Sdx.ClientServer.CommonData.ClientPolicies;
-using Obrabex.Sdx.ClientServer.CSLib.Tests;
+using Obrabex.Sdx.ClientServer.CSLib;
+using Obrabex.Sdx.ClientServer.CSLib.cp.v1;
+using ServerStandIn;
 using Xunit;
 
-/// <summary>The one process-wide session, joined as 002 joins it, against a SOAP listener on 127.0.0.1.</summary>
+/// <summary>The one process-wide session, joined as 002 joins it, against the server stand-in (stubs/Server) on 127.0.0.1.</summary>
 public sealed class SessionFixture : IDisposable
 {
-    public const string Upn = "alice@example.com";
+    public const string Upn = "alice@example.com", Sender = "bob@example.com";
     public readonly string Home = Path.Combine(Path.GetTempPath(), "session-tests-" + Guid.NewGuid().ToString("N"));
-    private readonly SoapServer Server;
+    private readonly StandInServer Server;
     public string Url => Server.Url;
-    public List<string> Operations => Server.Operations;
     public readonly IContainer Container;
 
     public SessionFixture()
@@ -40,7 +45,17 @@ public sealed class SessionFixture : IDisposable
         Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Home, "registry"));
         Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(Home, "local"));
         Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Home, "roaming"));
-        Server = new SoapServer(Answer);
+        // Alice signs in; Bob sends packages. The policies the stand-in synchronises: a classification and a threat protection.
+        Directory.CreateDirectory(Path.Combine(Home, "policies"));
+        File.WriteAllText(Path.Combine(Home, "users.txt"), $"{Upn} right Alice\n{Sender} other Bob\n");
+        File.WriteAllBytes(Path.Combine(Home, "policies", "c1.xml"), new ClassificationPolicy { DefaultLabelId = "secret" }.Serialize());
+        File.WriteAllBytes(Path.Combine(Home, "policies", "t1.xml"),
+            new ThreatProtection { Parameters = new List<NameValue> { new NameValue { Name = "AuditOptions", Value = "RbpDataEvents" } } }.Serialize());
+        var free = new TcpListener(IPAddress.Loopback, 0);
+        free.Start();
+        Server = new StandInServer(((IPEndPoint)free.LocalEndpoint).Port, Path.Combine(Home, "users.txt"), Path.Combine(Home, "policies"));
+        free.Stop();
+        Server.Start();
         var builder = new ContainerBuilder();
         builder.AddAuthentication().AddDiagnostics().AddMachineEnvironments().AddRegistrar().AddSessionManagement();
         Container = builder.Build();
@@ -49,29 +64,6 @@ public sealed class SessionFixture : IDisposable
 
     public IEsiSession Session => Container.Resolve<IEsiSession>();
 
-    private static string Token(string type, int minutes) =>
-        $"$token:{Upn}:{DateTime.UtcNow.AddMinutes(minutes).ToFileTimeUtc():X}:{type}/esi.test:127.0.0.1:{DateTime.UtcNow.ToFileTimeUtc():X}:x";
-
-    private static string Encoded(string id, Policy policy) =>
-        $"<EncodedPolicy><PolicyType>{Policy.GetPolicyTypeFromType(policy.GetType())}</PolicyType><Id>{id}</Id><Data>{Convert.ToBase64String(policy.Serialize())}</Data></EncodedPolicy>";
-
-    private static string Answer(string op, string request)
-    {
-        switch (op)
-        {
-            case "Ping": return SoapServer.Result(op, "pong");
-            case "GetToken": return SoapServer.Result(op, Token("Full", 10));
-            case "Synchronize":
-                var threats = new ThreatProtection { Parameters = new List<NameValue> { new NameValue { Name = "AuditOptions", Value = "RbpDataEvents" } } };
-                return SoapServer.Result(op,
-                    $"<Version><AccountVersion>a1</AccountVersion></Version><TimeStampUtc>{DateTime.UtcNow:o}</TimeStampUtc>" +
-                    $"<RefreshAfterUtc>{DateTime.UtcNow.AddHours(1):o}</RefreshAfterUtc><NewPolicies>" +
-                    Encoded("c1", new ClassificationPolicy { DefaultLabelId = "secret" }) + Encoded("t1", threats) +
-                    "</NewPolicies><MustChangePassword>false</MustChangePassword><AccountInformation><DisplayName>Alice</DisplayName></AccountInformation>");
-            default: return SoapServer.Fault("InternalError", "GeneralFailure");
-        }
-    }
-
     public static void Wait(Func<bool> done)
     {
         var clock = Stopwatch.StartNew();
@@ -79,14 +71,17 @@ public sealed class SessionFixture : IDisposable
         Assert.True(done());
     }
 
-    /// <summary>Stores a refresh token and starts the sign-in as the program does; waits until online with tasks running.</summary>
+    /// <summary>Stores the refresh token the server gives for Alice's password and starts the sign-in as the program does; waits until online with tasks running.</summary>
     public IEsiSession SignIn()
     {
         var session = Session;
         if (!session.SessionStatus().IsSignedIn || !session.SessionStatus().IsConnected)
         {
+            string refresh;
+            using (var connection = Container.Resolve<IServiceConnectionFactory>().CreateServiceConnection(Upn, Secret.FromString("right")))
+                refresh = connection.GetToken(new TokenRequest { TokenType = "Refresh" });
             Container.Resolve<IPersistentRefreshTokenFactory>().Save(new PersistentRefreshToken(
-                Secret.FromString(Token("Refresh", 60)).Protect(SecretProtection.AppendComputer)) { Mode = ClientSsoMode.None, AutoSignIn = true });
+                Secret.FromString(refresh).Protect(SecretProtection.AppendComputer)) { Mode = ClientSsoMode.None, AutoSignIn = true });
             session.Perform().Authentication(Upn);
         }
         Wait(() => session.SessionStatus().IsSignedIn && session.SessionStatus().IsConnected && Container.Resolve<ITaskManager>().IsRunning());
@@ -124,7 +119,6 @@ public sealed class SessionTests : IClassFixture<SessionFixture>
         var session = _f.SignIn();
 
         Assert.Equal(SessionFixture.Upn, session.Query().Upn);
-        lock (_f.Operations) Assert.Contains("Synchronize", _f.Operations);
         Assert.Equal("secret", _f.Container.Resolve<IRequireClassificationPolicy>().ProvideClassificationPolicy().DefaultLabelId);
         Assert.Equal("Alice", _f.Container.Resolve<IRequireUserAccountInfo>().UserAccountInfo.DisplayName);
         Assert.True(_f.Container.Resolve<IRequireSessionStatus>().IsSignedIn);
@@ -149,6 +143,37 @@ public sealed class SessionTests : IClassFixture<SessionFixture>
         Assert.Equal("Unknown", session.Policies().UserAccountInfo.DisplayName);
         Assert.Null(_f.Container.Resolve<IPersistentRefreshTokenFactory>().Load());
         Assert.False(_f.Container.Resolve<ITaskManager>().IsRunning());
+    }
+
+    [Fact]
+    public void AccessRequest_ForAPackageBobSent_IsSentAndGivenItsId()
+    {
+        _f.SignIn();
+        var package = new MediaId { MediaGuid = Guid.NewGuid() };
+        using (var bob = new ServiceConnection(_f.Url, SessionFixture.Sender, Secret.FromString("other")))
+            bob.Register(DEMType.Automatic, package, new MediaProperties(), Secret.FromByteArray(new byte[32]), new MediaContents());
+
+        var request = _f.Container.Resolve<IRequireSendAccessRequest>().ProvideSendAccessRequest(package, "May I read it?", true);
+
+        Assert.NotEqual(Guid.Empty, request);
+    }
+
+    [Fact]
+    public void Ticket_ForTheRbpService_NamesTheSignedInUserTheServiceAndTheNonce()
+    {
+        _f.SignIn();
+
+        var ticket = _f.Container.Resolve<IRequireTicket>().GetTicketAsync("n0nce", "rbp", null, CancellationToken.None).Result;
+
+        Assert.StartsWith($"$ticket:{SessionFixture.Upn}:rbp:n0nce:", Encoding.UTF8.GetString(ticket));
+    }
+
+    [Fact]
+    public void Ticket_WhileSignedOut_IsRefused()
+    {
+        _f.SignIn().Perform().SignOut();
+
+        Assert.Throws<AuthenticationException>(() => _f.Container.Resolve<IRequireTicket>().GetTicket("n0nce", "rbp"));
     }
 
     [Fact]
