@@ -9,7 +9,9 @@ using Obrabex.ControlLibraries.Authentication.Services.Token;
 using Obrabex.Libraries.MachineEnvironments;
 using Obrabex.Libraries.SessionManagement;
 using Obrabex.Libraries.TaskManager;
+using Obrabex.Libraries.Transfers.Tests;
 using Obrabex.Sdx.ClientServer.CommonData;
+using Obrabex.Sdx.ClientServer.CommonData.ClientPolicies;
 using Obrabex.Sdx.ClientServer.CSLib;
 using Obrabex.Sdx.ClientServer.CSLib.cp.v1;
 using Obrabex.Sdx.Office.Outlook.Views;
@@ -17,27 +19,31 @@ using OutlookStandIn;
 using ServerStandIn;
 using Xunit;
 
-/// <summary>The add-in's container as its start builds it (<see cref="StartFixture"/>), its session signed in against the server stand-in
-/// (stubs/Server) on 127.0.0.1, which is given the Sender service's location.</summary>
+/// <summary>The add-in's container as its start builds it (<see cref="StartFixture"/>) and the server stand-in (stubs/Server) on 127.0.0.1
+/// with alice and bob, given the Sender service's location; its DEM policy one ServerUpload mechanism to an upload listener on 127.0.0.1.</summary>
 public sealed class StandInServerSession : IDisposable
 {
     public const string Upn = "alice@example.com", SenderUrl = "http://127.0.0.1/sender/";
     private readonly string _home = Path.Combine(Path.GetTempPath(), "outlook-server-" + Guid.NewGuid().ToString("N"));
-    private readonly StandInServer _server;
     private readonly StartFixture _start = new StartFixture();
+    internal readonly UploadServer Location = new UploadServer();
+    public readonly StandInServer Server;
+    public readonly DataExchangeMechanism Mechanism;
 
     public StandInServerSession()
     {
         Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(_home, "local"));
         Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(_home, "roaming"));
         Directory.CreateDirectory(Path.Combine(_home, "policies"));
-        File.WriteAllText(Path.Combine(_home, "users.txt"), Upn + " right Alice\n");
+        File.WriteAllText(Path.Combine(_home, "users.txt"), Upn + " alice-pw Alice\nbob@example.com bob-pw Bob\n");
+        Mechanism = new DataExchangeMechanism { Id = "up", Type = DEMType.ServerUpload, Configuration = new ServerUpload_DEMConfiguration { UploadLocation = new UploadLocation { Server = new ServerLocation { Uri = new Uri(Location.Url + "lft/") } } } };
+        File.WriteAllBytes(Path.Combine(_home, "policies", "dem.xml"), new DEMPolicy { Mechanisms = { Mechanism } }.Serialize());
         var free = new TcpListener(IPAddress.Loopback, 0);
         free.Start();
-        _server = new StandInServer(((IPEndPoint)free.LocalEndpoint).Port, Path.Combine(_home, "users.txt"), Path.Combine(_home, "policies"), null, SenderUrl);
+        Server = new StandInServer(((IPEndPoint)free.LocalEndpoint).Port, Path.Combine(_home, "users.txt"), Path.Combine(_home, "policies"), null, SenderUrl);
         free.Stop();
-        _server.Start();
-        Container.Resolve<IEsiServerConfiguration>().EsiHost = _server.Url;
+        Server.Start();
+        Container.Resolve<IEsiServerConfiguration>().EsiHost = Server.Url;
     }
 
     public IContainer Container => _start.Container;
@@ -48,20 +54,22 @@ public sealed class StandInServerSession : IDisposable
     public string SignIn()
     {
         string refresh;
-        using (var connection = Container.Resolve<IServiceConnectionFactory>().CreateServiceConnection(Upn, Secret.FromString("right")))
+        using (var connection = Container.Resolve<IServiceConnectionFactory>().CreateServiceConnection(Upn, Secret.FromString("alice-pw")))
             refresh = connection.GetToken(new TokenRequest { TokenType = "Refresh" });
         Container.Resolve<IPersistentRefreshTokenFactory>().Save(new PersistentRefreshToken(
             Secret.FromString(refresh).Protect(SecretProtection.AppendComputer)) { Mode = ClientSsoMode.None, AutoSignIn = true });
         // The session is one per process: another class may have ended its connectivity thread, so the sign-in is also run here.
         Session.Perform().Authentication(Upn).Perform().AuthenticationAndWait();
         SignedInSession.Wait(() => Session.SessionStatus().IsSignedIn && Session.SessionStatus().IsConnected && Container.Resolve<ITaskManager>().IsRunning());
+        Session.Policies().Synchronise();
         return refresh;
     }
 
     public void Dispose()
     {
         _start.Dispose();
-        _server.Dispose();
+        Server.Dispose();
+        Location.Dispose();
         if (Directory.Exists(_home)) Directory.Delete(_home, true);
     }
 }

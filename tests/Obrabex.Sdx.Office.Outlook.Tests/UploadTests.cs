@@ -24,64 +24,17 @@ using Obrabex.Sdx.PackageProcessor;
 using ServerStandIn;
 using Xunit;
 
-/// <summary>stubs/Server on 127.0.0.1 with alice and bob, its DEM policy one ServerUpload mechanism to an upload listener on 127.0.0.1,
-/// and the add-in's container as its start builds it (<see cref="StartFixture"/>), its session signed in there as alice.</summary>
-public sealed class SignedInAtStandInServer : IDisposable
-{
-    private readonly string _home = Path.Combine(Path.GetTempPath(), "outlook-upload-" + Guid.NewGuid().ToString("N"));
-    private readonly StartFixture _start;
-    internal readonly UploadServer Location = new UploadServer();
-    public readonly StandInServer Server;
-    public readonly DataExchangeMechanism Mechanism;
-
-    public SignedInAtStandInServer()
-    {
-        Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(_home, "local"));
-        Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(_home, "roaming"));
-        Directory.CreateDirectory(Path.Combine(_home, "policies"));
-        File.WriteAllText(Path.Combine(_home, "users.txt"), "alice@example.com alice-pw Alice\nbob@example.com bob-pw Bob\n");
-        Mechanism = new DataExchangeMechanism { Id = "up", Type = DEMType.ServerUpload, Configuration = new ServerUpload_DEMConfiguration { UploadLocation = new UploadLocation { Server = new ServerLocation { Uri = new Uri(Location.Url + "lft/") } } } };
-        File.WriteAllBytes(Path.Combine(_home, "policies", "dem.xml"), new DEMPolicy { Mechanisms = { Mechanism } }.Serialize());
-        var free = new TcpListener(IPAddress.Loopback, 0);
-        free.Start();
-        var port = ((IPEndPoint)free.LocalEndpoint).Port;
-        free.Stop();
-        Server = new StandInServer(port, Path.Combine(_home, "users.txt"), Path.Combine(_home, "policies"));
-        Server.Start();
-
-        _start = new StartFixture();
-        Container.Resolve<IEsiServerConfiguration>().EsiHost = Server.Url;
-        using (var alice = new ServiceConnection(Server.Url, "alice@example.com", Secret.FromString("alice-pw")))
-            Container.Resolve<IPersistentRefreshTokenFactory>().Save(new PersistentRefreshToken(
-                Secret.FromString(alice.GetToken(new TokenRequest { TokenType = "Refresh" })).Protect(SecretProtection.AppendComputer)) { Mode = ClientSsoMode.None, AutoSignIn = true });
-        // The session is one per process: another class may have ended its connectivity thread, so the sign-in is also run here.
-        var session = Container.Resolve<IEsiSession>();
-        session.Perform().Authentication("alice@example.com").Perform().AuthenticationAndWait();
-        SignedInSession.Wait(() => session.SessionStatus().IsSignedIn && session.SessionStatus().IsConnected && Container.Resolve<ITaskManager>().IsRunning());
-        session.Policies().Synchronise();
-    }
-
-    public Autofac.IContainer Container => _start.Container;
-
-    public void Dispose()
-    {
-        _start.Dispose();
-        Server.Dispose();
-        Location.Dispose();
-        if (Directory.Exists(_home)) Directory.Delete(_home, true);
-    }
-}
-
 [Collection("add-in")]
-public sealed class UploadRegistrationTests : IClassFixture<SignedInAtStandInServer>
+public sealed class UploadRegistrationTests : IClassFixture<StandInServerSession>
 {
-    private readonly SignedInAtStandInServer _f;
+    private readonly StandInServerSession _f;
 
-    public UploadRegistrationTests(SignedInAtStandInServer fixture) => _f = fixture;
+    public UploadRegistrationTests(StandInServerSession fixture) => _f = fixture;
 
     [Fact]
     public void UploadTask_UploadsItsPackage_ThenRegistersIt_SoItsRecipientOpensWhatArrived()
     {
+        _f.SignIn();
         // Written as the packagers write one, for bob: its media id and key from the add-in's packager services (the key kept in the session's key store).
         var services = _f.Container.Resolve<IPackagerServices>();
         var mediaId = services.GetMediaId();
