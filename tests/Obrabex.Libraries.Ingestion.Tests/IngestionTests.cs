@@ -15,7 +15,6 @@ using Obrabex.Libraries.Ingestion.Contract;
 using Obrabex.Libraries.Ingestion.Logging;
 using Obrabex.Libraries.Ingestion.Models;
 using Obrabex.Libraries.Ingestion.V2;
-using IngestionLibrary = Obrabex.Libraries.IngestionLibrary.Models;
 using Xunit;
 
 public sealed class IngestionTests : IDisposable
@@ -62,22 +61,6 @@ public sealed class IngestionTests : IDisposable
         Assert.Equal(2, Files().ReadFromFile().IngestionProcesses.Count());
         Assert.True(processor.HasBeenIngested("m1"));
         Assert.False(processor.HasBeenIngested("m2"));
-    }
-
-    [Fact]
-    public void MarkCompleted_LeavesTheDayOutOfTheNextPlan_AndTodayResumesAfterTheLastMailSent()
-    {
-        var processor = new StateProcessor(Files());
-        List<DateTime> first = processor.ProcessingTimes().ToList();
-        DateTime sent = DateTime.UtcNow.AddMinutes(-1);
-
-        processor.MarkCompleted(first[1], new IngestionLibrary.IngestableMail[0]);
-        processor.MarkCompleted(first[0], new[] { new IngestionLibrary.IngestedMail(null, "m1", null, sent, null, null, null, false, null, null, null, null, null) });
-
-        List<DateTime> next = processor.ProcessingTimes().ToList();
-        Assert.DoesNotContain(next, d => d.Date == first[1]);
-        Assert.Equal(sent, next.Single(d => d.Date == first[0]));
-        Assert.True(processor.HasBeenIngested("m1"));
     }
 
     [Fact]

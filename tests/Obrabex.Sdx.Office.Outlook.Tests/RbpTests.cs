@@ -12,6 +12,7 @@ using System.Threading.Tasks;
 using Autofac;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using Obrabex.Common.Crypto;
 using Obrabex.Common.Diagnostics;
 using Obrabex.Common.RestClient;
 using Obrabex.Libraries.Diagnostics.Logging;
@@ -26,6 +27,10 @@ using Obrabex.Libraries.SessionManagement.Requires;
 using Obrabex.Libraries.Policies.Serialized;
 using Obrabex.Libraries.TaskManager;
 using Obrabex.ControlLibraries.Authentication.Contracts;
+using Obrabex.ControlLibraries.Authentication.Services.Token;
+using Obrabex.Libraries.MachineEnvironments;
+using Obrabex.Sdx.ClientServer.CommonData;
+using Obrabex.Sdx.ClientServer.CSLib.Tests;
 using Obrabex.Sdx.ClientServer.CSLib;
 using Obrabex.Libraries.SessionRequirements;
 using Obrabex.Sdx.ClientServer.CommonData.ClientPolicies;
@@ -47,19 +52,99 @@ using Contract = Obrabex.Sdx.Office.Outlook.DataContracts;
 using Application = OutlookStandIn.Application;
 using MailItem = OutlookStandIn.MailItem;
 
-// Job 8 (RBP opinion while composing) and job 23 (RBP ingestion) against an RBP server on 127.0.0.1. The add-in's
-// container cannot be built under Mono, so each test builds one from the classes the job goes through.
-[Collection("add-in")]
-public sealed class RbpTests : IDisposable
+/// <summary>The add-in's container as its start builds it (<see cref="StartFixture"/>), its session signed in against a SOAP listener on 127.0.0.1
+/// whose threat-protection policy turns V1 ingestion on, every 50 ms, with a state file of its own. The policy's RBP service is https
+/// only: the RBP client's address is replaced by the fixture's RBP server on 127.0.0.1.</summary>
+public sealed class SignedInRbp : IDisposable
 {
-    private readonly RbpServer _server = new RbpServer();
-    private readonly Session _session = new Session();
+    private const string Upn = "ann@x";
+    private readonly string _home = Path.Combine(Path.GetTempPath(), "outlook-rbp-" + Guid.NewGuid().ToString("N"));
+    private readonly string _status = Guid.NewGuid().ToString("N");
+    private readonly SoapServer _soap;
+    private readonly StartFixture _start;
+    public readonly RbpServer Rbp = new RbpServer();
 
-    public RbpTests(AddInFixture fixture)
+    public SignedInRbp()
     {
+        Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(_home, "local"));
+        Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(_home, "roaming"));
+        _soap = new SoapServer((op, request) => Answer(op));
+        _start = new StartFixture(b => b.Register(c => (IRbpClientFactory)new Loopback(Rbp.Address, c.ResolveNamed<IRbpTokenCache>("StandardTokenCache"), c.Resolve<IRequireTicket>()))
+            .Named<IRbpClientFactory>("StandardFactory").SingleInstance());
+        Container.Resolve<IEsiServerConfiguration>().EsiHost = _soap.Url;
+        SignIn();
     }
 
-    public void Dispose() => _server.Dispose();
+    public IContainer Container => _start.Container;
+
+    public IEsiSession Session => Container.Resolve<IEsiSession>();
+
+    /// <summary>Signs the process's one session in with the user's saved sign-in, and waits for the policy.</summary>
+    public void SignIn()
+    {
+        Container.Resolve<IPersistentRefreshTokenFactory>().Save(new PersistentRefreshToken(
+            Secret.FromString(SignedInSession.Token(Upn, "Refresh", 60)).Protect(SecretProtection.AppendComputer)) { Mode = ClientSsoMode.None, AutoSignIn = true });
+        Session.Perform().Authentication(Upn).Perform().AuthenticationAndWait();
+        SignedInSession.Wait(() => Session.SessionStatus().IsSignedIn && Session.SessionStatus().IsConnected && Session.Policies().GetThreatProtectionPolicy()?.IngestionStatus == _status);
+    }
+
+    private string Answer(string op)
+    {
+        switch (op)
+        {
+            case "Ping": return SoapServer.Result(op, "pong");
+            case "GetToken": return SoapServer.Result(op, SignedInSession.Token(Upn, "Full", 10));
+            case "GetTicket": return SoapServer.Result(op, Convert.ToBase64String(Encoding.UTF8.GetBytes("ticket")));
+            case "Synchronize":
+                var tp = new ThreatProtection();
+                foreach (var (name, value) in new[] { ("AuditOptions", "Subject"), ("IngestEmails", "1"), ("RbpServiceLocation", "rbp.test"), ("IngestionInterval", "50"), ("IngestionStatus", _status) })
+                    tp.Parameters.Add(new NameValue { Name = name, Value = value });
+                return SoapServer.Result(op, $"<Version><AccountVersion>a1</AccountVersion></Version><TimeStampUtc>{DateTime.UtcNow:o}</TimeStampUtc>" +
+                       $"<RefreshAfterUtc>{DateTime.UtcNow.AddHours(1):o}</RefreshAfterUtc><NewPolicies>{Encoded("c1", new ClassificationPolicy { DefaultEmailLabelId = "L1" })}{Encoded("t1", tp)}</NewPolicies>" +
+                       $"<MustChangePassword>false</MustChangePassword><AccountInformation xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xsi:type=\"UserRegistrationInfo\"><DisplayName>Ann</DisplayName><UserPrincipalName>{Upn}</UserPrincipalName></AccountInformation>");
+            default: return SoapServer.Fault("InternalError", "no");
+        }
+    }
+
+    private static string Encoded(string id, Policy policy) =>
+        $"<EncodedPolicy><PolicyType>{Policy.GetPolicyTypeFromType(policy.GetType())}</PolicyType><Id>{id}</Id><Data>{Convert.ToBase64String(policy.Serialize())}</Data></EncodedPolicy>";
+
+    /// <summary>The RBP client of service rbp.test at the given address, with the given tickets.</summary>
+    internal sealed class Loopback : IRbpClientFactory, IRbpServiceClient
+    {
+        private readonly RbpClient _client;
+        public Loopback(Uri address, IRbpTokenCache tokens, IRequireTicket tickets) => _client = new RbpClient(address, "rbp.test", (n, u, s) => tickets.GetTicket(n, s), tokens);
+        public IRbpServiceClient Create() => this;
+        public string BaseAddress => _client.BaseAddress.ToString();
+        public Task<T> ExecuteAsync<T>(Func<RbpRequestFactory, RestRequest<T, IRbpRequest>> request, CancellationToken token = default) => _client.ExecuteAsync(request, token);
+    }
+
+    public void Dispose()
+    {
+        _start.Dispose();
+        _soap.Dispose();
+        Rbp.Dispose();
+        if (Directory.Exists(_home)) Directory.Delete(_home, true);
+    }
+}
+
+// Job 8 (RBP opinion while composing) and job 23 (RBP ingestion) against an RBP server on 127.0.0.1.
+[Collection("add-in")]
+public sealed class RbpTests : IClassFixture<SignedInRbp>
+{
+    private readonly SignedInRbp _f;
+    private readonly RbpServer _server;
+    private readonly AutofacServiceLocator _addIn;
+    private readonly Session _session = new Session();
+
+    public RbpTests(SignedInRbp fixture, AddInFixture addIn)
+    {
+        _f = fixture;
+        _server = fixture.Rbp;
+        _addIn = new AutofacServiceLocator(fixture.Container);
+        // The RBP server is the class's: each test sees only its own calls.
+        while (_server.Calls.TryDequeue(out _)) { }
+    }
 
     [Fact]
     public async Task Opinion_CarriesTheComposedMailToTheServer_AndItsRiskLevelBack_ThenAllMoveToBcc()
@@ -127,36 +212,43 @@ public sealed class RbpTests : IDisposable
         Assert.Equal(option == IngestionSettings.IngestionOption.V2, state.Updated > 0);
     }
 
-    // V1 as the add-in starts it: the policy's settings, RbpLoader's runs, yesterday's mail sent once and its day marked done.
+    // V1 as the add-in starts it: the policy's settings and RbpLoader's runs. Signed out, its runs send nothing; signed in again,
+    // yesterday's mail is sent once and its day marked done.
     [Fact]
-    public void IngestionV1_SendsTheMailOfADayOnce_AndMarksTheDayDone()
+    public void IngestionV1_SendsNothingSignedOut_ThenTheMailOfADayOnce_AndMarksTheDayDone()
     {
         _server.Routes["PUT messages"] = c => (200, "{\"insertedCount\":1}");
         var app = SentMail(DateTime.Now.AddDays(-1));
         var starter = new IngestionStarter(new NullTraceSource<AddinEventIds>());
-        using (var container = Build(b => b.RegisterType<RbpService>().As<Obrabex.Sdx.Office.Outlook.RiskBasedProtection.Contract.IRbpService>()))
+        var settings = V1Settings();
+        try
         {
-            var settings = V1Settings(container);
-            try
-            {
-                starter.Start(app.Session, settings, new AutofacServiceLocator(container));
-                // Each run logs its start and its end: two runs have ended at four entries.
-                Assert.True(SpinWait.SpinUntil(() => History(settings).Length >= 4, 60000));
-                // The loader ends after the pass it is in; its state is read once its thread has ended.
-                var runner = (Obrabex.Libraries.Ingestion.V2.IIngestionRunner)typeof(IngestionStarter)
-                    .GetField("_runner", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(starter);
-                starter.Stop();
-                Assert.True(SpinWait.SpinUntil(() => !runner.IsAlive, 10000));
+            _f.Session.Perform().SignOut();
+            starter.Start(app.Session, settings, _addIn);
+            // Each run logs its start and its end: two runs have ended at four entries.
+            Assert.True(SpinWait.SpinUntil(() => History(settings).Length >= 4, 60000));
+            Assert.Empty(_server.Where("PUT messages"));
 
-                var put = JArray.Parse(_server.Where("PUT messages").Single().Body).Single();
-                Assert.Equal("<m1@x>|Hi|ann@x|bob@y", string.Join("|", put["messageId"], put["subject"], put["from"], put["recipients"][0]["email"]));
-                Assert.True(Day(settings, -1).Completed);
-            }
-            finally
-            {
-                starter.Stop();
-                Delete(settings);
-            }
+            _f.SignIn();
+            Assert.True(SpinWait.SpinUntil(() => _server.Where("PUT messages").Any(), 60000));
+            // Four entries more: a run that began after the send has ended.
+            var entries = History(settings).Length;
+            Assert.True(SpinWait.SpinUntil(() => History(settings).Length >= entries + 4, 60000));
+            // The loader ends after the pass it is in; its state is read once its thread has ended.
+            var runner = (Obrabex.Libraries.Ingestion.V2.IIngestionRunner)typeof(IngestionStarter)
+                .GetField("_runner", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(starter);
+            starter.Stop();
+            Assert.True(SpinWait.SpinUntil(() => !runner.IsAlive, 10000));
+
+            var put = JArray.Parse(_server.Where("PUT messages").Single().Body).Single();
+            Assert.Equal("<m1@x>|Hi|ann@x|bob@y", string.Join("|", put["messageId"], put["subject"], put["from"], put["recipients"][0]["email"]));
+            Assert.True(Day(settings, -1).Completed);
+        }
+        finally
+        {
+            starter.Stop();
+            if (!_f.Session.SessionStatus().IsSignedIn) _f.SignIn();
+            Delete(settings);
         }
     }
 
@@ -165,23 +257,20 @@ public sealed class RbpTests : IDisposable
     {
         _server.Routes["PUT messages"] = c => (400, "{}");
         var app = SentMail(DateTime.Now.AddDays(-1));
-        using (var container = Build(b => b.RegisterType<RbpService>().As<Obrabex.Sdx.Office.Outlook.RiskBasedProtection.Contract.IRbpService>()))
+        var settings = V1Settings();
+        try
         {
-            var settings = V1Settings(container);
-            try
-            {
-                var runner = IngestionRunnerFactory.Create(app.Session, settings, new AutofacServiceLocator(container)).Value;
+            var runner = IngestionRunnerFactory.Create(app.Session, settings, _addIn).Value;
 
-                Assert.True(runner.Execute().Join(60000));
-                // The batch, then the mail on its own, both refused.
-                Assert.Equal(2, _server.Where("PUT messages").Count());
-                Assert.False(Day(settings, -1).Completed);
-                Assert.True(Day(settings, -2).Completed);
-            }
-            finally
-            {
-                Delete(settings);
-            }
+            Assert.True(runner.Execute().Join(60000));
+            // The batch, then the mail on its own, both refused.
+            Assert.Equal(2, _server.Where("PUT messages").Count());
+            Assert.False(Day(settings, -1).Completed);
+            Assert.True(Day(settings, -2).Completed);
+        }
+        finally
+        {
+            Delete(settings);
         }
     }
 
@@ -193,23 +282,20 @@ public sealed class RbpTests : IDisposable
         var sent = DateTime.Now.AddMinutes(-3);
         sent = sent.AddTicks(-(sent.Ticks % TimeSpan.TicksPerSecond)); // Outlook gives whole seconds
         var app = SentMail(sent);
-        using (var container = Build(b => b.RegisterType<RbpService>().As<Obrabex.Sdx.Office.Outlook.RiskBasedProtection.Contract.IRbpService>()))
+        var settings = V1Settings();
+        try
         {
-            var settings = V1Settings(container);
-            try
-            {
-                var runner = IngestionRunnerFactory.Create(app.Session, settings, new AutofacServiceLocator(container)).Value;
+            var runner = IngestionRunnerFactory.Create(app.Session, settings, _addIn).Value;
 
-                Assert.True(runner.Execute().Join(60000));
-                SentMail(sent.AddMinutes(1), app, "<m2@x>");
-                Assert.True(runner.Execute().Join(60000));
+            Assert.True(runner.Execute().Join(60000));
+            SentMail(sent.AddMinutes(1), app, "<m2@x>");
+            Assert.True(runner.Execute().Join(60000));
 
-                Assert.Equal(new[] { "<m1@x>", "<m2@x>" }, _server.Where("PUT messages").SelectMany(r => JArray.Parse(r.Body)).Select(m => (string)m["messageId"]));
-            }
-            finally
-            {
-                Delete(settings);
-            }
+            Assert.Equal(new[] { "<m1@x>", "<m2@x>" }, _server.Where("PUT messages").SelectMany(r => JArray.Parse(r.Body)).Select(m => (string)m["messageId"]));
+        }
+        finally
+        {
+            Delete(settings);
         }
     }
 
@@ -233,16 +319,8 @@ public sealed class RbpTests : IDisposable
         return app;
     }
 
-    /// <summary>The settings of a policy that turns V1 ingestion on, every 50 ms, with a state file of its own.</summary>
-    private IngestionSettings V1Settings(IContainer container)
-    {
-        var parameters = _session.GetThreatProtectionPolicy().Parameters;
-        parameters.Add(new NameValue { Name = "IngestEmails", Value = "1" });
-        parameters.Add(new NameValue { Name = "RbpServiceLocation", Value = "https://rbp.test/" });
-        parameters.Add(new NameValue { Name = "IngestionInterval", Value = "50" });
-        parameters.Add(new NameValue { Name = "IngestionStatus", Value = Guid.NewGuid().ToString("N") });
-        return IngestionSettingsFactory.Create(container.Resolve<IPolicyProvider>());
-    }
+    /// <summary>The ingestion settings that the add-in reads from the signed-in session's policy.</summary>
+    private IngestionSettings V1Settings() => IngestionSettingsFactory.Create(_f.Container.Resolve<IPolicyProvider>());
 
     private static string AppData(string name) => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "obrabex", "6", name);
 
@@ -269,6 +347,7 @@ public sealed class RbpTests : IDisposable
         File.Delete(AppData(settings.IngestionHistoryFilename()));
     }
 
+    /// <summary>The opinion and V2 tests' container: the classes their jobs go through, on the test's session.</summary>
     private IContainer Build(Action<ContainerBuilder> more = null)
     {
         var b = new ContainerBuilder();
@@ -277,7 +356,7 @@ public sealed class RbpTests : IDisposable
         b.RegisterInstance(_session).As<IEsiSession>().As<IRequireThreatProtectionPolicy>().As<IRequireUserAccountInfo>().As<IRequireTicket>();
         new Obrabex.Libraries.ServiceConnections.Bootstrapper().Register(b);
         b.AddIngestion();
-        b.Register(c => (IRbpClientFactory)new Loopback(_server.Address, c.ResolveNamed<IRbpTokenCache>("StandardTokenCache"))).Named<IRbpClientFactory>("StandardFactory");
+        b.Register(c => (IRbpClientFactory)new SignedInRbp.Loopback(_server.Address, c.ResolveNamed<IRbpTokenCache>("StandardTokenCache"), c.Resolve<IRequireTicket>())).Named<IRbpClientFactory>("StandardFactory");
         b.RegisterType<PolicyProvider>().As<IPolicyProvider>();
         b.RegisterType<ClassificationResolver>().As<IClassificationResolver>();
         b.RegisterType<MailClassificationFactory>().As<IMailClassificationFactory>();
@@ -303,15 +382,6 @@ public sealed class RbpTests : IDisposable
     }
 
     private sealed class FullSpeed : IIngestionRateAccessor { public bool AllowIngest => true; }
-
-    private sealed class Loopback : IRbpClientFactory, IRbpServiceClient
-    {
-        private readonly RbpClient _client;
-        public Loopback(Uri address, IRbpTokenCache tokens) => _client = new RbpClient(address, "rbp.test", (n, u, s) => Encoding.UTF8.GetBytes(s), tokens);
-        public IRbpServiceClient Create() => this;
-        public string BaseAddress => _client.BaseAddress.ToString();
-        public Task<T> ExecuteAsync<T>(Func<RbpRequestFactory, RestRequest<T, IRbpRequest>> request, CancellationToken token = default) => _client.ExecuteAsync(request, token);
-    }
 
     private sealed class Traces : ITraceFactory
     {

@@ -7,6 +7,7 @@ using Obrabex.Libraries.Ingestion.Contract;
 using Obrabex.Libraries.IngestionLibrary;
 using Obrabex.Libraries.Ingestion.Logging;
 using Obrabex.Libraries.Ingestion.V2;
+using Obrabex.Libraries.SessionManagement;
 using Obrabex.Sdx.Office.Outlook.Diagnostics;
 using Obrabex.Sdx.Office.Outlook.Internal.Interfaces;
 using Obrabex.Sdx.Office.Outlook.RiskBasedProtection.Contract;
@@ -31,7 +32,8 @@ namespace Obrabex.Sdx.Office.Outlook.RiskBasedProtection.Ingestion
                     // Every dependency is resolved from the service locator when the runner is
                     // created, so each one must be registered before this call.
                     var tracer = new TracerWrapper();
-                    var searchExecutor = new SearchExecutor(nameSpace.Application, new StateProcessor(stateFileProcessor), tracer) { LoggedIn = true };
+                    var session = serviceLocator.GetInstance<IEsiSession>();
+                    var searchExecutor = new SearchExecutor(nameSpace.Application, new StateProcessor(stateFileProcessor), tracer) { LoggedIn = () => session.SessionStatus().IsSignedIn };
                     var rbpServer = new RbpServerProvider(serviceLocator.GetInstance<IRbpService>(), serviceLocator.GetInstance<IPolicyProvider>());
                     var stop = new ManualResetEventSlim();
                     var loader = new RbpLoader(new IngestionProcessor(searchExecutor, tracer), stop, settings.IngestionInterval)

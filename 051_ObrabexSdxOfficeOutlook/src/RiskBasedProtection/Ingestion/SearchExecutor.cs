@@ -44,7 +44,7 @@ namespace Obrabex.Sdx.Office.Outlook.RiskBasedProtection.Ingestion
 			_nameSpace.Logon("", "", Missing.Value, true);
 		}
 
-		public bool LoggedIn { get; set; }
+		public Func<bool> LoggedIn { get; set; }
 
 		public bool SearchesExist
 		{
@@ -52,11 +52,11 @@ namespace Obrabex.Sdx.Office.Outlook.RiskBasedProtection.Ingestion
 			{
 				_tracer.Trace(AddinEventIds.WhileIngesting, _nameSpace.ExchangeConnectionMode.ToString());
 				// Searches run only when dates remain, Outlook is online or in full
-				// cached-connected mode, and LoggedIn has been set by the caller.
+				// cached-connected mode, and the caller's LoggedIn says the user is signed in now.
 				return _dateSources.Any()
 					&& (_nameSpace.ExchangeConnectionMode == Outlook.OlExchangeConnectionMode.olOnline
 						|| _nameSpace.ExchangeConnectionMode == Outlook.OlExchangeConnectionMode.olCachedConnectedFull)
-					&& LoggedIn;
+					&& LoggedIn();
 			}
 		}
 
