@@ -15,12 +15,12 @@ public static class TrayClientProcess
             switch (args[0])
             {
                 case "events":
-                    SystemTrayMonitor.Login += (s, e) => Console.WriteLine("login " + e.UserSignedIn + " " + e.UserAccountInfo.UserPrincipalName);
-                    Console.WriteLine("ready");
-                    Console.In.ReadToEnd();
-                    break;
                 case "service events":
-                    TrayServiceFactory.CreateService().UserLogin += (s, e) => Console.WriteLine("login " + e.UserSignedIn + " " + e.UserAccountInfo.UserPrincipalName);
+                    EventHandler<UserLoginEventsArgs> print = (s, e) => Console.WriteLine("login " + e.UserSignedIn + " " + e.UserAccountInfo.UserPrincipalName);
+                    if (args[0] == "events")
+                        SystemTrayMonitor.Login += print;
+                    else
+                        TrayServiceFactory.CreateService().UserLogin += print;
                     Console.WriteLine("ready");
                     Console.In.ReadToEnd();
                     break;

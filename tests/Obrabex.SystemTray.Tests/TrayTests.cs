@@ -76,27 +76,15 @@ public class TrayTests : IDisposable
         return lines.TryTake(out line, 30000) ? line : "timeout";
     }
 
-    [Fact]
-    public void ARegisteredApplicationHearsTheSignInAndTheSignOut()
+    /// <summary>A client that subscribes through 042's SystemTrayMonitor ("events") or only through the service that
+    /// TrayServiceFactory hands out ("service events").</summary>
+    [Theory]
+    [InlineData("events")]
+    [InlineData("service events")]
+    public void AClientHearsTheSignInAndTheSignOut(string subscription)
     {
         var lines = new BlockingCollection<string>();
-        using (var client = TrayFixture.StartClient(lines, "events"))
-        {
-            Assert.Equal("ready", Next(lines));
-            SignIn("jo@example.org", "right");
-            Assert.Equal("login True jo@example.org", Next(lines));
-            SessionManager.SignOut();
-            Assert.Equal("login False jo@example.org", Next(lines));
-            client.StandardInput.Close();
-            Assert.True(client.WaitForExit(30000));
-        }
-    }
-
-    [Fact]
-    public void AClientSubscribedThroughTheFactorysServiceHearsTheSignInAndTheSignOut()
-    {
-        var lines = new BlockingCollection<string>();
-        using (var client = TrayFixture.StartClient(lines, "service events"))
+        using (var client = TrayFixture.StartClient(lines, subscription))
         {
             Assert.Equal("ready", Next(lines));
             SignIn("jo@example.org", "right");
