@@ -1,20 +1,28 @@
 using System;
+using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Security.Authentication;
+using System.Text;
+using System.Threading;
 using Autofac;
 using Obrabex.Common.Crypto;
 using Obrabex.ControlLibraries.Authentication.Services.Token;
 using Obrabex.Libraries.MachineEnvironments;
 using Obrabex.Libraries.SessionManagement;
+using Obrabex.Libraries.SessionTasks;
 using Obrabex.Libraries.TaskManager;
 using Obrabex.Libraries.Transfers.Tests;
-using Obrabex.Sdx.ClientServer.CommonData;
-using Obrabex.Sdx.ClientServer.CommonData.ClientPolicies;
 using Obrabex.Sdx.ClientServer.CSLib;
 using Obrabex.Sdx.ClientServer.CSLib.cp.v1;
+using Obrabex.Sdx.ClientServer.CommonData;
+using Obrabex.Sdx.ClientServer.CommonData.ClientPolicies;
+using Obrabex.Sdx.Container;
+using Obrabex.Sdx.Office.Outlook.SecureMail.Tasks;
 using Obrabex.Sdx.Office.Outlook.Views;
+using Obrabex.Sdx.PackageProcessor;
 using OutlookStandIn;
 using ServerStandIn;
 using Xunit;
@@ -46,7 +54,7 @@ public sealed class StandInServerSession : IDisposable
         Container.Resolve<IEsiServerConfiguration>().EsiHost = Server.Url;
     }
 
-    public IContainer Container => _start.Container;
+    public Autofac.IContainer Container => _start.Container;
 
     public IEsiSession Session => Container.Resolve<IEsiSession>();
 
@@ -75,11 +83,12 @@ public sealed class StandInServerSession : IDisposable
 }
 
 [Collection("add-in")]
-public sealed class SentPackagesAndSignOutTests : IClassFixture<StandInServerSession>
+/// <summary>The jobs that reach the server stand-in: sent packages, sign-out from the ribbon, an upload and its registration.</summary>
+public sealed class StandInServerJobTests : IClassFixture<StandInServerSession>
 {
     private readonly StandInServerSession _f;
 
-    public SentPackagesAndSignOutTests(StandInServerSession fixture) => _f = fixture;
+    public StandInServerJobTests(StandInServerSession fixture) => _f = fixture;
 
     [Fact]
     public void SentPackages_IsTheSenderLocationTheServerGives()
@@ -109,5 +118,43 @@ public sealed class SentPackagesAndSignOutTests : IClassFixture<StandInServerSes
         Assert.False(_f.Session.SessionStatus().IsSignedIn);
         using (var elsewhere = new ServiceConnection(_f.Container.Resolve<IEsiServerConfiguration>().EsiHost, null, Secret.FromString(refresh)))
             Assert.Throws<InvalidCredentialException>(() => elsewhere.GetToken(new TokenRequest { TokenType = "Full" }));
+    }
+
+    [Fact]
+    public void UploadTask_UploadsItsPackage_ThenRegistersIt_SoItsRecipientOpensWhatArrived()
+    {
+        _f.SignIn();
+        // Written as the packagers write one, for bob: its media id and key from the add-in's packager services (the key kept in the session's key store).
+        var services = _f.Container.Resolve<IPackagerServices>();
+        var mediaId = services.GetMediaId();
+        var file = Path.GetTempFileName();
+        using (var key = services.GetEncryptionKey(new KeyIdentifier(mediaId.MediaGuid), _f.Mechanism.GetEncryptionAlgorithm()))
+        using (var output = File.Create(file))
+        {
+            var package = ContainerFactory.Create();
+            package.SDXParameters = CommonTools.MediaIdToSDXParameters(mediaId);
+            package.KeyRetrieval = new Obrabex.Sdx.PackageProcessor.KeyManager(key);
+            package.Root.CreateFile("figures.txt", true).AddStream(null, Encoding.UTF8.GetBytes("q3"), package.DefaultContentsAlgorithm);
+            package.Write(null, output, ContainerWriteOptions.Default);
+        }
+        // The task as UploadEmailTask leaves it once its package is written: its MediaInfo filled, the container's hash recorded.
+        var task = new UploadEmailTask(Guid.NewGuid())
+        {
+            ContainerFile = file,
+            ContainerHash = CryptoFactory.CreateMD5().ComputeHash(File.ReadAllBytes(file)),
+            MediaInfo = new MediaInfo { Id = mediaId, DEMId = "up", DEMType = DEMType.ServerUpload, Contents = new MediaContents(),
+                Properties = new MediaProperties { RecipientList = new[] { new RecipientInfo("bob@example.com", "Bob") } } },
+        };
+        try { task.Run(); }
+        finally { File.Delete(file); }
+
+        // Bob asks the server for the package's key until the session's registration has run (the last refusal is thrown).
+        MediaAccessInfo access = null;
+        using (var bob = new ServiceConnection(_f.Server.Url, "bob@example.com", Secret.FromString("bob-pw")))
+            for (var clock = Stopwatch.StartNew(); access == null; Thread.Sleep(100))
+                try { access = bob.AccessMedia(mediaId); }
+                catch (Exception) when (clock.Elapsed < TimeSpan.FromSeconds(20)) { }
+        var reader = new ContainerReader(new MemoryStream(_f.Location.Received.Single().Body), access);
+        using (var text = new StreamReader(reader.OpenNodeStream(reader.RootNode.FindChild("figures.txt").NodeId))) Assert.Equal("q3", text.ReadToEnd());
     }
 }
