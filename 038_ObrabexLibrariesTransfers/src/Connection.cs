@@ -30,9 +30,11 @@ namespace Obrabex.Libraries.Transfers
 
         public event EventHandler<CompleteMultiPartEventArgs> CompleteMultiPart;
 
-        public abstract string[] GetDirectories(string path);
+        /// <summary>No upload location lists its directories here.</summary>
+        public string[] GetDirectories(string path) => throw new NotSupportedException("An upload location lists no directories");
 
-        public abstract void Delete(string filename);
+        /// <summary>No upload location deletes its files here.</summary>
+        public void Delete(string filename) => throw new NotSupportedException("An upload location deletes no files");
 
         /// <summary>The whole file as one request to the server's URI with the destination name.</summary>
         public virtual void Upload(TransferInfo info, ITransferProgress progress)

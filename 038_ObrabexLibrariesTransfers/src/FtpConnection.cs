@@ -6,8 +6,7 @@ namespace Obrabex.Libraries.Transfers
 {
     /// <summary>
     /// Uploads to an ftp location, passive where the location says so; ftps and ftpes locations run
-    /// over TLS (explicit, on the ftp scheme that FtpWebRequest knows). It lists no directories and
-    /// deletes no files.
+    /// over TLS (explicit, on the ftp scheme that FtpWebRequest knows).
     /// </summary>
     internal sealed class FtpConnection : Connection
     {
@@ -34,9 +33,5 @@ namespace Obrabex.Libraries.Transfers
             }
             return request;
         }
-
-        public override string[] GetDirectories(string path) => throw new NotSupportedException("An FTP location lists no directories");
-
-        public override void Delete(string filename) => throw new NotSupportedException("An FTP location deletes no files");
     }
 }

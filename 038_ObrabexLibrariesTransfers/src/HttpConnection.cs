@@ -34,9 +34,5 @@ namespace Obrabex.Libraries.Transfers
             }
             return request;
         }
-
-        public override string[] GetDirectories(string path) => throw new NotSupportedException("An HTTP location lists no directories");
-
-        public override void Delete(string filename) => throw new NotSupportedException("An HTTP location deletes no files");
     }
 }
