@@ -34,12 +34,14 @@ public class TrayIpcTests
         lock (Gate)
         {
             if (_started) return;
-            // The tray's channel name is fixed per session; 054's tests serve it too. Held until this process ends.
+            // The tray's channel name is fixed per session; 054's tests serve it too. Held until this process ends, and
+            // let go only once the channel no longer listens (a process that is ending still holds its socket).
             var channel = new CrossProcessLock("obrabex-sdxtray-channel");
-            AppDomain.CurrentDomain.ProcessExit += (s, e) => channel.Dispose();
             var props = new Hashtable { { "portName", IpcHelper.GetSystemTrayIpcChannelName() }, { "name", "tray-under-test" } };
             var sink = new BinaryServerFormatterSinkProvider { TypeFilterLevel = TypeFilterLevel.Full };
-            ChannelServices.RegisterChannel(new IpcServerChannel(props, sink), false);
+            var server = new IpcServerChannel(props, sink);
+            ChannelServices.RegisterChannel(server, false);
+            AppDomain.CurrentDomain.ProcessExit += (s, e) => { ChannelServices.UnregisterChannel(server); channel.Dispose(); };
             var tray = new Tray();
             RemotingServices.Marshal(tray, "usersession.rem", typeof(IUserSession));
             RemotingServices.Marshal(tray, "application.rem", typeof(IApplication));

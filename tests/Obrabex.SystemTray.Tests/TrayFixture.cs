@@ -68,9 +68,20 @@ public sealed class TrayFixture : IDisposable
         Registry.SetValue(@"HKEY_LOCAL_MACHINE\Software\Obrabex\Switch", "Server", Server.Url);
 
         var started = new ManualResetEvent(false);
+        Exception failed = null;
         _ui = new Thread(() =>
         {
-            var context = new SdxTrayApplicationContext();
+            SdxTrayApplicationContext context;
+            try
+            {
+                context = new SdxTrayApplicationContext();
+            }
+            catch (Exception e)
+            {
+                failed = e;
+                started.Set();
+                return;
+            }
             var timer = new System.Windows.Forms.Timer { Interval = 100 };
             timer.Tick += (s, e) =>
             {
@@ -83,7 +94,9 @@ public sealed class TrayFixture : IDisposable
         }) { IsBackground = true };
         _ui.SetApartmentState(ApartmentState.STA);
         _ui.Start();
-        Assert.True(started.WaitOne(20000));
+        Assert.True(started.WaitOne(60000), "The tray did not start within a minute");
+        if (failed != null)
+            throw new InvalidOperationException("The tray did not start", failed);
     }
 
     public static void Click(Control parent, string text)

@@ -1,54 +1,37 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Threading;
 
 /// <summary>
-/// A lock across the test processes that dotnet test runs side by side, for what they share on this machine:
-/// an exclusively created file in the temp folder holding the owner's process id. A file left by a process
-/// that has gone is taken over.
+/// A lock across the test processes that dotnet test runs side by side, for what they share on this machine: a
+/// byte-range lock on a file in the temp folder, which the system lets go when its process ends, however it ends.
 /// </summary>
 internal class CrossProcessLock : IDisposable
 {
-    private readonly string _file;
+    private readonly FileStream _file;
 
     public CrossProcessLock(string name)
     {
-        _file = Path.Combine(Path.GetTempPath(), name + ".lock");
+        _file = new FileStream(Path.Combine(Path.GetTempPath(), name + ".lock"), FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite | FileShare.Delete);
         for (var waited = 0; ; waited += 50)
         {
             try
             {
-                using (var writer = new StreamWriter(new FileStream(_file, FileMode.CreateNew, FileAccess.Write)))
-                    writer.Write(Process.GetCurrentProcess().Id);
+                _file.Lock(0, 1);
                 return;
             }
             catch (IOException) when (waited < 600000)
             {
-                if (OwnerIsGone()) File.Delete(_file);
-                else Thread.Sleep(50);
+                Thread.Sleep(50);
             }
         }
     }
 
-    private bool OwnerIsGone()
+    public void Dispose()
     {
-        try
-        {
-            Process.GetProcessById(int.Parse(File.ReadAllText(_file))).Dispose();
-            return false;
-        }
-        catch (ArgumentException)
-        {
-            return true;
-        }
-        catch (Exception)
-        {
-            return false;
-        }
+        _file.Unlock(0, 1);
+        _file.Dispose();
     }
-
-    public void Dispose() => File.Delete(_file);
 }
 
 /// <summary>Mono keeps HKCU in one file store per user, which several test projects write.</summary>
