@@ -97,6 +97,23 @@ namespace Obrabex.Applications.SdxViewer.Tests
             Assert.Equal("Org\\Public", _updated.SecurityLabelName);
         }
 
+        // J9: a later update whose label the policy lacks sends none of an earlier update's values.
+        [Fact]
+        public void LaterUpdateCarriesNoLabelOfAnEarlierOne()
+        {
+            var policy = new ClassificationPolicy();
+            policy.Labels.Add(new SecurityLabel { Id = "l1", Name = "Org\\Public" });
+            var service = new PackagePropertiesService(this, this);
+
+            service.UpdatePackageProperties(new MediaId(), policy, new PackagePropertiesModel { Tags = "a", SelectedClassification = new ClassificationModel("x", "", "l1") });
+            service.UpdatePackageProperties(new MediaId(), policy, new PackagePropertiesModel { Subject = "Second", SelectedClassification = new ClassificationModel("y", "", "l9") });
+
+            Assert.Equal("Second", _updated.Description);
+            Assert.Null(_updated.TagList);
+            Assert.Null(_updated.SecurityLabelId);
+            Assert.Null(_updated.SecurityLabelName);
+        }
+
         // Exit: the attachment folder made at start is removed with its files.
         [Fact]
         public void TemporaryFolderIsRemovedOnCleanUp()

@@ -17,10 +17,9 @@ namespace Obrabex.Applications.SdxViewer.Services
         private readonly IRequireUpdateProperties _requireUpdateProperties;
 
         /// <summary>
-        /// One instance is reused across updates, so values set by an earlier update remain when a
-        /// later model leaves them null.
+        /// A new instance is created for each update, so values from an earlier update do not carry over.
         /// </summary>
-        private readonly MediaProperties _properties = new MediaProperties();
+        private MediaProperties _properties = new MediaProperties();
 
         public PackagePropertiesService(IRequireMediaInformation requireMediaInformation, IRequireUpdateProperties requireUpdateProperties)
         {
@@ -50,6 +49,7 @@ namespace Obrabex.Applications.SdxViewer.Services
 
         public void UpdatePackageProperties(MediaId mediaId, ClassificationPolicy classificationPolicy, PackagePropertiesModel packagePropertiesModel)
         {
+            _properties = new MediaProperties();
             _properties.Description = packagePropertiesModel.Subject;
             // Splits tags on ';', trims each one and drops empty entries, so " a; ;b " becomes
             // ["a","b"]. Null tags give a null list.
