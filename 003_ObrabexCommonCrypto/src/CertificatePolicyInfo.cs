@@ -11,7 +11,7 @@ namespace Obrabex.Common.Crypto
 
         public bool IsAny
         {
-            get { return !IsCritical || (Policies != null && Array.IndexOf(Policies, "2.5.29.32") != -1); }
+            get { return !IsCritical || (Policies != null && Array.IndexOf(Policies, "2.5.29.32.0") != -1); }
         }
 
         public override string ToString()
