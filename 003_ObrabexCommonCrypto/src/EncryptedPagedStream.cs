@@ -222,7 +222,7 @@ namespace Obrabex.Common.Crypto {
 				}
 				_baseStreamOffset = _firstPageOffset;
 
-				if ((mode ?? _initMode) == CryptoStreamMode.Read) {
+				if ((_initMode ?? mode) == CryptoStreamMode.Read) {
 					byte[] header_buffer = new byte[IvSize];
 
 					// Check magic.  Skip the read if the caller already
@@ -302,6 +302,7 @@ namespace Obrabex.Common.Crypto {
 					_pageSize = null;
 					_lastPage = false;
 					_dirty = false;
+					_readPageBeforeWrite = true;
 				}
 				else {
 					_dek = Secret.FromRandomBytes(KeySize).Protect();
@@ -655,9 +656,9 @@ namespace Obrabex.Common.Crypto {
 						outBuff = enc.TransformFinalBlock(_page, 0, _pageSize.GetValueOrDefault());
 					else {
 						int pos = 0, n;
-						while (pos < _page.Length && (n = enc.TransformBlock(_page, pos, _page.Length - pos, _page, pos)) != 0)
+						outBuff = new byte[_page.Length];
+						while (pos < _page.Length && (n = enc.TransformBlock(_page, pos, _page.Length - pos, outBuff, pos)) != 0)
 							pos += n;
-						outBuff = _page;
 					}
 
 					long pageOffset = _pageNo * _page.Length;

@@ -90,6 +90,37 @@ public class StreamTests
             Assert.Throws<CryptographicException>(() => ps.CopyTo(new MemoryStream()));
     }
 
+    // A file opened again (its mode taken from the content, as CanWrite does) and written in
+    // part keeps the rest of its first page and reads back what was written.
+    [Fact]
+    public void PagedFileReopenedForWritingKeepsItsContent()
+    {
+        var key = Secret.FromRandomBytes(32);
+        var ms = new MemoryStream();
+        using (var ps = new EncryptedPagedStream(ms, true, SecretProtection.AES256, key, new EncryptedPagedStreamConfig { PageSize = 4096 }))
+            ps.Write(Data, 0, Data.Length);
+        var expected = (byte[])Data.Clone();
+        expected[0] = 1; expected[1] = 2; expected[2] = 3;
+
+        ms.Position = 0;
+        using (var ps = new EncryptedPagedStream(ms, true, SecretProtection.AES256, key))
+        {
+            Assert.True(ps.CanWrite);
+            ps.Write(expected, 0, 3);
+            ps.Flush();
+            ps.Position = 0;
+            var buf = new byte[8];
+            Assert.Equal(8, ps.Read(buf, 0, 8));
+            Assert.Equal(expected.Take(8), buf);
+        }
+        using (var ps = new EncryptedPagedStream(new MemoryStream(ms.ToArray()), false, SecretProtection.AES256, key))
+        {
+            var all = new MemoryStream();
+            ps.CopyTo(all);
+            Assert.Equal(expected, all.ToArray());
+        }
+    }
+
     [Fact]
     public void MemoryBlockStreamForksAndLimitsCopies()
     {
