@@ -492,15 +492,27 @@ namespace Obrabex.Common.Crypto
                         if (protection == SecretProtection.machine)
                             protectionScope = MemoryProtectionScope.CrossProcess;
 
-                        var origPtr = _dataWindows.DangerousGetHandle();
-                        var padLen = applyPad(origPtr, _length, NativeMethods.RTL_ENCRYPT_MEMORY_SIZE);
-                        var paddedData = new byte[padLen];
-                        Marshal.Copy(origPtr, paddedData, 0, padLen);
-                        _length = padLen;
+                        if (_dataWindows == null)
+                        {
+                            var paddedData = new byte[allocLength(_length)];
+                            Buffer.BlockCopy(_dataUnix, 0, paddedData, 0, _length);
+                            _length = applyPad(paddedData, _length, NativeMethods.RTL_ENCRYPT_MEMORY_SIZE);
+                            ProtectedMemory.Protect(paddedData, protectionScope);
+                            Zeroize(_dataUnix);
+                            _dataUnix = paddedData;
+                        }
+                        else
+                        {
+                            var origPtr = _dataWindows.DangerousGetHandle();
+                            var padLen = applyPad(origPtr, _length, NativeMethods.RTL_ENCRYPT_MEMORY_SIZE);
+                            var paddedData = new byte[padLen];
+                            Marshal.Copy(origPtr, paddedData, 0, padLen);
+                            _length = padLen;
 
-                        ProtectedMemory.Protect(paddedData, protectionScope);
-                        Marshal.Copy(paddedData, 0, origPtr, padLen);
-                        Zeroize(paddedData);
+                            ProtectedMemory.Protect(paddedData, protectionScope);
+                            Marshal.Copy(paddedData, 0, origPtr, padLen);
+                            Zeroize(paddedData);
+                        }
                     }
 #pragma warning restore CS0618
                     else
@@ -570,7 +582,7 @@ namespace Obrabex.Common.Crypto
                                     else
                                     {
                                         // no handles available with Aes
-                                        if (IsProtectedMemorySupported)
+                                        if (_dataUnix == null)
                                         {
                                             var origPtr = _dataWindows.DangerousGetHandle();
                                             _length = applyPad(origPtr, _length, 8);
@@ -663,7 +675,7 @@ namespace Obrabex.Common.Crypto
 
                             var dataLength = _length;
                             byte[] dataSrc;
-                            if (IsProtectedMemorySupported)
+                            if (_dataUnix == null)
                             {
                                 var origPtr = _dataWindows.DangerousGetHandle();
                                 dataLength = applyPad(origPtr, _length, NativeMethods.RTL_ENCRYPT_MEMORY_SIZE);
@@ -805,10 +817,19 @@ namespace Obrabex.Common.Crypto
                             try
                             {
                                 ProtectedMemory.Unprotect(data, protectionScope);
-                                var unprotectedPtr = _dataWindows.DangerousGetHandle();
-                                Marshal.Copy(data, 0, unprotectedPtr, data.Length);
-                                _length = adjustedLengthFromPad(unprotectedPtr, data.Length,
-                                    NativeMethods.RTL_ENCRYPT_MEMORY_SIZE);
+                                if (_dataUnix != null)
+                                {
+                                    Buffer.BlockCopy(data, 0, _dataUnix, 0, data.Length);
+                                    _length = adjustedLengthFromPad(_dataUnix, data.Length,
+                                        NativeMethods.RTL_ENCRYPT_MEMORY_SIZE);
+                                }
+                                else
+                                {
+                                    var unprotectedPtr = _dataWindows.DangerousGetHandle();
+                                    Marshal.Copy(data, 0, unprotectedPtr, data.Length);
+                                    _length = adjustedLengthFromPad(unprotectedPtr, data.Length,
+                                        NativeMethods.RTL_ENCRYPT_MEMORY_SIZE);
+                                }
                             }
                             catch
                             {
@@ -901,7 +922,7 @@ namespace Obrabex.Common.Crypto
                                         {
                                             try
                                             {
-                                                if (IsProtectedMemorySupported)
+                                                if (_dataUnix == null)
                                                 {
                                                     var origPtr = _dataWindows.DangerousGetHandle();
                                                     _length = adjustedLengthFromPad(origPtr, _length, 8);
