@@ -294,6 +294,13 @@ namespace Obrabex.Common.Crypto
         public void FlushFinalBlock()
         {
             getStream().Flush();
+            if (_zipStream != null)
+            {
+                // The compressor is closed first so its remaining output and trailer reach the
+                // crypto stream before the final block is written.
+                _zipStream.Close();
+                _zipStream = null;
+            }
             if (_paged != null)
                 _paged.FlushFinalBlock();
             if (_crypto != null)

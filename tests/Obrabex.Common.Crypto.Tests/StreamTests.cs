@@ -122,6 +122,19 @@ public class StreamTests
     }
 
     [Fact]
+    public void CompressedStreamFinishedByFlushFinalBlockReadsBack()
+    {
+        var key = Secret.FromRandomBytes(32);
+        var ms = new MemoryStream();
+        using (var ss = new SecretStream(ms, SecretStreamMode.WriteCompressed, SecretProtection.Any, key))
+        {
+            ss.Write(Data, 0, Data.Length);
+            ss.FlushFinalBlock();
+        }
+        Assert.Equal(Data, Read(ms.ToArray(), SecretProtection.none, key));
+    }
+
+    [Fact]
     public void MemoryBlockStreamForksAndLimitsCopies()
     {
         var src = MemoryBlockStream.CopyToMemory(new MemoryStream(Data), Data.Length);
