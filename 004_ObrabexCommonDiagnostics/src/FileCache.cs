@@ -123,6 +123,7 @@ namespace Obrabex.Common.Diagnostics
             public ManualResetEvent Done;
         }
         private readonly string _timerKey;
+        private readonly TimerInfo _timerInfo;
 
         private readonly FileCacheConfiguration _config;
         private bool _disposed;
@@ -180,6 +181,8 @@ namespace Obrabex.Common.Diagnostics
 
                     s_flushTimers[_timerKey] = info;
                 }
+
+                _timerInfo = info;
             }
         }
 
@@ -502,14 +505,13 @@ namespace Obrabex.Common.Diagnostics
                     _sinceFlush.Stop();
                     if (written)
                     {
-                        lock (s_flushTimers)
+                        try
                         {
-                            TimerInfo info;
-                            if (s_flushTimers.TryGetValue(_timerKey, out info))
-                            {
-                                // Scans now and restarts the scan period.
-                                info.Timer.Change(TimeSpan.Zero, info.CleanPeriod);
-                            }
+                            // Scans now and restarts the scan period.
+                            _timerInfo.Timer.Change(TimeSpan.Zero, _timerInfo.CleanPeriod);
+                        }
+                        catch (ObjectDisposedException)
+                        {
                         }
                     }
                 }
