@@ -352,9 +352,9 @@ namespace Obrabex.Common.Diagnostics {
 				case "source": name = "Src"; value = (Source ?? "-"); minWidth = minWidth ?? 32; break;
 				case "eventtype": name = "Type"; value = _eventType.ToString(); minWidth = minWidth ?? 16; break;
 				case "eventid": name = "ID"; value = _eventNo.ToString(); break;
-				case "pid": name = "PID"; break;
-				case "tid": name = "TID"; break;
-				case "afn": name = "AFN"; break;
+				case "pid": name = "PID"; goto default;
+				case "tid": name = "TID"; goto default;
+				case "afn": name = "AFN"; goto default;
 
 				case "host":
 				default:
