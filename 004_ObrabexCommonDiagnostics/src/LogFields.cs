@@ -76,6 +76,7 @@ namespace Obrabex.Common.Diagnostics
             }
             set
             {
+                checkReadonly();
                 _dict[key] = value;
             }
         }
