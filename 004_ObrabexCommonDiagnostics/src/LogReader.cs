@@ -137,6 +137,7 @@ namespace Obrabex.Common.Diagnostics
 						if (_buf.Length >= 3 && this._buf[this._pos] == 239 && this._buf[this._pos + 1] == 187 && this._buf[this._pos + 2] == 191)
 						{
 							this._pos += 3;
+							this._offset += 3;
 							count -= 3;
 						}
 						string str = Encoding.UTF8.GetString(this._buf, this._pos, count);

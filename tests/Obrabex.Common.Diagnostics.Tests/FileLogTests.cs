@@ -80,6 +80,23 @@ namespace Obrabex.Common.Diagnostics.Tests
         }
 
         [Fact]
+        public void ReadBackEventKeepsPidColumnAndByteOffsetAfterBom()
+        {
+            var path = Path.Combine(NewDir(), "bom.log");
+            var line = "2024-03-10T12:00:00.1234567Z\tPID=00000abc\tTID=7\tSrc=S\tone\n";
+            File.WriteAllText(path, line + line, new System.Text.UTF8Encoding(true));
+
+            var ev = LogReader.ParseFile(path, new[] { "*" }).First();
+            var text = ev.ToString(LogEvent.ToFields(TraceOptions.ProcessId | TraceOptions.ThreadId, ReadableTraceOutputOptions.None), null);
+            Assert.StartsWith("PID=00000abc\tTID=7 ", text);
+            using (var reader = LogReader.CreateFromFile(path))
+            {
+                reader.ReadLine();
+                Assert.Equal(3 + line.Length, reader.Position);
+            }
+        }
+
+        [Fact]
         public void UnknownExtraOptionThrows()
         {
             var l = new ReadableTraceListener(new StringWriter(), "r");
