@@ -51,6 +51,8 @@ namespace Obrabex.Common.Diagnostics
 
         private AutoResetEvent? _flushThread;
 
+        private readonly CancellationTokenSource _disposeCancel = new CancellationTokenSource();
+
         private TimeSpan _period;
 
         private readonly Guid _correllationId;
@@ -101,6 +103,7 @@ namespace Obrabex.Common.Diagnostics
                     // Set stops the loop at its next wait, and Join blocks until that happens. Any
                     // failure during shutdown is swallowed so Dispose never throws.
                     this._stopForwardThread!.Set();
+                    this._disposeCancel.Cancel();
                     this._forwardThread.Join();
                     this._forwardThread = null;
                     this._stopForwardThread?.Dispose();
@@ -310,7 +313,7 @@ namespace Obrabex.Common.Diagnostics
             // capped in milliseconds.
             if (this._timeout <= TimeSpan.Zero)
             {
-                np.Connect();
+                np.ConnectAsync(this._disposeCancel.Token).GetAwaiter().GetResult();
             }
             else
             {
