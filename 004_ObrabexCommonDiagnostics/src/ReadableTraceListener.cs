@@ -361,7 +361,8 @@ namespace Obrabex.Common.Diagnostics
             if (this.isEnabled(ReadableTraceOutputOptions.OutputConsole))
             {
                 // Sadly, AppVeyor has multilines.
-                var reader = new StringReader(string.Format("{0} {1}", prefix.Replace("\t", " "), message.TrimEnd()));
+                var consoleMessage = this.NormalizeMessage(message, TraceEventFormatAttribute.FindAssociatedAttribute(message)?.HasFields ?? false);
+                var reader = new StringReader(string.Format("{0} {1}", prefix.Replace("\t", " "), consoleMessage.TrimEnd()));
                 string? l;
                 while ((l = reader.ReadLine()) != null)
                 {

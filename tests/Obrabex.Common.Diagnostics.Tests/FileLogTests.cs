@@ -80,6 +80,27 @@ namespace Obrabex.Common.Diagnostics.Tests
         }
 
         [Fact]
+        public void ConsoleCopyOfAnEventIsRedacted()
+        {
+            var ts = new TraceSourceEx("Redacted", SourceLevels.All);
+            var written = new StringWriter();
+            var l = new ReadableTraceListener(written, "r");
+            l.Attributes["extraOptions"] = "OutputConsole";
+            l.Attributes["redactPattern"] = "password";
+            ts.Listeners.Add(l);
+            var console = new StringWriter();
+            var stdout = Console.Out;
+            Console.SetOut(console);
+            try { ts.Trace(Codes.SignedIn, "bob", "hunter2"); }
+            finally { Console.SetOut(stdout); }
+            l.Flush();
+
+            Assert.Contains("user[bob] password[-#-]", written.ToString());
+            Assert.Contains("user[bob] password[-#-]", console.ToString());
+            Assert.DoesNotContain("hunter2", console.ToString());
+        }
+
+        [Fact]
         public void ReadBackEventKeepsPidColumnAndByteOffsetAfterBom()
         {
             var path = Path.Combine(NewDir(), "bom.log");

@@ -10,6 +10,8 @@ namespace Obrabex.Common.Diagnostics.Tests
         Opened = 1,
         [TraceEventFormat(TraceEventType.Verbose, "Detail {0}", 1)]
         Detail = 2,
+        [TraceEventFormat(TraceEventType.Information, "Signed in user[{0}] password[{1}]", 2)]
+        SignedIn = 3,
     }
 
     /// <summary>Collects what the "Obrabex.Tests" source of App.config sends.</summary>
