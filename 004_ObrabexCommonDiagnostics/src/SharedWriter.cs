@@ -411,7 +411,7 @@ namespace Obrabex.Common.Diagnostics {
                     case "localappdata":
                         return Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
                     case "programdata":
-                        return Environment.GetFolderPath(Environment.SpecialFolder.CommonProgramFiles);
+                        return Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
                     case "programfiles":
                         return Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles);
                     case "temp":
@@ -785,6 +785,7 @@ namespace Obrabex.Common.Diagnostics {
                 GC.SuppressFinalize(this);
             }
             try {
+                _timer.Dispose();
                 // A final flush runs before the file closes, so anything that cannot be written is
                 // backed up rather than lost.
                 flushTimer(FlushReason.Final);
