@@ -261,10 +261,9 @@ namespace Obrabex.Common.Diagnostics
                         }
                         else
                         {
-                            // Leaving the loop here still reaches the Flush and success flag
-                            // below, so a fresh connection that failed is returned to the pool
-                            // rather than disposed.
-                            break; // a fresh connection failed as well - stop retrying
+                            // The error is rethrown, so a fresh connection that failed is
+                            // disposed rather than returned to the pool.
+                            throw; // a fresh connection failed as well - stop retrying
                         }
                     }
                 }
