@@ -339,8 +339,8 @@ namespace Obrabex.Common.Diagnostics {
 				switch (name.ToLowerInvariant()) {
 				// The time column has no "name=" label. After the milliseconds come four extra
 				// digits from the ticks: ticks 123456 gives "3456".
-				case "timeutc":    name = string.Empty; value = TimeUtc.ToString("yyyy-MM-ddTHH:mm:ss.fff'" + (_ticks % 10000).ToString("0000") + "'K'\t'"); break;
-				case "timelocal":  name = string.Empty; value = TimeUtc.ToLocalTime().ToString("yyyy-MM-ddTHH:mm:ss.fff'" + (_ticks % 10000).ToString("0000") + "'K'\t'"); break;
+				case "timeutc":    name = string.Empty; value = TimeUtc.ToString("yyyy-MM-ddTHH:mm:ss.fff'" + (_ticks % 10000).ToString("0000") + "'K'\t'", System.Globalization.CultureInfo.InvariantCulture); break;
+				case "timelocal":  name = string.Empty; value = TimeUtc.ToLocalTime().ToString("yyyy-MM-ddTHH:mm:ss.fff'" + (_ticks % 10000).ToString("0000") + "'K'\t'", System.Globalization.CultureInfo.InvariantCulture); break;
 
 				case "message":
 				case "":

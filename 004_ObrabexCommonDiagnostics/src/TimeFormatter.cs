@@ -3,6 +3,7 @@ namespace Obrabex.Common.Diagnostics
 {
     using System;
     using System.Diagnostics;
+    using System.Globalization;
     using System.Runtime.CompilerServices;
     using System.Threading;
 
@@ -122,7 +123,7 @@ namespace Obrabex.Common.Diagnostics
             // DateTime Kind is set.
             var tmzone = 'K';
 
-            return tm.ToString("yyyy-MM-ddTHH:mm:ss" + f + tmzone);
+            return tm.ToString("yyyy-MM-ddTHH:mm:ss" + f + tmzone, CultureInfo.InvariantCulture);
         }
 
         /// <summary>
