@@ -233,11 +233,11 @@ namespace Obrabex.ControlLibraries.Authentication.Controls
         public IChangePasswordValidator ChangePasswordValidator { get; set; }
         public IConfigurationResult ConfigurationResult { get; set; }
 
-        private static TextBox UsernameText { get; set; }
+        private TextBox UsernameText { get; set; }
         private SecureString OldSecurePassword { get; set; }
-        private static PasswordBox PasswordBoxText { get; set; }
-        private static PasswordBox OldPasswordBoxText { get; set; }
-        public static PasswordBox ConfirmPasswordText { get; set; }
+        private PasswordBox PasswordBoxText { get; set; }
+        private PasswordBox OldPasswordBoxText { get; set; }
+        public PasswordBox ConfirmPasswordText { get; set; }
         public TextBlock ExpiredPasswordText { get; set; }
         public TextBlock ExpiredPasswordTipText { get; set; }
         public TextBlock PasswordNotMatchingText { get; set; }
