@@ -169,9 +169,10 @@ namespace Obrabex.ControlLibraries.Authentication.Controls
             }
             catch (Exception e)
             {
-                // Listeners are told of the failure before the exception leaves this method.
+                // Listeners are told of the failure, and the error is traced rather than thrown.
                 RaiseValidationFailedEvent(e.Message);
-                throw new ConfigurationErrorsException("Invalid client sso configuration", e);
+                Trace.TraceError(new ConfigurationErrorsException("Invalid client sso configuration", e).ToString());
+                return;
             }
 
             RedirectToIdentityProvider(_sso);
