@@ -142,6 +142,12 @@ namespace Obrabex.ControlLibraries.Authentication
             if (logonType.Configuration.Mode == ClientSsoMode.Global)
             {
                 var configuration = _configurationResult.Configuration(logonType.Username);
+                if (configuration.ClientSsoConfiguration is null)
+                {
+                    _logger.Trace(TraceCodes.GlobalCatalogMissingSsoFallback);
+                    return new CompleteViewResult(LogonAutoModeWrapper());
+                }
+
                 return LogonAutoMode(new LogonType(configuration.ClientSsoConfiguration, logonType.Username));
             }
 
