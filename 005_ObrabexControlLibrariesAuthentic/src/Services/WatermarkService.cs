@@ -59,9 +59,9 @@ namespace Obrabex.ControlLibraries.Authentication.Services
             if (i != null && !(i is ComboBox))
             {
                 i.ItemContainerGenerator.ItemsChanged += ItemsChanged;
-                // Dictionary.Add throws if this generator is already registered, for example when
-                // the watermark is set again.
-                ItemsControls.Add(i.ItemContainerGenerator, i);
+                // The indexer overwrites an existing entry, for example when the watermark is set
+                // again.
+                ItemsControls[i.ItemContainerGenerator] = i;
 
                 //for itemssource binding notification
                 var dpd = DependencyPropertyDescriptor.FromProperty(ItemsControl.ItemsSourceProperty, i.GetType());
@@ -158,7 +158,18 @@ namespace Obrabex.ControlLibraries.Authentication.Services
             var layer = AdornerLayer.GetAdornerLayer(control);
 
             // layer could be null if control is no longer in the visual tree
-            layer?.Add(new WatermarkAdorner(control, GetWatermark(control)));
+            if (layer == null) return;
+
+            var adorners = layer.GetAdorners(control);
+            if (adorners != null)
+            {
+                foreach (var a in adorners)
+                {
+                    if (a is WatermarkAdorner) return;
+                }
+            }
+
+            layer.Add(new WatermarkAdorner(control, GetWatermark(control)));
         }
 
         private static bool ShouldShowWatermark(Control c)
