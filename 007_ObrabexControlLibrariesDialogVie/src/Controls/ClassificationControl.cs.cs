@@ -17,6 +17,11 @@ namespace Obrabex.ControlLibraries.DialogViews.Controls
 
         private string _defaultClassificationId;
 
+        public ClassificationControl()
+        {
+            SetCurrentValue(ClassificationListProperty, new ObservableCollection<Classification>());
+        }
+
         public ObservableCollection<Classification> ClassificationList
         {
             get => (ObservableCollection<Classification>)GetValue(ClassificationListProperty);
