@@ -13,7 +13,12 @@ namespace Obrabex.ControlLibraries.DialogViews.Controls
     public class DlpMatchesControl : Control
     {
         public static readonly DependencyProperty DlpMatchListProperty =
-            DependencyProperty.Register("DlpMatchList", typeof(ObservableCollection<DlpMatch>), typeof(DlpMatchesControl), new PropertyMetadata(new ObservableCollection<DlpMatch>()));
+            DependencyProperty.Register("DlpMatchList", typeof(ObservableCollection<DlpMatch>), typeof(DlpMatchesControl), new PropertyMetadata(null));
+
+        public DlpMatchesControl()
+        {
+            SetCurrentValue(DlpMatchListProperty, new ObservableCollection<DlpMatch>());
+        }
 
         public ListView DlpMatchesListView { get; set; }
 
