@@ -20,8 +20,8 @@ namespace Obrabex.ControlLibraries.DialogViews.Controls
 
         /// <summary>
         /// The default collection in this metadata is one instance shared by every
-        /// SelectDemMechanism that never sets MechanismList, so clearing it in the constructor also
-        /// empties it for other live instances.
+        /// SelectDemMechanism that never sets MechanismList, so the constructor gives each
+        /// instance its own collection instead of filling the shared one.
         /// </summary>
         public static readonly DependencyProperty MechanismListProperty =
             DependencyProperty.Register("MechanismList", typeof(ObservableCollection<Mechanism>),
@@ -38,9 +38,9 @@ namespace Obrabex.ControlLibraries.DialogViews.Controls
         public SelectDemMechanism(IMechanismData mechanismData)
         {
             _mechanismData = mechanismData;
-            // Clearing first keeps mechanisms from an earlier instance out of the shared default
-            // list before this instance's set is added.
-            MechanismList.Clear();
+            // A new collection per instance keeps mechanisms from other instances out of this
+            // instance's list before its set is added.
+            MechanismList = new ObservableCollection<Mechanism>();
             mechanismData.Mechanisms.ToList().ForEach(x => MechanismList.Add(x));
         }
 
