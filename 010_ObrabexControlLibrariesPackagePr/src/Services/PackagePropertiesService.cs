@@ -250,6 +250,7 @@ namespace Obrabex.ControlLibraries.PackageProperties.Services
         /// Field order and the fixed string sizes must match the native SHFILEINFO layout, since
         /// its size is passed to the call.
         /// </summary>
+        [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Auto)]
         private struct Shfileinfo
         {
             public IntPtr IconPointer; // handle to icon

@@ -98,6 +98,7 @@ namespace Obrabex.ControlLibraries.PreviewPane.Utilities
         }
 
         // Field order and string sizes match the native SHFILEINFO layout.
+        [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Auto)]
         private struct Shfileinfo
         {
             public IntPtr IconPointer;
