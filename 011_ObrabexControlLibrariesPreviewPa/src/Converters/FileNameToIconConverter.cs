@@ -25,7 +25,7 @@ namespace Obrabex.ControlLibraries.PreviewPane.Converters
 			{
 				// Any failure yields an empty transparent image so the binding still receives a
 				// bitmap.
-				return BitmapSource.Create(0, 0, 0, 0, PixelFormats.Default, new BitmapPalette(new List<Color> { Colors.Transparent }), new byte[0], 0);
+				return BitmapSource.Create(1, 1, 96, 96, PixelFormats.Indexed1, new BitmapPalette(new List<Color> { Colors.Transparent }), new byte[] { 0 }, 1);
 			}
 		}
 
