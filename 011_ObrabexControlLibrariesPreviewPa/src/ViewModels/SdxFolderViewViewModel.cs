@@ -153,7 +153,7 @@ namespace Obrabex.ControlLibraries.PreviewPane.ViewModels
                     _selectedDirectoryNode = value;
 
                     // Update the FileItems
-                    FilesItems = _selectedDirectoryNode.Attachments.Select(attachment => new FileNodeWithIcon() { FileNode = attachment, TypeDescription = attachment.Name.GetFileType(), Icon = attachment.Name.GetFileIcon(IconHelper.IconSize.Large).ToBitmap().ToBitmapSource() });
+                    FilesItems = _selectedDirectoryNode?.Attachments.Select(attachment => new FileNodeWithIcon() { FileNode = attachment, TypeDescription = attachment.Name.GetFileType(), Icon = attachment.Name.GetFileIcon(IconHelper.IconSize.Large).ToBitmap().ToBitmapSource() }) ?? Enumerable.Empty<FileNodeWithIcon>();
                 }
                 else
                 {
