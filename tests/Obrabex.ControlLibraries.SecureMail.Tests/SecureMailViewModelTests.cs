@@ -15,10 +15,11 @@ namespace Obrabex.ControlLibraries.SecureMail.Tests
         {
             public readonly TaskCompletionSource<bool> Work = new TaskCompletionSource<bool>();
             public int Cancels;
+            public Exception CancelFault;
             public string Status { get; set; }
             public event EventHandler StatusChanged;
             public Task PerformAction() => Work.Task;
-            public void Cancel() { Cancels++; Work.TrySetResult(true); }
+            public void Cancel() { Cancels++; if (CancelFault != null) Work.TrySetException(CancelFault); else Work.TrySetResult(true); }
             public void Report(string status) { Status = status; StatusChanged?.Invoke(this, EventArgs.Empty); }
         }
 
@@ -90,6 +91,18 @@ namespace Obrabex.ControlLibraries.SecureMail.Tests
             var closed = WaitForClose(vm, () => vm.CancelCommand.Execute(null));
             Assert.False(closed.DialogResult);
             Assert.Equal(0, provider.Cancels);
+        }
+
+        [Fact]
+        public void Progress_that_fails_on_cancel_can_still_be_closed()
+        {
+            var provider = new Provider { CancelFault = new OperationCanceledException("Stopped") };
+            var vm = new SimpleProgressWindowViewModel(provider);
+            vm.CancelCommand.Execute(null);
+            SpinWait.SpinUntil(() => vm.State.ToString() == "Fail", TimeSpan.FromSeconds(5));
+            Assert.True(vm.CancelCommand.CanExecute(null));
+            var closed = WaitForClose(vm, () => vm.CancelCommand.Execute(null));
+            Assert.False(closed.DialogResult);
         }
 
         [Fact]

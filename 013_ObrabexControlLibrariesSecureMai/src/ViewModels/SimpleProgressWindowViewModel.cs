@@ -46,7 +46,7 @@ namespace Obrabex.ControlLibraries.SecureMail.ViewModels
                 act();
             };
             // canCancel turns false once cancellation is requested, so the command can be used
-            // only once.
+            // only once to cancel; after a failure it is enabled again to close the window.
             _cancelCommand = new ActionCommand(cancelAction, canCancel);
             runAction();
         }
@@ -77,7 +77,7 @@ namespace Obrabex.ControlLibraries.SecureMail.ViewModels
 
         private bool canCancel(object paramater)
         {
-            return !_cancelled;
+            return !_cancelled || State == ProgressState.Fail;
         }
 
         protected virtual void cancelAction(object parameter)
@@ -125,6 +125,7 @@ namespace Obrabex.ControlLibraries.SecureMail.ViewModels
                 // the exception message as its status.
                 State = ProgressState.Fail;
                 StatusText = ex.Message;
+                _cancelCommand.RaiseCanExecuteChange();
             }
         }
 
