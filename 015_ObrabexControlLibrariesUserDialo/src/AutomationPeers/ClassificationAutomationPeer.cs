@@ -25,14 +25,14 @@ namespace Obrabex.ControlLibraries.UserDialogs.AutomationPeers
         }
 
         /// <summary>
-        /// Only Value pattern requests get this peer back; every other pattern falls through to the
-        /// base peer.
+        /// Value pattern requests return null, as this peer does not provide a value; every other
+        /// pattern falls through to the base peer.
         /// </summary>
         public override object GetPattern(PatternInterface patternInterface)
         {
             if (patternInterface == PatternInterface.Value)
             {
-                return this;
+                return null;
             }
             return base.GetPattern(patternInterface);
         }

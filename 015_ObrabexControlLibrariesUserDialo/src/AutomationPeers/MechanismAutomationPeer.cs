@@ -25,14 +25,14 @@ namespace Obrabex.ControlLibraries.UserDialogs.AutomationPeers
         }
 
         /// <summary>
-        /// Value pattern requests return this peer itself; all other patterns are resolved by the
-        /// base peer.
+        /// Value pattern requests return null, as this peer does not provide a value; all other
+        /// patterns are resolved by the base peer.
         /// </summary>
         public override object GetPattern(PatternInterface patternInterface)
         {
             if (patternInterface == PatternInterface.Value)
             {
-                return this;
+                return null;
             }
             return base.GetPattern(patternInterface);
         }

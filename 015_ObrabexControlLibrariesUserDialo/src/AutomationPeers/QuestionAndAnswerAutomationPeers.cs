@@ -25,13 +25,14 @@ namespace Obrabex.ControlLibraries.UserDialogs.AutomationPeers
         }
 
         /// <summary>
-        /// A Value pattern request returns this peer; any other pattern is left to the base peer.
+        /// A Value pattern request returns null, as this peer does not provide a value; any other
+        /// pattern is left to the base peer.
         /// </summary>
         public override object GetPattern(PatternInterface patternInterface)
         {
             if (patternInterface == PatternInterface.Value)
             {
-                return this;
+                return null;
             }
             return base.GetPattern(patternInterface);
         }
