@@ -24,14 +24,14 @@ namespace Obrabex.ControlLibraries.UserDialogs.AutomationPeers
         }
 
         /// <summary>
-        /// Only Value pattern requests are answered with this peer; the rest defer to the base
-        /// peer.
+        /// Value pattern requests return null, as this peer does not provide a value; the rest defer
+        /// to the base peer.
         /// </summary>
         public override object GetPattern(PatternInterface patternInterface)
         {
             if (patternInterface == PatternInterface.Value)
             {
-                return this;
+                return null;
             }
             return base.GetPattern(patternInterface);
         }
