@@ -109,11 +109,17 @@ public class DialogContainer : BrandedControl, INotifyPropertyChanged
     /// </returns>
     public DialogContainer WithConfiguredContainer()
     {
-        // Only the panel children and the hosted list are cleared. The selected tag,
-        // classification and mechanism, the restriction dates and the question and suppression
-        // references keep the values from the previous configuration.
+        // The panel children, the hosted list, the selected tag, classification and mechanism,
+        // the restriction dates and the question and suppression references are all reset.
         _dialogParts?.Children.Clear();
         _hostedControls.Clear();
+        SelectedTag = null;
+        SelectedClassification = null;
+        SelectedMechanism = null;
+        _notBeforeUtc = null;
+        _notAfterUtc = null;
+        _qaControl = null;
+        _suppressRbpControl = null;
         return this;
     }
 
@@ -829,6 +835,7 @@ public class DialogContainer : BrandedControl, INotifyPropertyChanged
 
         // When the style lacks this part, hosted controls are kept in the list but are never
         // shown.
+        _dialogParts?.Children.Clear();
         _dialogParts = GetTemplateChild("PART_DialogParts") as StackPanel;
 
         if (_dialogParts is not null)
@@ -836,6 +843,7 @@ public class DialogContainer : BrandedControl, INotifyPropertyChanged
             _hostedControls.ForEach(hostedControl => { _dialogParts.Children.Add(hostedControl); });
         }
 
+        DialogButtonControl? previousButtonControl = _dialogButtonControl;
         _dialogButtonControl = GetTemplateChild("PART_DialogButtons") as DialogButtonControl;
 
         if (_dialogButtonControl is not null)
@@ -850,13 +858,16 @@ public class DialogContainer : BrandedControl, INotifyPropertyChanged
             // Each handler reads the action fields and DialogMessage when the button is clicked,
             // not when it is subscribed. Actions or a message set after the template is applied
             // are still the ones used.
-            _dialogButtonControl.OkClick += (_, _) => { _okAction?.Invoke(DialogMessage); };
+            if (!ReferenceEquals(_dialogButtonControl, previousButtonControl))
+            {
+                _dialogButtonControl.OkClick += (_, _) => { _okAction?.Invoke(DialogMessage); };
 
-            _dialogButtonControl.CancelClick += (_, _) => { _cancelAction?.Invoke(DialogMessage); };
+                _dialogButtonControl.CancelClick += (_, _) => { _cancelAction?.Invoke(DialogMessage); };
 
-            _dialogButtonControl.ConfirmClick += (_, _) => { _confirmAction?.Invoke(DialogMessage); };
+                _dialogButtonControl.ConfirmClick += (_, _) => { _confirmAction?.Invoke(DialogMessage); };
 
-            _dialogButtonControl.RejectClick += (_, _) => { _rejectAction?.Invoke(DialogMessage); };
+                _dialogButtonControl.RejectClick += (_, _) => { _rejectAction?.Invoke(DialogMessage); };
+            }
         }
     }
     
