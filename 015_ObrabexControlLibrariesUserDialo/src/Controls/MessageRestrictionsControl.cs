@@ -144,7 +144,7 @@ namespace Obrabex.ControlLibraries.UserDialogs.Controls
 
                     // MinValue is how an empty picker comes through and is sent on as no
                     // restriction.
-                    if (eventValue == DateTime.MinValue)
+                    if (e.NewValue as DateTime? == DateTime.MinValue)
                     {
                         eventValue = null;
                     }
@@ -176,7 +176,7 @@ namespace Obrabex.ControlLibraries.UserDialogs.Controls
 
                     // MinValue is how an empty picker comes through and is sent on as no
                     // restriction.
-                    if (eventValue == DateTime.MinValue)
+                    if (e.NewValue as DateTime? == DateTime.MinValue)
                     {
                         eventValue = null;
                     }
