@@ -484,7 +484,11 @@ namespace Obrabex.ControlLibraries.UserDialogs
             DialogContainer
                 .WithDialogMessage(rbpConnectionWarningMessage)
                 .WithOkAction(message => RbpWarningConfirmation(rbpConnectionWarningMessage))
-                .WithCancelAction(message => CreateDialogCancelled(rbpConnectionWarningMessage))
+                .WithCancelAction(message =>
+                {
+                    CreateDialogCancelled(rbpConnectionWarningMessage);
+                    Dispatcher.ExitAllFrames();
+                })
                 .WithConfiguredContainer()
                 .WithOverviewControl(rbpConnectionWarningMessage.InfoPanel);
 
@@ -727,11 +731,13 @@ namespace Obrabex.ControlLibraries.UserDialogs
         public void CreateMessageRestrictionsConfirmation(MessageRestrictionsMessage messageRestrictionsMessage)
         {
             _mediator?.Publish(CreateMessageRestrictionsResponse(messageRestrictionsMessage));
+            Dispatcher.ExitAllFrames();
         }
 
         public void CreateSendValidation(SendValidationMessage sendValidationMessage)
         {
             _mediator?.Publish(CreateSendValidationResponse(sendValidationMessage));
+            Dispatcher.ExitAllFrames();
         }
 
         public void MechanismSelected(DlpMechanismMessage dlpMechanismMessage)
@@ -742,6 +748,7 @@ namespace Obrabex.ControlLibraries.UserDialogs
         public void RbpWarningConfirmation(RbpConnectionWarningMessage rbpConnectionWarningMessage)
         {
             _mediator?.Publish(CreateRbpConnectionWarningResponse(rbpConnectionWarningMessage));
+            Dispatcher.ExitAllFrames();
         }
         #endregion
 
