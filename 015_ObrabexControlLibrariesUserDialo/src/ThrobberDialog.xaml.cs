@@ -117,13 +117,16 @@ namespace Obrabex.ControlLibraries.UserDialogs
                 _timer.Dispose();
             }
 
-            System.Windows.Threading.Dispatcher.ExitAllFrames();
-            if (IsVisible)
+            // Close may be called from another thread, and both the frame exit and base.Close
+            // have to run on the window's own thread.
+            Dispatcher.Invoke(new Action(() =>
             {
-                // Close may be called from another thread, and base.Close has to run on the
-                // window's own thread.
-                Dispatcher.Invoke(new Action(base.Close));
-            }
+                System.Windows.Threading.Dispatcher.ExitAllFrames();
+                if (IsVisible)
+                {
+                    base.Close();
+                }
+            }));
         }
 
         public void ConfigureBrandingFromRegistry()
