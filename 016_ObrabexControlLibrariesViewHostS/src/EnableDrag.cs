@@ -70,7 +70,7 @@ namespace Obrabex.ControlLibraries.ViewHost.Services
                 count++;
                 // Caps the walk at 1000 steps so an unexpectedly deep tree cannot loop
                 // indefinitely.
-                if (count == 1000)
+                if (parenttest == null || count == 1000)
                 {
                     return;
                 }
