@@ -103,7 +103,8 @@ namespace Obrabex.ControlLibraries.ViewHost.Services
             }
 
             // The configuration object returned by the factory is changed in place, so the custom
-            // OK text holds for whatever else shares it.
+            // OK text is put back once the dialog closes.
+            var previousOkText = configureHost.OkText;
             configureHost.OkText = confirmText;
             OpenDialog = new ObrabexDialog(new DlpMatchesDialogViewModel(
                 configureHost,
@@ -111,6 +112,7 @@ namespace Obrabex.ControlLibraries.ViewHost.Services
                 dlpMatchesData,
                 handler));
             ShowDialog();
+            configureHost.OkText = previousOkText;
         }
 
         void IShowAsDialog.DlpMatchesNotifyDialog(IDlpMatchesData dlpMatchesData, IDialogResults<Classification> handler)
@@ -176,12 +178,14 @@ namespace Obrabex.ControlLibraries.ViewHost.Services
             // The confirm text overrides OkText on the shared Warning configuration, as in the DLP
             // confirmation overload.
             var configHost = _configurationFactory.SelectConfiguration(DialogConfigurations.Warning);
+            var previousOkText = configHost.OkText;
             configHost.OkText = confirmText;
             OpenDialog = new ObrabexDialog(new ObrabexWarningDialogViewModel(
                 configHost,
                 new ErrorDialog(warningDialogData),
                 warningDialogData, handler));
             ShowDialog();
+            configHost.OkText = previousOkText;
         }
 
         /// <summary>
