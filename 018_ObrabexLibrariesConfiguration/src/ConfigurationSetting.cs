@@ -107,7 +107,7 @@ namespace Obrabex.Libraries.Configuration
 		{
 			// String values are quoted so that padding stays visible. For example, Server="abc"
 			// (Policy) versus Port=443 (Default).
-			return this.Value.GetType() == typeof(string)
+			return this.Value is string
 				? $"{this.Name}=\"{this.Value}\" ({this.Source})"
 				: $"{this.Name}={this.Value} ({this.Source})";
 		}
