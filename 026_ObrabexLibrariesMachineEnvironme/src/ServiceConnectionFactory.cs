@@ -37,15 +37,15 @@ namespace Obrabex.Libraries.MachineEnvironments
 
         public IServiceConnection CreateAdfsServiceConnection(string userName, Secret password)
         {
-            // The token is exchanged against GetAuthenticationServer, but the connection targets
-            // EsiHost, which may be empty.
+            // The token is exchanged against GetAuthenticationServer, and the connection targets
+            // the same server.
             var token = FetchObrabexTokenUsingUsernamePassword(userName, password);
             var secret = Secret.FromString(token);
             // Wipes the plain token after it is copied into a Secret, so it does not stay readable
             // in memory.
             Secret.Zeroize(token);
 
-            return new ServiceConnection(_configuration.EsiHost, null, secret);
+            return new ServiceConnection(GetAuthenticationServer(), null, secret);
         }
 
         public IServiceConnection CreateKerberosServiceConnection()
