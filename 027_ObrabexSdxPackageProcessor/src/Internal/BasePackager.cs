@@ -251,9 +251,9 @@ namespace Obrabex.Sdx.PackageProcessor.Internal
                 {
                     // For access and I/O errors the inner message is added to the text shown to
                     // the user; other errors keep it only in the inner exception.
-                    throw new Exception("There was a problem writing the Obrabex Switch package. " + ex.Message, ex);
+                    throw new PackageException("There was a problem writing the Obrabex Switch package. " + ex.Message, ex);
                 }
-                throw new Exception("There was a problem writing the Obrabex Switch package. ", ex);
+                throw new PackageException("There was a problem writing the Obrabex Switch package. ", ex);
             }
             finally 
             { 
