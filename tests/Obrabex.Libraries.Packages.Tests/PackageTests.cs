@@ -270,7 +270,9 @@ namespace Obrabex.Libraries.Packages.Tests
             Assert.Same(AttachmentOpenResultTypes.DocumentViewerPathNotFoundError, secure.OpenAttachment(path, _reportId, _dir));
 
             File.WriteAllText(Path.Combine(_dir, "Obrabex.Applications.DocumentViewer.exe"), "");
+            File.Delete(Path.Combine(_dir, "report.txt"));
             Assert.Same(AttachmentOpenResultTypes.Success, secure.OpenAttachment(path, _reportId, _dir));
+            Assert.False(File.Exists(Path.Combine(_dir, "report.txt")));
             var launched = _files.Launched.Single();
             Assert.StartsWith(Path.Combine(_dir, "Obrabex.Applications.DocumentViewer.exe") + " /file \"" + path + "\" /Nodeid " + _reportId + " /kek ", launched);
             Assert.EndsWith(" /upn bob@example.com /modes \"view,zoom\"", launched);

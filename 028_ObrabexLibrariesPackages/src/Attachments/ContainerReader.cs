@@ -128,8 +128,8 @@ namespace Obrabex.Libraries.Packages.Attachments
         }
 
         /// <summary>
-        /// The file is extracted before the viewer path is checked, so a missing viewer still
-        /// leaves the extracted file on disk.
+        /// The attachment is looked up before the viewer path is checked; the viewer reads it
+        /// from the container, so nothing is written to disk.
         /// </summary>
         public IResultType LaunchSecureViewer(uint nodeId, string outputDirectory, string containerPath)
         {
@@ -138,12 +138,9 @@ namespace Obrabex.Libraries.Packages.Attachments
                 return AttachmentOpenResultTypes.TemporaryDirectoryNotSetError;
             }
 
-            var filename = BuildDestinationFileName(outputDirectory, nodeId);
-
-            var extractResult = Extract(nodeId, filename);
-            if (extractResult != AttachmentOpenResultTypes.Success)
+            if (FindAttachment(nodeId) == null)
             {
-                return extractResult;
+                return AttachmentOpenResultTypes.AttachmentNotFoundError;
             }
 
             if (_documentViewerConfiguration.Filename() == null)
