@@ -20,6 +20,7 @@ namespace Obrabex.Libraries.Packages.Tests
         [InlineData("<img src=\"http://example.com/t.png?u=1\"><img src=\"https://example.com/a.png\">", HtmlSanitizerOptions.None, "<img src=\"\"><img src=\"https://example.com/a.png\">")]
         [InlineData("<img src=\"https://example.com/a.png\">", HtmlSanitizerOptions.RemoveRemoteImages, "<img src=\"\">")]
         [InlineData("<style>p{}</style><div style=\"width:expression(alert(1))\">d</div>", HtmlSanitizerOptions.ScopedStyles, "<div style=\"width:(alert(1))\">d</div>")]
+        [InlineData("<div style=\"width:ex/*a1*/pression(alert(1))\">d</div>", HtmlSanitizerOptions.None, "<div style=\"width:(alert(1))\">d</div>")]
         public void Sanitize_KeepsOnlyWhiteListedSafeMarkup(string html, HtmlSanitizerOptions options, string expected)
         {
             Assert.Equal(expected, new HtmlSanitizer.HtmlSanitizer().Sanitize(html, null, options));

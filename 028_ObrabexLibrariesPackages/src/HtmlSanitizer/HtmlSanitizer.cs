@@ -183,8 +183,8 @@ public class HtmlSanitizer
 
 	private string postSanitize(string p, HtmlSanitizerOptions options)
 	{
-		// An empty inline wrapper around a paragraph tag is replaced by the wrapper's tag name.
-		p = Regex.Replace(p, "<(SPAN|FONT|STRONG|B)>\\s*(<P[^>]*>)\\s*</(SPAN|FONT|STRONG|B)>", "$1", RegexOptions.IgnoreCase);
+		// An empty inline wrapper around a paragraph tag is replaced by the paragraph tag.
+		p = Regex.Replace(p, "<(SPAN|FONT|STRONG|B)>\\s*(<P[^>]*>)\\s*</(SPAN|FONT|STRONG|B)>", "$2", RegexOptions.IgnoreCase);
 		if ((options & HtmlSanitizerOptions.ScopedStyles) != 0)
 		{
 			// Style tags are renamed and hidden so their rules no longer apply.
@@ -295,9 +295,9 @@ public class HtmlSanitizer
 		// repeat until nothing changes.
 		while (keepGoing)
 		{
-			// The alternation matches any comment text, so CSS comments cannot be used to split a
+			// The pattern matches any comment text, so CSS comments cannot be used to split a
 			// keyword.
-			keepGoing = fix(attribute, @"/\*([a]*|[^a]*)\*/");
+			keepGoing = fix(attribute, @"/\*[\s\S]*?\*/");
 			keepGoing = fix(attribute, @"\bj\s*a\s*v\s*a\s*s\s*c\s*r\s*i\s*p\s*t\b") || keepGoing;
 			keepGoing = fix(attribute, @"\bs\s*c\s*r\s*i\s*p\s*t\b") || keepGoing;
 			keepGoing = fix(attribute, @"\bu\s*r\s*l\s*\(") || keepGoing;
