@@ -89,14 +89,14 @@ namespace Obrabex.Libraries.Packages.Tests
 
         private static Secret MediaKey() => Secret.FromByteArray(new byte[] { 0x10 }.Concat(ContainerKey).ToArray());
 
-        private MemoryStream Package(bool message = true, MediaOfflineInformation offline = null)
+        private MemoryStream Package(bool message = true, MediaOfflineInformation offline = null, string mime = Mime)
         {
             var c = ContainerFactory.Create();
             c.MediaLabel = "JD-240305";
             c.SDXParameters = new SDXParameters { MediaId = _mediaGuid, OrganizationId = Guid.NewGuid(), ServerName = "server" };
             c.KeyRetrieval = new Keys();
             if (message)
-                c.Root.CreateFile("MessageBody.eml", true).AddStream(null, Encoding.ASCII.GetBytes(Mime), c.DefaultContentsAlgorithm);
+                c.Root.CreateFile("MessageBody.eml", true).AddStream(null, Encoding.ASCII.GetBytes(mime), c.DefaultContentsAlgorithm);
             var report = c.Root.CreateFile("report.txt", true);
             report.AddStream(null, Report, c.DefaultContentsAlgorithm);
             _reportId = report.NodeId;
@@ -230,6 +230,19 @@ namespace Obrabex.Libraries.Packages.Tests
             var attachment = package.Attachments.Single();
             Assert.Equal(new object[] { "report.txt", (long)Report.Length, ".txt", "text/plain", _reportId },
                 new object[] { attachment.FileName, Convert.ToInt64(attachment.FileSize), attachment.Type, attachment.MimeType, attachment.NodeId });
+        }
+
+        [Fact]
+        public void MessageInformation_WatermarksABodyWithAttributesAndNoStyleTag()
+        {
+            var stream = Package(mime: Mime.Replace("<head><style>p{}</style></head><body>", "<BODY dir=\"ltr\">").Replace("</body>", "</BODY>"));
+            _server.Answer = r => Access("SDesktop=1");
+
+            var html = _container.Resolve<IPackageExtractor>().MessageInformation(stream, new DEMPolicy(), "bob@example.com").DecryptedPackage.HtmlBody;
+
+            Assert.Contains(".sdx-watermarked::before", html);
+            Assert.Contains("<div class='sdx-watermarked' data-watermark='bob@example.com ", html);
+            Assert.EndsWith("</div></body></html>", html.Replace("\r\n", ""), StringComparison.OrdinalIgnoreCase);
         }
 
         [Fact]

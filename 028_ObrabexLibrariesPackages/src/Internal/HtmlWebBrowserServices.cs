@@ -1,3 +1,4 @@
+using System.Text.RegularExpressions;
 using System.Web;
 using Obrabex.Libraries.Packages.Models;
 namespace Obrabex.Libraries.Packages.Internal
@@ -37,9 +38,17 @@ namespace Obrabex.Libraries.Packages.Internal
             }
 
             int styleStart = html.IndexOf("<style>", 0, StringComparison.OrdinalIgnoreCase);
-            // Styles are added only when a style tag exists; without one the wrapper div gets no
-            // watermark styling.
-            if (styleStart > 0)
+            // Without a style tag, one is added just after the body tag to hold the watermark styling.
+            if (styleStart < 0)
+            {
+                Match bodyTag = Regex.Match(html, "<body(\\s[^>]*)?>", RegexOptions.IgnoreCase);
+                if (bodyTag.Success)
+                {
+                    styleStart = bodyTag.Index + bodyTag.Length;
+                    html = html.Insert(styleStart, "<style></style>");
+                }
+            }
+            if (styleStart >= 0)
             {
                 html = html.Insert(styleStart + 7, @".sdx-watermarked {
                     position: relative;
@@ -67,11 +76,11 @@ namespace Obrabex.Libraries.Packages.Internal
             // The identity is repeated 10000 times so the text fills the page; an identity of 20
             // characters yields an attribute of about 210000 characters.
             var upnEncoded = HttpUtility.JavaScriptStringEncode(upnValue ?? string.Empty) + " ";
-            // Only exact lowercase body tags with no attributes are matched.
-            html = html.Replace("<body>", "<body><div class='sdx-watermarked' data-watermark='" +
+            // Body tags are matched in any case and with or without attributes.
+            html = Regex.Replace(html, "<body(\\s[^>]*)?>", m => m.Value + "<div class='sdx-watermarked' data-watermark='" +
                 string.Concat(Enumerable.Repeat(upnEncoded, 10000)) +
-                "'>");
-            html = html.Replace("</body>", "</div></body>");
+                "'>", RegexOptions.IgnoreCase);
+            html = Regex.Replace(html, "</body\\s*>", m => "</div>" + m.Value, RegexOptions.IgnoreCase);
             return html;
         }
     }
