@@ -135,6 +135,7 @@ namespace Obrabex.Libraries.Registrar.Tests
             {
                 key.SetValue("Server", "esi.example");
                 key.SetValue("Leftover", "x");
+                key.SetValue("LFTSTORAGE", "blob");
             }
             using (var key = Registry.CurrentUser.CreateSubKey(UserSwitch))
             {
@@ -147,6 +148,7 @@ namespace Obrabex.Libraries.Registrar.Tests
             Assert.Equal("esi.example", machineExpected["Server"].Value);
             Assert.Equal(@"HKEY_LOCAL_MACHINE\" + MachineSwitch, machineExpected["Server"].Location);
             Assert.Null(machineExpected["RetryAttempts"].Value);
+            Assert.Equal("blob", machineExpected["LftStorage"].Value);
             Assert.Equal(new[] { "Leftover" }, registry.LocalMachineSwitch().UnexpectedKeys().Select(k => k.Name));
 
             var userExpected = registry.CurrentUserSwitch().ExpectedKeys().Single(k => k.Name == "DeviceCookie");

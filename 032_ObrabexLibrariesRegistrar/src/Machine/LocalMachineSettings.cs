@@ -227,12 +227,10 @@ namespace Obrabex.Libraries.Registrar.Machine
                             .Where(prop => prop.KeyDescription != null)
                             .Select(x =>
                             {
-                                // Matching here uses exact, case-sensitive equality between the
-                                // registry name and the attribute name, unlike the properties,
-                                // which ignore case. An entry stored as "DeviceID" is therefore
-                                // read by DeviceId but gets no location here, because the
-                                // attribute says "DeviceId".
-                                var obrabexLocation = _keys.SwitchKeys.FirstOrDefault(y => y.KeyName == x.KeyDescription.Name)?.Location ?? string.Empty;
+                                // Matching here ignores case between the registry name and the
+                                // attribute name, as the properties do. An entry stored as
+                                // "DeviceID" is therefore found for the attribute "DeviceId".
+                                var obrabexLocation = _keys.SwitchKeys.FirstOrDefault(y => y.KeyName.Equals(x.KeyDescription.Name, StringComparison.OrdinalIgnoreCase))?.Location ?? string.Empty;
                                 // The value is reported only when the entry was found, so a
                                 // missing entry shows null even where the property falls back to a
                                 // default. RetryAttempts, for example, reads as 3 but is listed
@@ -250,9 +248,9 @@ namespace Obrabex.Libraries.Registrar.Machine
             // registry entry tested in Any.
             var expectedKeys = ExpectedKeys();
 
-            // The same exact-case comparison applies, so an entry whose name differs from its
-            // attribute only by case is listed as unexpected while its property still reads it.
-            return _keys.SwitchKeys.Where(regKey => !expectedKeys.Any(expKey => expKey.Name == regKey.KeyName))
+            // The same case-insensitive comparison applies, so an entry whose name differs from
+            // its attribute only by case is not listed as unexpected.
+            return _keys.SwitchKeys.Where(regKey => !expectedKeys.Any(expKey => string.Equals(expKey.Name, regKey.KeyName, StringComparison.OrdinalIgnoreCase)))
                 .Select(x => new KeyProperties(x.KeyName, x.Value, string.Empty, x.Location))
                 .ToArray();
         }
