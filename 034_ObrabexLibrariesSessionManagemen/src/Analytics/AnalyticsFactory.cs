@@ -82,6 +82,11 @@ namespace Obrabex.Libraries.SessionManagement.Analytics
         {
             // Recording the options here makes later calls reuse this tracer until the policy
             // changes.
+            if (_auditOptions != tpPolicy.AuditOptions)
+            {
+                _analyticsTraces.Clear();
+            }
+
             _auditOptions = tpPolicy.AuditOptions;
             if (_analyticsTraces.ContainsKey(category))
             {
