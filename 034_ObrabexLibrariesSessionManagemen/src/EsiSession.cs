@@ -74,6 +74,7 @@ namespace Obrabex.Libraries.SessionManagement
         
         readonly Thread _connectivityThread;
         private Mutex _mutex;
+        private int _mutexOwnerThreadId;
         private Timer _onlineConnectivityTimer;
         private CancellationTokenSource _policySynCancellationTokenSource;
         private CancellationTokenSource _tokenRenewCancellationTokenSource;
@@ -363,6 +364,7 @@ namespace Obrabex.Libraries.SessionManagement
                     {
                         if (_mutex.WaitOne(1000))
                         {
+                            _mutexOwnerThreadId = Thread.CurrentThread.ManagedThreadId;
                             // A failed renewal signs out only when a secret exists and the token
                             // is no longer alive; an empty secret or a live token is kept and
                             // retried next round.
@@ -381,7 +383,11 @@ namespace Obrabex.Libraries.SessionManagement
                                 }
                             }
 
-                            _mutex.ReleaseMutex();
+                            if (_mutexOwnerThreadId == Thread.CurrentThread.ManagedThreadId)
+                            {
+                                _mutexOwnerThreadId = 0;
+                                _mutex.ReleaseMutex();
+                            }
                         }
                     }
                 },
@@ -520,8 +526,9 @@ namespace Obrabex.Libraries.SessionManagement
         {
             if (failResult == TokenResultFailedTypes.AuthenticationFailed)
             {
-                if (_mutex != null)
+                if (_mutex != null && _mutexOwnerThreadId == Thread.CurrentThread.ManagedThreadId)
                 {
+                    _mutexOwnerThreadId = 0;
                     _mutex.ReleaseMutex();
                     _mutex.Dispose();
                 }
