@@ -34,6 +34,7 @@ namespace Obrabex.Libraries.SessionTasks
         public CachedKey(KeyIdentifier keyId, Secret key, bool persist)
         {
             _id = keyId;
+            IsPersistent = persist;
             // Stores the result of Copy().Protect(), not the caller's Secret instance, and Dispose
             // releases only that stored result.
             _key = key.Copy().Protect();
