@@ -124,7 +124,10 @@ namespace Obrabex.Libraries.TaskManager
                         var queueId = BuildQueueId(item);
                         lock (_lock)
                         {
-                            _queue[queueId] = item;
+                            if (!_queue.ContainsKey(queueId))
+                            {
+                                _queue[queueId] = item;
+                            }
                         }
                         _processEvent.Set();
                     }
