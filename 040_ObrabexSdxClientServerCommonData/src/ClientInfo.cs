@@ -324,11 +324,13 @@ namespace Obrabex.Sdx.ClientServer.CommonData
             GetVersionEx(ref osVersionInfo);
             try
             {
-                // A fresh struct without dwOSVersionInfoSize set; if the call throws (e.g. missing
-                // entry point), the GetVersionEx values are kept.
+                // A fresh struct with dwOSVersionInfoSize set; if the call throws (e.g. missing
+                // entry point) or fails, the GetVersionEx values are kept.
                 var osVersionInfo_Ex = new OSVERSIONINFOEX();
-                RtlGetVersion(ref osVersionInfo_Ex);
-                osVersionInfo = osVersionInfo_Ex;
+                osVersionInfo_Ex.dwOSVersionInfoSize = Marshal.SizeOf(typeof(OSVERSIONINFOEX));
+                // The native status is zero on success, which marshals as false.
+                if (!RtlGetVersion(ref osVersionInfo_Ex))
+                    osVersionInfo = osVersionInfo_Ex;
             }
             catch
             { }
