@@ -454,14 +454,13 @@ namespace Obrabex.Sdx.ClientServer.CommonData.ClientPolicies
                     Dictionary<string, HashSet<string>> chP;
                     if (!chart.TryGetValue(p, out chP))
                     {
-                        chart[p] = chP = new Dictionary<string, HashSet<string>>();
+                        chart[p] = chP = new Dictionary<string, HashSet<string>>(StringComparer.OrdinalIgnoreCase);
                     }
                     foreach (var t in cm.Matches)
                     {
                         HashSet<string> chT;
-                        // The inner dictionary uses the default comparer, so keys differing only
-                        // in case stay separate here even though each input's Matches is
-                        // case-insensitive, and the result ToDictionary is case-sensitive too.
+                        // The inner dictionary is case-insensitive, so keys differing only in
+                        // case merge here, and the result ToDictionary is case-insensitive too.
                         if (!chP.TryGetValue(t.Key, out chT))
                         {
                             chP[t.Key] = chT = new HashSet<string>();
@@ -481,14 +480,14 @@ namespace Obrabex.Sdx.ClientServer.CommonData.ClientPolicies
             {
                 NodeId = x.Key.Item1,
                 Filename = x.Key.Item2,
-                Matches = x.Value.ToDictionary(v => v.Key, v => v.Value.ToArray())
+                Matches = x.Value.ToDictionary(v => v.Key, v => v.Value.ToArray(), StringComparer.OrdinalIgnoreCase)
             }).ToArray();
         }
         public uint NodeId;
         public string Filename;
         /// <summary>
-        /// Case-insensitive keys apply only to a newly built instance; XmlSerializer and Merge
-        /// results may hold a dictionary with a different comparer.
+        /// Case-insensitive keys apply to a newly built instance and to Merge results;
+        /// XmlSerializer results may hold a dictionary with a different comparer.
         /// </summary>
         public Dictionary<string, string[]> Matches = new Dictionary<string, string[]>(StringComparer.OrdinalIgnoreCase);
     }
