@@ -1148,7 +1148,7 @@ namespace Obrabex.Sdx.ClientServer.CommonData.ClientPolicies
 
       // Text is kept only on leaf elements. Whitespace between children is dropped, and an empty
       // leaf gets no text node.
-      return new XElement(name, el.Attributes().Where(x => x.Name.Namespace.NamespaceName != "xmlns"), el.Elements().Select(forceNamespace),
+      return new XElement(name, el.Attributes().Where(x => x.Name.Namespace.NamespaceName != "xmlns" && !(x.IsNamespaceDeclaration && x.Name.Namespace == XNamespace.None)), el.Elements().Select(forceNamespace),
                           !el.HasElements && !string.IsNullOrEmpty(el.Value) ? new XText(el.Value) : null);
     }
 
