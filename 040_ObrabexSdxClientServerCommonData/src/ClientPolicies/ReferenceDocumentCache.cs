@@ -57,6 +57,7 @@ namespace Obrabex.Sdx.ClientServer.CommonData.ClientPolicies
                 {
                     var hint = ParseHelper.ParseHint(hintValue).ToLookup(x => x.Key, x => x.Value);
                     var resumeTimer = false;
+                    var rememberedFailure = false;
                     var cacheKey = uri.AbsoluteUri + "|" + hintValue;
                     try
                     {
@@ -73,8 +74,10 @@ namespace Obrabex.Sdx.ClientServer.CommonData.ClientPolicies
                         MemoryBlockStream stream;
                         // A remembered failure rethrows from TryGet here, so a failing URI is not
                         // retried until its failure entry expires.
+                        rememberedFailure = !hintDisablesCache;
                         if (hintDisablesCache || !s_cache.TryGet(cacheKey, out stream))
                         {
+                            rememberedFailure = false;
 
                             // Optionally pauses the caller's timer so download time is not
                             // counted; it is restarted in finally only if it was running.
@@ -108,7 +111,7 @@ namespace Obrabex.Sdx.ClientServer.CommonData.ClientPolicies
                                 try
                                 {
                                     stream = readRequest(cacheKey, uri, defaultTimeout, RequestCacheLevel.CacheOnly, hint, out isStale);
-                                    if (!isStale)
+                                    if (isStale)
                                     {
                                         valid = false;
                                     }
@@ -123,6 +126,8 @@ namespace Obrabex.Sdx.ClientServer.CommonData.ClientPolicies
                                 }
                             }
                         }
+
+                        rememberedFailure = false;
 
                         // DTDs are parsed but no resolver is set, so external entities and DTD
                         // files are never fetched.
@@ -144,9 +149,12 @@ namespace Obrabex.Sdx.ClientServer.CommonData.ClientPolicies
                     }
                     catch (Exception e)
                     {
-                        // Any failure, including XML parse errors, is recorded under the same key
+                        // Any new failure, including XML parse errors, is recorded under the same key
                         // so later callers get the same exception for the failure lifetime.
-                        s_cache.Put(cacheKey, ExceptionDispatchInfo.Capture(e));
+                        if (!rememberedFailure)
+                        {
+                            s_cache.Put(cacheKey, ExceptionDispatchInfo.Capture(e));
+                        }
                         throw;
                     }
                     finally
