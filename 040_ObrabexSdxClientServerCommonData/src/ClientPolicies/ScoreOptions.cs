@@ -114,8 +114,8 @@ namespace Obrabex.Sdx.ClientServer.CommonData.ClientPolicies
         public bool ShouldSerializeHints() { return Hints != null; }
 
         /// <summary>
-        /// Classification is not compared, yet it is part of the hash code, so two options
-        /// differing only in Classification are equal but may hash differently.
+        /// Classification is compared and is part of the hash code, so equal options
+        /// hash alike.
         /// </summary>
         public override bool Equals(object obj)
         {
@@ -135,6 +135,7 @@ namespace Obrabex.Sdx.ClientServer.CommonData.ClientPolicies
                 GatewayTotalTimeout == b.GatewayTotalTimeout &&
                 ImageMinPixels == b.ImageMinPixels &&
                 ImageMetadata == b.ImageMetadata &&
+                Classification == b.Classification &&
                 Hints == b.Hints;
         }
 
