@@ -14,15 +14,15 @@ namespace Obrabex.Sdx.ClientServer.CommonData.ClientPolicies
         }
 
         /// <summary>
-        /// Length is capped at the text length but not at the remaining text after start, so
-        /// ToString throws when start plus length exceeds the text.
+        /// Length is capped at the remaining text after start, so ToString returns the tail
+        /// when start plus length exceeds the text.
         /// </summary>
         public TextRegion(string text, int start, int length)
         {
             Text = text;
             Offset = start;
             // For example, text length 5 with length 8 gives Length 5.
-            Length = System.Math.Min(text.Length, length);
+            Length = System.Math.Min(text.Length - start, length);
         }
 
         public override string ToString()
