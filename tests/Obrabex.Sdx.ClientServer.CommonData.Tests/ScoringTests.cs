@@ -68,6 +68,18 @@ namespace Obrabex.Sdx.ClientServer.CommonData.Tests
         }
 
         [Fact]
+        public void ProximityRegionPastTheTextEndIsEmpty()
+        {
+            var policy = new DEMPolicy();
+            policy.ScoreRules.Add(new ScoreRule { Engine = "proximity", Value = "salary", Hint = "start=1&end=9" });
+            policy.ScoreRules.Add(new ScoreRule { Engine = "regex", Value = "\\d+", Category = "near", OnMatch = "+1", OnError = "+100" });
+
+            var r = score(policy, "salary is 2000 salary");
+            Assert.Equal(1, r.Score);
+            Assert.Equal(new[] { "2000" }, r.Captures["near"]);
+        }
+
+        [Fact]
         public void EngineErrorsRunOnError_AndCriticalReferenceFailureThrows()
         {
             var policy = new DEMPolicy();
