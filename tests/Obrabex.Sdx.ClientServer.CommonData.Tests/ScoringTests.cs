@@ -80,6 +80,19 @@ namespace Obrabex.Sdx.ClientServer.CommonData.Tests
         }
 
         [Fact]
+        public void OverlappingProximityRegionsAreAllRedacted()
+        {
+            var policy = new DEMPolicy();
+            policy.ScoreRules.Add(new ScoreRule { Engine = "proximity", Value = "salary", Hint = "start=-8&end=8" });
+            policy.ScoreRules.Add(new ScoreRule { Engine = "redactr", Value = "\\d+", Hint = "replace=#", OnError = "+100" });
+            policy.ScoreRules.Add(new ScoreRule { Engine = "regex", Value = "\\d+", Category = "left" });
+
+            var r = score(policy, "1 2 3 44 salary 55 66 salary 77 88 9 0 1");
+            Assert.Equal(0, r.Score);
+            Assert.Equal(new[] { "1", "0" }, r.Captures["left"]);
+        }
+
+        [Fact]
         public void EngineErrorsRunOnError_AndCriticalReferenceFailureThrows()
         {
             var policy = new DEMPolicy();

@@ -146,7 +146,7 @@ namespace Obrabex.Sdx.ClientServer.CommonData.Engines
                     // have we captured a value for export?
                     if (options.Capture)
                     {
-                        if (output.Count < options.MaxCaptures)
+                        if (options.MaxCaptures <= 0 || output.Count < options.MaxCaptures)
                         {
                             var val = m.Value;
                             if (options.Normalization != null)
@@ -160,9 +160,9 @@ namespace Obrabex.Sdx.ClientServer.CommonData.Engines
                                 output[val] = alwaysNormalize ? val : m.Value;
                         }
 
-                        // Stops only once the count is above MaxCaptures; since adding stops at
-                        // the limit, this is reached only when MaxCaptures is below zero.
-                        if (output.Count > options.MaxCaptures)
+                        // Stops only once the count is above a positive MaxCaptures; since adding
+                        // stops at the limit, this is not normally reached.
+                        if (options.MaxCaptures > 0 && output.Count > options.MaxCaptures)
                         {
                             stop = true;
                             break;
@@ -221,16 +221,21 @@ namespace Obrabex.Sdx.ClientServer.CommonData.Engines
                     if (r.Offset < last)
                         continue;
                     last = r.Offset;
-                    var q = PxRegion(r);
+                    // A region that overlaps text already copied out is redacted from the end of
+                    // that text on; one that lies wholly inside it is skipped.
+                    var region = r.Offset < offs ? new TextRegion(t, offs, r.Offset + r.Length - offs) : r;
+                    if (region.Length < 0)
+                        continue;
+                    var q = PxRegion(region);
                     if (q == null)
                         continue;
                     if (sb == null)
                         sb = new StringBuilder();
                     // Copies the untouched text between the previous region and this one, then the
                     // redacted region.
-                    sb.Append(t, offs, r.Offset - offs);
+                    sb.Append(t, offs, region.Offset - offs);
                     sb.Append(q);
-                    var delta = r.Offset - offs + r.Length;
+                    var delta = region.Offset - offs + region.Length;
                     remaining -= delta;
                     offs += delta;
                 }
