@@ -93,6 +93,16 @@ namespace Obrabex.Sdx.ClientServer.CommonData.Tests
         }
 
         [Fact]
+        public void RegexCheckRejectsInvalidMatchesWithoutCapture()
+        {
+            var policy = new DEMPolicy();
+            policy.ScoreRules.Add(new ScoreRule { Engine = "regex", Value = @"\b\d{4}( ?\d{4}){3}\b", Hint = "check=Luhn", OnMatch = "+50" });
+
+            Assert.Equal(0, score(policy, "card 1234 5678 9012 3456").Score);
+            Assert.Equal(50, score(policy, "card 4111 1111 1111 1111").Score);
+        }
+
+        [Fact]
         public void EngineErrorsRunOnError_AndCriticalReferenceFailureThrows()
         {
             var policy = new DEMPolicy();

@@ -151,7 +151,7 @@ namespace Obrabex.Sdx.ClientServer.CommonData.Engines
                 if (length > options.MaxChars)
                     length = options.MaxChars;
                 // When only the presence of a match matters, one successful match is enough.
-                if (!capture && options.MinCount <= 1)
+                if (!capture && options.MinCount <= 1 && options.CheckContent == CheckContentFlags.None)
                     return re.Match(tr.Text, tr.Offset, length).Success;
 
                 var dirty = false;
