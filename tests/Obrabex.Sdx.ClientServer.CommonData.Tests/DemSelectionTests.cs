@@ -93,6 +93,29 @@ namespace Obrabex.Sdx.ClientServer.CommonData.Tests
         }
 
         [Fact]
+        public void RecipientClauses_ExpandGroupsAndCaptureNamesAndKeepMatches()
+        {
+            var policy = Policy();
+            policy.Rules.Clear();
+            policy.ScoreRules.Add(new ScoreRule { Engine = "regex", Value = @"\w+@corp\.example", Category = "a" });
+            policy.ScoreRules.Add(new ScoreRule { Engine = "regex", Value = @"\w+@other\.example", Category = "b" });
+            policy.Rules.Add(new DEMRule { Rule = new Expression(Operator.And, new StringMatchClause(DEMRule.FieldRecipientAll + ":team", "{team}")), Action = DEMRuleAction.SetTag | DEMRuleAction.SetMessage, SetTagText = "team", MessageText = "Team: <<team>>", Categories = "team" });
+            policy.Rules.Add(new DEMRule { Rule = new Expression(Operator.And, new IntRangeClause(DEMRule.FieldFileScoreMax, 0, 100)), Action = DEMRuleAction.SetTag, SetTagText = "scored" });
+            policy.Rules.Add(new DEMRule { Rule = new Expression(Operator.And, new StringWildcardMatchClause(DEMRule.FieldRecipientAll, "<<a>>;<<b>>")), Action = DEMRuleAction.SetTag, SetTagText = "named" });
+
+            var info = policy.GetActive(new DEMSelectionParameters
+            {
+                EmailBody = "write to x@corp.example or y@other.example",
+                Recipients = new[] { "x@corp.example", "y@other.example" },
+                GroupMembers = new Dictionary<string, string[]> { ["team"] = new[] { "x@corp.example", "y@other.example" } },
+                ScoreCalculator = policy.CreateScoreCalculator(new ScoringTests.TextExtraction()),
+            });
+
+            Assert.Equal(new[] { "team", "scored", "named" }, info.Tags);
+            Assert.Equal(new[] { "x@corp.example", "y@other.example" }, info.CapturedMatches.Single().Matches["team"].OrderBy(x => x));
+        }
+
+        [Fact]
         public void RequestTag_ParsesTextAndLuceneConditionSeesTags()
         {
             var policy = Policy();

@@ -13,7 +13,7 @@ namespace Obrabex.Sdx.ClientServer.CommonData.Tests
     public class ScoringTests
     {
         /// <summary>Test stand-in for the document extractor: the stream read as UTF-8 text.</summary>
-        private class TextExtraction : ITextExtraction
+        internal class TextExtraction : ITextExtraction
         {
             public ITextExtractionResult ExtractText(string filename, Func<Stream> dataProvider, ExtractTextOptions options, CancellationToken cancel)
             {

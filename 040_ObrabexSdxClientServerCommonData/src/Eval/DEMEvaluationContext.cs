@@ -722,8 +722,8 @@ namespace Obrabex.Sdx.ClientServer.CommonData.Eval
 
 			// Expands "<<name>>" or "<<name:sep>>" into all captured values for that name, taken
 			// across the scored files. For example, with captures a and b, "<<id:+>>" becomes
-			// "a+b". The greedy ".*" makes two markers on one line read as a single capture name.
-			return Regex.Replace(text, @"\<\<(.*)\>\>", op =>
+			// "a+b". The lazy ".*?" keeps two markers on one line apart as separate capture names.
+			return Regex.Replace(text, @"\<\<(.*?)\>\>", op =>
 			{
 				var capture = op.Groups[1].Value;
 				var sep = separator;
@@ -818,9 +818,9 @@ namespace Obrabex.Sdx.ClientServer.CommonData.Eval
 						{
 							if (!wildcards.TryGetValue(category, out SimpleWildcard[] w))
 								wildcards[category] = w = new[] { new SimpleWildcard(category, RegexOptions.IgnoreCase | RegexOptions.CultureInvariant) };
-							return fileScore.Captures.Any(x => SimpleWildcard.IsMatch(w, x.Key));
+							return fileScore.Captures?.Any(x => SimpleWildcard.IsMatch(w, x.Key)) ?? false;
 						}
-						return fileScore.Captures.ContainsKey(category);
+						return fileScore.Captures?.ContainsKey(category) ?? false;
 					});
 				}
 
@@ -1176,6 +1176,7 @@ namespace Obrabex.Sdx.ClientServer.CommonData.Eval
 					_anyIn = true;
 					if (_operation == RecOp.Overlap ||
 						_operation == RecOp.AnyIn ||
+						_operation == RecOp.AllIn ||
 						_operation == RecOp.AllOut ||
 						_operation == RecOp.In)
 					{
@@ -1320,7 +1321,7 @@ namespace Obrabex.Sdx.ClientServer.CommonData.Eval
 			if (string.IsNullOrEmpty(value))
 				return;
 
-			value = Regex.Replace(value, @"\b(\{[^\}]+)\}\b", match =>
+			value = Regex.Replace(value, @"\{([^\}]+)\}", match =>
 			{
 				var group = match.Groups[1].Value?.Trim();
 				if (group.Length > 0)
