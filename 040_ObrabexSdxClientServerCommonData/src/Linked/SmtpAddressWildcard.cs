@@ -194,7 +194,7 @@ namespace Obrabex.Sdx.ClientServer.CommonData.Linked
             if (_exactMatch != null) return _exactMatch.Equals(test, StringComparison.OrdinalIgnoreCase);
             if (_regexMatch != null) return _regexMatch.IsMatch(test);
             if (_null) return false;
-            return IsMatch(_macro, test, null);
+            return isMatch(_macro, test, expandFunc, level, context);
         }
 
         private async Task<bool> isMatchAsync(string test, Func<string, Task<SmtpAddressWildcard[]>> expandFuncAsync, int level, MatchContext context)
@@ -223,7 +223,7 @@ namespace Obrabex.Sdx.ClientServer.CommonData.Linked
             if (_exactMatch != null) return _exactMatch.Equals(test, StringComparison.OrdinalIgnoreCase);
             if (_regexMatch != null) return _regexMatch.IsMatch(test);
             if (_null) return false;
-            return IsMatch(_macro, test, null);
+            return await isMatchAsync(_macro, test, expandFuncAsync, level, context).ConfigureAwait(false);
         }
 
         public class MatchContext //performance context - we want to avoid repeated trips macro-to-directory.
