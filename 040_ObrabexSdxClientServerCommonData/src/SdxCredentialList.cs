@@ -58,9 +58,9 @@ namespace Obrabex.Sdx.ClientServer.CommonData
             {
                 foreach (var credential in Items)
                 {
-                    // Unlike GetSdxCredential, null entries are not skipped here or in the host
+                    // As in GetSdxCredential, null entries are skipped here and in the host
                     // overload.
-                    var cred = credential.GetCredential(uri, authType);
+                    var cred = credential != null ? credential.GetCredential(uri, authType) : null;
                     if (cred != null)
                         return cred;
                 }
@@ -75,7 +75,7 @@ namespace Obrabex.Sdx.ClientServer.CommonData
             {
                 foreach (var credential in Items)
                 {
-                    var cred = credential.GetCredential(host, port, authenticationType);
+                    var cred = credential != null ? credential.GetCredential(host, port, authenticationType) : null;
                     if (cred != null)
                         return cred;
                 }
