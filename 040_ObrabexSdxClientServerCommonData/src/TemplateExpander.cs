@@ -68,7 +68,7 @@ namespace Obrabex.Sdx.ClientServer.CommonData
             {
                 return Regex.Replace(
                     template,
-                    @"(.*?)\{\{(.*?)\}\}",
+                    @"(.*?)(?:\{\{(.*?)\}\}|\z)",
                     e => {
                         // When the expansion function returns null, the whole outer match is put
                         // in place of the placeholder, not just the placeholder text.

@@ -14,6 +14,7 @@ namespace Obrabex.Sdx.ClientServer.CommonData.Tests
 
             Assert.Equal("A&B, x, 2", te.Expand("[[NAME]], [[missing:x]], [[kind?a:1|b:2|0]]"));
             Assert.Equal("kept", te.Expand("kept{{[[missing:#drop]]}}"));
+            Assert.Equal("kept, A&B", te.Expand("kept{{[[missing:#drop]]}}, [[name]]"));
             Assert.Equal("A&amp;B<br />", new TemplateExpander { ["v"] = "A&B\n" }.ExpandHtml("[[v]]"));
         }
 
