@@ -232,12 +232,11 @@ namespace Obrabex.Sdx.ClientServer.CSLib
                     = System.Configuration.ConfigurationManager.GetSection("system.net/settings") as System.Net.Configuration.SettingsSection;
                 if (section != null)
                 {
-                    // Any explicit setting of checkCertificateRevocationList in the config file,
-                    // whatever its value, makes this return false and overrides the registry
-                    // choice.
+                    // Any explicit setting of checkCertificateRevocationList in the config file
+                    // supplies the returned value and overrides the registry choice.
                     if (section.ServicePointManager.ElementInformation.Properties["checkCertificateRevocationList"].ValueOrigin
                         != System.Configuration.PropertyValueOrigin.Default)
-                        b = false;
+                        b = section.ServicePointManager.CheckCertificateRevocationList;
                 }
             }
             catch { }
