@@ -107,6 +107,8 @@ namespace Obrabex.Sdx.ClientServer.CSLib
 						st_proxySet = Stopwatch.StartNew();
 						st_proxyGeneration = s_proxyCutoffGeneration;
 					}
+					// The per-thread proxy is shared between instances, so apply this instance's credentials.
+					st_proxy.Credentials = _credOverride ?? CredentialCache.DefaultCredentials;
 			
 					return st_proxy;
 				}
@@ -299,6 +301,7 @@ namespace Obrabex.Sdx.ClientServer.CSLib
 							// The length is set before any bytes are written.
 							ctx.Response.ContentLength64 = bytes.Length;
 							ctx.Response.OutputStream.Write(bytes, 0, bytes.Length);
+							ctx.Response.Close();
 						}, request);
 					}
 					catch (HttpListenerException lex)
