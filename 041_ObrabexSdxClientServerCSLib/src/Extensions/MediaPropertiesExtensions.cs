@@ -37,7 +37,7 @@ namespace Obrabex.Sdx.ClientServer.CSLib.Extensions
             // use the converted time and carry no offset.
             m["ENCRYPTED"] = now.ToString("F") + now.ToString("zzz");
             m["ENCRYPTEDSHORT"] = now.ToString("g") + now.ToString("zzz");
-            m["ENCRYPTEDRFC"] = now.ToString("r");
+            m["ENCRYPTEDRFC"] = utcNow.ToString("r");
             m["ENCRYPTEDUTC"] = utcNow.ToString("F");
             m["ENCRYPTEDUTCSHORT"] = utcNow.ToString("g");
             m["ENCRYPTEDUTCRFC"] = utcNow.ToString("r");
