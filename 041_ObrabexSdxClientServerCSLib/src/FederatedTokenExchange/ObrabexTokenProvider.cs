@@ -69,7 +69,7 @@ namespace Obrabex.Sdx.ClientServer.CSLib.FederatedTokenExchange {
         public string GetToken(TokenRequest request) {
             CSLibCustomProxy.FixDefaultProxy();
 
-            // Username and password together form the key, so two accounts on one server never
+            // Server, trust endpoint, username and password together form the key, so two accounts on one server never
             // share a token.
             var key = GetIdentityKey();
             var token = TokenCache.GetToken(key);
@@ -126,6 +126,8 @@ namespace Obrabex.Sdx.ClientServer.CSLib.FederatedTokenExchange {
             using (HashAlgorithm sha = new SHA256CryptoServiceProvider()) {
                 using (var ms = new MemoryStream()) {
                     using (var bw = new BinaryWriter(ms)) {
+                        bw.Write(_esiServer);
+                        bw.Write(_wsTrustUri);
                         bw.Write(Encoding.ASCII.GetBytes(Username));
                         if (Password != null) {
                             bw.Write(Password.ToArray());
