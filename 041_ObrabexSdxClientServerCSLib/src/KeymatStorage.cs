@@ -171,7 +171,7 @@ namespace Obrabex.Sdx.ClientServer.CSLib
             var keys = _ki.Where(x => x.NotAfterUtc > now).ToList();
             var keks = keys.Select(x => x.EncryptedKEK).Distinct().ToArray();
 
-            return new XElement("KStorage", new XAttribute("thumbprint", _certThumbprint),
+            return new XElement("KStorage", _certThumbprint == null ? null : new XAttribute("thumbprint", _certThumbprint),
                 new XElement("keks", keks.Select((i, n) =>
                     new XElement("kek", new XAttribute("kekId", n), Convert.ToBase64String(i)))
                 ),
