@@ -6,6 +6,9 @@ using Obrabex.Common.Crypto;
 using Obrabex.Sdx.ClientServer.CommonData.ClientPolicies;
 using Obrabex.Sdx.ClientServer.CSLib.cp.v1;
 using Obrabex.Sdx.ClientServer.CSLib.Extensions;
+using Obrabex.Sdx.ClientServer.CommonData.Search;
+using Obrabex.Sdx.ClientServer.CSLib.Rbp;
+using Obrabex.Sdx.Rbp.Client.Models;
 using Xunit;
 
 namespace Obrabex.Sdx.ClientServer.CSLib.Tests
@@ -76,6 +79,20 @@ namespace Obrabex.Sdx.ClientServer.CSLib.Tests
             }
             Assert.Equal(4, contents.UploadPartSize);
             Assert.Equal(2, contents.HashInfo.Length);
+        }
+
+        [Fact]
+        public void ExpansionContext_UnansweredGroupFallsBackToItsStaleCopy()
+        {
+            var policy = new DEMPolicy();
+            policy.Rules.Add(new DEMRule { Rule = new Expression(Operator.And, new StringWildcardMatchClause(DEMRule.FieldRecipientAny, "{team}")), Action = DEMRuleAction.SetTag, SetTagText = "t" });
+            IExpansionCache cache = new ExpansionCache();
+            cache.Set("g:team", DateTime.UtcNow.AddMinutes(-10), new Recipient { Display = "team", Members = new[] { new Recipient { Email = "x@corp.example" } } });
+            var sp = new DEMSelectionParameters();
+
+            new ExpansionContext(new[] { new Recipient { Email = "x@corp.example" } }, policy, "me@corp.example", null, cache).Apply(sp);
+
+            Assert.Equal(new[] { "x@corp.example" }, sp.GroupMembers["team"]);
         }
 
         [Theory]

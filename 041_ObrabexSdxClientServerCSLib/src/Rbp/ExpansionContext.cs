@@ -554,6 +554,7 @@ namespace Obrabex.Sdx.ClientServer.CSLib.Rbp
                             if (val is Recipient rval)
                             {
                                 _expanded.Add(rval);
+                                if (er.Key.StartsWith("g-")) _groups[er.Key.Substring(2)] = rval;
                                 _staleExpand++;
                                 continue;
                             }
