@@ -160,14 +160,14 @@ namespace Obrabex.Sdx.Common
         }
 
         /// <summary>
-        /// Above 60 minutes, only the exact 1-hour case shows minutes and seconds; otherwise hours
+        /// From 60 minutes up, only the exact 1-hour case shows minutes and seconds; otherwise hours
         /// alone are shown. Days are never shown, so 25 h prints as "1 hours".
         /// </summary>
         public static string FormatTimeSpan(TimeSpan ts)
         {
             var sb = new StringBuilder();
             // Worst case
-            if (ts.TotalMinutes > 60)
+            if (ts.TotalMinutes >= 60)
             {
                 if (ts.Hours == 1)
                 {
