@@ -63,6 +63,7 @@ namespace Obrabex.Sdx.Common
         {
             _cancelled = false;
             _cancelEvent.Reset();
+            bool readerOpened = false;
 
             var accessRequest = new MediaAccessRequest
             {
@@ -103,6 +104,7 @@ namespace Obrabex.Sdx.Common
                                                   ? ProjectFactory.OpenUDFContainer(fileName,
                                                                                     new KeyManager(_accessInfo.Key))
                                                   : OpenContainer(containerStream);
+                                    readerOpened = true;
                                 }
                             }
                             else
@@ -120,9 +122,12 @@ namespace Obrabex.Sdx.Common
                     _accessInfo = _serviceConnection.AccessPackage(accessRequest);
                 }
 
-                _reader = (request.Medium == MountMedium.Udf)
-                              ? ProjectFactory.OpenUDFContainer(fileName, new KeyManager(_accessInfo.Key))
-                              : OpenContainer(containerStream);
+                if (!readerOpened)
+                {
+                    _reader = (request.Medium == MountMedium.Udf)
+                                  ? ProjectFactory.OpenUDFContainer(fileName, new KeyManager(_accessInfo.Key))
+                                  : OpenContainer(containerStream);
+                }
             }
             catch (ContainerCorruptedException ex)
             {
