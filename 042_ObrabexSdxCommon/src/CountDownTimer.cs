@@ -79,7 +79,7 @@ namespace Obrabex.Sdx.Common
             {
                 // Guards against dividing by zero before any progress past start, and reports zero
                 // remaining time in that case.
-                if (Done - _start == 0)
+                if (Done - _start <= 0)
                 {
                     return 0;
                 }
