@@ -38,11 +38,10 @@ namespace Obrabex.Sdx.Client.Tray
 
         public static event EventHandler<UserLoginEventsArgs> Login
         {
-            // Subscribing registers the callback channel and the application. Removing any handler
-            // unregisters the channel even while other handlers remain, and it leaves the
-            // application registered.
+            // Subscribing registers the callback channel and the application. Removing the last
+            // handler unregisters the application and the channel.
             add { _loginEvent += value; InitTrayCallback(); }
-            remove { _loginEvent -= value; UnregisterCallbackChannel(); }
+            remove { _loginEvent -= value; if (_loginEvent == null) { UnRegisterApplication(); UnregisterCallbackChannel(); } }
         }
 
         public static event EventHandler ProcessStateChanged
