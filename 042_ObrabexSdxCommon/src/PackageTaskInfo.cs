@@ -92,7 +92,10 @@ namespace Obrabex.Sdx.Common
 			{
 				// A null incoming label id leaves the recorded label unchanged.
 				if (properties.SecurityLabelId != MediaInfo.Properties.SecurityLabelId || properties.SecurityLabelName != MediaInfo.Properties.SecurityLabelName)
+				{
 					MediaInfo.Properties.SecurityLabelId = properties.SecurityLabelId;
+					MediaInfo.Properties.SecurityLabelName = properties.SecurityLabelName;
+				}
 			}
 
 			// If tags are set then update the recorded tags
