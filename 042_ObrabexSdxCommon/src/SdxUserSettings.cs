@@ -369,14 +369,14 @@ namespace Obrabex.Sdx.Common
             if (permissions.Length <= 0)
                 return true;
 
-            // Otherwise go through each permission converting * to ?
-            // The string is then prefixed with ^ so the match must start
-            // at the beginning of the input string
+            // Otherwise go through each permission converting * to .*
+            // The string is then wrapped in ^ and $ so the match must cover
+            // the whole input string
             foreach (string permission in SdxUserSettings.AllowedIds)
             {
-                // Each pattern is anchored only at the start, so "abc" also matches "abcdef"; the
-                // rest of the text is used as a regular expression.
-                string regEx = String.Format("^{0}", permission.Replace("*", "?"));
+                // Each pattern is anchored at both ends, so "abc" does not match "abcdef"; the
+                // rest of the text is matched literally apart from the * wildcard.
+                string regEx = String.Format("^{0}$", Regex.Escape(permission).Replace(@"\*", ".*"));
                 if (Regex.IsMatch(id, regEx, RegexOptions.IgnoreCase))
                 {
                     return true;
