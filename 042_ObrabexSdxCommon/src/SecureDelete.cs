@@ -96,10 +96,18 @@ namespace Obrabex.Sdx.Common
             // Directory.Delete alone would only unlink them.
             foreach (var fileInfo in currentDir.GetFiles())
             {
+                if ((fileInfo.Attributes & FileAttributes.ReparsePoint) != 0)
+                {
+                    continue;
+                }
                 Delete(fileInfo.FullName);
             }
             foreach (var dirInfo in currentDir.GetDirectories())
             {
+                if ((dirInfo.Attributes & FileAttributes.ReparsePoint) != 0)
+                {
+                    continue;
+                }
                 DeleteDirectory(dirInfo.FullName);
             }
             try
@@ -117,6 +125,7 @@ namespace Obrabex.Sdx.Common
         /// <param name="fileName">Full path to the file</param>
         private void Delete(string fileName)
         {
+        retryDelete:
             if (OnBeginFileDelete != null)
             {
                 OnBeginFileDelete(Path.GetFileName(fileName));
@@ -142,7 +151,7 @@ namespace Obrabex.Sdx.Common
                     OnFileDeleteError(fileName, e, args);
                     if (!args.Handled)
                     {
-                        Delete(fileName);
+                        goto retryDelete;
                     }
                 }
             }
