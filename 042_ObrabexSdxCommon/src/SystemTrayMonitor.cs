@@ -21,7 +21,7 @@ namespace Obrabex.Sdx.Common
 
         /// <summary>
         /// Adding a handler registers the callback channel and the application with the tray.
-        /// Removing any handler unregisters the channel, even if other handlers remain.
+        /// Removing the last handler unregisters the application and the channel.
         /// </summary>
         public static event EventHandler<UserLoginEventsArgs> Login
         {
@@ -33,7 +33,14 @@ namespace Obrabex.Sdx.Common
             remove
             {
                 _loginEvent -= value;
-                UnregisterCallbackChannel();
+                if (_loginEvent == null)
+                {
+                    lock (_channelLock)
+                    {
+                        UnRegisterApplication();
+                        UnregisterCallbackChannel();
+                    }
+                }
             }
         }
 
@@ -272,6 +279,9 @@ namespace Obrabex.Sdx.Common
                 return;
             }
 
+            try
+            {
+
             // Already running, check if still running.
             if (!_processRunning)
             {
@@ -291,8 +301,11 @@ namespace Obrabex.Sdx.Common
                 UnRegisterApplication();
                 OnProcessStateChanged(EventArgs.Empty);
             }
-
-            _syncLock = 0;
+            }
+            finally
+            {
+                _syncLock = 0;
+            }
         }
 
         /// <summary>
