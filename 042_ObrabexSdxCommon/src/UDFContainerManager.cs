@@ -46,7 +46,9 @@ namespace Obrabex.Sdx.Common
                 {
                     var path = string.Format(@"{0}Switch", di.RootDirectory);
                         
-                    var containers = Directory.GetFiles(path, "*.switch", SearchOption.TopDirectoryOnly);
+                    var containers = Directory.Exists(path)
+                        ? Directory.GetFiles(path, "*.switch", SearchOption.TopDirectoryOnly)
+                        : new string[0];
 
                     foreach (var container in containers)
                     {
