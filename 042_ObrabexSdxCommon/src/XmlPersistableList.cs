@@ -140,6 +140,9 @@ namespace Obrabex.Sdx.Common
                     break;
 
                 case ChangeType.Remove:
+                    if (SupportPropertyChanged)
+                        args.Item.PropertyChanged -= ItemPropertyChanged;
+
                     Delete(args.Item);
                     break;
             }
