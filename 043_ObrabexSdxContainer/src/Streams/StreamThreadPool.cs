@@ -42,6 +42,7 @@ namespace Obrabex.Sdx.Container.Streams
 			throwIfDisposed();
 
 			// find a stream thread from the pool...
+			if (_pool != null)
 			lock(_pool)
 			{
 				foreach (StreamThread st in _pool)
