@@ -90,7 +90,7 @@ internal static class WatermarkBuilder
         [10 /*PaperKind.A4Small*/] = new Size { Width = 297, Height = 210 },
         [11 /*PaperKind.A5*/] = new Size { Width = 210, Height = 148 },
         [12 /*PaperKind.B4*/] = new Size { Width = 354, Height = 250 },
-        [13 /*PaperKind.B5*/] = new Size { Width = 210, Height = 148 },
+        [13 /*PaperKind.B5*/] = new Size { Width = 257, Height = 182 },
         [14 /*PaperKind.Folio*/] = new Size { Width = 330, Height = 215 },
         [15 /*PaperKind.Quarto*/] = new Size { Width = 275, Height = 215 },
         [16 /*PaperKind.Standard10x14*/] = new Size { Width = 355, Height = 254 },
