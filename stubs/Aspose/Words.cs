@@ -13,7 +13,7 @@ namespace Aspose.Words
     public class License : LicenseBase { }
     public class IncorrectPasswordException : Exception { }
     public enum LoadFormat { Auto, Doc, Dot, Docx, Docm, Dotx, Dotm, Rtf, Odt, Ott, Mhtml, Text }
-    public enum SaveFormat { Doc, Dot, Docx, Docm, Rtf, Odt, Pdf, Xps }
+    public enum SaveFormat { Doc, Dot, Docx, Docm, Dotm, Rtf, Odt, Pdf, Xps }
     public enum NodeType { Any, Shape, Paragraph, HeaderFooter, Run, FieldStart, FieldSeparator }
     public enum HeaderFooterType { HeaderEven, HeaderPrimary, FooterEven, FooterPrimary, HeaderFirst, FooterFirst }
     public enum ParagraphAlignment { Left, Center, Right }

@@ -84,8 +84,8 @@ internal class WordClassification : IClassifier, IDebugEditText
                 _document.Save(destination, SaveFormat.Dot);
                 break;
             case "dotm":
-                // A dotm name is saved in the Docm format, not as a template.
-                _document.Save(destination, SaveFormat.Docm);
+                // A dotm name is saved as a macro-enabled template.
+                _document.Save(destination, SaveFormat.Dotm);
                 break;
             case "pdf":
                 _document.Save(destination, SaveFormat.Pdf);
