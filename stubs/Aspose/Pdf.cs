@@ -261,6 +261,7 @@ namespace Aspose.Pdf.Facades
     {
         public Document Document => throw StandIn.No();
         public void BindPdf(Stream srcStream) => throw StandIn.No();
+        public void BindPdf(Stream srcStream, string password) => throw StandIn.No();
         public void BindPdf(Document srcDoc) => throw StandIn.No();
         public void DeleteStampById(int stampId) => throw StandIn.No();
         public void DeleteStampById(int pageNumber, int stampId) => throw StandIn.No();

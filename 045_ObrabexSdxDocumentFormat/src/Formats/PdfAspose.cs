@@ -127,11 +127,22 @@ namespace Obrabex.Sdx.DocumentFormat.Formats
         {
             options = options ?? new TextExtractionOptions();
             var facade = new PdfContentEditor();
-            // When classification is ignored, the original bytes are bound instead of the loaded
-            // document, and the stamps below are deleted page by page.
+            // When classification is ignored, a PDF's original bytes (for XPS and EPUB, a PDF copy
+            // of the loaded document) are bound instead of the loaded document, and the stamps
+            // below are deleted page by page.
             if (options.IgnoreClassification)
             {
-                facade.BindPdf(_origStream);
+                if (_contentType != "application/pdf")
+                {
+                    var copy = new MemoryStream();
+                    _document.Save(copy);
+                    copy.Position = 0;
+                    facade.BindPdf(copy);
+                }
+                else if (_password != null)
+                    facade.BindPdf(_origStream, _password);
+                else
+                    facade.BindPdf(_origStream);
             }
             else
             {
@@ -234,7 +245,8 @@ namespace Obrabex.Sdx.DocumentFormat.Formats
                     var ext = Utils.GetOleFilename(null, file.Name);
                     if (ext == null)
                         continue;
-                    textWriter.WriteLine("⏺EmbeddedDocument:" + ext);
+                    if (textWriter != null)
+                        textWriter.WriteLine("⏺EmbeddedDocument:" + ext);
                     if (!DocumentFormatFactory.IsSupported(ext, Capabilities.None))
                         continue;
                     if (file.StreamContents.CanSeek)
@@ -285,7 +297,7 @@ namespace Obrabex.Sdx.DocumentFormat.Formats
 
         /// <summary>
         /// Works on the loaded document only, without firing events or regenerating appearances.
-        /// Extract with IgnoreClassification reads the original bytes and so does not see this
+        /// Extract with IgnoreClassification reads a PDF's original bytes and so does not see this
         /// change.
         /// </summary>
         public void Flatten()
