@@ -146,6 +146,7 @@ namespace Obrabex.Sdx.DocumentFormat.Formats
 									if (imageFilename != null && shape.ImageData.ImageSize.WidthPixels * shape.ImageData.ImageSize.HeightPixels < options.MaxImagePixels)
 									{
 										shape.ImageData.Save(imageStream);
+										imageStream.Position = 0;
 										options.ImageProcessor(imageFilename, imageStream, 0, textWriter);
 									}
 								}
