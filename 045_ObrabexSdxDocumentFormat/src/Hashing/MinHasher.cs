@@ -23,8 +23,8 @@ namespace Obrabex.Sdx.DocumentFormat.Hashing
         readonly string _ver;
         long _length;
         /// <summary>
-        /// Reading this finalises the SHA, so Process throws afterwards. Reading it twice calls
-        /// TransformFinalBlock twice.
+        /// Reading this finalises the SHA, so Process throws afterwards. Reading it again returns
+        /// the same hash.
         /// </summary>
         public byte[] ContentHash { get { Complete(); return _sha.Hash; } }
 
@@ -34,6 +34,7 @@ namespace Obrabex.Sdx.DocumentFormat.Hashing
         /// </summary>
         public void Complete()
         {
+            if (_completed) { return; }
             _completed = true;
             _sha.TransformFinalBlock(Array.Empty<byte>(), 0, 0);
         }
