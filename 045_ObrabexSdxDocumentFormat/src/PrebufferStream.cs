@@ -147,7 +147,7 @@ namespace Obrabex.Sdx.DocumentFormat
             // The base stream is already past the whole header, so the unread buffered bytes are
             // subtracted. Example: with a 4096-byte header and 1000 bytes read, the base is at
             // 4096, so this reports 4096 - 3096 = 1000.
-            get => _bufferPos.HasValue ? _baseStream.Position - (_buffer.Length - _bufferPos.Value) : _baseStream.Position;
+            get => _bufferRead && _bufferPos.HasValue ? _baseStream.Position - (_buffer.Length - _bufferPos.Value) : _baseStream.Position;
             set
             {
                 // Setting Position drops the unread header bytes, even when set back to 0. Later
@@ -165,6 +165,10 @@ namespace Obrabex.Sdx.DocumentFormat
         /// <returns>New position within the stream.</returns>
         public override long Seek(long offset, SeekOrigin origin)
         {
+            if (origin == SeekOrigin.Current && _bufferRead && _bufferPos.HasValue)
+            {
+                offset -= _buffer.Length - _bufferPos.Value;
+            }
             _bufferPos = null;
             return _baseStream.Seek(offset, origin);
         }

@@ -74,6 +74,20 @@ public class DocumentFormatTests
         Assert.Equal(r.MinHash, MinHasher.FromByteArray(MinHasher.ToByteArray(r.MinHash)));
     }
 
+    [Fact]
+    public void Prebuffered_stream_reports_and_seeks_from_its_logical_position()
+    {
+        var data = Enumerable.Range(0, 100).Select(i => (byte)i).ToArray();
+        var s = new PrebufferStream(new MemoryStream(data), true, 40);
+        Assert.Equal(0, s.Position);
+        var buf = new byte[10];
+        s.Read(buf, 0, 10);
+        Assert.Equal(10, s.Position);
+        Assert.Equal(15, s.Seek(5, SeekOrigin.Current));
+        s.Read(buf, 0, 1);
+        Assert.Equal(15, buf[0]);
+    }
+
     [Theory]
     [InlineData("S=5;K=00000000000000000000000000000001;L=100;M=7", true)]
     [InlineData("S=5;M=x", true)]
