@@ -138,7 +138,7 @@ namespace Obrabex.Sdx.DocumentFormat
 						stamp.Issuer.User = user;
 					// DateTimeStyles.AssumeUniversal treats a date with no zone as UTC. The
 					// current culture governs the parsing.
-					if (m.TryGetValue("SW-CLASSIFICATION-DATE", out string dateStr) && DateTime.TryParse(dateStr, null, DateTimeStyles.AssumeUniversal, out DateTime date))
+					if (m.TryGetValue("SW-CLASSIFICATION-DATE", out string dateStr) && DateTime.TryParse(dateStr, null, DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal, out DateTime date))
 						stamp.TimeUtc = date;
 					return stamp.ToSerializedString();
 				}
