@@ -67,7 +67,7 @@ public class SmtpTests
         Assert.Equal(250, responses[0].Code);
         var lines = received.Result;
         var auth = lines.Find(l => l.StartsWith("AUTH PLAIN "));
-        Assert.Equal("user\0user\0pw\0", Encoding.ASCII.GetString(Convert.FromBase64String(auth.Substring(11))));
+        Assert.Equal("user\0user\0pw", Encoding.ASCII.GetString(Convert.FromBase64String(auth.Substring(11))));
         Assert.Contains("MAIL FROM:<from@example.com>", lines);
         int start = lines.IndexOf("DATA") + 1;
         Assert.Equal(new[] { "..first", "mid", "..", "last", "." }, lines.GetRange(start, 5));

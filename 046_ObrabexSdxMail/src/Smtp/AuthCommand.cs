@@ -8,10 +8,10 @@ namespace Obrabex.Sdx.Mail.Smtp
 
         public AuthCommand(string username, string password)
         {
-            // Base64 of ASCII username, NUL, username, NUL, password, NUL, sent inline after AUTH
+            // Base64 of ASCII username, NUL, username, NUL, password, sent inline after AUTH
             // PLAIN.
             _pass = System.Convert.ToBase64String(EncodingFactory.ASCII.GetBytes(
-                String.Format("{0}\0{0}\0{1}\0", username, password)));
+                String.Format("{0}\0{0}\0{1}", username, password)));
         }
 
         public override string ToString()
