@@ -68,7 +68,7 @@ namespace Obrabex.Sdx.Mail.Smtp
             // Only this constructor sets these two; the (server, port) constructor leaves them at
             // their type defaults.
             this.CheckRevocation = false;
-            this.SslProtocols = SslProtocols.Default;
+            this.SslProtocols = SslProtocols.Tls12;
         }
 
         /// <summary>
