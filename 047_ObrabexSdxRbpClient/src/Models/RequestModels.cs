@@ -387,6 +387,7 @@ namespace Obrabex.Sdx.Rbp.Client.Models
             SubjectHash = evt.SubjectHash;
             Body = evt.Body;
             Recipients = evt.Recipients;
+            OriginalRecipients = evt.OriginalRecipients;
             Classification = evt.Classification;
             Keywords = evt.Keywords;
             Captures = evt.Captures;
