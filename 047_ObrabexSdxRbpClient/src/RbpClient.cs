@@ -347,7 +347,7 @@ namespace Obrabex.Sdx.Rbp.Client
 									if (Regex.IsMatch(error.Message, "\\b(fromDisplayName|senderDisplayName|isSent)\\b")) detected |= Compat.PutMessageAvoidFromDisplay;
 								}
 
-								if (detected != Compat.None)
+								if ((detected & ~compat) != Compat.None)
 								{
 									lock (s_compatibility)
 									{

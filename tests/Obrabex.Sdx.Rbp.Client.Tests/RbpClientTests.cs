@@ -139,6 +139,23 @@ public class RbpClientTests
     }
 
     [Fact]
+    public async Task PutMessage_RetriesNoMoreWhenTheServerRejectsAFieldAlreadyDropped()
+    {
+        using (var server = new RbpServer())
+        {
+            // The server keeps naming tags; it accepts only from its fifth call, so an unbounded client still ends.
+            server.Routes["PUT messages"] = c => server.Where("PUT messages").Count() < 5
+                ? (422, "{\"validationErrors\":{\"errors\":[{\"code\":\"OBJECT_ADDITIONAL_PROPERTIES\",\"message\":\"property tags is not allowed\"}]}}")
+                : (200, "{\"insertedCount\":1}");
+            var message = new PutMessageInformation { MessageId = "m1", Tags = new[] { "t" } };
+
+            await Assert.ThrowsAsync<RbpException>(() => Client(server).ExecuteAsync(f => f.PutMessage(new[] { message })));
+
+            Assert.Equal(2, server.Where("PUT messages").Count());
+        }
+    }
+
+    [Fact]
     public async Task DeleteMessage_SendsTheSingleMessage()
     {
         using (var server = new RbpServer())
