@@ -94,11 +94,6 @@ namespace Obrabex.Sdx.Server.Utilities
                 {
                     Marshal.ReleaseComObject(provider);
                 }
-
-                if (antiMalware != null)
-                {
-                    Marshal.ReleaseComObject(antiMalware);
-                }
             }
         }
 
