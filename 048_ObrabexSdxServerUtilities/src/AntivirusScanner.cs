@@ -119,6 +119,7 @@ namespace Obrabex.Sdx.Server.Utilities
             var ext = Path.GetExtension(filename);
             if (ext == null)
                 return false;
+            ext = ext.TrimStart('.');
             if (_noscanExtensions != null && _noscanExtensions.Contains(ext))
                 return false;
             // Unknown length (null) never prevents scanning. Only a known length above the maximum
@@ -384,6 +385,7 @@ namespace Obrabex.Sdx.Server.Utilities
 
                     if (psi.RedirectStandardError)
                     {
+                        antivirus.WaitForExit();
                         var txtOut = sbOut.ToString();
                         var txtErr = sbErr.ToString();
 
