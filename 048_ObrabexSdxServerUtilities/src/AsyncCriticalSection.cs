@@ -38,6 +38,8 @@ namespace Obrabex.Sdx.Server.Utilities
             try
             {
                 release = await _semaphore.WaitAsync(timeout, cancel).ConfigureAwait(false);
+                if (!release)
+                    throw new TimeoutException();
                 await callbackAsync().ConfigureAwait(false);
             }
             finally
@@ -65,6 +67,8 @@ namespace Obrabex.Sdx.Server.Utilities
             try
             {
                 release = await _semaphore.WaitAsync(timeout, cancel).ConfigureAwait(false);
+                if (!release)
+                    throw new TimeoutException();
                 return await callbackAsync().ConfigureAwait(false);
             }
             finally
@@ -92,6 +96,8 @@ namespace Obrabex.Sdx.Server.Utilities
             try
             {
                 release = _semaphore.Wait(timeout, cancel);
+                if (!release)
+                    throw new TimeoutException();
                 callback();
             }
             finally
@@ -117,6 +123,8 @@ namespace Obrabex.Sdx.Server.Utilities
             try
             {
                 release = _semaphore.Wait(timeout, cancel);
+                if (!release)
+                    throw new TimeoutException();
                 return callback();
             }
             finally

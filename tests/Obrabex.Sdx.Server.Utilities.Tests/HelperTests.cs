@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Threading;
+using System.Threading.Tasks;
 using Obrabex.Sdx.Server.Utilities;
 using Obrabex.Sdx.Server.Utilities.S3;
 using Xunit;
@@ -58,5 +59,19 @@ public class HelperTests
         var dest = new MemoryStream();
         new MemoryStream(new byte[10]).CopyTo(dest, 4, n => n < 4);
         Assert.Equal(4, dest.Length);
+    }
+
+    [Fact]
+    public void CriticalSection_TimedOutWait_ThrowsAndLeavesTheCallbackUnrun()
+    {
+        var cs = new AsyncCriticalSection();
+        var ran = false;
+        cs.Run(() =>
+        {
+            Assert.Throws<TimeoutException>(() => cs.Run(TimeSpan.FromMilliseconds(20), () => ran = true));
+            var pending = cs.RunAsync(TimeSpan.FromMilliseconds(20), () => { ran = true; return Task.CompletedTask; });
+            Assert.Throws<TimeoutException>(() => pending.GetAwaiter().GetResult());
+        });
+        Assert.False(ran);
     }
 }
