@@ -208,7 +208,7 @@ namespace Obrabex.Sdx.Server.Utilities
 
         /// <summary>
         /// Search order when name is empty or forceWildcardSearch is set: (1) the first named
-        /// endpoint whose contract equals T's full name, by name and ignoring the name argument;
+        /// endpoint whose contract equals T's full name and whose name equals any name given, by name;
         /// (2) an endpoint with that exact contract built from its binding element; (3) one whose
         /// contract matches as a wildcard pattern. If none match, it falls through to WCF's own
         /// lookup by name.
@@ -222,10 +222,10 @@ namespace Obrabex.Sdx.Server.Utilities
                 if (clientSection != null)
                 {
                     string contract = typeof(IChannel).FullName;
-                    // This pass does not filter on name. With forceWildcardSearch and a name, an
-                    // exact-contract endpoint under any other name still wins here.
+                    // When a name is given, this pass only takes the exact-contract endpoint with
+                    // that name.
                     foreach (ChannelEndpointElement ee in clientSection.Endpoints)
-                        if (contract == ee.Contract && !ee.Name.IsNullOrEmpty())
+                        if (contract == ee.Contract && !ee.Name.IsNullOrEmpty() && (string.IsNullOrEmpty(name) || name == ee.Name))
                             return addressOverride == null ?
                                        new ChannelFactory<IChannel>(ee.Name) :
                                        new ChannelFactory<IChannel>(ee.Name, new EndpointAddress(addressOverride, loadIdentity(ee.Identity)));
