@@ -156,7 +156,7 @@ namespace Obrabex.Sdx.Server.Utilities
                 else
                 {
                     // PooledChannel not from pool - its own communication object
-                    ICommunicationObject co = this as ICommunicationObject;
+                    ICommunicationObject co = _channel as ICommunicationObject;
                     if (co != null)
                     {
                         try
@@ -525,7 +525,7 @@ namespace Obrabex.Sdx.Server.Utilities
                     // Close used channels
                     if (_poolWild != null)
                     {
-                        foreach (var proxy in _poolWild)
+                        foreach (var proxy in _poolWild.ToList())
                         {
                             proxy.Dispose();
                         }
