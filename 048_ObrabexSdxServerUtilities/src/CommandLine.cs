@@ -487,7 +487,7 @@ namespace Obrabex.Sdx.Server.Utilities
         public double ParseDouble(string t, Predicate<double> validate = null)
         {
             double v;
-            if (!double.TryParse(t, s_style, null, out v))
+            if (!double.TryParse(t, s_style | NumberStyles.AllowDecimalPoint, null, out v))
             {
                 if (!fromhex(t, out v))
                 {

@@ -74,4 +74,10 @@ public class HelperTests
         });
         Assert.False(ran);
     }
+
+    [Fact]
+    public void ReadDouble_TakesADecimalPoint()
+    {
+        Assert.Equal(1.5, new CommandLine(new[] { "1.5" }).ReadDouble());
+    }
 }
