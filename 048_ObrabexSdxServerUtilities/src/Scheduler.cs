@@ -219,12 +219,20 @@ namespace Obrabex.Sdx.Server.Utilities
           }
 
           // always schedule a new action upon exit (unless period is negative)
-          if (Timer != null && Period >= TimeSpan.Zero)
+          var timer = Timer;
+          if (timer != null && Period >= TimeSpan.Zero)
           {
             // Each timer is one-shot and is re-armed only after the action returns, so runs of one
             // task never overlap and the period counts from the end of a run. A negative period
             // makes the task run once.
-            Timer.Change((long)Period.TotalMilliseconds, -1);
+            try
+            {
+              timer.Change((long)Period.TotalMilliseconds, -1);
+            }
+            catch (ObjectDisposedException)
+            {
+              // the timer was disposed by Stop; nothing to re-arm
+            }
           }
         }
       }
@@ -469,7 +477,7 @@ namespace Obrabex.Sdx.Server.Utilities
 
           // let the configuration file decide the start delay for the action; otherwise
           // start halfway through the period.
-          var delayInMilliseconds = st.StartDelay.HasValue ? (long)st.StartDelay.Value.TotalMilliseconds : (long)(st.Period.TotalMilliseconds / 2.0);
+          var delayInMilliseconds = st.StartDelay.HasValue ? (long)st.StartDelay.Value.TotalMilliseconds : Math.Max(0L, (long)(st.Period.TotalMilliseconds / 2.0));
 
           // always throw in a random wait
           delayInMilliseconds += rng.Next(1000, 15000);
