@@ -69,7 +69,8 @@ namespace Obrabex.Sdx.Server.Utilities
 			{
 				_connection = connection;
 				_owns = owns;
-				_connection.Open();
+				if (_connection.State != ConnectionState.Open)
+					_connection.Open();
 			}
 
 			private static IDbConnection CreateConnection(string connectionString)
