@@ -23,7 +23,7 @@ namespace Obrabex.Sdx.Server.Utilities
 
             if (csSettings != null) // system-wide connection strings
             {
-                actualConnectionString = connectionString.Trim('@'); // backward compatibility
+                actualConnectionString = csSettings.ConnectionString; // configured value
                 actualProviderName = csSettings.ProviderName;
             }
             else if (connectionString.StartsWith("@") && siteInfo != null) // siteinfo connection strings
