@@ -210,6 +210,7 @@ namespace Obrabex.Sdx.Server.Utilities
             using (p)
             {
                 p.Start();
+                p.StandardOutput.ReadToEnd();
                 p.WaitForExit();
             }
         }
