@@ -490,7 +490,7 @@ namespace Obrabex.Sdx.Server.Utilities
                         }
                         else
                         {
-                            client.Client.Bind(new DnsEndPoint(host.Host, host.Port));
+                            client.Client.Bind(new IPEndPoint(Dns.GetHostAddresses(host.Host).First(a => a.AddressFamily == AddressFamily.InterNetwork), host.Port));
                         }
 
                         _trace?.Trace(ECode.Started1, host);
@@ -647,13 +647,6 @@ namespace Obrabex.Sdx.Server.Utilities
                 uniq = (uniq << 8) | dataEncr[8 + i];
             }
 
-            if (!_duplicate.TryAdd(uniq))
-            {
-                return null;
-            }
-
-            canRetransmit = true;
-
             var hash = new byte[len];
             Buffer.BlockCopy(dataEncr, dataEncr.Length - hash.Length, hash, 0, hash.Length);
 
@@ -662,6 +655,13 @@ namespace Obrabex.Sdx.Server.Utilities
                 _trace?.Trace(ECode.InvalidNotificationReceived2, ee, "Invalid signature");
                 return null;
             }
+
+            if (!_duplicate.TryAdd(uniq))
+            {
+                return null;
+            }
+
+            canRetransmit = true;
 
             var result = new List<SyncNotification>();
             try
@@ -848,14 +848,15 @@ namespace Obrabex.Sdx.Server.Utilities
                                 });
                         }
 
-                        // Queue is empty -> signal it
-                        lock (_sendQueue)
+                    }
+
+                    // Queue is empty -> signal it
+                    lock (_sendQueue)
+                    {
+                        if (_sendQueue.Count == 0)
                         {
-                            if (_sendQueue.Count == 0)
-                            {
-                                _newData.Reset();
-                                _queueEmpty.Set();
-                            }
+                            _newData.Reset();
+                            _queueEmpty.Set();
                         }
                     }
                 } while (!_shutdown.WaitOne(DelayBetweenSends));
