@@ -405,9 +405,18 @@ namespace Obrabex.Sdx.Server.Utilities
 
 			public void OnCompleted(Action continuation)
 			{
-				// Calling the continuation directly skips the captured context; code after the
-				// await runs under whatever context the awaiting machinery gives it.
-				continuation();
+				// The context is cleared while the continuation runs, so code after the await does
+				// not post back to it; the previous context is restored afterwards.
+				var prevContext = SynchronizationContext.Current;
+				try
+				{
+					SynchronizationContext.SetSynchronizationContext(null);
+					continuation();
+				}
+				finally
+				{
+					SynchronizationContext.SetSynchronizationContext(prevContext);
+				}
 			}
 
 			public SynchronizationContextRemover GetAwaiter()
