@@ -107,8 +107,8 @@ namespace Obrabex.Sdx.Server.Utilities
             if (template.Contains("{{") && template.Contains("}}"))
             {
                 // Lazy groups pair each text-before with the nearest following section; text after
-                // the last }} is left as is, and its [[..]] are not expanded.
-                return Regex.Replace(template, "(.*?)\\{\\{(.*?)\\}\\}", m =>
+                // the last }} is matched with an empty section, so its [[..]] are expanded too.
+                return Regex.Replace(template, "(.*?)(?:\\{\\{(.*?)\\}\\}|\\z)", m =>
                 {
 					// A null from the callback keeps the raw [[..]] text in the output.
 					var left = Regex.Replace(m.Groups[1].Value, @"\[\[([^\]]+)\]\]", m2 => expandFunc(m2.Groups[1].Value) ?? m2.Value);

@@ -76,6 +76,13 @@ public class HelperTests
     }
 
     [Fact]
+    public void Expand_ReplacesVariablesAfterTheLastSection()
+    {
+        var t = new TemplateExpanderEx { ["a"] = "1", ["b"] = "2" };
+        Assert.Equal("x1y2", t.Expand("x[[a]]{{#note}}y[[b]]"));
+    }
+
+    [Fact]
     public void ReadDouble_TakesADecimalPoint()
     {
         Assert.Equal(1.5, new CommandLine(new[] { "1.5" }).ReadDouble());
