@@ -90,10 +90,10 @@ namespace Obrabex.Sdx.Server.Utilities
 			txOptions.IsolationLevel = Translate(isolation);
 
 			// Only under Required with an ambient transaction: the ambient level replaces the
-			// translated one when it compares greater. RequiresNew and Suppress keep the
+			// translated one when it is stronger (a lower enum value). RequiresNew and Suppress keep the
 			// translated level.
 			if (Transaction.Current != null && option == TransactionScopeOption.Required
-				&& Transaction.Current.IsolationLevel > txOptions.IsolationLevel)
+				&& Transaction.Current.IsolationLevel < txOptions.IsolationLevel)
 			{
 				txOptions.IsolationLevel = Transaction.Current.IsolationLevel;
 			}
@@ -142,6 +142,7 @@ namespace Obrabex.Sdx.Server.Utilities
 				}
 				catch
 				{
+					if (success) throw;
 				}
 			}
 		}

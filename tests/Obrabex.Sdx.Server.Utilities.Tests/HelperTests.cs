@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
+using System.Transactions;
 using Obrabex.Sdx.Server.Utilities;
 using Obrabex.Sdx.Server.Utilities.S3;
 using Xunit;
@@ -76,6 +77,13 @@ public class HelperTests
     }
 
     [Fact]
+    public void TransactionScopeEx_Exec_ThrowsWhenTheCommitIsRefused()
+    {
+        // The enlisted participant refuses the commit, so nothing is committed.
+        Assert.Throws<TransactionAbortedException>(() => TransactionScopeEx.Exec(() => Transaction.Current.EnlistVolatile(new Refuser(), EnlistmentOptions.None)));
+    }
+
+    [Fact]
     public void Expand_ReplacesVariablesAfterTheLastSection()
     {
         var t = new TemplateExpanderEx { ["a"] = "1", ["b"] = "2" };
@@ -86,5 +94,13 @@ public class HelperTests
     public void ReadDouble_TakesADecimalPoint()
     {
         Assert.Equal(1.5, new CommandLine(new[] { "1.5" }).ReadDouble());
+    }
+
+    class Refuser : IEnlistmentNotification
+    {
+        public void Prepare(PreparingEnlistment e) => e.ForceRollback();
+        public void Commit(Enlistment e) => e.Done();
+        public void Rollback(Enlistment e) => e.Done();
+        public void InDoubt(Enlistment e) => e.Done();
     }
 }
