@@ -12,7 +12,7 @@ namespace Obrabex.Sdx.Server.Utilities
       public WaitHandleCancellation(WaitHandle handle)
       {
          _rh = ThreadPool.RegisterWaitForSingleObject(handle,
-            (s, timeout) => { _source.Cancel(); }, 
+            (s, timeout) => { try { _source.Cancel(); } catch (ObjectDisposedException) { } }, 
             null, -1, true);
 
          // The handle may already be signalled before registration; this catches that case at
