@@ -76,9 +76,9 @@ namespace Obrabex.Sdx.Server.Utilities
                     _maxLockAge = TimeSpan.Parse(config["maxLockAge"]);
 
                 //Load session config
-                System.Configuration.Configuration cfg = WebConfigurationManager.OpenWebConfiguration(ApplicationName);
+                System.Configuration.Configuration cfg = WebConfigurationManager.OpenWebConfiguration(HostingEnvironment.ApplicationVirtualPath);
                 SessionStateSection c = (SessionStateSection)cfg.GetSection("system.web/sessionState");
-                // This timeout, not the per-record Timeout, is used on release, reset and
+                // This timeout, not the per-record Timeout, is used on release and
                 // uninitialized items.
                 _sessionTimeout = c.Timeout;
 
@@ -105,6 +105,7 @@ namespace Obrabex.Sdx.Server.Utilities
             catch (Exception e)
             {
                 s_trace.Trace(MongoSessionEvents.MongoError2, "Initialization", e);
+                throw;
             }
         }
 
@@ -436,8 +437,10 @@ namespace Obrabex.Sdx.Server.Utilities
 
             MongoCollection<BsonDocument> collection = getSessionCollection();
             IMongoQuery query = Query.EQ("_id", getMongoId(id));
-            // Sliding expiry always uses the configured timeout, not the record's own Timeout.
-            var update = Update.Set("Expires", DateTime.UtcNow.AddMinutes(_sessionTimeout.TotalMinutes));
+            // Sliding expiry uses the record's own Timeout, or the configured timeout when none is stored.
+            var record = collection.FindOneAs<BsonDocument>(query);
+            int timeout = (record == null) ? (int)_sessionTimeout.TotalMinutes : record.GetValue("Timeout", (int)_sessionTimeout.TotalMinutes).AsInt32;
+            var update = Update.Set("Expires", DateTime.UtcNow.AddMinutes(timeout));
 
             try
             {
