@@ -120,7 +120,8 @@ namespace Obrabex.Sdx.Server.Utilities
                     if (read >= 0)
                     {
                         var key = new StorageKey(multipartKey.Name + "-" + chunkNames.Count.ToString("000000"), multipartChunkType);
-                        storage.Create(key, new MemoryStream(buf, 0, read, false), overwrite, null);
+                        if (!storage.Create(key, new MemoryStream(buf, 0, read, false), overwrite, null))
+                            return false;
                         chunkNames.Add(new KeyValuePair<StorageKey, int>(key, read));
                     }
                 }
