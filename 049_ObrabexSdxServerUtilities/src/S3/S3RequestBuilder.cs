@@ -119,7 +119,7 @@ namespace Obrabex.Sdx.Server.Utilities.S3
       string region = this.getAwsRegion(now, req);
 
       // RawHttp always takes the V4 path, where the raw branches return before any signing.
-      if (this.isV4(region, req, false) || this._options.Has(S3RequestBuilderOptions.RawHttp))
+      if (this.isV4(region, req, true) || this._options.Has(S3RequestBuilderOptions.RawHttp))
       {
         return this.signUrlV4(now, region, req);
       }
@@ -935,7 +935,7 @@ namespace Obrabex.Sdx.Server.Utilities.S3
       // The resource starts with the bucket even for virtual-host URIs, as V2 signing expects.
       var path = req.Bucket.IsNullOrEmpty()
                    ? (extraEscapedPathToSign + escapedPath)
-                   : req.Bucket + "/" + extraEscapedPathToSign + escapedPath;
+                   : extraEscapedPathToSign + req.Bucket + "/" + escapedPath;
 
       // The Date line stays empty because x-amz-date is among the signed headers.
       string s2s = string.Format("{0}\n{1}\n{2}\n\n{3}/{4}",
