@@ -311,6 +311,11 @@ namespace Obrabex.Sdx.Server.Utilities.Storage.Balancer
                             _storage.Create(key, content, true);
                             found = true;
                             result = doc.ToLease().Clone(key.Name);
+                            if (hasAbortMarker(old, lease))
+                            {
+                                _storage.Create(new StorageKey(key.Name + "_abort", key.Type), Stream.Null, true);
+                                result = result.Clone(newAbortRequested: true);
+                            }
                         }
                     }
                 }
@@ -323,13 +328,23 @@ namespace Obrabex.Sdx.Server.Utilities.Storage.Balancer
             {
                 if (found)
                 {
-                    // Deleting the old lease also removes its abort marker, so a pending abort
-                    // request does not carry over to the renewed key.
+                    // Deleting the old lease also removes its abort marker; a pending abort
+                    // request was already copied to the renewed key above.
                     deleteLeases(new[] { lease });
                 }
             }
 
             return Task.FromResult(result);
+        }
+
+        private bool hasAbortMarker(StorageKey key, BalancerLease<string> lease)
+        {
+            if (lease.AbortRequested) { return true; }
+            try
+            {
+                using (var stream = _storage.OpenRead(new StorageKey(key.Name + "_abort", key.Type))) { return stream != null; }
+            }
+            catch (FileNotFoundException) { return false; }
         }
 
         public override string ToString() { return $"StorageEnvironment({_storage})"; }
