@@ -145,7 +145,7 @@ namespace Obrabex.Sdx.Server.Utilities
 				{
 					// Clears the external block cache so later reads refetch the blob instead of
 					// serving stale blocks.
-					_cache.SetBlob(null, key.ToString(), null);
+					_cache.SetBlob(null, getCacheKey(key), null);
 				}
 			}
 
@@ -367,7 +367,7 @@ namespace Obrabex.Sdx.Server.Utilities
 				// The cache entry is cleared whether or not the write succeeded.
 				if ((_cache != null) && ((key.Type.Options & StorageValueTypeOptions.UseExternalCache) != 0))
 				{
-					_cache.SetBlob(null, key.ToString(), null);
+					_cache.SetBlob(null, getCacheKey(key), null);
 				}
 			}
 		}
@@ -577,6 +577,13 @@ namespace Obrabex.Sdx.Server.Utilities
 				if (ReferenceEquals(newex, ex)) throw;
 				throw newex;
 			}
+		}
+
+		private string getCacheKey(StorageKey key)
+		{
+			// Same endpoint/container/prefix form as used by openStream.
+			String prefix = "Azure:" + (_bc.BaseUri == null ? null : _bc.BaseUri.ToString()) + "/" + _container.Name + "/" + Prefix;
+			return prefix + key.ToString();
 		}
 
 		private string addPrefix(string path)
