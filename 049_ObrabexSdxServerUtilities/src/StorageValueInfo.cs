@@ -31,6 +31,7 @@ namespace Obrabex.Sdx.Server.Utilities
     }
 
 
+    [Serializable]
     public class RawFileInfo
     {
         public string Name { get; set; }
