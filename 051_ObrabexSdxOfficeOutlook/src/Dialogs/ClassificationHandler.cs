@@ -93,11 +93,16 @@ namespace Obrabex.Sdx.Office.Outlook.Dialogs
 
             Classifications = classifications;
 
-            // SelectedIndex indexes the filtered list, not SecurityLabelIds. If any id was
-            // skipped, the index can point at a different label or run past the end and throw.
+            // SelectedIndex indexes SecurityLabelIds, so the default is looked up by id in the
+            // filtered list.
             if (details.SelectedIndex > -1)
             {
-                DefaultClassificationId = Classifications.ToList()[details.SelectedIndex].Id;
+                var selectedId = details.SecurityLabelIds.ElementAtOrDefault(details.SelectedIndex);
+                var selected = classifications.FirstOrDefault(x => x.Id.Equals(selectedId, System.StringComparison.OrdinalIgnoreCase));
+                if (selected != null)
+                {
+                    DefaultClassificationId = selected.Id;
+                }
             }
         }
 
