@@ -78,9 +78,11 @@ namespace Obrabex.Sdx.Office.Outlook.Dialogs
 
                 // A "*" entry is a suffix match with leading dots removed. "*.example.com" matches
                 // "mail.example.com" and also "example.com" itself.
-                if ( item.StartsWith( "*" ) && domain.EndsWith( item.Substring( 1 )
-                                                                      .TrimStart( new[] { '.' } ),
-                                                                 System.StringComparison.CurrentCultureIgnoreCase ) )
+                var suffix = item.StartsWith( "*" ) ? item.Substring( 1 ).TrimStart( new[] { '.' } ) : null;
+
+                if ( suffix != null && ( suffix.Length == 0
+                                         || string.Equals( domain, suffix, System.StringComparison.CurrentCultureIgnoreCase )
+                                         || domain.EndsWith( "." + suffix, System.StringComparison.CurrentCultureIgnoreCase ) ) )
                 {
                     return true;
                 }
