@@ -6,8 +6,8 @@ using Obrabex.ControlLibraries.ViewHost.Services;
 namespace Obrabex.Sdx.Office.Outlook.Dialogs
 {
     /// <summary>
-    /// Dialog results for the password prompt. Unlike the other handlers, OK calls _okAction
-    /// without a null check, so it must be supplied.
+    /// Dialog results for the password prompt. OK calls _okAction only when it was supplied,
+    /// so it may be omitted.
     /// </summary>
     public class MlaPasswordHandler : IDialogResults<QuestionAndAnswer>
     {
@@ -26,7 +26,7 @@ namespace Obrabex.Sdx.Office.Outlook.Dialogs
         /// </summary>
         public void OkClick(QuestionAndAnswer result)
         {
-            _okAction(result);
+            _okAction?.Invoke(result);
             _dialogHost.CloseDialog();
         }
 
