@@ -30,12 +30,12 @@ namespace Obrabex.Sdx.Office.Outlook.Dialogs
         }
 
         /// <summary>
-        /// Always passes true, whatever result the view supplies. Like the password handler, this
-        /// needs a non-null action.
+        /// Always passes true, whatever result the view supplies. The action is optional and
+        /// is skipped when null.
         /// </summary>
         public void OkClick(bool result)
         {
-            _okAction(true);
+            _okAction?.Invoke(true);
             _dialogHost.CloseDialog();
         }
 
