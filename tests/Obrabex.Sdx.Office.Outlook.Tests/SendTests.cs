@@ -274,6 +274,19 @@ public sealed class SendTests : IClassFixture<SendFixture>
     }
 
     [Fact]
+    public void LabelCategory_OfALabelThatIsNotPlain_AlsoMarksTheMailsIcon()
+    {
+        var wrapper = _f.Compose("bob@example.com");
+        wrapper.RefreshDefaultSecurityClassificationId();
+        var item = (MailItem)wrapper.Item;
+
+        ItemCategories.SetSwitchLabelCategory(_f.Container.Resolve<IEsiSession>().Policies().GetClassificationPolicy(), Obrabex.Sdx.Office.Outlook.Send.Abstractions.SdxItemWrapperAbstraction.CreateForWrapper(wrapper));
+
+        Assert.Equal("Obrabex Switch: Secret;", item.Categories);
+        Assert.Equal(272, item.PropertyAccessor.GetProperty("http://schemas.microsoft.com/mapi/proptag/0x10800003"));
+    }
+
+    [Fact]
     public void AttachmentAddAndRemove_PutTheFileInTheMailsPackage_AndTakeItOutAgain()
     {
         var wrapper = _f.Compose("bob@example.com");

@@ -15,7 +15,7 @@ namespace Obrabex.Sdx.Office.Outlook.Internal
     /// </summary>
     internal sealed class ItemCategories
     {
-        private const string PlainLabels = "public;plain;unencrypted;";
+        private const string PlainLabels = "public;plain;unencrypted";
         private const string ObrabexPrefix = "Obrabex Switch: ";
 
         /// <summary>
@@ -65,9 +65,9 @@ namespace Obrabex.Sdx.Office.Outlook.Internal
                     string disabledLabels = (string)ServiceLocator.Current.GetInstance<ICategorySettings>().OutlookDisableCategoriesForLabels;
 
                     // The disabled list is semicolon-separated and matched as substrings of the
-                    // label id. Empty entries from a trailing ';' are not matched because the
-                    // string is checked first.
-                    if (!string.IsNullOrEmpty(disabledLabels) && disabledLabels.Split(';').Any(l => label.Id.IndexOf(l, StringComparison.OrdinalIgnoreCase) >= 0))
+                    // label id. Empty entries from a trailing ';' are skipped and never
+                    // matched.
+                    if (!string.IsNullOrEmpty(disabledLabels) && disabledLabels.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries).Any(l => label.Id.IndexOf(l, StringComparison.OrdinalIgnoreCase) >= 0))
                     {
                         Globals.SwitchAddin.Trace(AddinEventIds.CategoriesDisabledForLabel, label.Id);
                         return;
