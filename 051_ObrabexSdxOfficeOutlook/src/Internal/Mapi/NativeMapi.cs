@@ -332,6 +332,24 @@ namespace Obrabex.Sdx.Office.Outlook.Internal.Mapi
         [ComVisible(false)]
         public interface IAddrBook
         {
+            IntPtr GetLastError();
+            IntPtr SaveChanges();
+            IntPtr GetProps();
+            IntPtr GetPropList();
+            IntPtr OpenProperty();
+            IntPtr SetProps();
+            IntPtr DeleteProps();
+            IntPtr CopyTo();
+            IntPtr CopyProps();
+            IntPtr GetNamesFromIDs();
+            IntPtr GetIDsFromNames();
+            IntPtr OpenEntry();
+            IntPtr CompareEntryIDs();
+            IntPtr Advise();
+            IntPtr Unadvise();
+            IntPtr CreateOneOff();
+            IntPtr NewEntry();
+            IntPtr ResolveName();
             int Address(IntPtr windowHandle, ref AdrParam adrParms, ref AdrEntry[] adrList);
         }
 
