@@ -38,6 +38,8 @@ using Obrabex.Sdx.ClientServer.CSLib.cp.v1;
 using Obrabex.Sdx.Office.Outlook.Diagnostics;
 using Obrabex.Sdx.Office.Outlook.Internal;
 using Obrabex.Sdx.Office.Outlook.Internal.Interfaces;
+using Obrabex.Sdx.Office.Outlook.Pipeline.Operations.Validators;
+using Obrabex.Libraries.SwitchPackager.Pipelines;
 using Obrabex.Sdx.Office.Outlook.RiskBasedProtection;
 using Obrabex.Sdx.Office.Outlook.RiskBasedProtection.Builders;
 using Obrabex.Sdx.Office.Outlook.RiskBasedProtection.Ingestion;
@@ -299,6 +301,25 @@ public sealed class RbpTests : IClassFixture<SignedInRbp>
         }
     }
 
+    [Fact]
+    public void ConfirmSend_AsksForEachDomainOutsideTheWhitelist_AndWithNoPolicyAsksNothing()
+    {
+        Func<ThreatProtection, string, bool> asksFor = (policy, smtp) =>
+        {
+            var context = new PipelineContext(null, null, null, null);
+            context.Add(new[] { new Contract.Recipient { Smtp = smtp } });
+            return new ValidateConfirmSendPrompt(new PolicyProvider(new Session(policy))).Validate(context);
+        };
+        var tp = new ThreatProtection { Parameters = { new NameValue { Name = "ConfirmSend", Value = "true" }, new NameValue { Name = "WhiteDomainList", Value = "*.example.com;y" } } };
+
+        Assert.False(asksFor(tp, "bob@example.com"));
+        Assert.False(asksFor(tp, "bob@mail.example.com"));
+        Assert.False(asksFor(tp, "bob@y"));
+        Assert.True(asksFor(tp, "bob@badexample.com"));
+        // Signed in, with no threat-protection policy: nothing to confirm, and the send goes on.
+        Assert.False(asksFor(null, "bob@badexample.com"));
+    }
+
     /// <summary>An Outlook session online (a new one unless given), whose Sent Mail gets a mail from Ann to Bob sent and received at the given time.</summary>
     private static Application SentMail(DateTime receivedTime, Application app = null, string messageId = "<m1@x>")
     {
@@ -393,6 +414,8 @@ public sealed class RbpTests : IClassFixture<SignedInRbp>
     private sealed class Session : IEsiSession, IPolicies, ISessionStatus, IRequireThreatProtectionPolicy, IRequireUserAccountInfo, IRequireTicket
     {
         private readonly ThreatProtection _tp = new ThreatProtection { Parameters = { new NameValue { Name = "AuditOptions", Value = "Subject" } } };
+        public Session() { }
+        public Session(ThreatProtection policy) => _tp = policy;
         public UserAccountInfo UserAccountInfo { get; } = new UserRegistrationInfo { UserId = Guid.NewGuid(), UserPrincipalName = "ann@x" };
         public ThreatProtection ProvideThreatProtection() => _tp;
         public ThreatProtection GetThreatProtectionPolicy() => _tp;

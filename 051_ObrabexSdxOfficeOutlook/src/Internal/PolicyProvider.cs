@@ -86,8 +86,7 @@ namespace Obrabex.Sdx.Office.Outlook.Internal
         public string GetSubjectNormalizationPattern()
         {
             if (!_session.SessionStatus().IsSignedIn) { return null; }
-            // Unlike the members above, this does not check the policy for null.
-            return _session.Policies().GetThreatProtectionPolicy().SubjectNormalizationPattern;
+            return _session.Policies().GetThreatProtectionPolicy()?.SubjectNormalizationPattern;
         }
 
         public TimeSpan TimeOut
@@ -110,20 +109,21 @@ namespace Obrabex.Sdx.Office.Outlook.Internal
             }
 
             var rbpPolicy = _session.Policies().GetThreatProtectionPolicy();
-            // The policy is read here without a null check.
+            // No policy gives the same default as signed out.
+            if (rbpPolicy == null) { return new ConfirmSendPolicy(false, null, null); }
             return new ConfirmSendPolicy(rbpPolicy.ConfirmSend, rbpPolicy.MsgConfirmSend, rbpPolicy.SendDomainWhiteList);
         }
 
         public int? GetOpinionBodyLength()
         {
             if (!_session.SessionStatus().IsSignedIn) { return null; }
-            return _session.Policies().GetThreatProtectionPolicy().OpinionBodyLength;
+            return _session.Policies().GetThreatProtectionPolicy()?.OpinionBodyLength;
         }
 
         public int? GetIngestionBodyLength()
         {
             if (!_session.SessionStatus().IsSignedIn) { return null; }
-            return _session.Policies().GetThreatProtectionPolicy().IngestionBodyLength;
+            return _session.Policies().GetThreatProtectionPolicy()?.IngestionBodyLength;
         }
         
         public bool UserHasCloudUploadDem()
