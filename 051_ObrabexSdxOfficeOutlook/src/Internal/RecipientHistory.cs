@@ -129,14 +129,13 @@ namespace Obrabex.Sdx.Office.Outlook.Internal
         private HistoryEntry CompareRecipients(ICollection<Recipient> oldRecipients,
         ICollection<Recipient> newRecipients, RecipientType type)
         {
-            // The equality comparer matches by Address while the hash comes from the COM wrapper
-            // object. Except relies on hashing first, so whether two wrappers for the same address
-            // are treated as equal depends on those hash codes.
+            // The equality comparer matches by Address and the hash also comes from Address, so
+            // two wrappers for the same address are treated as equal.
             IEnumerable<DataContracts.Recipient> removed =
                 oldRecipients.Except(
                     newRecipients,
                     new LambdaEqualityComparer<Recipient>(
-                        (x, y) => x.Address == y.Address, recipient => recipient.GetHashCode()))
+                        (x, y) => x.Address == y.Address, recipient => recipient.Address?.GetHashCode() ?? 0))
                     .Select(x => new DataContracts.Recipient { Address = x.Address, RecipientType = type });
 
             // Added holds new minus old and removed holds old minus new, both tagged with the
@@ -145,7 +144,7 @@ namespace Obrabex.Sdx.Office.Outlook.Internal
                 newRecipients.Except(
                 oldRecipients,
                 new LambdaEqualityComparer<Recipient>(
-                    (x, y) => x.Address == y.Address, recipient => recipient.GetHashCode()))
+                    (x, y) => x.Address == y.Address, recipient => recipient.Address?.GetHashCode() ?? 0))
                 .Select(x => new DataContracts.Recipient { Address = x.Address, RecipientType = type }),
                 removed);
         }
