@@ -24,6 +24,8 @@ namespace Obrabex.Sdx.Office.Outlook.Legacy
 
         readonly private object _lock = new object();
 
+        private bool _closeRequested;
+
         public ProgressDialogWrapper(T form)
         {
             if (form == null)
@@ -41,7 +43,8 @@ namespace Obrabex.Sdx.Office.Outlook.Legacy
         {
             // This records whether the form closed by cancel, so callers can check CancelPending
             // after the form is gone.
-            CancelPending = this.Form.DialogResult == DialogResult.Cancel;
+            CancelPending = !_closeRequested && this.Form.DialogResult == DialogResult.Cancel;
+            _closeRequested = false;
         }
 
         public DialogResult ShowDialog(IWin32Window parent)
@@ -77,6 +80,7 @@ namespace Obrabex.Sdx.Office.Outlook.Legacy
                         Form form = this.Form;
                         if (form == null) { return; }
 
+                        _closeRequested = true;
                         form.Close();
                     }
                 }, null);
