@@ -28,6 +28,7 @@ namespace Obrabex.Sdx.Office.Outlook.Pipeline.Context
             if (switchAttachment != null)
             {
                 result.SwitchAttachmentData = switchAttachment.SaveAsBytes();
+                result.HasSwitchTransferAttachmentData = true;
             }
             
             // Only the presence of an ".html" attachment is recorded; its content is not read.
