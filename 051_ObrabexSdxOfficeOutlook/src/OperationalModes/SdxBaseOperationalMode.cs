@@ -500,14 +500,15 @@ namespace Obrabex.Sdx.Office.Outlook.OperationalModes
         }
         private void OnExplorerInlineResponse(object item)
         {
+            // Read before AddItemWrapper, which overwrites the flag of a wrapper it already holds.
+            var configured = GetWrapperForItem(item).As<ISdxItemWrapper>()?.IsInlineRepsonse == true;
             var wrapper = AddItemWrapper(item, true).As<ISdxItemWrapper>();
             if (wrapper != null)
             {
                 InspectorAnalyticsContext.SessionEntry(wrapper).InlineResponse();
                 // State is configured only the first time the item becomes inline; the flag is set
-                // right after. Note that AddItemWrapper above already sets the flag to true, so
-                // this check sees the value it just wrote.
-                if (!wrapper.IsInlineRepsonse)
+                // right after.
+                if (!configured)
                     ConfigureEmailState(wrapper);
                 wrapper.IsInlineRepsonse = true;
                 if (!wrapper.IsSent)

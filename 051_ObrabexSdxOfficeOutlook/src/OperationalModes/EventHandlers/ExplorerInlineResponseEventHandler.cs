@@ -30,8 +30,8 @@ namespace Obrabex.Sdx.Office.Outlook.OperationalModes.EventHandlers
         }
 
         /// <summary>
-        /// Handles an inline response opened in the explorer. Passing true marks the wrapper as
-        /// inline, whether it is newly created or reused.
+        /// Handles an inline response opened in the explorer. The wrapper is marked as inline,
+        /// whether it is newly created or reused; its email state is configured only the first time.
         /// </summary>
         public void HandleEvent(ExplorerInlineResponseEventData eventData)
         {
@@ -40,6 +40,8 @@ namespace Obrabex.Sdx.Office.Outlook.OperationalModes.EventHandlers
                 throw new ArgumentNullException("eventData cannot be null");
             }
 
+            // Read before AddItemWrapper, which overwrites the flag of a wrapper it already holds.
+            var configured = _wrapperEvents.GetWrapperForItem(eventData.Response).As<ISdxItemWrapper>()?.IsInlineRepsonse == true;
             var wrapper = _wrapperEvents.AddItemWrapper(eventData.Response, true).As<ISdxItemWrapper>();
             // Null when the factory gives no wrapper or the wrapper is not an item wrapper; then
             // nothing is recorded.
@@ -53,7 +55,7 @@ namespace Obrabex.Sdx.Office.Outlook.OperationalModes.EventHandlers
                 AnalyticsContext.SessionEntry(eventData.Response).InlineResponse();
 
                 // only configure if not already done so
-                if (!wrapper.IsInlineRepsonse)
+                if (!configured)
                 {
                     EmailUtilities.ConfigureEmailState(wrapper, eventData.PreviousEmail);
                 }
