@@ -140,10 +140,13 @@ namespace Obrabex.Sdx.Office.Outlook.OperationalModes.Outlook
             {
                 var wrp = email.Wrapper.As<ISdxItemWrapper>();
 
-                wrp.Opening -= OnItemOpening;
-                wrp.Sending -= ItemSending;
-                wrp.Replying -= OnItemReplying;
-                wrp.Forwarding -= OnItemForwarding;
+                if (wrp != null)
+                {
+                    wrp.Opening -= OnItemOpening;
+                    wrp.Sending -= ItemSending;
+                    wrp.Replying -= OnItemReplying;
+                    wrp.Forwarding -= OnItemForwarding;
+                }
             }
 
             _emailStore.RemoveEmail(email.Id);
