@@ -174,7 +174,8 @@ namespace Obrabex.Sdx.Office.Outlook.OperationalModes
                     throw;
             }
 
-            ShouldConfirmSend(wrapper, sendResult);
+            if (!sendResult.Cancel)
+                ShouldConfirmSend(wrapper, sendResult);
 
             if (!sendResult.Cancel)
                 OnItemSending(wrapper, sendResult);
@@ -470,7 +471,7 @@ namespace Obrabex.Sdx.Office.Outlook.OperationalModes
             // ItemWrappers while enumerating the query would throw.
             foreach (ISdxItemWrapper itemWrapper in
                 ItemWrappers.Select(openWrapper => openWrapper.As<ISdxItemWrapper>()).Where(
-                    itemWrapper => itemWrapper.IsInlineRepsonse && itemWrapper.Item == o))
+                    itemWrapper => itemWrapper != null && itemWrapper.IsInlineRepsonse && itemWrapper.Item == o))
             {
                 toRemove.Add(itemWrapper.Id);
                 DisposeItemWrapper(itemWrapper.Id);
