@@ -100,12 +100,21 @@ internal sealed class MailComposeContext : IMailComposeContext, IDisposable
     /// </summary>
     public IMailComposeContext WithFinalAttachments(ISdxAttachmentWrapperAbstraction[] attachments)
     {
-        foreach (Guid key in _attachmentIdMap.Keys)
+        _ownedSend.WaitOne();
+        try
         {
-            if (attachments.Any(x => x.Id == key))
+            PerformPendingAttachmentChanges();
+            foreach (Guid key in _attachmentIdMap.Keys)
             {
-                _finalAttachments.Add(_attachmentIdMap[key]);
+                if (attachments.Any(x => x.Id == key))
+                {
+                    _finalAttachments.Add(_attachmentIdMap[key]);
+                }
             }
+        }
+        finally
+        {
+            _ownedSend.ReleaseMutex();
         }
 
         return this;
@@ -287,12 +296,21 @@ internal sealed class MailComposeContext : IMailComposeContext, IDisposable
 
     private void RemoveDeletedAttachmentsFromContainer()
     {
-        foreach (var attachment in _attachmentIdMap)
+        _ownedSend.WaitOne();
+        try
         {
-            if (!_finalAttachments.Contains(attachment.Value))
+            PerformPendingAttachmentChanges();
+            foreach (var attachment in _attachmentIdMap)
             {
-                MailCompositionContainer.Container.Root.DeleteChild(attachment.Value);
+                if (!_finalAttachments.Contains(attachment.Value))
+                {
+                    MailCompositionContainer.Container.Root.DeleteChild(attachment.Value);
+                }
             }
+        }
+        finally
+        {
+            _ownedSend.ReleaseMutex();
         }
     }
 
