@@ -193,12 +193,14 @@ namespace Obrabex.Sdx.Office.Outlook.RiskBasedProtection.Ingestion.V2
             //Very specifically fixes X-$Rbp-Opinion currently malformed to:  
             //:id="29b6b837-5f37-4f00-b55c-1f99b0e65d2d"
             const string colonIdEqualsString = ": id=";
+            const string colonIdEqualsNoSpaceString = ":id=";
             const string doubleQuoteString = "\"";
 
-            // Only values that start with ": id=" are changed. For example, ": id=\"abc\"" gives
+            // Only values that start with ": id=" or ":id=" are changed. For example, ": id=\"abc\"" gives
             // abc, the text between the first pair of quotes. Splitting on the quote character
             // needs at least one quote, or the [1] index throws.
-            if (contextId.StartsWith(colonIdEqualsString, StringComparison.InvariantCultureIgnoreCase))
+            if (contextId.StartsWith(colonIdEqualsString, StringComparison.InvariantCultureIgnoreCase)
+                || contextId.StartsWith(colonIdEqualsNoSpaceString, StringComparison.InvariantCultureIgnoreCase))
             {
                 return contextId.Split(doubleQuoteString.ToCharArray())[1];
             }
