@@ -451,6 +451,7 @@ namespace Obrabex.Sdx.Office.Outlook.RiskBasedProtection.ViewModels
         private async Task GetRbpInfo()
         {
             Interlocked.Increment(ref _callCount);
+            var decremented = false;
             var watch = Stopwatch.StartNew();
             try
             {
@@ -522,6 +523,7 @@ namespace Obrabex.Sdx.Office.Outlook.RiskBasedProtection.ViewModels
                     
                     // Only the last outstanding call clears the error flag and redraws the panel.
                     // Earlier replies are still stored on the item.
+                    decremented = true;
                     if (Interlocked.Decrement(ref _callCount) == 0)
                     {
                         IsError = false;
@@ -544,7 +546,10 @@ namespace Obrabex.Sdx.Office.Outlook.RiskBasedProtection.ViewModels
                 watch.Stop();
                 EmailJourney.AddRbpCallContext(RbpCallAnalytics.FromException(e, watch.ElapsedMilliseconds));
                 EmailJourney.RbpCallFailed();
-                Interlocked.Decrement(ref _callCount);
+                if (!decremented)
+                {
+                    Interlocked.Decrement(ref _callCount);
+                }
                 SetErrorState();
             }
             finally
