@@ -11,8 +11,13 @@ namespace Obrabex.Sdx.Office.Outlook.SecureMail.Dem
         /// </summary>
         private static DemInfo Resolve(ActiveDEMInfo activeDemInfo, ProgressDialogWrapper<ProgressForm> progress)
         {
-            // StrategyFor can return null, and that case is not handled before the call.
+            // StrategyFor can return null; in that case no DemInfo is produced.
             var selectionStrategy = SelectionStrategyFactory.StrategyFor(activeDemInfo);
+            if (selectionStrategy == null)
+            {
+                return null;
+            }
+
             return selectionStrategy.GenerateDemInfo();
         }
     }
