@@ -27,13 +27,13 @@ namespace Obrabex.Sdx.Office.Outlook.SecureMail.Dem
         public override DemInfo GenerateDemInfo(ProgressDialogWrapper<ProgressForm> progress = null)
         {
             DemInfo demInfo = null;
-            if (ProgressValue != null)
+            if (progress != null)
             {
                 // The selection runs through the progress dialog's Send callback; demInfo is
                 // filled inside it and stays null if nothing was chosen.
-                ProgressValue.Send(c =>
+                progress.Send(c =>
                 {
-                    ActiveDEMElement demElement = GetUserSelection(ActiveInfo, ProgressValue);
+                    ActiveDEMElement demElement = GetUserSelection(ActiveInfo, progress);
                     if (demElement != null)
                     {
                         demInfo = new DemInfo(ActiveInfo, demElement.Mechanism)
