@@ -102,6 +102,7 @@ namespace Obrabex.Sdx.Office.Outlook.SecureMail.Handlers
             catch (Exception ex)
             {
                 Console.WriteLine(ex);
+                throw;
             }
         }
         public void OnException(Exception ex)
