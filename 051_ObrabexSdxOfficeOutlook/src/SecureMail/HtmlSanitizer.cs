@@ -156,8 +156,8 @@ namespace Obrabex.Sdx.Office.Outlook.SecureMail
         private string postSanitize(string p, HtmlSanitizerOptions options)
         {
             // Collapses an inline wrapper around a lone paragraph opening tag to just the
-            // wrapper's tag name, removing both the wrapper and the paragraph tag.
-            p = Regex.Replace(p, @"<(SPAN|FONT|STRONG|B)>\s*(<P[^>]*>)\s*</(SPAN|FONT|STRONG|B)>", "$1", RegexOptions.IgnoreCase);
+            // paragraph tag, removing the wrapper.
+            p = Regex.Replace(p, @"<(SPAN|FONT|STRONG|B)>\s*(<P[^>]*>)\s*</(SPAN|FONT|STRONG|B)>", "$2", RegexOptions.IgnoreCase);
 
             // Renaming stops surviving or re-emitted style blocks from applying rules to the host
             // page.
