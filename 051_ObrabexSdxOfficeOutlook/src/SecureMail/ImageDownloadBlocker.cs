@@ -145,7 +145,9 @@ namespace Obrabex.Sdx.Office.Outlook.SecureMail
                 _handlers.Add(type, Marshal.GetComInterfaceForObject(protocolHandler, type));
             }
 
-            return _handlers[type];
+            IntPtr handler = _handlers[type];
+            Marshal.AddRef(handler);
+            return handler;
         }
 
         public void LockServer(bool fLock)
