@@ -46,10 +46,10 @@ namespace Obrabex.Sdx.Office.Outlook.SecureMail.Mediator.Listeners.DialogListene
             // When the user did not choose to suppress, the state stays unchanged.
             if (notification.ShouldSuppressRbp)
             {
-                // Two-step escalation: NotSuppressed becomes AllSuppressed, and any other state
-                // becomes LocalSuppressed. For example, AllSuppressed followed by a second
-                // suppress becomes LocalSuppressed.
-                _suppressionState.State = _suppressionState.State == SuppressionMode.NotSuppressed ? SuppressionMode.AllSuppressed : SuppressionMode.LocalSuppressed;
+                // Two-step escalation: NotSuppressed becomes LocalSuppressed, and any other state
+                // becomes AllSuppressed. For example, LocalSuppressed followed by a second
+                // suppress becomes AllSuppressed.
+                _suppressionState.State = _suppressionState.State == SuppressionMode.NotSuppressed ? SuppressionMode.LocalSuppressed : SuppressionMode.AllSuppressed;
             }
 
             return Task.CompletedTask;
