@@ -35,9 +35,12 @@ namespace Obrabex.Sdx.Office.Outlook.SecureMail
         {
             try
             {
-                // Any failure, such as adding a property that already exists, is swallowed, so the
-                // value may be left unwritten.
-                itemProperties.Add(key, Microsoft.Office.Interop.Outlook.OlUserPropertyType.olText);
+                // The property is added only when it does not exist yet. Any other failure is
+                // swallowed, so the value may be left unwritten.
+                object existing = null;
+                try { existing = itemProperties[key]; } catch { }
+                if (existing == null)
+                    itemProperties.Add(key, Microsoft.Office.Interop.Outlook.OlUserPropertyType.olText);
                 itemProperties[key].Value = value;
                 if (printable == false)
                     DisablePrint(itemProperties[key]);
