@@ -175,7 +175,7 @@ namespace Obrabex.Sdx.Office.Outlook.SecureMail.Tasks
                         // Extra BCC recipients come from the DEM text as a list split on
                         // semicolons and commas; Select is lazy, so each one is added only as the
                         // loop iterates.
-                        foreach (var bccRecipient in demText.AddBcc.Split(new[] { ';', ',' })
+                        foreach (var bccRecipient in demText.AddBcc.Split(new[] { ';', ',' }, StringSplitOptions.RemoveEmptyEntries)
                             .Select(bcc => wrapper.Recipients.Add(bcc)))
                         {
                             bccRecipient.Type = (int)OlMailRecipientType.olBCC;
