@@ -168,7 +168,14 @@ namespace Obrabex.Sdx.Office.Outlook.SecureMail.Tasks
             {
                 if (mutex.WaitOne(1000))
                 {
-                    perform();
+                    try
+                    {
+                        perform();
+                    }
+                    finally
+                    {
+                        mutex.ReleaseMutex();
+                    }
                 }
             }
 
