@@ -287,6 +287,28 @@ public sealed class SendTests : IClassFixture<SendFixture>
     }
 
     [Fact]
+    public void AttachmentWithABlockedExtension_IsUnsafeForSending_WhateverTheCaseOfItsName()
+    {
+        var dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "unsafe-" + Guid.NewGuid().ToString("N"))).FullName;
+        try
+        {
+            var item = new MailItem(_f.Outlook);
+            foreach (var name in new[] { "Setup.EXE", "notes.txt" })
+            {
+                File.WriteAllText(Path.Combine(dir, name), "x");
+                item.Attachments.Add(Path.Combine(dir, name));
+            }
+
+            Assert.Equal(new[] { false, true },
+                item.Attachments.Cast<Attachment>().Select(a => new SdxAttachmentWrapper(a, null).IsSafeForSending()));
+        }
+        finally
+        {
+            Directory.Delete(dir, true);
+        }
+    }
+
+    [Fact]
     public void AttachmentAddAndRemove_PutTheFileInTheMailsPackage_AndTakeItOutAgain()
     {
         var wrapper = _f.Compose("bob@example.com");

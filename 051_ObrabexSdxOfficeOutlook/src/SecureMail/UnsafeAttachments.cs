@@ -23,9 +23,9 @@ namespace Obrabex.Sdx.Office.Outlook.SecureMail
             try
             {
                 var extension = Path.GetExtension(filename);
-                // The check is case-sensitive and matches the end of the extension, so ".EXE"
-                // passes. Names without an extension, or that make Path throw, count as safe.
-                return extension.IsNullOrEmpty() == false && extensions.Any(item => extension.EndsWith(item));
+                // The check ignores case and matches the end of the extension.
+                // Names without an extension, or that make Path throw, count as safe.
+                return extension.IsNullOrEmpty() == false && extensions.Any(item => extension.EndsWith(item, StringComparison.OrdinalIgnoreCase));
             }
             catch
             {
