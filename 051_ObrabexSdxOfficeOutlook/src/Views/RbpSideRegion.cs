@@ -204,7 +204,11 @@ namespace Obrabex.Sdx.Office.Outlook.Views
         private void Explorer_InlineResponseClose()
         {
             this.HideForm();
-            ((RbpSideBar)this.elementHost.Child).DataContext = null;
+            var sideBar = this.elementHost.Child as RbpSideBar;
+            if (sideBar != null)
+            {
+                sideBar.DataContext = null;
+            }
         }
 
         #region Form Visibility
