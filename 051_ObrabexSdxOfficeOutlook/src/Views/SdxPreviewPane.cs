@@ -64,6 +64,11 @@ namespace Obrabex.Sdx.Office.Outlook.Views
         [DllImport("User32.dll", CharSet = CharSet.Auto)]
         public static extern IntPtr SetClipboardViewer(IntPtr hWndNewViewer);
 
+        [DllImport("User32.dll", CharSet = CharSet.Auto)]
+        private static extern IntPtr SendMessage(IntPtr hWnd, int msg, IntPtr wParam, IntPtr lParam);
+
+        private IntPtr _nextClipboardViewer;
+
         public static IServiceLocator ServiceLocator { get; set; }
 
         protected override bool EnableHeader => false;
@@ -72,6 +77,12 @@ namespace Obrabex.Sdx.Office.Outlook.Views
         /// 776 is 0x0308, the Win32 WM_DRAWCLIPBOARD message sent to clipboard viewers.
         /// </summary>
         private const int WM_DRAWCLIPBOARD = 776;
+
+        /// <summary>
+        /// 781 is 0x030D, the Win32 WM_CHANGECBCHAIN message sent when a window leaves the
+        /// clipboard viewer chain.
+        /// </summary>
+        private const int WM_CHANGECBCHAIN = 781;
 
         protected SdxPreviewViewModel _viewModel;
         public DispatcherTimer _timer;
@@ -94,7 +105,7 @@ namespace Obrabex.Sdx.Office.Outlook.Views
             {
                 // Must run after InitializeComponent, because reading Handle forces the window to
                 // be created.
-                SetClipboardViewer(Handle);
+                _nextClipboardViewer = SetClipboardViewer(Handle);
                 this.InitializeTimer();
                 ADXBeforeFormShow += BeforeFormShow;
                 ADXSelectionChange += SelectionChange;
@@ -500,11 +511,12 @@ namespace Obrabex.Sdx.Office.Outlook.Views
                 return;
             }
 
+            // The encrypted HTML body is kept so it can be put back after the reply has been
+            // created from the decrypted text.
+            var body = mailItem.HTMLBody;
+
             try
             {
-                // The encrypted HTML body is kept so it can be put back after the reply has been
-                // created from the decrypted text.
-                var body = mailItem.HTMLBody;
                 // Adds the decrypted inline attachments and swaps in the decrypted body, so that
                 // Reply/ReplyAll copy plaintext content.
                 this.PrepareMessageForReplyOrForward(mailItem, args);
@@ -547,14 +559,14 @@ namespace Obrabex.Sdx.Office.Outlook.Views
             finally
             {
                 // The original is closed with discard, retried up to 3 times 500 ms apart, and
-                // then saved. With the body restored at 438, the saved item keeps its encrypted
-                // content; if the reply fails before 438, it keeps the decrypted body that 583 put
-                // there.
+                // then saved. The encrypted body is put back before the save, so the saved item
+                // keeps its encrypted content.
                 Retry.Do(() =>
                 {
                     mailItem.Close(OlInspectorClose.olDiscard);
                 }, TimeSpan.FromMilliseconds(500), 3);
 
+                mailItem.HTMLBody = body;
                 mailItem.Save();
                 mailItem.ReleaseComObject();
             }
@@ -654,6 +666,7 @@ namespace Obrabex.Sdx.Office.Outlook.Views
                     mailItem.Close(OlInspectorClose.olDiscard);
                 }, TimeSpan.FromMilliseconds(500), 3);
 
+                mailItem.HTMLBody = body;
                 mailItem.Save();
                 mailItem.ReleaseComObject();
             }
@@ -994,6 +1007,24 @@ namespace Obrabex.Sdx.Office.Outlook.Views
                 if (_viewModel?.SecureAccess == true && System.Windows.Clipboard.ContainsImage())
                 {
                     System.Windows.Clipboard.Clear();
+                }
+
+                if (_nextClipboardViewer != IntPtr.Zero)
+                {
+                    SendMessage(_nextClipboardViewer, m.Msg, m.WParam, m.LParam);
+                }
+            }
+            else if (m.Msg == WM_CHANGECBCHAIN)
+            {
+                // The next viewer leaving is replaced by the one after it; any other change goes
+                // on down the chain.
+                if (m.WParam == _nextClipboardViewer)
+                {
+                    _nextClipboardViewer = m.LParam;
+                }
+                else if (_nextClipboardViewer != IntPtr.Zero)
+                {
+                    SendMessage(_nextClipboardViewer, m.Msg, m.WParam, m.LParam);
                 }
             }
             else
