@@ -121,7 +121,7 @@ namespace Obrabex.Sdx.Office.Outlook.Wrappers
             // The placeholder suffix is stripped so the user sees the real file's name.
             if (displayName.EndsWith(LftBackingFileExtension, StringComparison.InvariantCultureIgnoreCase))
             {
-                displayName = displayName.Substring(0, _attachment.DisplayName.Length - LftBackingFileExtension.Length);
+                displayName = displayName.Substring(0, displayName.Length - LftBackingFileExtension.Length);
             }
 
             return displayName;
