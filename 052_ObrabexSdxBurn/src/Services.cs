@@ -714,7 +714,9 @@ namespace Obrabex.Sdx.Burn
 
         public Guid Start(RecorderControlJob job)
         {
-            return Service.Start(job, this);
+            if (_service == null)
+                CreateServiceInstance();
+            return _service.Start(job, this);
         }
 
         public BurnServices Service
