@@ -35,7 +35,7 @@ namespace Obrabex.Sdx.PackageProcessor
         stream.Seek( -16, SeekOrigin.End );
         stream.Read( buffer, 0, 16 );
         var value = BitConverter.ToUInt64( buffer, 0 );
-        return value == 6567726573733031;
+        return value == 0x6567726573733031;
       }
       return false;
     }
