@@ -62,7 +62,7 @@ namespace Obrabex.Sdx.PackageProcessor
       /// buffers of 260 and 80.
       /// </summary>
       public nint hIcon;
-      public nint iIcon;
+      public int iIcon;
       public uint dwAttributes;
 
       /// <summary>
