@@ -39,11 +39,7 @@ namespace Obrabex.ControlLibraries.SecureMail.ViewModels
             // begins still reach StatusText.
             _provider.StatusChanged += (o, a) =>
             {
-                Action act = () =>
-                {
-                    StatusText = _provider.Status;
-                };
-                act();
+                StatusText = _provider.Status;
             };
             // canCancel turns false once cancellation is requested, so the command can be used
             // only once to cancel; after a failure it is enabled again to close the window.
@@ -55,11 +51,7 @@ namespace Obrabex.ControlLibraries.SecureMail.ViewModels
         {
             if (PropertyChanged != null)
             {
-                Action act = () =>
-                {
-                    PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
-                };
-                act();
+                PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
             }
         }
 
@@ -67,11 +59,7 @@ namespace Obrabex.ControlLibraries.SecureMail.ViewModels
         {
             if (CloseWindow != null)
             {
-                Action act = () =>
-                {
-                    CloseWindow(this, new CloseWindowEventArgs(result, _setDialogResult));
-                };
-                act();
+                CloseWindow(this, new CloseWindowEventArgs(result, _setDialogResult));
             }
         }
 
