@@ -30,8 +30,7 @@ namespace Obrabex.Libraries.MachineEnvironments.Settings
         {
             get
             {
-                var value = Read("WSFedMode", -1, true);
-                return value;
+                return Read("WSFedMode", -1, true);
             }
         }
 
