@@ -37,7 +37,7 @@ namespace Obrabex.Libraries.SessionManagement.Analytics
         /// Returns true when the options differ from those last cached, meaning the cached tracers
         /// are out of date.
         /// </summary>
-        public bool AuditOptionMatchCached(ThreatProtection tp)
+        public bool AuditOptionsDifferFromCached(ThreatProtection tp)
         {
             return _auditOptions != tp.AuditOptions;
         }
@@ -54,7 +54,7 @@ namespace Obrabex.Libraries.SessionManagement.Analytics
             {
                 // A tracer is rebuilt when the options have changed or the category has no tracer
                 // yet. Otherwise the cached one is reused.
-                if (AuditOptionMatchCached(AnalyticsFactory.ThreatProtection) || !_analyticsTraces.TryGetValue(analyticsCategory, out var tracer))
+                if (AuditOptionsDifferFromCached(AnalyticsFactory.ThreatProtection) || !_analyticsTraces.TryGetValue(analyticsCategory, out var tracer))
                 {
                     // When RbpDataEvents is not set, the null tracer is returned and the cache is
                     // left untouched.
