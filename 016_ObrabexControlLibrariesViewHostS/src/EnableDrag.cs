@@ -48,7 +48,7 @@ namespace Obrabex.ControlLibraries.ViewHost.Services
 
         private static void UIElementOnMouseMove(object sender, MouseEventArgs mouseEventArgs)
         {
-            if (!(sender is UIElement response))
+            if (!(sender is UIElement element))
             {
                 return;
             }
@@ -60,23 +60,23 @@ namespace Obrabex.ControlLibraries.ViewHost.Services
                 return;
             }
 
-            DependencyObject parenttest = response;
+            DependencyObject parent = element;
             var count = 0;
             // Walks up the visual tree to the hosting Window; elements outside any Window return
             // without dragging.
-            while (!(parenttest is Window))
+            while (!(parent is Window))
             {
-                parenttest = VisualTreeHelper.GetParent(parenttest);
+                parent = VisualTreeHelper.GetParent(parent);
                 count++;
                 // Caps the walk at 1000 steps so an unexpectedly deep tree cannot loop
                 // indefinitely.
-                if (parenttest == null || count == 1000)
+                if (parent == null || count == 1000)
                 {
                     return;
                 }
             }
 
-            (parenttest as Window).DragMove();
+            (parent as Window).DragMove();
         }
     }
 }
