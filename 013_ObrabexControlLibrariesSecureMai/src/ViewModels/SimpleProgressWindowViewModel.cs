@@ -63,7 +63,7 @@ namespace Obrabex.ControlLibraries.SecureMail.ViewModels
             }
         }
 
-        private bool canCancel(object paramater)
+        private bool canCancel(object parameter)
         {
             return !_cancelled || State == ProgressState.Fail;
         }
