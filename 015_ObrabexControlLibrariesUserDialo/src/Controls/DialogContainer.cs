@@ -775,7 +775,7 @@ public class DialogContainer : BrandedControl, INotifyPropertyChanged
     {
         if (e is MechanismEventArgs mechanismEventArgs)
         {
-            SelectedMechanism = mechanismEventArgs.Mechansim;
+            SelectedMechanism = mechanismEventArgs.Mechanism;
         }
     }
 

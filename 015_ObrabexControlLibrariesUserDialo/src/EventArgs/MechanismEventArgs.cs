@@ -17,13 +17,12 @@ namespace Obrabex.ControlLibraries.UserDialogs.EventArgs
         public MechanismEventArgs(RoutedEvent routedEvent, object source, MechanismItem mechanism)
             : base(routedEvent, source)
         {
-            // Property name kept as spelled; handlers read Mechansim.
-            Mechansim = mechanism;
+            Mechanism = mechanism;
         }
 
         /// <summary>
-        /// Gets the mechnaism.
+        /// Gets the mechanism.
         /// </summary>
-        public MechanismItem Mechansim { get; }
+        public MechanismItem Mechanism { get; }
     }
 }
