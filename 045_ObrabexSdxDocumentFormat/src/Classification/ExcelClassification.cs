@@ -181,18 +181,18 @@ namespace Obrabex.Sdx.DocumentFormat.Classification
     {
       if (string.IsNullOrEmpty(existing))
         return existing;
-      var num1 = existing.IndexOf(Marker, StringComparison.Ordinal);
-      if (num1 != -1)
+      var start = existing.IndexOf(Marker, StringComparison.Ordinal);
+      if (start != -1)
       {
         // The search starts 3 characters past the opening marker so that the opening "&1#" is not
         // matched again as the terminator.
-        var num2 = existing.IndexOf(@"&1#" + "\r", num1 + 3, StringComparison.Ordinal);
-        if (num2 == -1)
-          num2 = existing.IndexOf(@"&1#" + "\n", num1 + 3, StringComparison.Ordinal);
-        // The length num2 - num1 + 4 covers the closing "&1#" and its line break. For example,
+        var end = existing.IndexOf(@"&1#" + "\r", start + 3, StringComparison.Ordinal);
+        if (end == -1)
+          end = existing.IndexOf(@"&1#" + "\n", start + 3, StringComparison.Ordinal);
+        // The length end - start + 4 covers the closing "&1#" and its line break. For example,
         // with the marker at 0 and the terminator at 10, the cut is the 14 characters from 0
         // through 13.
-        var oldValue = num2 == -1 ? Marker : existing.Substring(num1, num2 - num1 + 4);
+        var oldValue = end == -1 ? Marker : existing.Substring(start, end - start + 4);
         return existing.Replace(oldValue, string.Empty);
       }
       return existing;
@@ -225,8 +225,8 @@ namespace Obrabex.Sdx.DocumentFormat.Classification
             worksheet.PageSetup.SetHeader(1, removeOurHeaderFooter(worksheet.PageSetup.GetHeader(1)));
             break;
         }
-        var orAddHeaderFooter = addOrUpdateHeaderFooter(worksheet.PageSetup.GetHeader(index), text, style, font);
-        worksheet.PageSetup.SetHeader(index, orAddHeaderFooter);
+        var header = addOrUpdateHeaderFooter(worksheet.PageSetup.GetHeader(index), text, style, font);
+        worksheet.PageSetup.SetHeader(index, header);
       }
     }
 
@@ -255,25 +255,25 @@ namespace Obrabex.Sdx.DocumentFormat.Classification
             worksheet.PageSetup.SetFooter(1, removeOurHeaderFooter(worksheet.PageSetup.GetFooter(1)));
             break;
         }
-        var orAddHeaderFooter = addOrUpdateHeaderFooter(worksheet.PageSetup.GetFooter(index), text, style, font);
-        worksheet.PageSetup.SetFooter(index, orAddHeaderFooter);
+        var footer = addOrUpdateHeaderFooter(worksheet.PageSetup.GetFooter(index), text, style, font);
+        worksheet.PageSetup.SetFooter(index, footer);
       }
     }
 
     private static string formatStyle(string classification, LabelStyle style)
     {
       // When the style colour cannot be parsed, the colour falls back to black.
-      var str1 = (Utils.ParseColor(style.Color) ?? Color.Black).ArgbToString();
+      var color = (Utils.ParseColor(style.Color) ?? Color.Black).ArgbToString();
       var fontSize = style.FontSize;
-      var str2 = style.FontFamily;
+      var fontName = style.FontFamily;
       if (style.FontWeight == FontWeight.Bold)
-        str2 += ",Bold";
-      var str3 = "&\"" + str2 + "\"";
-      var str4 = string.Format("&{0}", fontSize);
-      var str5 = "&K" + str1;
+        fontName += ",Bold";
+      var fontCode = "&\"" + fontName + "\"";
+      var sizeCode = string.Format("&{0}", fontSize);
+      var colorCode = "&K" + color;
       // The section is built as marker, then &"font", &size, &Kcolour, the text, then the closing
       // marker and CR. removeOurHeaderFooter depends on this exact frame.
-      return Marker + str3 + str4 + str5 + classification + "&1#" + "\r";
+      return Marker + fontCode + sizeCode + colorCode + classification + "&1#" + "\r";
     }
 
     private static string addOrUpdateHeaderFooter(string existing, string text, LabelStyle style, Aspose.Cells.Font defaultFont)
@@ -284,21 +284,21 @@ namespace Obrabex.Sdx.DocumentFormat.Classification
         existingStyle = createExistingStyle(existing, defaultFont);
 
       var formattedStyle = formatStyle(text, style);
-      var str = Marker + text + "&1#" + "\r";
+      var plainLabel = Marker + text + "&1#" + "\r";
       // With an empty section, the label is followed by "&" and the default font size, so text
       // typed after it returns to the workbook's default size.
       if (InternalExtensions.IsNullOrEmpty(existing))
         return string.Format("{0}&{1}", formattedStyle, size);
-      var num1 = existing.IndexOf(Marker, StringComparison.Ordinal);
-      if (num1 != -1)
+      var start = existing.IndexOf(Marker, StringComparison.Ordinal);
+      if (start != -1)
       {
         // This looks for a second marker after the first one and replaces the span through 4
         // characters past it. That assumes the existing label in the section is bounded by
         // markers.
-        var num2 = existing.IndexOf(Marker, num1 + 3, StringComparison.Ordinal);
-        if (num2 != -1)
+        var end = existing.IndexOf(Marker, start + 3, StringComparison.Ordinal);
+        if (end != -1)
         {
-          var oldValue = existing.Substring(num1, num2 - num1 + 4);
+          var oldValue = existing.Substring(start, end - start + 4);
           return existing.Replace(oldValue, formattedStyle);
         }
       }
@@ -306,30 +306,30 @@ namespace Obrabex.Sdx.DocumentFormat.Classification
       // it fits, then the plain label, and otherwise the existing text is left without a label.
       if (formattedStyle.Length + existing.Length <= 250)
         return formattedStyle + existingStyle;
-      if (str.Length + existing.Length <= 250)
-        return str + existingStyle;
+      if (plainLabel.Length + existing.Length <= 250)
+        return plainLabel + existingStyle;
       return existingStyle;
     }
 
     private static string createExistingStyle(string existing, Aspose.Cells.Font defaultFont)
     {
-      var str1 = string.Empty;
+      var prefix = string.Empty;
       var defaultFontColor = Utils.ParseColor(defaultFont.Color.ArgbToString(), Color.Black).ArgbToString();
-      var num = defaultFont.Size;
-      var str2 = defaultFont.Name;
-      var str3 = (defaultFont.IsBold ? str2 + ",Bold" : str2 + ",Regular");
+      var fontSize = defaultFont.Size;
+      var fontName = defaultFont.Name;
+      var fontNameAndWeight = (defaultFont.IsBold ? fontName + ",Bold" : fontName + ",Regular");
       // The default font name, size and colour codes are prefixed only when the existing text
       // lacks them. That way the content after our label keeps its look instead of inheriting the
       // label's styling.
       if (!new Regex("&\"(.*?)\"").Match(existing).Success)
-        str1 = str1 + "&\"" + str3 + "\"";
+        prefix = prefix + "&\"" + fontNameAndWeight + "\"";
       // This is a plain substring test on the size number, so any digits that happen to match in
       // the text also count as present.
-      if (existing.IndexOf(num.ToString(), StringComparison.Ordinal) < 0)
-        str1 += string.Format("&{0}", defaultFont.Size);
+      if (existing.IndexOf(fontSize.ToString(), StringComparison.Ordinal) < 0)
+        prefix += string.Format("&{0}", defaultFont.Size);
       if (existing.IndexOf(defaultFontColor, StringComparison.Ordinal) < 0)
-        str1 = str1 + "&K" + defaultFontColor;
-      return str1 + existing;
+        prefix = prefix + "&K" + defaultFontColor;
+      return prefix + existing;
     }
 
     private void addWatermark(string text, LabelStyle style, CancellationToken cancel)
@@ -339,17 +339,17 @@ namespace Obrabex.Sdx.DocumentFormat.Classification
         cancel.ThrowIfCancellationRequested();
         var paperSize = worksheet.PageSetup.PaperSize;
         // Paper size key 1 is the fallback when the sheet's paper size has no entry in the table.
-        var num1 = WatermarkBuilder.PaperSizes[1].Height.MillimetersToPoints();
-        var num2 = WatermarkBuilder.PaperSizes[1].Width.MillimetersToPoints();
+        var pageHeight = WatermarkBuilder.PaperSizes[1].Height.MillimetersToPoints();
+        var pageWidth = WatermarkBuilder.PaperSizes[1].Width.MillimetersToPoints();
         if (WatermarkBuilder.PaperSizes.ContainsKey((int)paperSize))
         {
-          num1 = WatermarkBuilder.PaperSizes[(int)paperSize].Height.MillimetersToPoints();
-          num2 = WatermarkBuilder.PaperSizes[(int)paperSize].Width.MillimetersToPoints();
+          pageHeight = WatermarkBuilder.PaperSizes[(int)paperSize].Height.MillimetersToPoints();
+          pageWidth = WatermarkBuilder.PaperSizes[(int)paperSize].Width.MillimetersToPoints();
         }
         // The image width is the page diagonal minus half the height. For a 612×792 pt page, that
         // is about 1000.8 − 396 = 604.8 pt.
-        var num3 = Math.Sqrt(Math.Pow(num2, 2.0) + Math.Pow(num1, 2.0)) - num1 / 2.0;
-        var source = WatermarkBuilder.ConvertTextToImage(text, num3, style.FontFamily, style.FontSize);
+        var imageWidth = Math.Sqrt(Math.Pow(pageWidth, 2.0) + Math.Pow(pageHeight, 2.0)) - pageHeight / 2.0;
+        var source = WatermarkBuilder.ConvertTextToImage(text, imageWidth, style.FontFamily, style.FontSize);
         var memoryStream = new MemoryStream();
         source.Save(memoryStream, ImageFormat.Bmp);
         worksheet.PageSetup.SetHeaderPicture(1, memoryStream.ToArray());
