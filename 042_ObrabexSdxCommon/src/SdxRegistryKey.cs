@@ -63,13 +63,13 @@ namespace Obrabex.Sdx.Common
 		{
 			SafeRegistryHandle safeRegistryHandle = null;
 			// The view option is ORed into the read access mask.
-			int num = SdxRegistryKey.RegOpenKeyEx(this._hKey, name, 0, SdxRegistryKey.GetKeyAccess(false) | (int)this._wow64Options, out safeRegistryHandle);
-			if (num == 0 && !safeRegistryHandle.IsInvalid)
+			int error = SdxRegistryKey.RegOpenKeyEx(this._hKey, name, 0, SdxRegistryKey.GetKeyAccess(false) | (int)this._wow64Options, out safeRegistryHandle);
+			if (error == 0 && !safeRegistryHandle.IsInvalid)
 			{
 				return new SdxRegistryKey(safeRegistryHandle, false, this._wow64Options);
 			}
 			// Only these two codes become a SecurityException. Any other failure returns null.
-			if (num == 5 || num == 1346)
+			if (error == 5 || error == 1346)
 			{
 				throw new SecurityException("Invalid security permissions");
 			}
@@ -81,10 +81,10 @@ namespace Obrabex.Sdx.Common
 			// The default goes in as 0 or 1, so a missing value parses back to it. Any nonzero
 			// number is true, e.g. 2. Binary data fails to parse and yields defaultValue.
 			object value = this.GetValue(name, Convert.ToInt32(defaultValue));
-			int num;
-			if (value != null && int.TryParse(value.ToString(), out num))
+			int number;
+			if (value != null && int.TryParse(value.ToString(), out number))
 			{
-				return Convert.ToBoolean(num);
+				return Convert.ToBoolean(number);
 			}
 			return defaultValue;
 		}
@@ -97,11 +97,11 @@ namespace Obrabex.Sdx.Common
 		public object GetValue(string name, object defaultValue)
 		{
 			RegistryKeyType registryKeyType = RegistryKeyType.None;
-			int num = 0;
+			int size = 0;
 			// The first call passes no buffer, only to learn the value's type and its size in
 			// bytes. Any failure, such as a missing value, returns defaultValue.
-			int num2 = SdxRegistryKey.RegQueryValueEx(this._hKey, name, null, ref registryKeyType, (byte[])null, ref num);
-			if (num2 != 0)
+			int error = SdxRegistryKey.RegQueryValueEx(this._hKey, name, null, ref registryKeyType, (byte[])null, ref size);
+			if (error != 0)
 			{
 				return defaultValue;
 			}
@@ -109,33 +109,33 @@ namespace Obrabex.Sdx.Common
 			{
 			case RegistryKeyType.Dword:
 			{
-				byte[] array = new byte[num];
-				SdxRegistryKey.RegQueryValueEx(this._hKey, name, null, ref registryKeyType, array, ref num);
-				return BitConverter.ToInt32(array, 0);
+				byte[] data = new byte[size];
+				SdxRegistryKey.RegQueryValueEx(this._hKey, name, null, ref registryKeyType, data, ref size);
+				return BitConverter.ToInt32(data, 0);
 			}
 			case RegistryKeyType.String:
 			case RegistryKeyType.ExpandedString:
 			{
 				// The size is in bytes and UTF-16 takes two bytes per character, so 20 bytes gives
 				// capacity 10.
-				StringBuilder stringBuilder = new StringBuilder(num / 2);
-				SdxRegistryKey.RegQueryValueEx(this._hKey, name, null, ref registryKeyType, stringBuilder, ref num);
+				StringBuilder stringBuilder = new StringBuilder(size / 2);
+				SdxRegistryKey.RegQueryValueEx(this._hKey, name, null, ref registryKeyType, stringBuilder, ref size);
 				return stringBuilder.ToString();
 			}
 			case RegistryKeyType.MultiString:
 			{
-				byte[] array = new byte[num];
-				SdxRegistryKey.RegQueryValueEx(this._hKey, name, null, ref registryKeyType, array, ref num);
+				byte[] data = new byte[size];
+				SdxRegistryKey.RegQueryValueEx(this._hKey, name, null, ref registryKeyType, data, ref size);
 				// Returns one string that still holds the NUL separators between items, not an
 				// array.
-				return this.ReadMultiStringArray(array);
+				return this.ReadMultiStringArray(data);
 			}
 			case RegistryKeyType.Binary:
 			case RegistryKeyType.Dword_BigEndian:
 			{
-				byte[] array2 = new byte[num];
-				SdxRegistryKey.RegQueryValueEx(this._hKey, name, null, ref registryKeyType, array2, ref num);
-				return array2;
+				byte[] data = new byte[size];
+				SdxRegistryKey.RegQueryValueEx(this._hKey, name, null, ref registryKeyType, data, ref size);
+				return data;
 			}
 			default:
 				return null;
