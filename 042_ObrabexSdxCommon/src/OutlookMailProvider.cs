@@ -135,7 +135,7 @@ namespace Obrabex.Sdx.Common
 		{
 			var path = Path.GetFullPath(GetOutlookPath());
 			
-			// bod for SPIP-641 - make sure outlook is automatically started when a "Send secure" is clicked
+			// Make sure outlook is automatically started when a "Send secure" is clicked
 			if (!IsOutlookProcessRunning())
 			{
 				Trace.WriteLine("Starting outlook process: "+path);
