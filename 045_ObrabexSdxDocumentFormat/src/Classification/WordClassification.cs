@@ -182,7 +182,7 @@ internal class WordClassification : IClassifier, IDebugEditText
 
             properties.Add( "SW-META-DATA", Utils.GetLegacyMetadataString( stamp ) );
 
-            // SDX-6324: Metadata must be less than 254 char, so need to split the serialised stamp into multiple custom properties
+            // Metadata must be less than 254 char, so need to split the serialised stamp into multiple custom properties
             var keyValuePairs = Utils.SplitLength( serialized, "SW-CLASSIFY-STAMP", 250 );
             foreach ( var kv in keyValuePairs )
             {
@@ -330,7 +330,7 @@ internal class WordClassification : IClassifier, IDebugEditText
                     if (builder.CurrentParagraph.PreviousSibling == null ||
                         !builder.CurrentParagraph.PreviousSibling.Range.Text.EndsWith("\r"))
                     {
-                        builder.Writeln(); // SAT-3678 insert an additional line in footer if the text field already contains a newline.
+                        builder.Writeln(); // Insert an additional line in footer if the text field already contains a newline.
                     }
 
                     buildBanner(run, builder, style);
