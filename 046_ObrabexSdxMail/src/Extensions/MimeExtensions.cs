@@ -251,7 +251,7 @@ namespace Obrabex.Sdx.Mail.Extensions
                     }
                 }
 
-                // MSYS-8628 : replace X-Sender with FROM for our VERPed bounces
+                // Replace X-Sender with FROM for our VERPed bounces
                 if (verpRegex != null && verpRegex.IsMatch(addr) && hdr.From?.Address != null)
                 {
                     // The VERP sender is replaced by From only when both split into exactly two
@@ -297,7 +297,7 @@ namespace Obrabex.Sdx.Mail.Extensions
             if (xSender != null)
                 return xSender.Address;
 
-            // MSYS-7784: Use FROM instead for journal reports.
+            // Use FROM instead for journal reports.
             if (hdr.From != null && !hdr.Contains("X-Receiver"))
                 return hdr.From.Address;
 
@@ -612,7 +612,7 @@ namespace Obrabex.Sdx.Mail.Extensions
         {
             if (headers == null)
                 return false;
-            // MSYS-8027: check for Exchange 2010/2013 header too
+            // Check for Exchange 2010/2013 header too
             return headers.Contains("X-MS-Journal-Report")
                 || headers.Contains("X-MS-Exchange-Organization-Journal-Report");
         }
