@@ -278,13 +278,13 @@ namespace Obrabex.Sdx.DocumentFormat.Formats
                     return new PdfSubFormat
                     {
                         ContentType = "application/xps",
-                        Options = new Aspose.Pdf.XpsLoadOptions { WarningHandler = new WH() }
+                        Options = new Aspose.Pdf.XpsLoadOptions { WarningHandler = new ContinueOnWarning() }
                     };
                 case PdfAsposeExtensions.EPub:
                     return new PdfSubFormat
                     {
                         ContentType = "application/epub+zip",
-                        Options = new Aspose.Pdf.EpubLoadOptions { WarningHandler = new WH() }
+                        Options = new Aspose.Pdf.EpubLoadOptions { WarningHandler = new ContinueOnWarning() }
                     };
                 case PdfAsposeExtensions.Pdf:
                     return new PdfSubFormat
@@ -336,7 +336,7 @@ namespace Obrabex.Sdx.DocumentFormat.Formats
         /// Answers every load warning with Continue, so XPS and EPUB loads are not stopped by
         /// warnings.
         /// </summary>
-        class WH : Aspose.Pdf.IWarningCallback
+        class ContinueOnWarning : Aspose.Pdf.IWarningCallback
         {
             public Aspose.Pdf.ReturnAction Warning(Aspose.Pdf.WarningInfo warning)
             {
