@@ -186,9 +186,9 @@ namespace Obrabex.Sdx.DocumentFormat.Classification
       {
         // The search starts 3 characters past the opening marker so that the opening "&1#" is not
         // matched again as the terminator.
-        var end = existing.IndexOf(@"&1#" + "\r", start + 3, StringComparison.Ordinal);
+        var end = existing.IndexOf(Marker + "\r", start + 3, StringComparison.Ordinal);
         if (end == -1)
-          end = existing.IndexOf(@"&1#" + "\n", start + 3, StringComparison.Ordinal);
+          end = existing.IndexOf(Marker + "\n", start + 3, StringComparison.Ordinal);
         // The length end - start + 4 covers the closing "&1#" and its line break. For example,
         // with the marker at 0 and the terminator at 10, the cut is the 14 characters from 0
         // through 13.
@@ -273,7 +273,7 @@ namespace Obrabex.Sdx.DocumentFormat.Classification
       var colorCode = "&K" + color;
       // The section is built as marker, then &"font", &size, &Kcolour, the text, then the closing
       // marker and CR. removeOurHeaderFooter depends on this exact frame.
-      return Marker + fontCode + sizeCode + colorCode + classification + "&1#" + "\r";
+      return Marker + fontCode + sizeCode + colorCode + classification + Marker + "\r";
     }
 
     private static string addOrUpdateHeaderFooter(string existing, string text, LabelStyle style, Aspose.Cells.Font defaultFont)
@@ -284,7 +284,7 @@ namespace Obrabex.Sdx.DocumentFormat.Classification
         existingStyle = createExistingStyle(existing, defaultFont);
 
       var formattedStyle = formatStyle(text, style);
-      var plainLabel = Marker + text + "&1#" + "\r";
+      var plainLabel = Marker + text + Marker + "\r";
       // With an empty section, the label is followed by "&" and the default font size, so text
       // typed after it returns to the workbook's default size.
       if (InternalExtensions.IsNullOrEmpty(existing))
