@@ -126,7 +126,7 @@ namespace Obrabex.Sdx.DocumentFormat.Formats
 						if (pixels >= options.MinImagePixels)
 						{
 							textWriter.WriteLine("{{!{{IMAGE {0}*{1} pixels:{2} bar50k:{3}",
-								(int)shape.ImageData.ImageSize.WidthPixels, (int)shape.ImageData.ImageSize.HeightPixels, pixels,
+								shape.ImageData.ImageSize.WidthPixels, shape.ImageData.ImageSize.HeightPixels, pixels,
 								new string('K', Math.Min(1000, pixels / 50000)));
 							if (options.ImageProcessor != null)
 							{
