@@ -655,13 +655,13 @@ For example, if `prefix='data'` and `levels='2'`, file test.dat will be stored a
         /// </summary>
         [ConfigurationProperty("mongoGovernorWindow", DefaultValue = "00:00:05", IsRequired = false)]
         [SettingsDescription("mode=Mongo. Throttling. Prevent MongoDB overload by limiting the number of operations with this period")]
-        public TimeSpan MongoGovernowWindow
+        public TimeSpan MongoGovernorWindow
         {
             get { return (TimeSpan)this["mongoGovernorWindow"]; }
             set { this["mongoGovernorWindow"] = (value); }
         }
         /// <summary>
-        /// Counted within MongoGovernowWindow. Raising either value loosens the throttle.
+        /// Counted within MongoGovernorWindow. Raising either value loosens the throttle.
         /// </summary>
         [ConfigurationProperty("mongoGovernorOps", DefaultValue = 500, IsRequired = false)]
         [SettingsDescription("mode=Mongo. Throttling. Do not allow executing more than this number of operations within a time window.")]
