@@ -230,7 +230,7 @@ namespace Obrabex.Sdx.Server.Utilities
             }
             try
             {
-                return (Stream)new SecretStream(new StreamLeaveOpen(source), smode, SecretProtection.Any, args.EncryptionKey);
+                return new SecretStream(new StreamLeaveOpen(source), smode, SecretProtection.Any, args.EncryptionKey);
             }
             finally
             {
