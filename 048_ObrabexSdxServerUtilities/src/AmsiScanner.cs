@@ -63,7 +63,7 @@ namespace Obrabex.Sdx.Server.Utilities
         public AmsiScanResult Scan(string name, Stream data)
         {
             IAntimalwareProvider provider = null;
-            IAmsiStream Astream = new AmsiStream(_appname, data, name);
+            IAmsiStream amsiStream = new AmsiStream(_appname, data, name);
             IAntiMalware antiMalware = null;
 
             try
@@ -73,19 +73,19 @@ namespace Obrabex.Sdx.Server.Utilities
                 AmsiResult res;
                 // A negative HRESULT from Scan is turned into an exception, so a failed scan never
                 // yields a result.
-                Marshal.ThrowExceptionForHR(antiMalware.Scan(Astream, out res, out provider));
+                Marshal.ThrowExceptionForHR(antiMalware.Scan(amsiStream, out res, out provider));
 
                 IntPtr namePtr = new IntPtr();
-                string name2 = null;
+                string providerName = null;
                 // The name comes back as a COM-allocated UTF-16 string and has to be freed with
                 // FreeCoTaskMem. If the call fails, the provider name stays null.
                 if (provider.DisplayName(ref namePtr) >= 0)
                 {
-                    name2 = Marshal.PtrToStringUni(namePtr);
+                    providerName = Marshal.PtrToStringUni(namePtr);
                     Marshal.FreeCoTaskMem(namePtr);
                 }
 
-                return new AmsiScanResult(name2, res);
+                return new AmsiScanResult(providerName, res);
             }
             finally
             {
