@@ -227,7 +227,7 @@ namespace Obrabex.Sdx.Server.Utilities
             // makes the task run once.
             try
             {
-              timer.Change((long)Period.TotalMilliseconds, -1);
+              timer.Change((long)Period.TotalMilliseconds, Timeout.Infinite);
             }
             catch (ObjectDisposedException)
             {
@@ -259,7 +259,7 @@ namespace Obrabex.Sdx.Server.Utilities
           // prevent further callbacks
           if (Timer != null)
           {
-            Timer.Change(-1, -1);
+            Timer.Change(Timeout.Infinite, Timeout.Infinite);
 
             // there's no way to wait for a pending callback to complete; the _disposed variable guards this
             Timer.Dispose();
@@ -491,9 +491,9 @@ namespace Obrabex.Sdx.Server.Utilities
             Scheduler = this
           };
 
-          // One-shot timer: the period is -1 and Run re-arms it. _stop is passed as state so a
+          // One-shot timer: the period is Timeout.Infinite and Run re-arms it. _stop is passed as state so a
           // callback that fires after Stop skips the action.
-          ra.Timer = new Timer(ra.Run, _stop, delayInMilliseconds, -1);
+          ra.Timer = new Timer(ra.Run, _stop, delayInMilliseconds, Timeout.Infinite);
           _timers.Add(ra);
         }
       }
