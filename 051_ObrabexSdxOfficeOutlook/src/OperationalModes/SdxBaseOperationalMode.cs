@@ -237,7 +237,7 @@ namespace Obrabex.Sdx.Office.Outlook.OperationalModes
                 }
                 else
                     if (itemWrapper as SdxMailItemWrapper != null)
-                    ((SdxMailItemWrapper)(itemWrapper as SdxMailItemWrapper)).IsInlineRepsonse = false;
+                    (itemWrapper as SdxMailItemWrapper).IsInlineRepsonse = false;
 
                 var rbpProvider = GetWrapperForItem(item).As<IRiskBasedProtection>();
                 if (rbpProvider != null && rbpProvider.ShouldEnable())

@@ -90,7 +90,7 @@ namespace Obrabex.Sdx.Office.Outlook.OperationalModes.Outlook
         {
             // The parent wrapper's Item is cast with as, so a parent that is not a MailItem
             // reaches the handler as null.
-            OnItemReplying(((ISdxWrapper)parent).Item as MailItem, item, cancelEventArgs, replyAll);
+            OnItemReplying(parent.Item as MailItem, item, cancelEventArgs, replyAll);
         }
 
         public void OnItemReplying(MailItem parent, object item, CancelEventArgs cancelEventArgs, bool replyAll)
@@ -110,7 +110,7 @@ namespace Obrabex.Sdx.Office.Outlook.OperationalModes.Outlook
         public void OnItemForwarding(ISdxItemWrapper parent, object item, CancelEventArgs cancelEventArgs,
             bool arg4)
         {
-            OnItemForwarding(((ISdxWrapper)parent).Item as MailItem, item, cancelEventArgs);
+            OnItemForwarding(parent.Item as MailItem, item, cancelEventArgs);
         }
 
         public void OnItemForwarding(MailItem parent, object item, CancelEventArgs cancelEventArgs)

@@ -321,7 +321,7 @@ internal sealed class MailComposeContext : IMailComposeContext, IDisposable
         {
             // Disposing the lifetime scope also disposes the disposable components it owns.
             _scope?.Dispose();
-            if ((MailItem as ISdxItemWrapperAbstraction) is ISdxItemWrapperAbstraction item)
+            if (MailItem is ISdxItemWrapperAbstraction item)
             {
                 item.Dispose();
             }

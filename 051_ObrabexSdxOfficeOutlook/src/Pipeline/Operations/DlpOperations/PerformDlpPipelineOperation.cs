@@ -54,7 +54,7 @@ namespace Obrabex.Sdx.Office.Outlook.Pipeline.Operations.DlpOperations
 
             var mailItemChange = pipelineContext.Resolve<IMailItemChange>();
 
-            var journey = AnalyticsContext.SessionEntry(((ISdxWrapper)wrapper.UnderlyingWrapper)?.Item);
+            var journey = AnalyticsContext.SessionEntry(wrapper.UnderlyingWrapper?.Item);
 
             var mimeHeader = pipelineContext.Resolve<MimeHeader>();
 

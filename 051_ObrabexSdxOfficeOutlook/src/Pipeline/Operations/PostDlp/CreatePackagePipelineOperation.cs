@@ -52,7 +52,7 @@ namespace Obrabex.Sdx.Office.Outlook.Pipeline.Operations.PostDlp
 
                 // The analytics session is only marked encrypted after registration succeeds; a
                 // missing session is skipped.
-                var session = AnalyticsContext.SessionEntry(((ISdxWrapper) sdxItemWrapper.UnderlyingWrapper).Item);
+                var session = AnalyticsContext.SessionEntry(sdxItemWrapper.UnderlyingWrapper.Item);
                 session?.Encrypted();
             }
             catch (Exception e)
