@@ -105,7 +105,7 @@ namespace Obrabex.Sdx.Office.Outlook.Internal
 
                     try
                     {
-                        ((wrapper.UnderlyingWrapper.Item as MailItem))?.PropertyAccessor.SetProperty("http://schemas.microsoft.com/mapi/proptag/0x10800003", 272);
+                        ((wrapper.UnderlyingWrapper.Item as MailItem))?.PropertyAccessor.SetProperty(Mapi.MapiPropertyTags.PR_ICON_INDEX, 272);
                     }
                     catch (Exception) { }
                 }

@@ -53,7 +53,7 @@ namespace Obrabex.Sdx.Office.Outlook.Internal
         public static string GetHeaderString(this MailItem mailItem)
         {
             var propertyAccessor = mailItem.PropertyAccessor;
-            return (string)propertyAccessor.GetProperty("http://schemas.microsoft.com/mapi/proptag/0x007D001E");            
+            return (string)propertyAccessor.GetProperty(Mapi.MapiPropertyTags.PR_TRANSPORT_MESSAGE_HEADERS);            
         }
 
         /// <summary>
@@ -62,27 +62,27 @@ namespace Obrabex.Sdx.Office.Outlook.Internal
         /// </summary>
         public static int GetAttachmentMethod(this PropertyAccessor propertyAccessor)
         {
-            return (int) propertyAccessor.GetProperty("http://schemas.microsoft.com/mapi/proptag/0x37050003");
+            return (int) propertyAccessor.GetProperty(Mapi.MapiPropertyTags.PR_ATTACH_METHOD);
         }
 
         public static int GetAttachmentFlags(this PropertyAccessor propertyAccessor)
         {
-            return (int) propertyAccessor.GetProperty("http://schemas.microsoft.com/mapi/proptag/0x7FFD0003");
+            return (int) propertyAccessor.GetProperty(Mapi.MapiPropertyTags.PR_ATTACHMENT_FLAGS);
         }
 
         public static int GetAttachFlags(this PropertyAccessor propertyAccessor)
         {
-            return (int)propertyAccessor.GetProperty("http://schemas.microsoft.com/mapi/proptag/0x37140003");
+            return (int)propertyAccessor.GetProperty(Mapi.MapiPropertyTags.PR_ATTACH_FLAGS);
         }
 
         public static string GetAttachmentContentId(this PropertyAccessor propertyAccessor)
         {
-            return (string) propertyAccessor.GetProperty("http://schemas.microsoft.com/mapi/proptag/0x3712001F");
+            return (string) propertyAccessor.GetProperty(Mapi.MapiPropertyTags.PR_ATTACH_CONTENT_ID);
         }
 
         public static string GetMimeType(this PropertyAccessor propertyAccessor)
         {
-            var mimeTag = ((object) propertyAccessor.GetProperty("http://schemas.microsoft.com/mapi/proptag/0x370E001E")).ToString();
+            var mimeTag = ((object) propertyAccessor.GetProperty(Mapi.MapiPropertyTags.PR_ATTACH_MIME_TAG)).ToString();
             return mimeTag.IsNullOrEmpty() ? string.Empty : mimeTag;
         }
 

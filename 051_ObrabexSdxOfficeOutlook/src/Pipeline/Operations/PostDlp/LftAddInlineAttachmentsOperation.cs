@@ -58,7 +58,7 @@ namespace Obrabex.Sdx.Office.Outlook.Pipeline.Operations.PostDlp
                     attachment.SaveAsFile(path);
                     // The content ID links each part to its cid reference in the HTML body.
                     var cid = attachment.PropertyAccessor.GetProperty(
-                        "http://schemas.microsoft.com/mapi/proptag/0x3712001F").ToString();
+                        MapiPropertyTags.PR_ATTACH_CONTENT_ID).ToString();
 
                     var mimeAttachment = CreateMimeAttachment(attachment.FileName, cid, path);
                     builder.InlineAttachments.Add(mimeAttachment);
