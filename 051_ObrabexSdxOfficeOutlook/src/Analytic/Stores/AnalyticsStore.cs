@@ -4,8 +4,8 @@ using Obrabex.Sdx.Office.Outlook.Analytic.Id;
 using Obrabex.Sdx.Server.Utilities;
 using System;
 using System.Linq;
-using egCrt = Obrabex.Common.Diagnostics;
-using egCore = Obrabex.Sdx.ClientServer.CommonData;
+using CommonDiagnostics = Obrabex.Common.Diagnostics;
+using CommonData = Obrabex.Sdx.ClientServer.CommonData;
 
 namespace Obrabex.Sdx.Office.Outlook.Analytic.Stores
 {
@@ -32,11 +32,11 @@ namespace Obrabex.Sdx.Office.Outlook.Analytic.Stores
 
         public void HandleAnalyticsUploading(Action<System.IO.Stream> uploadCallback)
         {
-            var logzIoTraceListener = _analyticsFactory.ProvidePolicyBasedAnalytics<AnalyticJourneyId>(Category).Listeners().OfType<egCrt.LogzIoTraceListener>().FirstOrDefault();
+            var logzIoTraceListener = _analyticsFactory.ProvidePolicyBasedAnalytics<AnalyticJourneyId>(Category).Listeners().OfType<CommonDiagnostics.LogzIoTraceListener>().FirstOrDefault();
             // The upload callback is set only when auditing is Active. Otherwise the upload
             // listener is detached, so no analytics leave the machine. It is not re-added by this
             // method.
-            if (_threatProtection.ProvideThreatProtection().AuditOptions.HasFlag(egCore.ClientPolicies.RbpAuditOptions.Active))
+            if (_threatProtection.ProvideThreatProtection().AuditOptions.HasFlag(CommonData.ClientPolicies.RbpAuditOptions.Active))
             {
                 logzIoTraceListener?.SetUploadCallback(uploadCallback);
             }
@@ -46,7 +46,7 @@ namespace Obrabex.Sdx.Office.Outlook.Analytic.Stores
             }
         }
 
-        public egCrt.ITraceSource<AnalyticJourneyId> Tracer => _analyticsFactory.ProvidePolicyBasedAnalytics<AnalyticJourneyId>(Category);
+        public CommonDiagnostics.ITraceSource<AnalyticJourneyId> Tracer => _analyticsFactory.ProvidePolicyBasedAnalytics<AnalyticJourneyId>(Category);
 
         /// <summary>
         /// Adds host logging only to the file and upload listeners. Other listener types are left
@@ -55,8 +55,8 @@ namespace Obrabex.Sdx.Office.Outlook.Analytic.Stores
         public void AddHostToOptions()
         {
             var listeners = _analyticsFactory.ProvidePolicyBasedAnalytics<AnalyticJourneyId>(Category).Listeners();
-            listeners.OfType<egCrt.SharedReadableTraceListener>().ForEach(listener => listener.ExtraOptions |= egCrt.ReadableTraceOutputOptions.LogHost);
-            listeners.OfType<egCrt.LogzIoTraceListener>().ForEach(listener => listener.ExtraOptions |= egCrt.ReadableTraceOutputOptions.LogHost);
+            listeners.OfType<CommonDiagnostics.SharedReadableTraceListener>().ForEach(listener => listener.ExtraOptions |= CommonDiagnostics.ReadableTraceOutputOptions.LogHost);
+            listeners.OfType<CommonDiagnostics.LogzIoTraceListener>().ForEach(listener => listener.ExtraOptions |= CommonDiagnostics.ReadableTraceOutputOptions.LogHost);
         }
     }
 }
