@@ -94,7 +94,7 @@ namespace Obrabex.Sdx.Burn
                 return;
             lock (m_lock)
             {
-                _activeRecorders[guid].Dispose(); //springmvc-51.  Make sure Dispose is called
+                _activeRecorders[guid].Dispose(); // Make sure Dispose is called
                 _activeRecorders.Remove(guid);
             }
         }

@@ -603,7 +603,7 @@ namespace Obrabex.Sdx.Office.Outlook.Views
                     {
                         var attachment = attachments.Resource[i];
                         // Attachments ending in .switch are removed from the forward,
-                        // case-insensitively; the decrypted files are added at 521.
+                        // case-insensitively; the decrypted files are added below.
                         if (attachment.FileName.EndsWith(".switch", StringComparison.InvariantCultureIgnoreCase))
                         {
                             attachments.Resource.Remove(i);
@@ -659,7 +659,7 @@ namespace Obrabex.Sdx.Office.Outlook.Views
             }
             finally
             {
-                // Same close, retry and save sequence as reply. The body was restored at 496,
+                // Same close, retry and save sequence as reply. The body was restored
                 // right after Forward.
                 Retry.Do(() =>
                 {
@@ -922,7 +922,7 @@ namespace Obrabex.Sdx.Office.Outlook.Views
             var files = new List<LftDownloadInfo>();
             var lftCoordinator = CommonServiceLocator.ServiceLocator.Current.GetInstance<ILftDownloadCoordinator>();
             var emitterProvider = CommonServiceLocator.ServiceLocator.Current.GetInstance<ILftEmitterProvider>();
-            // A new correlation id is made for each batch. Cancel at 813 uses the latest one, so
+            // A new correlation id is made for each batch. Cancelling a download uses the latest one, so
             // only the most recent batch can be cancelled.
             this._lftDownloadGuid = Guid.NewGuid();
 

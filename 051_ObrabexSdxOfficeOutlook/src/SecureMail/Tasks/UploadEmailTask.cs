@@ -271,7 +271,7 @@ namespace Obrabex.Sdx.Office.Outlook.SecureMail.Tasks
             var userInfo = session.Policies().UserAccountInfo;
             var filename = new System.Text.StringBuilder();
 
-            // SSOEL-2698 inclusion of username initials in file name
+            // inclusion of username initials in file name
             filename.Append(CommonTools.ToInitials(userInfo));
             // For example, a task on 5 March 2024 gives "-240305-" after the initials.
             filename.AppendFormat("-{0:yyMMdd}-", DateTime.Now);
