@@ -68,7 +68,7 @@ namespace Obrabex.Sdx.PackageProcessor
       /// <summary>
       /// Maximum allowed path length
       /// </summary>
-      [MarshalAs( UnmanagedType.ByValTStr, SizeConst = 260 )]
+      [MarshalAs( UnmanagedType.ByValTStr, SizeConst = Win32.conMAX_PATH )]
       public string szDisplayName;
 
       /// <summary>
