@@ -54,7 +54,7 @@ namespace Obrabex.Sdx.PackageProcessor
         var             attributes = new MediaAccessRequest
                                      {
                                        MediaId           = context.MediaId,
-                                       AcceptedPolicyIds = context.AcceptedPolicyNotes != null ? context.AcceptedPolicyNotes : null,
+                                       AcceptedPolicyIds = context.AcceptedPolicyNotes,
                                        PacketId          = new Guid( context.CustomData ),
                                        PacketData        = context.PackageData
                                      };
