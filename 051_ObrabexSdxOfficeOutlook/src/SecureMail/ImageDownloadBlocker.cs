@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Net;
 using System.Runtime.InteropServices;
 using Microsoft.Win32;
@@ -119,9 +118,8 @@ namespace Obrabex.Sdx.Office.Outlook.SecureMail
 
         public void ReleaseAll()
         {
-            // The Where filter keeps every value. Release failures are ignored so the rest still
-            // get released.
-            foreach (IntPtr ptr in _handlers.Values.Where(ptr => true))
+            // Release failures are ignored so the rest still get released.
+            foreach (IntPtr ptr in _handlers.Values)
             {
                 try
                 {
