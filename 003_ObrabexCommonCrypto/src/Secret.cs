@@ -471,7 +471,7 @@ namespace Obrabex.Common.Crypto
 #pragma warning disable CS0618
                     if (!IsProtectedMemorySupported)
                     {
-                        //#11753: In rare cases, Unix systems are not able to use ProtectedMemory.
+                        // In rare cases, Unix systems are not able to use ProtectedMemory.
                         //We swap to a lesser protection and rely on plat-specific controls to prevent swapping.
                         for (int i = 0; i < _dataUnix.Length; i++)
                         {
@@ -640,7 +640,7 @@ namespace Obrabex.Common.Crypto
 #pragma warning disable CS0618
                     if (!IsProtectedMemorySupported)
                     {
-                        //#11753: In rare cases, Unix systems are not able to use ProtectedMemory.
+                        // In rare cases, Unix systems are not able to use ProtectedMemory.
                         //We swap to a lesser protection and rely on plat-specific controls to prevent swapping.
                         if (_protection != SecretProtection.none)
                         {
@@ -661,7 +661,7 @@ namespace Obrabex.Common.Crypto
 #pragma warning restore CS0618
                     {
                         if (CryptoFactory.IsMono)
-                        {//#11753: ProtectedMemory now a viable DP mechanism (Mono-only).
+                        {// ProtectedMemory now a viable DP mechanism (Mono-only).
                             // Mono supports the ProtectedMemory stuff
                             DataProtectionScope dps =  (protection == SecretProtection.machinePersistent ? 
                                 DataProtectionScope.LocalMachine : 
@@ -788,7 +788,7 @@ namespace Obrabex.Common.Crypto
 #pragma warning disable CS0618
                     if (!IsProtectedMemorySupported)
                     {
-                        //#11753: In rare cases, Unix systems are not able to use ProtectedMemory.
+                        // In rare cases, Unix systems are not able to use ProtectedMemory.
                         //We swap to a lesser protection and rely on plat-specific controls to prevent swapping.
                         for (int i = 0; i < _dataUnix.Length; i++)
                         {
