@@ -311,7 +311,7 @@ namespace Obrabex.Common.Crypto {
 					using (var tmpKey = _dek.Copy().Unprotect()) {
 						byte[] keyArray = tmpKey.ToArray();
 						try {
-							var options = (Options)((_config.Integrity) ? 1 : 0);
+							var options = _config.Integrity ? Options.Integrity : Options.None;
 							byte[] hmacInput = buildFileHeader(_protection.EncryptKey(tmpKey), _page.Length, 0, options);
 							int headerSize = (HmacSize + hmacInput.Length);
 

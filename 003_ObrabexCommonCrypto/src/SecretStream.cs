@@ -152,7 +152,7 @@ namespace Obrabex.Common.Crypto
                         {
                             // This value hands the whole stream to EncryptedPagedStream, telling
                             // it that the magic has already been consumed.
-                            if (magic == 6048847812080190784L)
+                            if (magic == EncryptedPagedStream.Magic)
                             {
                                 _paged = new EncryptedPagedStream(_inputStream, true, _protection);
                                 _paged.AssumeReadMagic(magic);
