@@ -93,8 +93,7 @@ namespace Obrabex.Applications.SdxViewer
         public static string MediaStatusToDisplay(MediaStatus status)
         {
             var statusTextId = $"MediaStatus{status}";
-            var statusText = FileReaderCache.ObrabexFileReader[statusTextId];
-            return statusText;
+            return FileReaderCache.ObrabexFileReader[statusTextId];
         }
 
         /// <summary>

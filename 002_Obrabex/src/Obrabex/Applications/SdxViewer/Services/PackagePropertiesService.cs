@@ -39,9 +39,7 @@ namespace Obrabex.Applications.SdxViewer.Services
 			// Returns null when no media information is available.
 			if (mediaInfo != null)
             {
-                var properties = PropertiesModelBuilder.Create().WithMediaInfo(mediaInfo).WithClassificationPolicy(classificationPolicy).Build();
-
-                return properties;
+                return PropertiesModelBuilder.Create().WithMediaInfo(mediaInfo).WithClassificationPolicy(classificationPolicy).Build();
             }
 
             return null;

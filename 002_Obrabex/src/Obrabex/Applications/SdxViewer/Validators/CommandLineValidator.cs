@@ -20,9 +20,7 @@ namespace Obrabex.Applications.SdxViewer.Validators
             // failing validation.
             var model = new CommandLineModel(commandLine.Length, commandLine);
             var validator = new ArgumentValidator();
-            var controlResults = validator.Validate(model);
-
-            return controlResults;
+            return validator.Validate(model);
         }
     }
 
