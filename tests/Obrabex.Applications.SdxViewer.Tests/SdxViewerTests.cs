@@ -30,7 +30,7 @@ namespace Obrabex.Applications.SdxViewer.Tests
         public MediaInfo ProvideMediaInfo(MediaId mediaId, MediaInfoComponents components) => _mediaInfo;
         public MediaInfo UpdateProperties(MediaId id, MediaProperties properties, Guid[] requestsToDelete = null) { _updated = properties; return _mediaInfo; }
 
-        // J1: argv[0] is the program, argv[1] the .switch file; the first error is what the user is shown.
+        // argv[0] is the program, argv[1] the .switch file; the first error is what the user is shown.
         [Theory]
         [InlineData(2, true, ".switch", null)]
         [InlineData(1, false, ".switch", "SdxViewerWrongNumberParamters")]
@@ -51,7 +51,7 @@ namespace Obrabex.Applications.SdxViewer.Tests
             finally { File.Delete(file); }
         }
 
-        // J8: the properties window's model from the server's media info and the classification policy.
+        // The properties window's model from the server's media info and the classification policy.
         [Fact]
         public void PropertiesModelIsBuiltFromMediaInfo()
         {
@@ -82,7 +82,7 @@ namespace Obrabex.Applications.SdxViewer.Tests
             Assert.Null(new PackagePropertiesService(this, this).PackageProperties(new MediaId(), policy));
         }
 
-        // J9: edited properties go to the server with the tags split and the label taken from the policy.
+        // Edited properties go to the server with the tags split and the label taken from the policy.
         [Fact]
         public void UpdatedPropertiesAreSentToTheServer()
         {
@@ -97,7 +97,7 @@ namespace Obrabex.Applications.SdxViewer.Tests
             Assert.Equal("Org\\Public", _updated.SecurityLabelName);
         }
 
-        // J9: a later update whose label the policy lacks sends none of an earlier update's values.
+        // A later update whose label the policy lacks sends none of an earlier update's values.
         [Fact]
         public void LaterUpdateCarriesNoLabelOfAnEarlierOne()
         {
