@@ -94,8 +94,7 @@ namespace Obrabex.ControlLibraries.Authentication
                         // is accepted.
                         _esiRegistry.CurrentUserSwitch().WriteGlobalCatalog(_serverConfiguration.EsiHost);
                     }
-                    var token = userToken;
-                    return token;
+                    return userToken;
                 }
             }
 
@@ -105,8 +104,7 @@ namespace Obrabex.ControlLibraries.Authentication
                 _logger.Trace(TraceCodes.TokenUsernameMismatch, userToken.Username, username);
             }
             // A null username becomes empty so the login screen starts blank.
-            var login = Login(username ?? string.Empty);
-            return login;
+            return Login(username ?? string.Empty);
         }
 
         /// <summary>
