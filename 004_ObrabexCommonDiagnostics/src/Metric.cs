@@ -42,8 +42,7 @@ namespace Obrabex.Common.Diagnostics
         /// </summary>
         public static IEnumerable<T> ListMetrics<T>() where T : Metric
         {
-            var metrics = typeof(T).GetFields(BindingFlags.Static | BindingFlags.Public).Where(f => f.FieldType == typeof(T)).Select(f => (T)f.GetValue(null));
-            return metrics;
+            return typeof(T).GetFields(BindingFlags.Static | BindingFlags.Public).Where(f => f.FieldType == typeof(T)).Select(f => (T)f.GetValue(null));
         }
     }
 }
