@@ -142,7 +142,7 @@ namespace Obrabex.Common.Diagnostics
         public FileCache(FileCacheConfiguration config, Action<Stream> upload)
         {
             _timerKey = config.FilenameTemplate;
-            _selfFlush = new Timer(flushCallback, null, -1, -1);
+            _selfFlush = new Timer(flushCallback, null, Timeout.Infinite, Timeout.Infinite);
             _config = config;
             lock (s_flushTimers)
             {
@@ -234,7 +234,7 @@ namespace Obrabex.Common.Diagnostics
                 // so more appends may still land in this file first.
                 if (_written > _config.MaxDiskFileSize)
                 {
-                    _selfFlush.Change(0, -1);
+                    _selfFlush.Change(0, Timeout.Infinite);
                     return;
                 }
 
@@ -524,7 +524,7 @@ namespace Obrabex.Common.Diagnostics
             {
                 // On a repeated Dispose the timer is already disposed and this throws inside the
                 // try. The cache is also no longer in the set, so the rest does nothing.
-                _selfFlush.Change(-1, -1);
+                _selfFlush.Change(Timeout.Infinite, Timeout.Infinite);
                 _selfFlush?.Dispose();
                 CloseCurrentFile();
             }
@@ -543,7 +543,7 @@ namespace Obrabex.Common.Diagnostics
                         using (var done = new ManualResetEvent(false))
                         {
                             info.Done = done;
-                            info.Timer.Change(0, -1); // kick the timer now
+                            info.Timer.Change(0, Timeout.Infinite); // kick the timer now
                             // A finalizer blocks the finalizer thread, so that wait uses the
                             // shorter ShutdownFinalize.
                             done.WaitOne(disposing ? _config.ShutdownDispose : _config.ShutdownFinalize);

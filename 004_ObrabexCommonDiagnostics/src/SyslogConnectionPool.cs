@@ -195,7 +195,7 @@ namespace Obrabex.Common.Diagnostics
             {
                 // Waits without a timeout until a slot is free or the token is cancelled; taken
                 // records whether Release is owed in finally.
-                taken = _poolSemaphore.Wait(-1, cancel);
+                taken = _poolSemaphore.Wait(Timeout.Infinite, cancel);
                 cancel.ThrowIfCancellationRequested();
 
                 bool tryingPooledConnection = false;
