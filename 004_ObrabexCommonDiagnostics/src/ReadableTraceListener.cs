@@ -649,7 +649,7 @@ namespace Obrabex.Common.Diagnostics
 
                         if (data[i] != null)
                         {
-                            builder.Append((object)data[i]);
+                            builder.Append(data[i]);
                         }
                     }
                 }
