@@ -48,12 +48,12 @@ namespace Obrabex.Common.Diagnostics
 
         public string ToJson(string timestamp, string source, TraceEventType eventType, int id, string message, bool hasFields, int processId, string threadId)
         {
-            var Source = new StringBuilder();
+            var json = new StringBuilder();
             var allFields = new Dictionary<string, string>(_tags);
-            Source.AppendFormat("{{\"@timestamp\":\"{0}\"", timestamp);
+            json.AppendFormat("{{\"@timestamp\":\"{0}\"", timestamp);
             // Message and field values are escaped with a 32000 limit, while source and keys pass
             // -1.
-            Source.AppendFormat(CultureInfo.InvariantCulture, ",\"message\":\"{0}\",\"severity\":\"{1}\",\"severityLevel\":{2},\"id\":{3},\"src\":\"{4}\"",
+            json.AppendFormat(CultureInfo.InvariantCulture, ",\"message\":\"{0}\",\"severity\":\"{1}\",\"severityLevel\":{2},\"id\":{3},\"src\":\"{4}\"",
                 FileCacheTraceListener.JsonEscape(message, 32000),
                 eventType,
                 (int)eventType,
@@ -63,14 +63,14 @@ namespace Obrabex.Common.Diagnostics
             // ReadableTraceOutputOptions passed to the constructor.
             if ((this.TraceOutputOptions & TraceOptions.ProcessId) != 0)
             {
-                Source.AppendFormat(CultureInfo.InvariantCulture, ",\"pid\":{0}", processId.ToString(CultureInfo.InvariantCulture));
+                json.AppendFormat(CultureInfo.InvariantCulture, ",\"pid\":{0}", processId.ToString(CultureInfo.InvariantCulture));
             }
             if ((this.TraceOutputOptions & TraceOptions.ThreadId) != 0)
             {
                 long lParsedThreadId;
                 // A numeric thread id is written as a JSON number; anything else is quoted, e.g.
                 // "12" gives 12 but "Worker" gives "Worker".
-                Source.AppendFormat(CultureInfo.InvariantCulture, ",\"tid\":{0}",
+                json.AppendFormat(CultureInfo.InvariantCulture, ",\"tid\":{0}",
                     long.TryParse(threadId, out lParsedThreadId) ? (object)lParsedThreadId : '\"' + threadId + '\"');
             }
 
@@ -160,12 +160,12 @@ namespace Obrabex.Common.Diagnostics
             }
             foreach (var kv in allFields)
             {
-                Source.AppendFormat(",\"{0}\":\"{1}\"", FileCacheTraceListener.JsonEscape(kv.Key, -1), FileCacheTraceListener.JsonEscape(kv.Value, 32000));
+                json.AppendFormat(",\"{0}\":\"{1}\"", FileCacheTraceListener.JsonEscape(kv.Key, -1), FileCacheTraceListener.JsonEscape(kv.Value, 32000));
             }
             // Each entry ends with a newline, so entries can be written back to back as
             // line-delimited JSON.
-            Source.Append("}\n");
-            return Source.ToString();
+            json.Append("}\n");
+            return json.ToString();
         }
 
         /// <summary>
