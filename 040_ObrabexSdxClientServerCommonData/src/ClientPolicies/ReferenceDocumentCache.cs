@@ -186,7 +186,7 @@ namespace Obrabex.Sdx.ClientServer.CommonData.ClientPolicies
             // Hint "timeout" is in milliseconds, as HttpWebRequest.Timeout expects; missing or
             // unparsable falls back to defaultTimeout.
             request.Timeout = ParseHelper.ParseInt(hint["timeout"].FirstOrDefault(), defaultTimeout);
-            request.UserAgent = hint["userAgent"].FirstOrDefault() ?? $"Obrabex Client {Assembly.GetExecutingAssembly().GetName().Version}; Engine: {26}";
+            request.UserAgent = hint["userAgent"].FirstOrDefault() ?? $"Obrabex Client {Assembly.GetExecutingAssembly().GetName().Version}; Engine: {DEMEvaluationContext.EngineVersion}";
             request.CachePolicy = new RequestCachePolicy(cacheLevel);
             request.UseDefaultCredentials = ParseHelper.ParseBool(hint["defaultCredentials"].FirstOrDefault(), false);
             request.AllowAutoRedirect = ParseHelper.ParseBool(hint["redirect"].FirstOrDefault(), true);

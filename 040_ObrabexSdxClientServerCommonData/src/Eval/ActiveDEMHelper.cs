@@ -716,7 +716,7 @@ namespace Obrabex.Sdx.ClientServer.CommonData.Eval
         public static string GetLog(DEMSelectionParameters conditions, IScoreFileList files, ActiveDEMInfo ret, GetLogOptions options = GetLogOptions.None, CancellationToken cancellationToken = default)
         {
             StringWriter writer = new StringWriter();
-            writer.WriteLine("========== DEM engine (v{0}) executed at {1} ==========", 26, DateTimeOffset.Now);
+            writer.WriteLine("========== DEM engine (v{0}) executed at {1} ==========", DEMEvaluationContext.EngineVersion, DateTimeOffset.Now);
             writer.WriteLine("Application: {0}", conditions.Application);
             writer.WriteLine("Product: {0}", conditions.Product);
             writer.WriteLine("HasRestrictions: {0}", conditions.HasRestrictions);
