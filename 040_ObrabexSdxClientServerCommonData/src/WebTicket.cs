@@ -341,7 +341,7 @@ namespace Obrabex.Sdx.ClientServer.CommonData
         // 9. SupportContact
         // 10. Roles (comma means, def Recipient)
         // 11. Token (string)
-        // 12. Timezone offset (min); - EGMAIL-120 
+        // 12. Timezone offset (min);
         // 13. User DN (string) - Obrabex Mobile
         // 14. User Key (array) - Obrabex Mobile
         // 15. Org configuration blob (features + config vars + wildcards)

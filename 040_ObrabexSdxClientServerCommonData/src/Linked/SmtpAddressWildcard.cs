@@ -171,7 +171,7 @@ namespace Obrabex.Sdx.ClientServer.CommonData.Linked
         private bool isMatch(string test, Func<string, SmtpAddressWildcard[]> expandFunc, int level, MatchContext context)
         {
             if (string.IsNullOrEmpty(test))
-            {   //EGMAIL-5796: name appearing as email when replyto name missing.
+            {   //name appearing as email when replyto name missing.
                 if (_null) return true; //wildcard [null] is a special case. This states that the address is missing.
                 test = "null@null"; //note this code is a workaround to customer requiring the ability to refer to a missing ReplyTo address.
             }
@@ -200,7 +200,7 @@ namespace Obrabex.Sdx.ClientServer.CommonData.Linked
         private async Task<bool> isMatchAsync(string test, Func<string, Task<SmtpAddressWildcard[]>> expandFuncAsync, int level, MatchContext context)
         {
             if (string.IsNullOrEmpty(test))
-            {   //EGMAIL-5796: name appearing as email when replyto name missing.
+            {   //name appearing as email when replyto name missing.
                 if (_null) return true; //wildcard [null] is a special case. This states that the address is missing.
                 test = "null@null"; //note this code is a workaround to customer requiring the ability to refer to a missing ReplyTo address.
             }
