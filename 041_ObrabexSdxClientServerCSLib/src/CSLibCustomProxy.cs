@@ -32,7 +32,7 @@ namespace Obrabex.Sdx.ClientServer.CSLib
 		[ThreadStatic]
 		private static int st_proxyGeneration = 0;
 
-		private static Thread s_listernerThread;
+		private static Thread s_listenerThread;
 		/// <summary>
 		/// The port is fixed, so a fresh GUID path segment per process lets several processes
 		/// register prefixes on it side by side.
@@ -228,11 +228,11 @@ namespace Obrabex.Sdx.ClientServer.CSLib
 
 				s_urlToFilename[filename] = fileUrl.LocalPath;
 				// The listener starts lazily. It is restarted here if an earlier one stopped.
-				if ((s_listernerThread == null) || (!s_listernerThread.IsAlive))
+				if ((s_listenerThread == null) || (!s_listenerThread.IsAlive))
 				{
-					s_listernerThread = new Thread(httpListenerThread);
-					s_listernerThread.IsBackground = true;
-					s_listernerThread.Start();
+					s_listenerThread = new Thread(httpListenerThread);
+					s_listenerThread.IsBackground = true;
+					s_listenerThread.Start();
 				}
 				try
 				{
