@@ -209,23 +209,23 @@ namespace Obrabex.Applications.DocumentViewer
 
 		private void ToolBarPageNumber_Submit(object sender, RoutedEventArgs e)
 		{
-			int num = 0;
+			int pageNumber = 0;
 			// The accepted range is 1 to _totalPages; anything else restores the current page
 			// number.
-			if (int.TryParse(ToolBarPageNumber.Text, out num))
+			if (int.TryParse(ToolBarPageNumber.Text, out pageNumber))
 			{
-				if (num <= 0)
+				if (pageNumber <= 0)
 				{
 					showWarning("Page number must be larger than zero");
 					ToolBarPageNumber.Text = _currentPage.ToString();
 				}
-				else if (num > _totalPages)
+				else if (pageNumber > _totalPages)
 				{
-					showWarning("There is no page number " + num.ToString());
+					showWarning("There is no page number " + pageNumber.ToString());
 					ToolBarPageNumber.Text = _currentPage.ToString();
 				}
 				else
-					_jsHelper.SelectPage(num);
+					_jsHelper.SelectPage(pageNumber);
 			}
 			else
 			{
