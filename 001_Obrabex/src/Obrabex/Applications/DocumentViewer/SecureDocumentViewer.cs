@@ -15,11 +15,11 @@ namespace Obrabex.Applications.DocumentViewer
                 {
                     // The text is built once and cached; a null or empty name still yields a
                     // string of spaces.
-                    string tmp=string.Format("{0} ",App.GetUserPrincipleName());
+                    string nameAndSpace=string.Format("{0} ",App.GetUserPrincipleName());
                     // Runs 453 times, so the name followed by a space repeats 453 times to fill
                     // the watermark area.
                     for (int i = 0; i <= 452; i++)
-                        _watermark += tmp;
+                        _watermark += nameAndSpace;
              
                 }
 
