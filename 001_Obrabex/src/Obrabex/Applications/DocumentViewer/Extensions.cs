@@ -44,19 +44,19 @@ namespace Obrabex.Applications.DocumentViewer
           continue;
         }
 
-        IDirectoryNode root1 = null;
+        IDirectoryNode directory = null;
         // A file is treated as its parent directory, so a path continues from the folder that
         // holds it.
         if (current is IFileNode)
-          root1 = current.Parent;
+          directory = current.Parent;
         else
-          root1 = current as IDirectoryNode;
+          directory = current as IDirectoryNode;
 
-        if (root1 == null)
+        if (directory == null)
           return null;
 
         // Returns null instead of throwing when a name is missing, unlike FindRelativeDirectory.
-        var foundNode = root1.findNode(nodeName);
+        var foundNode = directory.findNode(nodeName);
         if (foundNode == null)
           return null;
 
