@@ -23,12 +23,10 @@ namespace Obrabex.Applications.DocumentViewer.Internal
             // same input.
             reader.Snapshot();
 
-            string pattern = PATTERN;
-
-            for (int i = 0; i < pattern.Length; i++)
+            for (int i = 0; i < PATTERN.Length; i++)
             {
-                char x = pattern[i];
-                if (processChar(x, reader.Current))
+                char expected = PATTERN[i];
+                if (processChar(expected, reader.Current))
                 {
                     buffer.Append(reader.Current);
                 }
