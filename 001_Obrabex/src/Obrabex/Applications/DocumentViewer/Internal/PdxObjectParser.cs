@@ -116,7 +116,7 @@ namespace Obrabex.Applications.DocumentViewer.Internal
                             Token next = reader.Peek();
                             // Only '(', ')' and '\\' are escapes; a backslash before anything else
                             // is dropped and the next token is read as normal text.
-                            char escapable = next != null ? isEscapable(next) : '\0';
+                            char escapable = next != null ? escapedChar(next) : '\0';
                             if (escapable != '\0')
                             {
                                 literal.Append(escapable);
@@ -163,7 +163,7 @@ namespace Obrabex.Applications.DocumentViewer.Internal
         /// <summary>
         /// Returns the character a backslash escapes, or '\0' when the token is not escapable.
         /// </summary>
-        private char isEscapable(Token token)
+        private char escapedChar(Token token)
         {
             switch (token.Type)
             {
