@@ -164,7 +164,7 @@ namespace Obrabex.Applications.DocumentViewer
         using (var sr = new StreamReader(input))
         {
           var head = document.getElementsByTagName("head").item(0, Type.Missing);
-          var style = (document as DispHTMLDocument).createStyleSheet("", -1);
+          var style = document.createStyleSheet("", -1);
           style.cssText = sr.ReadToEnd();
           ((dynamic)head).appendChild(style);
         }
