@@ -48,7 +48,7 @@ namespace Obrabex.ControlLibraries.DynamicTextControl
         /// <summary>
         /// Uses the full culture name, so for "de-CH" with "Texts.txt" it opens "Texts.de-CH.txt".
         /// </summary>
-        public Stream LoadCulture2FileStream()
+        public Stream LoadExactCultureFileStream()
         {
             var culture = Thread.CurrentThread.CurrentUICulture.Name;
             {

@@ -14,7 +14,7 @@ namespace Obrabex.ControlLibraries.DynamicTextControl
             _clientDictionary = new ClientTextDictionary();
             _clientDictionary.LoadFromStream(fileLoader.LoadDefaultFileStream());
             _clientDictionary.LoadFromStream(fileLoader.LoadCultureFileStream());
-            _clientDictionary.LoadFromStream(fileLoader.LoadCulture2FileStream());
+            _clientDictionary.LoadFromStream(fileLoader.LoadExactCultureFileStream());
             _clientDictionary.LoadFromStream(fileLoader.LoadCustomFileStream());
         }
 

@@ -27,7 +27,7 @@ namespace Obrabex.ControlLibraries.DynamicTextControl.Tests
             private static Stream S(string t) => new MemoryStream(Encoding.UTF8.GetBytes(t));
             public Stream LoadDefaultFileStream() => S(Default);
             public Stream LoadCultureFileStream() => S(Culture);
-            public Stream LoadCulture2FileStream() => S(Culture2);
+            public Stream LoadExactCultureFileStream() => S(Culture2);
             public Stream LoadCustomFileStream() => S(Custom);
         }
 

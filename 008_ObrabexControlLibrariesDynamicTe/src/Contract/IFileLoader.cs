@@ -20,7 +20,7 @@ namespace Obrabex.ControlLibraries.DynamicTextControl.Contract
         /// <summary>
         /// Opens the exact culture language file (if found)
         /// </summary>  
-        Stream LoadCulture2FileStream();
+        Stream LoadExactCultureFileStream();
 
         /// <summary>
         /// Opens the custom language file (if found)
