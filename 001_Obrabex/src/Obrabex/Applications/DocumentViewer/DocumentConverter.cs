@@ -242,10 +242,10 @@ namespace Obrabex.Applications.DocumentViewer
 
   class ExtensionComparer : IEqualityComparer<string>
   {
-    private static string trim(string obj)
+    private static string trim(string extension)
     {
       // Only leading dots are removed, and comparison ignores case: ".Pdf" and "pdf" are equal.
-      return obj.TrimStart('.').ToLowerInvariant();
+      return extension.TrimStart('.').ToLowerInvariant();
     }
 
     #region IEqualityComparer<string> Members
