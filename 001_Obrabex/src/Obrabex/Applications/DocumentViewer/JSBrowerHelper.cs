@@ -38,10 +38,10 @@ namespace Obrabex.Applications.DocumentViewer
           using (var fs = File.OpenRead(filename))
           {
             var md5 = System.Security.Cryptography.MD5.Create();
-            var md5Out = md5.ComputeHash(fs);
+            var cachedHash = md5.ComputeHash(fs);
 
-            var md5Res = md5.ComputeHash(input);
-            copyFile = !md5Res.SequenceEqual(md5Out);
+            var resourceHash = md5.ComputeHash(input);
+            copyFile = !resourceHash.SequenceEqual(cachedHash);
           }
 
           if (copyFile)
