@@ -12,7 +12,7 @@ namespace Obrabex.Libraries.HealthCentre.Diagnostics.Internals.ReportWriters.Sec
     {
         public JProperty FormatSection(DiagnosticReportData diagnosticReportData)
         {
-            var property = new JProperty("environment", JObject.FromObject(new
+            return new JProperty("environment", JObject.FromObject(new
             {
                 operatingSystemVersion = diagnosticReportData.BasicEnvironmentalInformation.OperatingSystemVersion,
                 is64BitOperatingSystem = diagnosticReportData.BasicEnvironmentalInformation.Is64BitOperatingSystem,
@@ -30,8 +30,6 @@ namespace Obrabex.Libraries.HealthCentre.Diagnostics.Internals.ReportWriters.Sec
                 localTime = diagnosticReportData.BasicEnvironmentalInformation.LocalTime,
                 utcTime = diagnosticReportData.BasicEnvironmentalInformation.UtcTime
             }));
-
-            return property;
         }
     }
 }

@@ -12,15 +12,13 @@ namespace Obrabex.Libraries.HealthCentre.Diagnostics.Internals.ReportWriters.Sec
     {
         public JProperty FormatSection(DiagnosticReportData diagnosticReportData)
         {
-            var property = new JProperty("configurationSettings", JArray.FromObject(diagnosticReportData.ConfigurationSettingsInformation.ConfigurationSettings.Select(x => new
+            return new JProperty("configurationSettings", JArray.FromObject(diagnosticReportData.ConfigurationSettingsInformation.ConfigurationSettings.Select(x => new
             {
                 name = x.Name,
                 group = x.Group,
                 source = x.Source,
                 value = x.Value
             })));
-
-            return property;
         }
     }
 }

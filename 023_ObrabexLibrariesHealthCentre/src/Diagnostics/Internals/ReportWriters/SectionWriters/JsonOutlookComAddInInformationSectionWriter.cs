@@ -14,7 +14,7 @@ namespace Obrabex.Libraries.HealthCentre.Diagnostics.Internals.ReportWriters.Sec
     {
         public JProperty FormatSection(DiagnosticReportData diagnosticReportData)
         {
-            var property = new JProperty("outlookComAddIns", JObject.FromObject(new
+            return new JProperty("outlookComAddIns", JObject.FromObject(new
             {
                 enabled = diagnosticReportData.OutlookComAddInInformation.EnabledComAddIns.Select(x => new
                 {
@@ -27,8 +27,6 @@ namespace Obrabex.Libraries.HealthCentre.Diagnostics.Internals.ReportWriters.Sec
                     description = x.Description
                 })
             }));
-
-            return property;
         }
     }
 }

@@ -14,7 +14,7 @@ namespace Obrabex.Libraries.HealthCentre.Diagnostics.Internals.ReportWriters.Sec
     {
         public JProperty FormatSection(DiagnosticReportData diagnosticReportData)
         {
-            var property = new JProperty("resiliencyKeys", JArray.FromObject(diagnosticReportData.ResiliencyKeyInformation.Items.Select(x => JObject.FromObject(new
+            return new JProperty("resiliencyKeys", JArray.FromObject(diagnosticReportData.ResiliencyKeyInformation.Items.Select(x => JObject.FromObject(new
             {
                 expectedKey = JObject.FromObject(new
                 {
@@ -33,8 +33,6 @@ namespace Obrabex.Libraries.HealthCentre.Diagnostics.Internals.ReportWriters.Sec
                 status = x.Status,
                 fault = x.Fault.Map(FaultToJObject, () => null)
             }))));
-
-            return property;
         }
 
         /// <summary>

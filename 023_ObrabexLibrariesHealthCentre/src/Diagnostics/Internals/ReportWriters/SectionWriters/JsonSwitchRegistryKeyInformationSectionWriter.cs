@@ -13,10 +13,9 @@ namespace Obrabex.Libraries.HealthCentre.Diagnostics.Internals.ReportWriters.Sec
     {
         public JProperty FormatSection(DiagnosticReportData diagnosticReportData)
         {
-            var property = new JProperty("switchRegistryKeys", new JObject(
+            return new JProperty("switchRegistryKeys", new JObject(
                 new JProperty("expectedRegistryKeys", GetRegistryKeyInformation(diagnosticReportData.SwitchRegistryKeyInformation.ExpectedItems)),
                 new JProperty("unexpectedRegistryKeys", GetRegistryKeyInformation(diagnosticReportData.SwitchRegistryKeyInformation.UnexpectedItems))));
-            return property;
         }
 
         private JArray GetRegistryKeyInformation(IEnumerable<SwitchRegistryKeyData> items)
