@@ -26,7 +26,7 @@ namespace Obrabex.Libraries.HealthCentre.Diagnostics.Internals
             var result = CreateDiagnosticZipLocation().Bind(WriteDiagnosticZipFile);
             // Failures are wrapped in a DiagnosticsZipGenerationFault so callers can tell a zip
             // failure from a report failure.
-            return ((OneOf<string, Fault>)result).Map(location => location.ToResult(), f => new Result<string>(new DiagnosticsZipGenerationFault(FaultSource.Create(), f)));
+            return result.Map(location => location.ToResult(), f => new Result<string>(new DiagnosticsZipGenerationFault(FaultSource.Create(), f)));
         }
 
         private Result<string> CreateDiagnosticZipLocation()
