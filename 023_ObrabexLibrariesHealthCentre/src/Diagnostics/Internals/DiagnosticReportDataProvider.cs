@@ -41,8 +41,8 @@ namespace Obrabex.Libraries.HealthCentre.Diagnostics.Internals
         /// </summary>
         public Result<DiagnosticReportData> GetDiagnosticReportData()
         {
-            var metadataResult = _basicEnvironmentalInformationDataProvider.GetData();
-            return metadataResult.Bind(basicEnvironmentalInformationData =>
+            var basicEnvironmentalInformationResult = _basicEnvironmentalInformationDataProvider.GetData();
+            return basicEnvironmentalInformationResult.Bind(basicEnvironmentalInformationData =>
             {
                 var outlookComAddInResult = _outlookComAddInInformationDataProvider.GetData();
                 return outlookComAddInResult.Bind(outlookComAddInInformationData =>
