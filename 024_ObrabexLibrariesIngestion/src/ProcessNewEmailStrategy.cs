@@ -45,10 +45,10 @@ namespace Obrabex.Libraries.Ingestion
                 // once.
                 if (datesToReturn.Count == 0)
                 {
-                    DateTime now2 = DateTime.Now;
-                    now2 = now2.ToUniversalTime();
+                    DateTime utcNow = DateTime.Now;
+                    utcNow = utcNow.ToUniversalTime();
 
-                    datesToReturn.Add(now2.Date);
+                    datesToReturn.Add(utcNow.Date);
                 }
             }
             else
@@ -72,10 +72,10 @@ namespace Obrabex.Libraries.Ingestion
                         : DateTime.Now.ToUniversalTime().Date);
                 }
 
-                DateTime now2 = DateTime.Now;
-                now2 = now2.ToUniversalTime();
+                DateTime utcNow = DateTime.Now;
+                utcNow = utcNow.ToUniversalTime();
 
-                datesToReturn.AddRange(DateTimeUtilities.GenerateDateTimesFromRange(now2.Date, daysRange));
+                datesToReturn.AddRange(DateTimeUtilities.GenerateDateTimesFromRange(utcNow.Date, daysRange));
             }
 
             return datesToReturn;
