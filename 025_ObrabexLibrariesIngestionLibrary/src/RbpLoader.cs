@@ -55,13 +55,13 @@ namespace Obrabex.Libraries.IngestionLibrary
             public Thread StartLoading()
             {
                 // Lowest priority keeps ingestion from competing with foreground work.
-                var t = new Thread(SafeIngest)
+                var thread = new Thread(SafeIngest)
                 {
                     Priority = ThreadPriority.Lowest,
                     Name = "Ingestion Thread"
                 };
-                t.Start();
-                return t;
+                thread.Start();
+                return thread;
             }
 
             /// <summary>
