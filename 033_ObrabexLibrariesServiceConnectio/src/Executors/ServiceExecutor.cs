@@ -8,7 +8,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using WarnSuppress = System.Threading.Tasks;
 using System.Threading;
 
 namespace Obrabex.Libraries.ServiceConnections.Executors
@@ -33,12 +32,12 @@ namespace Obrabex.Libraries.ServiceConnections.Executors
                 .CircuitBreakerAsync(AllowableExceptions, TimeSpan.FromMinutes(DurationOfBreakInMinutes));
         }
 
-        public async WarnSuppress.Task ExecuteAsync(ExecutionContext<T1, T2> request, CancellationToken token)
+        public async Task ExecuteAsync(ExecutionContext<T1, T2> request, CancellationToken token)
         {
            await ExecuteContext(request, token);
         }
 
-        public async WarnSuppress.Task ExecuteAsync(IEnumerable<ExecutionContext<T1, T2>> requests,
+        public async Task ExecuteAsync(IEnumerable<ExecutionContext<T1, T2>> requests,
             CancellationToken token)
         {
             try
@@ -46,8 +45,8 @@ namespace Obrabex.Libraries.ServiceConnections.Executors
                 // Each request runs on the thread pool with the same token. The faults are caught
                 // inside ExecuteContext, so WhenAll normally completes. A token that is already
                 // cancelled before Task.Run starts surfaces here as a cancellation.
-                _ = await WarnSuppress.Task
-                    .WhenAll(requests.Select(x => WarnSuppress.Task
+                _ = await Task
+                    .WhenAll(requests.Select(x => Task
                             .Run(() => ExecuteContext(x, token), token))
                         .ForEach(x => { _ = x.Result; }))
                     .ConfigureAwait(true);
@@ -58,7 +57,7 @@ namespace Obrabex.Libraries.ServiceConnections.Executors
             }
         }
 
-        protected virtual async WarnSuppress.Task<bool> ExecuteContext(ExecutionContext<T1, T2> request, CancellationToken token)
+        protected virtual async Task<bool> ExecuteContext(ExecutionContext<T1, T2> request, CancellationToken token)
         {
             try
             {
