@@ -1,4 +1,3 @@
-using System.Net;
 using Obrabex.Libraries.SessionRequirements;
 using Obrabex.Sdx.ClientServer.CommonData.ClientPolicies;
 using Obrabex.Sdx.ClientServer.CSLib;
@@ -61,7 +60,7 @@ internal abstract class RbpClientFactory : IRbpClientFactory
             var clearRbpClient = CreateClient();
             clearRbpClient.SetUserAgent(RbpSoftwareType.MJML_SDK, AuthServerProfile.ClientVersion);
             // Every rebuilt client gets a proxy built with null credentials.
-            clearRbpClient.Proxy = new CSLibCustomProxy(null, (ICredentials)null);
+            clearRbpClient.Proxy = new CSLibCustomProxy(null, null);
             RbpClient = new RbpServiceClient(clearRbpClient);
         }
         
