@@ -121,7 +121,7 @@ namespace Obrabex.Libraries.SwitchPackager.Pipelines
             // After a failed step, the first recorded exception state with code 200 supplies the
             // dialog message; with none, the cancellation carries only a reason.
             var completionStateException = builder.Build().OperationResults
-                .Where(x => x.CompletionState.Code == 200)
+                .Where(x => x.CompletionState.Code == OperationCompletionState.CompletionException)
                 .Select(e => e.CompletionState)
                 .OfType<OperationCompletionStateException>()
                 .FirstOrDefault();
