@@ -21,9 +21,9 @@ namespace Obrabex.Libraries.SwitchPackager.EmailPackageTypes
         /// </summary>
         public void Create(Guid newPackageId, IPackageInfo packageInfo)
         {
-            var eml = "Email-" + packageInfo.Container.MediaLabel + ".switch";
+            var containerFileName = "Email-" + packageInfo.Container.MediaLabel + ".switch";
             // Output sits in this package's temp folder, e.g. media label X gives Email-X.switch.
-            packageInfo.ContainerFile = Path.Combine(_tempPathGenerator.ForPackage(newPackageId), eml);
+            packageInfo.ContainerFile = Path.Combine(_tempPathGenerator.ForPackage(newPackageId), containerFileName);
             var emailBodyHeader = new MemoryStream();
             // Passed by ref, so the preparer may replace the stream; length and bytes are read
             // from whatever it leaves.

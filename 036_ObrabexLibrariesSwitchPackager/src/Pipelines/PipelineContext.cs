@@ -43,9 +43,9 @@ namespace Obrabex.Libraries.SwitchPackager.Pipelines
         public Maybe<T> ResolveOptional<T>() where T : class
         {
             // LastOrDefault lets a later Add override an earlier value of the same type.
-            var attachment = _pipelineContext.OfType<T>().LastOrDefault();
-            return attachment != null
-                ? Maybe<T>.Some(attachment)
+            var item = _pipelineContext.OfType<T>().LastOrDefault();
+            return item != null
+                ? Maybe<T>.Some(item)
                 : Maybe<T>.None();
         }
     }
