@@ -19,8 +19,7 @@ namespace Obrabex.Libraries.SwitchPackager.Completors
             Description = description;
             // Array covariance keeps the same string array, so storing a non-string element later
             // throws ArrayTypeMismatchException.
-            Object[] args = descriptionArguments;
-            DescriptionArguments = args;
+            DescriptionArguments = descriptionArguments;
         }
 
         public string Title { get; }
