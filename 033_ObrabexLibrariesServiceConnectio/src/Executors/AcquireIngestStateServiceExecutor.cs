@@ -24,7 +24,7 @@ namespace Obrabex.Libraries.ServiceConnections.Executors
             _tracer = tracer;
             // The policy arguments here are one attempt count and two one-minute and two-minute
             // spans; what each means is set by the policy factory.
-            _retryPolicy = policyFactory.AcquireStatePolicy(1, TimeSpan.FromMinutes(1), TimeSpan.FromMinutes(2));
+            _retryPolicy = policyFactory.AcquireStatePolicy(AllowableExceptions, TimeSpan.FromMinutes(DurationOfBreakInMinutes), TimeSpan.FromMinutes(2));
         }
 
         protected override async Task<bool> ExecuteContext(ExecutionContext<AcquireIngestStateRequest, AcquireIngestStateResponse> request, CancellationToken token)

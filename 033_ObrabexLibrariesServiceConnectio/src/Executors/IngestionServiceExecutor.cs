@@ -26,7 +26,7 @@ namespace Obrabex.Libraries.ServiceConnections.Executors
             : base(tracer, tpPolicy)
         {
             _tracer = tracer;
-            _retryPolicy = policyFactory.IngestionPolicy(1, System.TimeSpan.FromMinutes(1), System.TimeSpan.FromMinutes(2));
+            _retryPolicy = policyFactory.IngestionPolicy(AllowableExceptions, System.TimeSpan.FromMinutes(DurationOfBreakInMinutes), System.TimeSpan.FromMinutes(2));
         }
 
         protected override async Task<bool> ExecuteContext(ExecutionContext<IEnumerable<PutMessageInformation>, PutMessageResponse> request, CancellationToken token)

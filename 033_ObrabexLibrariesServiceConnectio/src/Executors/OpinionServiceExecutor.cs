@@ -23,7 +23,7 @@ namespace Obrabex.Libraries.ServiceConnections.Executors
             _tracer = tracer;
             // Unlike the ingestion executors, this policy takes one span, and no Polly context is
             // passed, so the policy cannot see the request.
-            _retryPolicy = policyFactory.OpinionPolicy(1, TimeSpan.FromMinutes(1));
+            _retryPolicy = policyFactory.OpinionPolicy(AllowableExceptions, TimeSpan.FromMinutes(DurationOfBreakInMinutes));
         }
 
         protected override async Task<bool> ExecuteContext(ExecutionContext<GetOpinionRequest, GetOpinionResponse> request, CancellationToken token)
