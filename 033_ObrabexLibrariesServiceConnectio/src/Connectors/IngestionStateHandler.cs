@@ -84,6 +84,6 @@ namespace Obrabex.Libraries.ServiceConnections.Connectors
         }
 
         /// <summary>DateTime.MinValue is the unset cursor, which is not sent.</summary>
-        private static DateTime? ToCursor(DateTime cursor) => cursor == DateTime.MinValue ? (DateTime?)null : cursor;
+        private static DateTime? ToCursor(DateTime cursor) => cursor == DateTime.MinValue ? null : cursor;
     }
 }
