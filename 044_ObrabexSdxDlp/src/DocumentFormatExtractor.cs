@@ -285,25 +285,25 @@ namespace Obrabex.Sdx.Dlp
                     var localCancel = new System.Threading.CancellationTokenSource();
 
                     // Hashing uses the configured or default cap only, with no per-call override.
-                    var y = new LimitingWriter(getLength(null), localCancel);
+                    var limitingWriter = new LimitingWriter(getLength(null), localCancel);
                     using (var ctx = System.Threading.CancellationTokenSource.CreateLinkedTokenSource(cancel, localCancel.Token))
                     {
                         // With no hashing config, text goes straight to the limiting writer and
                         // the method returns null because there is no hash.
-                        var w = _config == null ? null : new MinHashingWriter(_config, y, true);
+                        var hashingWriter = _config == null ? null : new MinHashingWriter(_config, limitingWriter, true);
                         try
                         {
                             // Classification internals are ignored so that stamping a document
                             // does not change its hash.
-                            doc.Extract(w ?? ((System.IO.TextWriter)y), new Obrabex.Sdx.DocumentFormat.TextExtractionOptions { IgnoreClassification = true }, ctx.Token);
+                            doc.Extract(hashingWriter ?? ((System.IO.TextWriter)limitingWriter), new Obrabex.Sdx.DocumentFormat.TextExtractionOptions { IgnoreClassification = true }, ctx.Token);
                         }
                         catch (OperationCanceledException) when (localCancel.IsCancellationRequested)
                         {
                             //Swallow cancellation and return data anyway
                         }
-                        y.Flush();
+                        limitingWriter.Flush();
 
-                        var hash = w?.GetHashingResult();
+                        var hash = hashingWriter?.GetHashingResult();
                         if (hash == null)
                         {
                             return null;
