@@ -116,22 +116,22 @@ namespace Obrabex.Sdx.Dlp
         /// <summary>
         /// Convert minhashing result to json serializeable form
         /// </summary>
-        /// <param name="th"></param>
+        /// <param name="hashingResult"></param>
         /// <returns></returns>
-        public static ContentReference ToContentReference(MinHashingResult th)
+        public static ContentReference ToContentReference(MinHashingResult hashingResult)
         {
             // A null hashing result gives a null reference, so stamps made without content carry
             // no Content.
-            if (th == null)
+            if (hashingResult == null)
             {
                 return null;
             }
             return new ContentReference
             {
-                ContentHash = th.ContentHash,
-                ContentLength = th.ContentLength,
-                MinHashVersion = th.MinHashVersion,
-                MinHash = MinHasher.ToByteArray(th.MinHash)
+                ContentHash = hashingResult.ContentHash,
+                ContentLength = hashingResult.ContentLength,
+                MinHashVersion = hashingResult.MinHashVersion,
+                MinHash = MinHasher.ToByteArray(hashingResult.MinHash)
             };
         }
     }
