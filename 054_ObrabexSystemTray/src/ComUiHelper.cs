@@ -71,24 +71,24 @@ namespace Obrabex.SystemTray
             async.Post(
                 o =>
                     {
-                        using (var s = new SwitchProgressWorker())
+                        using (var worker = new SwitchProgressWorker())
                         {
                             // The caller is released only when the worker's Completed fires, not
                             // when the posted callback returns.
                             evt.Reset();
-                            s.DoWork += (o1, a1) =>
+                            worker.DoWork += (o1, a1) =>
                                 {
-                                    var evt1 = new ManualResetEvent(false);
+                                    var workDone = new ManualResetEvent(false);
                                     try
                                     {
                                         if (!Directory.Exists(destFolder)) Directory.CreateDirectory(destFolder);
 
-                                        // evt1 is set only in finally, so this wait always times
+                                        // workDone is set only in finally, so this wait always times
                                         // out after one second before the progress form is shown.
-                                        if (evt1.WaitOne(1000, false) == false)
+                                        if (workDone.WaitOne(1000, false) == false)
                                         {
-                                            s.ShowProgressForm();
-                                            s.UpdateProgressText("Extracting files");
+                                            worker.ShowProgressForm();
+                                            worker.UpdateProgressText("Extracting files");
                                         }
 
                                         var extractor = new SDXExtractor {Files = reader.Files};
@@ -103,11 +103,11 @@ namespace Obrabex.SystemTray
                                     }
                                     finally
                                     {
-                                        evt1.Set();
+                                        workDone.Set();
                                     }
                                 };
-                            s.Completed += (o2, a2) => evt.Set();
-                            s.RunWorkerAsync(parent, o);
+                            worker.Completed += (o2, a2) => evt.Set();
+                            worker.RunWorkerAsync(parent, o);
                         }
                     },
                 reader);
