@@ -38,8 +38,8 @@ namespace Obrabex.SystemTray
             SignOut();
             string token;
             using (var secretPassword = Secret.FromString(password))
-            using (var credentials = new ServiceConnection(null, userName, secretPassword))
-                token = credentials.GetToken(new TokenRequest { TokenType = "Full" });
+            using (var passwordConnection = new ServiceConnection(null, userName, secretPassword))
+                token = passwordConnection.GetToken(new TokenRequest { TokenType = "Full" });
 
             var secret = Secret.FromString(token);
             Secret.Zeroize(token);
