@@ -74,10 +74,10 @@ namespace Obrabex.Common.Diagnostics
         // The init method... causes all the atrributes to be read and settings locked-in.
         private void init()
         {
-            // Double-checked init: _tags is assigned only after the key, endpoint and prefix are
-            // set, so once a reader sees _tags non-null the other settings are filled in. Moving
-            // the _tags assignment earlier would let other threads skip the lock and read
-            // half-initialised state.
+            // Double-checked init: _tags is assigned last, after every setting and the file cache,
+            // so once a reader sees _tags non-null the rest is filled in. Moving the _tags
+            // assignment earlier would let other threads skip the lock and read half-initialised
+            // state.
             if (_tags != null) return;
             lock (_lock)
             {
@@ -112,11 +112,12 @@ namespace Obrabex.Common.Diagnostics
                 // "-" turns off field extraction in ToJson; an empty prefix is allowed and gives
                 // unprefixed field names.
                 _messageFieldPrefix = GetAttribute("messageFieldPrefix") ?? "_";
-                _tags = parseTags(SharedWriter.ExpandName(GetAttribute("ehTags") ?? String.Empty, DateTime.UtcNow));
+                var tags = parseTags(SharedWriter.ExpandName(GetAttribute("ehTags") ?? String.Empty, DateTime.UtcNow));
                 _properties = parseTags(SharedWriter.ExpandName(GetAttribute("ehProperties") ?? String.Empty, DateTime.UtcNow));
-                // Runs last, after every setting is read, so a failure above leaves _tags null and
-                // the next call tries init again.
+                // Runs after every setting is read and before _tags is set, so a failure leaves
+                // _tags null and the next call tries init again.
                 CreateFileCache(500000); // Use a larger log file before forcing writing to it.
+                _tags = tags;
             }
         }
 
