@@ -89,10 +89,10 @@ namespace Obrabex.Common.Diagnostics
                     nameToValue.Remove("sourcetype");
                 if (nameToValue.TryGetValue("host", out v) && v == "-")
                     nameToValue.Remove("host");
-                // _tags is assigned last, since its non-null value is what tells other threads
-                // that init has finished.
-                _tags = nameToValue;
+                // _tags is assigned last, after the file cache, since its non-null value is what
+                // tells other threads that init has finished.
                 CreateFileCache();
+                _tags = nameToValue;
             }
         }
 
