@@ -87,9 +87,13 @@ namespace Obrabex.Sdx.Server.Utilities
 				p.EnableRaisingEvents = true;
 
 				// Input is written before the output readers start, so a child that writes a lot
-				// before reading stdin could fill its pipes first.
+				// before reading stdin could fill its pipes first. It is then closed, so a child
+				// that reads to the end of its input sees the end.
 				if (stdIn != null)
+				{
 					p.StandardInput.WriteLine(stdIn);
+					p.StandardInput.Close();
+				}
 
 				// Handlers run on thread-pool threads, so each builder is locked; after end of
 				// stream Data is null and appends an empty line.

@@ -52,6 +52,9 @@ public class HelperTests
         var rc = ProcessTools.ExecExternalConsole("/bin/sh", "-c \"echo hi; exit 3\"", null, TimeSpan.FromSeconds(20), out var stdOut, out _);
         Assert.Equal(3, rc);
         Assert.Equal("hi", stdOut.Trim());
+        rc = ProcessTools.ExecExternalConsole("/bin/sh", "-c cat", null, new ChildProcessJobLimits { UserTimeLimit = TimeSpan.FromSeconds(10) }, "typed", out stdOut, out _);
+        Assert.Equal(0, rc);
+        Assert.Equal("typed", stdOut.Trim());
     }
 
     [Fact]
