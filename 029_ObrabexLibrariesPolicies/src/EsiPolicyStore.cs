@@ -156,34 +156,39 @@ namespace Obrabex.Libraries.Policies
         private void SyncCachedSessionUpdate(SynchronisationUpdate syncUpdate)
         {
             // A named mutex serialises session updates across processes that use the same name.
-            // ReleaseMutex is skipped if an exception occurs, but disposing the mutex still closes
-            // the handle.
+            // It is released in finally, so a failed merge does not leave it owned.
             using (var syncMutex = new Mutex(false, "Obrabex.EsiPolicyStore"))
             {
                 if (syncMutex.WaitOne())
                 {
-                    if (syncUpdate.AccountInformation != null)
+                    try
                     {
-                        _cachedSession.UserAccountInformation = syncUpdate.AccountInformation;
-                    }
+                        if (syncUpdate.AccountInformation != null)
+                        {
+                            _cachedSession.UserAccountInformation = syncUpdate.AccountInformation;
+                        }
 
-                    if (syncUpdate.Version != null)
+                        if (syncUpdate.Version != null)
+                        {
+                            _cachedSession.Version = syncUpdate.Version;
+                        }
+
+                        if (_cachedSession.Policies == null)
+                        {
+                            _cachedSession.Policies = new PolicySet();
+                        }
+
+                        _cachedSession.Policies.Update(syncUpdate.RemovePolicyIds, syncUpdate.NewPolicies);
+
+                        // Shifts the server refresh time by the local clock offset. Example: server
+                        // time 10:00, refresh after 11:00, local now 10:05 gives local refresh 11:05.
+                        _timeToRefreshPolicyInUtc = syncUpdate.RefreshAfterUtc + (DateTime.UtcNow - syncUpdate.TimeStampUtc);
+                        LastPolicySyncDateTime = syncUpdate.TimeStampUtc;
+                    }
+                    finally
                     {
-                        _cachedSession.Version = syncUpdate.Version;
+                        syncMutex.ReleaseMutex();
                     }
-
-                    if (_cachedSession.Policies == null)
-                    {
-                        _cachedSession.Policies = new PolicySet();
-                    }
-
-                    _cachedSession.Policies.Update(syncUpdate.RemovePolicyIds, syncUpdate.NewPolicies);
-
-                    // Shifts the server refresh time by the local clock offset. Example: server
-                    // time 10:00, refresh after 11:00, local now 10:05 gives local refresh 11:05.
-                    _timeToRefreshPolicyInUtc = syncUpdate.RefreshAfterUtc + (DateTime.UtcNow - syncUpdate.TimeStampUtc);
-                    LastPolicySyncDateTime = syncUpdate.TimeStampUtc;
-                    syncMutex.ReleaseMutex();
                 }
             }
         }

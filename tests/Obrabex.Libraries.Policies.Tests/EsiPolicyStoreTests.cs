@@ -160,6 +160,28 @@ namespace Obrabex.Libraries.Policies.Tests
         }
 
         [Fact]
+        public void Synchronise_AMergeThatFailsReportsUnknown_AndLeavesTheLockFree()
+        {
+            var store = Store();
+            store.RetrievePolicies(Token());
+            using (var server = Server("<EncodedPolicy><PolicyType>x</PolicyType></EncodedPolicy>")) // a policy with no Id
+            {
+                store.Synchronise(server.Url, Token());
+            }
+
+            Assert.Equal(new[] { PolicyFailureTypes.Unknown }, _failures);
+            Assert.True(Task.Run(() =>
+            {
+                using (var other = new Mutex(false, "Obrabex.EsiPolicyStore"))
+                {
+                    var taken = other.WaitOne(TimeSpan.FromSeconds(2));
+                    if (taken) other.ReleaseMutex();
+                    return taken;
+                }
+            }).Result);
+        }
+
+        [Fact]
         public void GettersNeedALoadedSession_AndEmailArchiveComesFromTheServerEnvironment()
         {
             var store = Store();
