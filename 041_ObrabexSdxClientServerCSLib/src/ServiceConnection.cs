@@ -264,10 +264,10 @@ namespace Obrabex.Sdx.ClientServer.CSLib
 
             if (ex is InvalidOperationException)
             {
-                // When the UIFriendly flag is set, the fixed internal-error text replaces
-                // ex.Message in the resulting fault.
+                // Only a message with the UIFriendly flag is shown as it is; any other message is
+                // replaced by the fixed internal-error text in the resulting fault.
                 var msg = ((ex.Data["UIFriendly"] as bool?) ?? false) ?
-                    "An internal error occurred. Please try again later." : ex.Message;
+                    ex.Message : "An internal error occurred. Please try again later.";
 
                 var namespaceUri = "http://www.w3.org/2003/05/soap-envelope";
 

@@ -69,10 +69,11 @@ namespace Obrabex.Sdx.ClientServer.CSLib.Tests
         [Fact]
         public void LocalFriendlyError_BecomesRetryableFault()
         {
-            var ex = new InvalidOperationException("secret detail") { Data = { { "UIFriendly", true } } };
+            var ex = new InvalidOperationException("Cannot reply to this message.") { Data = { { "UIFriendly", true } } };
             var translated = Assert.IsType<ConnectionPointException>(ServiceConnection.TranslateException(ex));
             Assert.Equal(SuggestedActions.Retry, translated.SuggestedActions);
-            Assert.DoesNotContain("secret detail", translated.Message);
+            Assert.Contains("Cannot reply to this message.", translated.Message);
+            Assert.DoesNotContain("secret detail", ServiceConnection.TranslateException(new InvalidOperationException("secret detail")).Message);
         }
 
         [Fact]
