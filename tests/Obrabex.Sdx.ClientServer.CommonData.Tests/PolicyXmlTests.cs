@@ -82,6 +82,14 @@ namespace Obrabex.Sdx.ClientServer.CommonData.Tests
             Assert.Null(copy.Format(8, new string[0]));
             Assert.Throws<FormatException>(() => copy.Format(7, new[] { "bob" }));
         }
+        [Fact]
+        public void ThreatProtection_BodyLengthZeroIsUnlimited_AndUnsetIsTheDefault()
+        {
+            var tp = Policy.Deserialize<ThreatProtection>(new ThreatProtection { Parameters = { new NameValue { Name = "OpinionBodyLength", Value = "0" } } }.Serialize());
+            Assert.Equal(int.MaxValue, tp.OpinionBodyLength);
+            Assert.Null(tp.IngestionBodyLength);
+        }
+
             [Fact]
         public void ClassificationAndSettingsPolicies_RoundTrip_WithLabelsAndTypedSettings()
         {

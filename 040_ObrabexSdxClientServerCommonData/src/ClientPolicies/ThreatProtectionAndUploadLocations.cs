@@ -40,13 +40,15 @@ namespace Obrabex.Sdx.ClientServer.CommonData.ClientPolicies
         }
 
         /// <summary>
-        /// Maps zero and negative values to null, so 0, -1 and an unset value all read as "not
-        /// set".
+        /// Maps negative values to null, so -1 and an unset value read as "not set"; 0, which
+        /// means unlimited, gives int.MaxValue, so a cut to that length keeps the whole text.
         /// </summary>
         private int? aboveZeroOnly(int value)
         {
             if (value > 0)
                 return value;
+            if (value == 0)
+                return int.MaxValue;
             return null;
         }
 
