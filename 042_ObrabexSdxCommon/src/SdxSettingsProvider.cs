@@ -73,9 +73,11 @@ namespace Obrabex.Sdx.Common
                     // serialized value.
                     if (storedSettings.ContainsKey(property.Name))
                     {
-                        // InnerXml is taken, not InnerText, so markup written by SerializeToXml
-                        // comes back unchanged and escaped characters stay escaped.
-                        string element = storedSettings[property.Name].Value.InnerXml;
+                        // Xml values are taken with InnerXml, so the markup written by SerializeToXml
+                        // comes back unchanged; other values were written as text and InnerText
+                        // gives them back unescaped.
+                        StoredSettings stored = storedSettings[property.Name];
+                        string element = stored.SerializeAs == SettingsSerializeAs.Xml ? stored.Value.InnerXml : stored.Value.InnerText;
                         value.SerializedValue = element;
                     }
                     else if (property.DefaultValue != null)
@@ -179,7 +181,7 @@ namespace Obrabex.Sdx.Common
                     stringValue = Convert.ToBase64String(buffer);
             }
 
-            // A null value is stored as an empty element rather than failing when InnerXml is set.
+            // A null value is stored as an empty element rather than failing when it is set below.
             if (stringValue == null) 
                 stringValue = String.Empty;
 
@@ -189,7 +191,11 @@ namespace Obrabex.Sdx.Common
             //Because <Element>'s internal XML structure is incorrect and would no be serialized in a stringWriter, then we need a 
             //simple little trick to solve expecting string casting excepition. 
 
-            element.InnerXml = stringValue;
+            // Only Xml values are markup; other values are plain text, which InnerXml would parse.
+            if (property.SerializeAs == SettingsSerializeAs.Xml)
+                element.InnerXml = stringValue;
+            else
+                element.InnerText = stringValue;
             XmlNode childNode = null;
             // Only the first XML declaration child is looked for, since assigning InnerXml can
             // keep one inside the element.
