@@ -47,6 +47,30 @@ public sealed class SendMechanismTests : IClassFixture<SendFixture>
     }
 
     [Fact]
+    public void NewMail_UnderEmailPlainText_WithALargeFileAttached_SendsTheOriginalFileOnce()
+    {
+        var plain = new DataExchangeMechanism { Id = "plain", Type = DEMType.EmailPlainText, Configuration = new EmailPlainText_DEMConfiguration() };
+        _f.UnderPolicy(plain, new DEMText { TextId = "@EmailPlainText", SubjectTemplate = "[plain] [[DESCRIPTION]]", Text = "", TextHtml = "" }, () =>
+        {
+            var file = Path.Combine(Path.GetTempPath(), "figures-" + Guid.NewGuid().ToString("N") + ".txt");
+            File.WriteAllText(file, "q3");
+            var wrapper = _f.Compose("bob@example.com");
+            wrapper.RefreshDefaultSecurityClassificationId();
+            var item = (MailItem)wrapper.Item;
+            item.SendUsingAccount = new Account("alice@example.com");
+            // As the large-file pane attaches a file: a placeholder that names it.
+            wrapper.AttachmentsViewModel.AddLftAttachment(file);
+
+            using (var scope = _f.Container.BeginLifetimeScope())
+            try { SendFixture.Send(scope, wrapper); }
+            finally { File.Delete(file); }
+
+            // The placeholder has made way for the file itself, attached once.
+            Assert.Equal(new[] { Path.GetFileName(file) }, item.Attachments.Cast<Attachment>().Select(a => a.FileName));
+        });
+    }
+
+    [Fact]
     public void NewMail_WithAFileUnderServerUpload_UploadsItsPackage_AndItsLargeFileTaskRunsOnceTheUploadCompletes_ThenLeaves()
     {
         using (var server = new UploadServer())

@@ -53,11 +53,9 @@ namespace Obrabex.Sdx.Office.Outlook.Pipeline.Operations.PostDlp
                     if (attach.IsBackingFile())
                     {
                         var originalFileLocation = attach.GetOriginalFileLocation();
-                        // The original file is added, the backing attachment removed, then the
-                        // file added again; this add, remove, add order is kept as written.
+                        // The original file is added once, then the backing attachment removed.
                         sdxItemWrapper.AttachmentsViewModel.AddNormalAttachment(originalFileLocation, null);
                         attach.Remove();
-                        sdxItemWrapper.AttachmentsViewModel.AddNormalAttachment(originalFileLocation, null);
                     }
                     else
                     {
