@@ -13,6 +13,7 @@ using Obrabex.Libraries.Configuration.PolicySettings;
 using Obrabex.Libraries.SessionManagement;
 using Obrabex.Libraries.SwitchPackager.Attributes;
 using Obrabex.Libraries.SwitchPackager.Pipelines;
+using Obrabex.Libraries.SwitchPackager.Pipelines.Senders;
 using Obrabex.Libraries.TaskManager;
 using Obrabex.Sdx.ClientServer.CommonData;
 using Obrabex.Sdx.ClientServer.CommonData.ClientPolicies;
@@ -87,15 +88,16 @@ public sealed class SendFixture : IDisposable
     }
 
     /// <summary>SendMail's run behind the progress dialog, in the given scope: the executor gets the context and enrichers, then runs the queue,
-    /// on a thread with a SynchronizationContext, as OnItemSend installs one.</summary>
-    internal static void Send(ILifetimeScope scope, SdxMailItemWrapper wrapper)
+    /// on a thread with a SynchronizationContext, as OnItemSend installs one; it succeeds, or fails where <paramref name="succeeds"/> is false.</summary>
+    internal static Optional.Option<SuccessResult, CancelResult> Send(ILifetimeScope scope, SdxMailItemWrapper wrapper, bool succeeds = true)
     {
         var executor = scope.ResolveNamed<IPipelineOperationExecutor>("SendPipelineOperationExecutor");
         executor.WithConfiguredContext(wrapper.MailContext);
         Assert.True(executor.EnrichContext(typeof(SendPipeline).GetCustomAttributes(typeof(PipelineEnricherAttribute), false)
             .Select(a => scope.ResolveNamed<IPipelineEnricher>(((PipelineEnricherAttribute)a).Name)).ToList() as IList<IPipelineEnricher>));
         var run = System.Threading.Tasks.Task.Run(() => { SynchronizationContext.SetSynchronizationContext(new SynchronizationContext()); return executor.RunPipelineOperation(); });
-        Assert.True(run.Wait(TimeSpan.FromSeconds(60)) && run.Result.HasValue);
+        Assert.True(run.Wait(TimeSpan.FromSeconds(60)) && run.Result.HasValue == succeeds);
+        return run.Result;
     }
 
     /// <summary>The server's DEM policy is this one mechanism while the action runs, then the fixture's own again.</summary>
@@ -218,6 +220,31 @@ public sealed class SendTests : IClassFixture<SendFixture>
             Assert.Equal(false, item.PropertyAccessor.GetProperty("http://schemas.microsoft.com/mapi/id/{00062008-0000-0000-C000-000000000046}/8582000B"));
             Assert.NotNull(item.EntryID);
         });
+    }
+
+    [Fact]
+    public void GatewaySend_OfAMailTooLargeForTheGateway_FailsWhenItsPackageIsTooLargeToAttach()
+    {
+        WithMachineValue("GatewayAddress", "gateway.example.com", () => WithMachineValue("MinimumSizeKB", 0, () => WithMachineValue("LargeFileMinKB", 0, () =>
+        {
+            var file = Path.Combine(Path.GetTempPath(), "figures-" + Guid.NewGuid().ToString("N") + ".txt");
+            File.WriteAllText(file, new string('q', 4096));
+            var wrapper = _f.ComposeWithFile(file);
+            var packagers = Obrabex.Sdx.PackageProcessor.Internal.BasePackager.Locator;
+            using (var scope = _f.Container.BeginLifetimeScope())
+            try
+            {
+                Obrabex.Sdx.PackageProcessor.Internal.BasePackager.Locator = new AutofacServiceLocator(scope);
+                // Under the policy's attachment mechanism, prepared here as the gateway does not take it.
+                var failure = SendFixture.Send(scope, wrapper, false);
+                Assert.Equal("LargeFilePlainSendErrorTitle", failure.Match(_ => null, c => c.ErrorDialogResult.Title));
+            }
+            finally
+            {
+                Obrabex.Sdx.PackageProcessor.Internal.BasePackager.Locator = packagers;
+                File.Delete(file);
+            }
+        })));
     }
 
     [Fact]

@@ -36,9 +36,10 @@ namespace Obrabex.Sdx.Office.Outlook.Pipeline.Queues
             var packageInfo = _dataProvider.Resolve<Obrabex.Sdx.PackageProcessor.IPackageInfo>();
             var demInfo = _dataProvider.Resolve<DemInfo>();
 
-            // The size check runs only for the OutlookPreview and Lft mechanisms. Every other
-            // mechanism goes straight to attaching the package.
-            if (demInfo.Mechanism.Type == DEMType.OutlookPreview || demInfo.Mechanism.Type == DEMType.Lft)
+            // The size check runs for the OutlookPreview, Lft, attachment and standard mechanisms.
+            // Every other mechanism goes straight to attaching the package.
+            if (demInfo.Mechanism.Type == DEMType.OutlookPreview || demInfo.Mechanism.Type == DEMType.Lft ||
+                demInfo.Mechanism.Type == DEMType.WithAttachment || demInfo.Mechanism.Type == DEMType.Standard)
             {
                 if (mailSizeVerifier.PackageSizeIsInvalid(packageInfo))
                 {
