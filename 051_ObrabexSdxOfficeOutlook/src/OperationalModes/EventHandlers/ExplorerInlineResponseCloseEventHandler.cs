@@ -43,19 +43,19 @@ namespace Obrabex.Sdx.Office.Outlook.OperationalModes.EventHandlers
                 }
                 catch
                 {
-                    // Only wrappers whose analytics session disposal threw are queued for removal
-                    // from the store.
-                    toRemove.Add(wrapper.Id);
+                    // A failed analytics session disposal does not stop the cleanup below.
                 }
                 finally
                 {
                     // Runs whether or not disposal threw, so the handlers are always detached
-                    // before the wrapper is disposed.
+                    // before the wrapper is disposed, and every disposed wrapper is queued for
+                    // removal from the store.
                     wrapper.Opening -= _wrapperEvents.OnItemOpening;
                     wrapper.Sending -= _wrapperEvents.ItemSending;
                     wrapper.Replying -= _wrapperEvents.OnItemReplying;
                     wrapper.Forwarding -= _wrapperEvents.OnItemForwarding;
                     wrapper.Dispose();
+                    toRemove.Add(wrapper.Id);
                 }
             }
 
