@@ -134,7 +134,7 @@ namespace Obrabex.Sdx.Office.Outlook.Views
                     request.CookieContainer = GetUriCookieContainer(e.Url);
                     request.UserAgent = _ua;
 
-                    var resp = request.GetResponse();
+                    using var resp = request.GetResponse();
 
                     var action = resp.Headers.Get("Message-Action");
                     var friendlyUrl = resp.Headers.Get("Message-Location");
