@@ -14,13 +14,14 @@ namespace Obrabex.Sdx.Office.Outlook.Internal.Mapi
 
         /// <summary>
         /// The two overloads bind the same export: IntPtr.Zero passes no init structure, the other
-        /// passes a MAPIINIT_0. Every successful call must be paired with one MAPIUninitialize.
+        /// passes a pointer to a MAPIINIT_0. Every successful call must be paired with one
+        /// MAPIUninitialize.
         /// </summary>
         [DllImport("MAPI32.DLL", CharSet = CharSet.Ansi, EntryPoint = "MAPIInitialize", PreserveSig = true)]
         public static extern int MAPIInitialize(IntPtr lpMapiInit);
 
         [DllImport("MAPI32.DLL", CharSet = CharSet.Ansi, EntryPoint = "MAPIInitialize", PreserveSig = true)]
-        public static extern int MAPIInitialize(MAPIINIT_0 lpMapiInit);
+        public static extern int MAPIInitialize(ref MAPIINIT_0 lpMapiInit);
 
         [DllImport("MAPI32.DLL", CharSet = CharSet.Ansi, EntryPoint = "MAPIUninitialize", PreserveSig = true)]
         public static extern void MAPIUninitialize();
@@ -134,8 +135,8 @@ namespace Obrabex.Sdx.Office.Outlook.Internal.Mapi
         #region Structs
         public struct MAPIINIT_0
         {
-            public long ulVersion;
-            public long ulFlags;
+            public uint ulVersion;
+            public uint ulFlags;
         }
 
         /// <summary>
