@@ -200,8 +200,11 @@ namespace Obrabex.Libraries.TaskManager
 
         protected virtual void OnStop()
         {
-            // Signals the dispatcher loop to exit at its next wait.
+            // Signals the dispatcher loop to exit at its next wait, and waits for it, so a Start
+            // that follows at once cannot reset the signal before the old loop has seen it. A Stop
+            // racing another one may find the field already cleared.
             _stopEvent.Set();
+            _processThread?.Join();
             _processThread = null;
 
             lock (_listLock)
@@ -214,13 +217,19 @@ namespace Obrabex.Libraries.TaskManager
                 }
 
                 // Clears the list in memory and stops the writer thread. Stored tasks are not
-                // deleted.
+                // deleted; the next Start reloads them.
                 _taskQueue.Clear();
             }
         }
 
         protected virtual void OnStart()
         {
+            // After a Stop, the stop signal is still set and the queue was cleared with its writer
+            // cancelled, so they are rebuilt from storage. A Start after ConfigureStorage, such as
+            // the first, keeps the queue as is.
+            if (_stopEvent.WaitOne(0))
+                ConfigureStorage(Storage);
+
             _processThread = new Thread(processThread)
             {
                 Name = "TaskManager",

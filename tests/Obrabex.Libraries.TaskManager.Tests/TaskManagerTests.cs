@@ -2,6 +2,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Threading;
 using Obrabex.Libraries.TaskManager;
+using Obrabex.Libraries.TaskManager.Interfaces;
 using Xunit;
 
 public class TaskManagerTests
@@ -92,6 +93,48 @@ public class TaskManagerTests
 
         Assert.Equal(kept.Id, Assert.Single(manager.GetTasksInformation()).Id);
         manager.Stop();
+    }
+
+    [Fact]
+    public void RestartedManager_ReloadsStoredTasks_AndRunsAndStoresNewOnes()
+    {
+        var storage = new MemoryStorage();
+        var pool = new RecordingPool();
+        var manager = new TaskManager(storage, pool, 1);
+        manager.Start();
+        manager.Stop();
+        var stored = new StopProbe();
+        storage.Write(stored);
+
+        manager.Start();
+        var added = new StopProbe[30];
+        for (var i = 0; i < added.Length; i++) { manager.Add(added[i] = new StopProbe()); Thread.Sleep(5); }
+
+        Assert.True(WaitFor(() => stored.Runs == 1 && Array.TrueForAll(added, t => storage.StateOf(t.Id) == TaskState.Complete)));
+        Assert.True(Array.TrueForAll(added, t => t.Runs == 1));
+        // Only the new dispatcher hands out tasks: the stopped one has ended.
+        Assert.Single(pool.Dispatchers);
+        manager.Stop();
+    }
+
+    private sealed class RecordingPool : ITaskThreadPool
+    {
+        public readonly ConcurrentDictionary<int, bool> Dispatchers = new ConcurrentDictionary<int, bool>();
+        public void Process(Action<BaseTask> action, BaseTask task)
+        {
+            Dispatchers[Thread.CurrentThread.ManagedThreadId] = true;
+            ThreadPool.QueueUserWorkItem(_ => action(task));
+        }
+    }
+
+    private sealed class MemoryStorage : ITaskStorage
+    {
+        private readonly ConcurrentDictionary<Guid, BaseTask> _tasks = new ConcurrentDictionary<Guid, BaseTask>();
+        private readonly ConcurrentDictionary<Guid, TaskState> _states = new ConcurrentDictionary<Guid, TaskState>();
+        public void Write(BaseTask task) { _tasks[task.Id] = task; _states[task.Id] = task.State; }
+        public BaseTask[] GetTasks() => System.Linq.Enumerable.ToArray(_tasks.Values);
+        public void Delete(BaseTask task) => _tasks.TryRemove(task.Id, out _);
+        public TaskState? StateOf(Guid id) => _states.TryGetValue(id, out var state) ? state : (TaskState?)null;
     }
 
     private sealed class StopProbe : BaseTask
