@@ -59,12 +59,12 @@ namespace Obrabex.Libraries.MachineEnvironments
         }
 
         /// <summary>
-        /// Copies the loaded values into this instance, and throws if Load returns null for an
-        /// empty domain or a read failure.
+        /// Copies the loaded values into this instance. An empty domain or a read failure, for
+        /// which Load returns null, loads the default as LoadOrDefault does.
         /// </summary>
         IEsiServerConfiguration IEsiServerConfiguration.Load(string domain)
         {
-            var configuration = Load(domain);
+            var configuration = Load(domain) ?? LoadDefault();
             IdpHost          = configuration.IdpHost;
             EsiHost          = configuration.EsiHost;
             EaDisplayMode      = configuration.EaDisplayMode;

@@ -83,6 +83,7 @@ namespace Obrabex.Libraries.MachineEnvironments.Tests
             Assert.Equal((int)EaDisplayMode.On, configuration.Load("unknown").EaDisplayMode);
             Assert.Equal("default.example", configuration.EsiHost);
             Assert.Equal("corp.example|alt", configuration.Load("CORP").EsiHost);
+            Assert.Equal("default.example", configuration.Load("").EsiHost);
             Assert.True(configuration.DomainKeyExists("CORP"));
             Assert.False(configuration.DomainKeyExists("other"));
             Assert.True(configuration.RequiresUsername);
