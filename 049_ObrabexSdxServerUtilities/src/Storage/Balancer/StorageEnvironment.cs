@@ -5,6 +5,7 @@ namespace Obrabex.Sdx.Server.Utilities.Storage.Balancer
     using System.Globalization;
     using System.IO;
     using System.Linq;
+    using System.Text.RegularExpressions;
     using System.Threading;
     using System.Threading.Tasks;
     using System.Xml.Linq;
@@ -94,12 +95,16 @@ namespace Obrabex.Sdx.Server.Utilities.Storage.Balancer
         /// <summary>
         /// The storage key name encodes the whole lease, so leases can be listed without reading
         /// their content. Fields are joined with '_', "#" stands for a null id, times are file-time
-        /// hex, and "_abort" is added last. Ids or node ids that contain '_' shift the fields when
-        /// parsed.
+        /// hex, and "_abort" is added last. A '_' inside the node id or the id is written as "!."
+        /// (and a '!' as "!!"), so the fields stay apart when parsed.
         /// </summary>
-        private StorageKey createKey(LeaseLockDocument lease) { return new StorageKey($"{lease.LockedBy}_{lease.Id ?? "#"}_{lease.LockTimeUtc.ToFileTimeUtc():x}_{lease.LockExpirationUtc.ToFileTimeUtc():x}_{lease.LockId}" + (lease.AbortRequested ? "_abort" : ""), _type); }
+        private StorageKey createKey(LeaseLockDocument lease) { return new StorageKey($"{escapeField(lease.LockedBy)}_{(lease.Id == null ? "#" : escapeField(lease.Id))}_{lease.LockTimeUtc.ToFileTimeUtc():x}_{lease.LockExpirationUtc.ToFileTimeUtc():x}_{lease.LockId}" + (lease.AbortRequested ? "_abort" : ""), _type); }
 
         private StorageKey getKey(string leaseId) { return new StorageKey(leaseId, _type); }
+
+        private static string escapeField(string field) { return field.Replace("!", "!!").Replace("_", "!."); }
+
+        private static string unescapeField(string field) { return Regex.Replace(field, "!([!.])", m => m.Groups[1].Value == "." ? "_" : "!"); }
 
         private static BalancerLease<string> fromKey(StorageKey x)
         {
@@ -110,7 +115,7 @@ namespace Obrabex.Sdx.Server.Utilities.Storage.Balancer
 
             // The abort suffix is the sixth field (index 5), after the lock id. Names with fewer
             // than four fields are skipped.
-            return new BalancerLease<string>(x.Name, parts[0], parts[1] == "#" ? null : parts[1], DateTime.FromFileTimeUtc(long.Parse(parts[2], NumberStyles.HexNumber)), DateTime.FromFileTimeUtc(long.Parse(parts[3], NumberStyles.HexNumber)), null, parts.Length > 5 && parts[5] == "abort");
+            return new BalancerLease<string>(x.Name, unescapeField(parts[0]), parts[1] == "#" ? null : unescapeField(parts[1]), DateTime.FromFileTimeUtc(long.Parse(parts[2], NumberStyles.HexNumber)), DateTime.FromFileTimeUtc(long.Parse(parts[3], NumberStyles.HexNumber)), null, parts.Length > 5 && parts[5] == "abort");
         }
 
         public override Task<BalancerLease<string>[]> ListLeasesAsync(CancellationToken cancellation)
