@@ -180,6 +180,16 @@ public class ContainerTests
 		Assert.Throws<ContainerCorruptedException>(() => ReadAll(open(new byte[32])));
 	}
 	[Fact]
+	public void ThreadPoolDisposes_AfterATaskThatFailedWasJoined()
+	{
+		var pool = new StreamThreadPool(2);
+		var failed = pool.RunThread(() => { throw new InvalidOperationException(); });
+		Assert.Throws<InvalidOperationException>(() => failed.Join());
+		pool.Dispose();
+		Assert.Throws<ObjectDisposedException>(() => pool.RunThread(() => { }));
+	}
+
+	[Fact]
 	public void Aes256OfbContainerReadsBack_AndItsCipherIsOfb()
 	{
 		// NIST SP 800-38A F.4.5 (OFB-AES256.Encrypt), cut to 60 bytes: OFB has no padding, so the last block stays short.

@@ -118,7 +118,15 @@ namespace Obrabex.Sdx.Container.Streams
 
 					foreach(StreamThread st in _pool)
 					{
-						st.Join();
+						try
+						{
+							st.Join();
+						}
+						catch (Exception)
+						{
+							// A task's exception is its caller's, rethrown by its own Join; it
+							// does not stop the pool from disposing the other workers.
+						}
 						st.Dispose();
 					}
 					_pool = null;
