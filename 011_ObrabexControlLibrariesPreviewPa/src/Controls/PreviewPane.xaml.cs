@@ -346,14 +346,16 @@ namespace Obrabex.ControlLibraries.PreviewPane.Controls
                 {
                     // CurrentFile++ hands the counter's value before the increment to the progress
                     // callback, then advances it for the next file. Whatever value the report
-                    // starts with is what the first file shows.
-                    _previewViewModelConfigurator?.SaveAdvancedPackageProgress.Invoke(new SaveAdvancedPackageProgress(Path.GetFileName(fileItem.FullName), progressInfo.TotalFiles, progressInfo.CurrentFile++));
+                    // starts with is what the first file shows. The callback and the failure event
+                    // touch the UI, so they run on the control's Dispatcher; only the extraction
+                    // stays on the worker.
+                    Dispatcher.Invoke(() => _previewViewModelConfigurator?.SaveAdvancedPackageProgress.Invoke(new SaveAdvancedPackageProgress(Path.GetFileName(fileItem.FullName), progressInfo.TotalFiles, progressInfo.CurrentFile++)));
 
                     var result = progressInfo.Context.ExtractAttachment(progressInfo.PathToPackage, fileItem.Id, fileItem.FullName);
 
                     if (result != AttachmentOpenResultTypes.Success)
                     {
-                        RaiseSaveAttachmentFailedEvent(result);
+                        Dispatcher.Invoke(() => RaiseSaveAttachmentFailedEvent(result));
                     }
                 }
             });
@@ -487,8 +489,9 @@ namespace Obrabex.ControlLibraries.PreviewPane.Controls
 
         /// <summary>
         /// The timer is started in the constructor, so polling begins as soon as the control
-        /// exists. A DispatcherTimer ticks on the UI thread, which lets the handler touch the view
-        /// model directly.
+        /// exists. It stops while the control is unloaded and starts again when it is loaded. A
+        /// DispatcherTimer ticks on the UI thread, which lets the handler touch the view model
+        /// directly.
         /// </summary>
         public void InitializeTimer()
         {
@@ -497,6 +500,8 @@ namespace Obrabex.ControlLibraries.PreviewPane.Controls
             // At 30 ms the cursor is checked about 33 times per second.
             _timer.Interval = TimeSpan.FromMilliseconds(30);
             _timer.Start();
+            Loaded += (s, e) => _timer.Start();
+            Unloaded += (s, e) => _timer.Stop();
         }
 
         protected void Timer_Check(object sender, EventArgs e)
