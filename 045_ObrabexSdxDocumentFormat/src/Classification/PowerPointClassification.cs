@@ -307,13 +307,13 @@ namespace Obrabex.Sdx.DocumentFormat.Classification
                 return;
             }
 
-            foreach (var master in pres.Masters)
+            foreach (var master in pres.Masters.Take(1))
             {
                 var size = style.FontSize;
-                // Select is lazy, so each banner shape is added to its layout only as the foreach
-                // below reaches it. The height is the font size plus 10, for example 22 for a 12
-                // point font.
-                var shapes = master.LayoutSlides.Select(layoutSlide => layoutSlide.Shapes.AddAutoShape(ShapeType.Rectangle, 0, 0, pres.SlideSize.Size.Width, size + 10));
+                // The banner is added to the first layout of the first master only, and the loop
+                // below clones it onto every other layout. The height is the font size plus 10,
+                // for example 22 for a 12 point font.
+                var shapes = master.LayoutSlides.Take(1).Select(layoutSlide => layoutSlide.Shapes.AddAutoShape(ShapeType.Rectangle, 0, 0, pres.SlideSize.Size.Width, size + 10));
                 foreach (var shape in shapes)
                 {
                     cancel.ThrowIfCancellationRequested();
