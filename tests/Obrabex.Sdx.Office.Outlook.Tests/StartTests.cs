@@ -199,4 +199,17 @@ public sealed class StartTests : IClassFixture<StartFixture>
         Assert.Equal(PreviewState.Error, viewModel.State);
         Assert.Equal("Not a container", ((Obrabex.ControlLibraries.PreviewPane.ViewModels.SdxErrorViewModel)viewModel.Content).Message);
     }
+
+    [Fact]
+    public void InlineResponseClose_PassesOverAnInspectorsEmailThatHasNoWrapperYet()
+    {
+        var mode = _start.Container.Resolve<IOperationalMode>();
+        var explorer = new Explorer("Inbox");
+        mode.OnNewExplorer(explorer);
+        // What OutlookHandlerFactory does for a new inspector before its handler wraps the mail (InspectorHandler
+        // itself ends in Marshal.ReleaseComObject, which needs COM).
+        _start.Container.Resolve<IEmailStore>().CreateNewEmail();
+
+        explorer.EndInlineResponse();
+    }
 }

@@ -60,8 +60,8 @@ namespace Obrabex.Sdx.Office.Outlook.OperationalModes.EventHandlers
             }
 
             // Removal waits until the loop ends, since the loop is still enumerating what the
-            // store returned.
-            _emailStore.RemoveAll(w => toRemove.Contains(w.Wrapper.Id));
+            // store returned. An email with no wrapper yet is none of them.
+            _emailStore.RemoveAll(w => w.Wrapper != null && toRemove.Contains(w.Wrapper.Id));
         }
     }
 }
