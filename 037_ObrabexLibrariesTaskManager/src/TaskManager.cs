@@ -126,30 +126,33 @@ namespace Obrabex.Libraries.TaskManager
 
         public void CancelTask(Guid id)
         {
-            // This query is lazy, so it is re-evaluated against the live queue on each pass of the
-            // loop below.
-            var tasks = _taskQueue.FindAll(x => x.Id == id);
-
-            if (tasks == null)
-                return;
-
-            // The loop ends when no matching task remains, or when every match is already
-            // Cancelled. An active task is cancelled in place and its runner removes it. An idle
-            // task is removed here.
-            while (tasks.Any())
+            lock (_listLock)
             {
-                var task = tasks.FirstOrDefault(e => e.State != TaskState.Cancelled);
-                if (task == null)
-                    break;
+                // This query is lazy, so it is re-evaluated against the live queue on each pass of
+                // the loop below.
+                var tasks = _taskQueue.FindAll(x => x.Id == id);
 
-                if (_taskQueue.IsActive(task))
+                if (tasks == null)
+                    return;
+
+                // The loop ends when no matching task remains, or when every match is already
+                // Cancelled. An active task is cancelled in place and its runner removes it. An
+                // idle task is removed here.
+                while (tasks.Any())
                 {
-                    task.Cancel();
-                }
-                else
-                {
-                    task.Cleanup();
-                    _taskQueue.Remove(task);
+                    var task = tasks.FirstOrDefault(e => e.State != TaskState.Cancelled);
+                    if (task == null)
+                        break;
+
+                    if (_taskQueue.IsActive(task))
+                    {
+                        task.Cancel();
+                    }
+                    else
+                    {
+                        task.Cleanup();
+                        _taskQueue.Remove(task);
+                    }
                 }
             }
         }
@@ -190,7 +193,10 @@ namespace Obrabex.Libraries.TaskManager
 
         public TaskInformation[] GetTasksInformation()
         {
-            return _taskQueue.GetTasks(TaskQueue.TaskQueueState.All).Select(x => x.ToTaskInformation()).ToArray();
+            lock (_listLock)
+            {
+                return _taskQueue.GetTasks(TaskQueue.TaskQueueState.All).Select(x => x.ToTaskInformation()).ToArray();
+            }
         }
 
         protected virtual void OnTaskChanged(TaskChangedEventArgs args)
@@ -276,7 +282,8 @@ namespace Obrabex.Libraries.TaskManager
 
         private void processThread(object state)
         {
-            // Each pass snapshots the inactive tasks under the lock, then dispatches outside it.
+            // Each pass snapshots the inactive tasks under the lock, then dispatches outside it. A
+            // task is marked active under the lock, and only if it is still queued.
             do
             {
                 BaseTask[] tasks = null;
@@ -297,8 +304,16 @@ namespace Obrabex.Libraries.TaskManager
                     // can only hold back a start, never pass the limit.
                     if (_runningCount < _maxConcurrentTasks)
                     {
+                        lock (_listLock)
+                        {
+                            // A task removed since the snapshot is not started.
+                            if (_taskQueue.Find(x => x == task) == null)
+                                continue;
+
+                            _taskQueue.MarkAsActive(task);
+                        }
+
                         Interlocked.Increment(ref _runningCount);
-                        _taskQueue.MarkAsActive(task);
                         task.MarkAsRunning();
                         _threadPool.Process(processTask, task);
                     }

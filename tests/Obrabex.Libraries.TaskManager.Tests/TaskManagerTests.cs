@@ -117,6 +117,38 @@ public class TaskManagerTests
         manager.Stop();
     }
 
+    [Fact]
+    public void TaskCancelledAfterTheDispatcherLookedAtTheQueue_IsNotStarted_AndTheDispatcherGoesOn()
+    {
+        var manager = new TaskManager(new MemoryStorage(), new InlinePool(), 1);
+        var cancelled = new DueProbe();
+        // Runs on the dispatcher thread, after its pass took the queue but before it reaches the second task.
+        var canceller = new StopProbe { Then = () => manager.CancelTask(cancelled.Id) };
+        manager.Add(canceller);
+        manager.Add(cancelled);
+
+        manager.Start();
+        var later = new StopProbe();
+        manager.Add(later);
+        Assert.True(WaitFor(() => later.State == TaskState.Complete));
+        Assert.Equal(0, cancelled.Runs);
+        manager.Stop();
+    }
+
+    private sealed class InlinePool : ITaskThreadPool
+    {
+        public void Process(Action<BaseTask> action, BaseTask task) => action(task);
+    }
+
+    /// <summary>Like the add-in's large-file task, it asks to run again after a stop.</summary>
+    private sealed class DueProbe : BaseTask
+    {
+        public int Runs;
+        public override bool ShouldRun() => true;
+        protected override void OnRun() => Runs++;
+        protected override string getTaskType() => "due";
+    }
+
     private sealed class RecordingPool : ITaskThreadPool
     {
         public readonly ConcurrentDictionary<int, bool> Dispatchers = new ConcurrentDictionary<int, bool>();
@@ -140,7 +172,8 @@ public class TaskManagerTests
     private sealed class StopProbe : BaseTask
     {
         public int Runs;
-        protected override void OnRun() => Runs++;
+        public Action Then;
+        protected override void OnRun() { Runs++; Then?.Invoke(); }
         protected override string getTaskType() => "probe";
     }
 }
